@@ -1,0 +1,48 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+using Obvilix.CoreWorkstation;
+
+namespace Obvilix.Console.Common
+{
+	internal class CoreDebuggingTracer : DebugViewTracer
+	{
+		public CoreDebuggingTracer (string product, string module)
+			: base(product, module)
+		{
+		}
+
+
+		protected override string LogMessage (CoreTracer.MessageType type, string message)
+		{
+			return base.LogMessage (type, message);
+		}
+
+		protected override string LogMessage (CoreTracer.MessageType type, string message, Exception ex)
+		{
+			string outString = base.LogMessage (type, message, ex);
+			return outString;
+		}
+
+		private string MakeStackString (StackTrace st)
+		{
+			StackFrame frame;
+			string outString = "";
+			// Caps the frames read at five; since the loop starts at 1, at most four "called from"
+			// lines are added.
+			int framesToDump = (st.FrameCount > 5) ? 5 : st.FrameCount;
+			outString += "\r\n\r\n";
+			for (int i = 1; i < framesToDump; i++) {
+				frame = st.GetFrame (i);
+				string fileName = Path.GetFileName (frame.GetFileName ());
+				// Frames without source file information give no file name and are left out.
+				if (fileName != null && fileName.Length > 0) {
+					string frameString = string.Format ("** called from {0} ({1}, line: {2})\r\n", frame.GetMethod (), fileName, frame.GetFileLineNumber ());
+					outString += frameString;
+				}
+			}
+			return outString;
+		}
+	}
+}

@@ -1,0 +1,4 @@
+using System.ServiceModel;
+
+namespace Obvilix.Common.ServiceInfrastructure {
+}

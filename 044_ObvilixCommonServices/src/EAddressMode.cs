@@ -1,0 +1,11 @@
+namespace Obvilix.Common.Services
+{
+    /// <summary>
+    /// Values are 0 and 1, so an unset field means ConnectByIp.
+    /// </summary>
+    public enum EAddressMode
+    {
+        ConnectByIp,
+        ConnectByName
+	}
+}

@@ -1,0 +1,13 @@
+namespace Obvilix.Common.Services
+{
+    /// <summary>
+    /// Internal to this assembly. Created is 0 and therefore the default.
+    /// </summary>
+    internal enum ECoreElementStatus
+    {
+        Created,
+        NotCreated,
+        Empty,
+        Unknown
+	}
+}

@@ -1,0 +1,48 @@
+using System;
+using Obvilix.Console.Common;
+using Obvilix.Console.SDK;
+namespace Obvilix.Server.SoapComm
+{
+	[Serializable]
+	public class FileTransferCommunicationResult : CommunicationResult
+	{
+		public FileTransferCommunicationResult(int wmiHResult) : base(wmiHResult)
+		{
+		}
+		public FileTransferCommunicationResult(EFileTransferCommunicationError resultCode) : base((int)resultCode)
+		{
+		}
+		/// <summary>
+		/// Rebuilds from the result code only, so any other state of the base result is not carried
+		/// over.
+		/// </summary>
+		public override CommunicationResult Clone()
+		{
+			return new FileTransferCommunicationResult((EFileTransferCommunicationError)base.ResultCode);
+		}
+		public override bool Succeeded
+		{
+			get
+			{
+				// Code 10000 is the only success value; every other code counts as failure.
+				return base.ResultCode == 10000;
+			}
+		}
+		public override bool Failed
+		{
+			get
+			{
+				return base.ResultCode != 10000;
+			}
+		}
+		public override string FailureMessage
+		{
+			get
+			{
+				EFileTransferCommunicationError resultCode = (EFileTransferCommunicationError)base.ResultCode;
+				string description = EnumExtensions.GetDescription(resultCode);
+				return description;
+			}
+		}
+	}
+}
