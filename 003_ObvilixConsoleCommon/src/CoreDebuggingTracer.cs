@@ -6,11 +6,43 @@ using Obvilix.CoreWorkstation;
 
 namespace Obvilix.Console.Common
 {
-	internal class CoreDebuggingTracer : DebugViewTracer
+	/// <summary>
+	/// The suite's tracer: new Tracing(product, module). Output goes through DebugViewTracer to the
+	/// trace listeners and, for warnings, errors, asserts and logged info, to the event log.
+	/// </summary>
+	public class Tracing : DebugViewTracer
 	{
-		public CoreDebuggingTracer (string product, string module)
+		public Tracing (string product, string module)
 			: base(product, module)
 		{
+		}
+
+		/// <summary>
+		/// Info worth keeping (service started, stopped): with logToEventLog it is written to the
+		/// event log as well as trace output, otherwise it is a plain trace.
+		/// </summary>
+		public void TraceLogInfo (string message, bool logToEventLog)
+		{
+			if (logToEventLog)
+				ForceLog (message);
+			else
+				Trace (message);
+		}
+
+		/// <summary>
+		/// An error known only by its exception: the exception's message is the text.
+		/// </summary>
+		public void Error (Exception ex)
+		{
+			Error (ex, ex.Message);
+		}
+
+		/// <summary>
+		/// An assert without a message reports only the failed condition and where it failed.
+		/// </summary>
+		public void Assert (bool condition)
+		{
+			Assert (condition, String.Empty);
 		}
 
 

@@ -18,7 +18,7 @@ namespace Obvilix.Console.Common
     /// Writes Trace to trace output only. Warning, Error, Assert and ForceLog go to both trace
     /// output and the Windows event log, under the product tag as the event source.
     /// </summary>
-    class DebugViewTracer : CoreTracer
+    public class DebugViewTracer : CoreTracer
     {
         private const string ObvilixRegistryKey = "SOFTWARE\\Obvilix\\Core Console";
         private const string ObvilixTracingEnabled = "true";
@@ -31,6 +31,11 @@ namespace Obvilix.Console.Common
         protected override bool Enabled
         {
             get { return m_Enabled; }
+        }
+
+        public string ModuleTag
+        {
+            get { return m_ModuleTag; }
         }
         
         public DebugViewTracer(string productTag, string moduleTag)

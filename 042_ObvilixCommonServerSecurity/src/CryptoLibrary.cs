@@ -72,7 +72,7 @@ namespace Obvilix.Common.Server.Security
                 byte[] bytesToUse=null;
                 if (bReverseBytes)
                 {
-                    bytesToUse =  DataToDecrypt.Reverse().ToArray() ;
+                    bytesToUse =  Enumerable.Reverse(DataToDecrypt).ToArray() ;
                     decryptedData = rsaCryptoServiceProvider.Decrypt(bytesToUse, DoOAEPPadding);
                     
                 }
