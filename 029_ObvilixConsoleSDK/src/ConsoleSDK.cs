@@ -136,7 +136,11 @@ namespace Obvilix.Console.SDK
         /// This is the default value of the enum, so an uninitialised location reads as Invalid.
         /// </summary>
         Invalid = 0,
-        ApplicationData = 26
+        ApplicationData = 26,
+        // The names the report manager and its callers use for the repository above.
+        REPORTMANAGER = ApplicationData,
+        Reports = ApplicationData,
+        BackEnd = ApplicationData
     }
 
     /// <summary>
@@ -580,7 +584,34 @@ namespace Obvilix.Console.SDK
 			LKSDelete,
 			LogEventsInsert,
 			LogEventsDelete,
-			WorkstationIdChanged
+			WorkstationIdChanged,
+			CoreVersionChanged,
+			StatusChangeSyncEvent,
+			InvalidStatusData,
+			StatusTableChanged,
+
+			// The names the stores and their subscribers use for the five changes above.
+			StatusInsertUpdate = LKSInsertUpdate,
+			STATUS_INSERT_UPDATE = LKSInsertUpdate,
+			StatusChanged = LKSInsertUpdate,
+			StatusDataTableChange = LKSInsertUpdate,
+			RegisterWorkStationAndInsertDetail = LKSInsertUpdate,
+			UpdateWorkStatus = LKSInsertUpdate,
+			UpdateComputedWorkstationStatus = LKSInsertUpdate,
+			UpdateActiveTable = LKSInsertUpdate,
+			StatusDelete = LKSDelete,
+			STATUS_DELETE = LKSDelete,
+			Delete = LKSDelete,
+			DeleteWorkstations = LKSDelete,
+			DeleteWkTableChange = LKSDelete,
+			LKSTableDeleted = LKSDelete,
+			WorkstationStructureChanged = LKSDelete,
+			LOG_COLLECTION_INSERT = LogEventsInsert,
+			LOG_COLLECTION_DELETE = LogEventsDelete,
+			CHANGED_WORKSTATION_ID = WorkstationIdChanged,
+			WkSwitchIdChangedTableChange = WorkstationIdChanged,
+			Table = WorkstationIdChanged,
+			ComputedStatusReset = WorkstationIdChanged
 		}
 	}
 	#endregion
@@ -654,6 +685,23 @@ namespace Obvilix.Console.SDK
             VisibilityChanged = 0x040,
             MembershipChanged = 0x080,
             GroupRefresh = 0x100,
+            AdhocGroupChanged = 0x200,
+            // The names the groups manager and its subscribers use for the events above.
+            None = Invalid,
+            GroupAdded = Added,
+            GroupCreated = Added,
+            RuleAdded = Added,
+            GroupRemoved = Deleted,
+            GroupDeleted = Deleted,
+            RuleRemoved = Deleted,
+            GroupFilterChanged = Changed,
+            RuleChanged = Changed,
+            RulesChanged = Changed,
+            GroupNameChanged = Renamed,
+            GroupVisibilityChanged = VisibilityChanged,
+            GroupMembershipChanged = MembershipChanged,
+            EMembershipChanged = MembershipChanged,
+            ContentsChanged = MembershipChanged,
 			/// <summary>
 			/// The 0xFFFF value sets every bit up to 0x8000, including bits no member uses. A mask
 			/// of All therefore also accepts any event bits added later within the low 16 bits.
@@ -689,6 +737,23 @@ namespace Obvilix.Console.SDK
 			GreaterThanEqualTo   =   5, // workstation_id>=4
 			LessThanEqualTo      =   3, // workstation_id<=5
 			NotEquals            =   6, // workstation_id!=6
+			// The names the clauses' callers use for the operations above.
+			None                 =   Invalid,
+			Evaluate             =   Invalid,
+			Equal                =   Equals,
+			EqualTo              =   Equals,
+			Contains             =   Equals,
+			Greater              =   GreaterThan,
+			Less                 =   LessThan,
+			LesserThan           =   LessThan,
+			GreaterOrEquals      =   GreaterThanEqualTo,
+			GreaterThanOrEqualTo =   GreaterThanEqualTo,
+			NotOlderThan         =   GreaterThanEqualTo,
+			LessOrEquals         =   LessThanEqualTo,
+			LesserThanOrEqualTo  =   LessThanEqualTo,
+			NotEqualTo           =   NotEquals,
+			NotContains          =   NotEquals,
+			UserDefinedRegExp    =   NotEquals,
 		}
 
 		/// <summary>
@@ -705,6 +770,13 @@ namespace Obvilix.Console.SDK
 			MatchCase            =   1, // hostname matchcase           hostname MATCHCASE
 			MatchWholeWord       =   2, // hostname matchwholeword      hostname MATCHWHOLEWORD
 			LookupString         =   4, // deepfreeze^status^centralState             DeepFreeze:Status:Central State
+			Trim                 =   8,
+			// The names the clauses' callers use for the options above.
+			IgnoreCase           =   None,
+			CaseSensitive        =   MatchCase,
+			WholeWord            =   MatchWholeWord,
+			DoLookup             =   LookupString,
+			DisplayedValue       =   LookupString,
 		}
 
         /// <summary>
@@ -724,7 +796,8 @@ namespace Obvilix.Console.SDK
             /// This value equals 0x0003, so (reason &amp; MatchesStatically) != 0 is true for both
             /// MatchesStatically and this combined value.
             /// </summary>
-            MatchesStaticallyAndDynamically = (MatchesStatically | MatchesDynamically)
+            MatchesStaticallyAndDynamically = (MatchesStatically | MatchesDynamically),
+            None = DoesNotMatch
         }
     }
 	#endregion

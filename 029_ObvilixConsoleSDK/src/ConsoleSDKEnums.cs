@@ -199,7 +199,9 @@ namespace Obvilix.Console.SDK
     public enum EReportState
     {
         CheckedOut = 0,
-        CheckedIn = 1
+        CheckedIn = 1,
+        NOT_CHECKED_IN = CheckedOut,
+        CHECKED_IN = CheckedIn
     }
 
     [Flags]
