@@ -16,8 +16,8 @@ namespace Obvilix.Core
             ServerAddress = String.Empty;
 
             // Default ports, used whenever no file or service value overrides them.
-            EventReceiverPort = 0x1E78; // 7752
-            ListeningPort = 0x1E77; // 7751
+            EventReceiverPort = 0x1E48; // 7752
+            ListeningPort = 0x1E47; // 7751
 
             ReportingPeriod = TimeSpan.FromSeconds(30);
             HeartbeatPeriod = TimeSpan.FromMinutes(60);

@@ -45,7 +45,7 @@ namespace Obvilix.CoreWorkstation
         {
             X509Certificate2 certificate = Certificate;
             RSACryptoServiceProvider key = certificate.PublicKey.Key as RSACryptoServiceProvider;
-            byte[] encryptedData = key.Encrypt(data, true);
+            byte[] encryptedData = key.Encrypt(data, false);
             return encryptedData;
         }
 
