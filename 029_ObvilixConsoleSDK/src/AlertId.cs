@@ -6,7 +6,7 @@ namespace Obvilix.Console.SDK
     /// Identifies one raised alert by its row number in the alerts store.
     /// </summary>
     [Serializable]
-    public sealed class AlertId : IComparable<AlertId>
+    public sealed class AlertId
     {
         private long m_Value;
 
@@ -29,11 +29,6 @@ namespace Obvilix.Console.SDK
         public override int GetHashCode()
         {
             return m_Value.GetHashCode();
-        }
-
-        public int CompareTo(AlertId other)
-        {
-            return (object)other == null ? 1 : m_Value.CompareTo(other.m_Value);
         }
 
         public static bool operator ==(AlertId a, AlertId b)

@@ -31,10 +31,5 @@ namespace Obvilix.Console.SDK
         public abstract bool Succeeded { get; }
         public abstract bool Failed { get; }
         public abstract string FailureMessage { get; }
-
-        public override string ToString()
-        {
-            return Succeeded ? ResultCode.ToString() : ResultCode + ": " + FailureMessage;
-        }
     }
 }

@@ -193,10 +193,5 @@ namespace Obvilix.Console.SDK
         {
             get { return new TaskStatus(this); }
         }
-
-        public override string ToString()
-        {
-            return Name + " (" + m_id + ")";
-        }
     }
 }

@@ -33,6 +33,14 @@ namespace Obvilix.Tests
             public override string FailureMessage { get { return "error " + ResultCode; } }
         }
 
+        // A loadin's server settings, as each loadin defines them.
+        [Serializable]
+        public class ScanSettings : ServerLoadinConfiguration
+        {
+            public int Depth { get; set; }
+            public string Mode { get; set; }
+        }
+
         static T RoundTrip<T>(T value, XmlObjectSerializer serializer)
         {
             using (var stream = new MemoryStream())
@@ -107,6 +115,25 @@ namespace Obvilix.Tests
 
             Assert.Equal(new AlertModelId(Product, 7), new AlertModelId(new ProductId(Product.Guid), 7));
             Assert.Equal(Product + ":7", new AlertModelId(Product, 7).ToString(true));
+        }
+
+        [Fact]
+        public void LoadinSettingsReadBackFromTheirFileEqualOnlyWhenUnchanged()
+        {
+            // The configuration repository writes each loadin's settings with XmlSerializer and,
+            // when the file changes, reloads it and fires a change only if it differs.
+            var saved = new ScanSettings { Product = Product, Depth = 3, Mode = "quick" };
+            var xml = new System.Xml.Serialization.XmlSerializer(typeof(ScanSettings));
+            var text = new StringWriter();
+            xml.Serialize(text, saved);
+
+            var read = (ScanSettings)xml.Deserialize(new StringReader(text.ToString()));
+            read.Product = Product;
+            Assert.Equal(3, read.Depth);
+            Assert.Equal(saved, read);
+
+            read.Mode = "full";
+            Assert.NotEqual(saved, read);
         }
 
         [Fact]
