@@ -229,6 +229,37 @@ namespace Obvilix.Console.Common
         [Description("tag_clar_ProductNotInstalled")]
         ProductNotInstalled,
 
+        // The task processor names some codes differently: the same codes under those names.
+        [Description("tag_tar_no_failure")]
+        ErrorNone = no_failure,
+        [Description("tag_tar_taskCancelled")]
+        TaskCancelled = taskCancelled,
+        [Description("tag_tar_activeTimeExpired")]
+        ActiveTimeEnded = activeTimeExpired,
+        [Description("tag_tar_taskMissedTriggerTime")]
+        ScheduledTaskTooLate = scheduledTaskMissedTriggerTime,
+        [Description("tag_tar_WksServiceNotRegistered")]
+        wmiWksServiceNotRegistered = wksServiceNotRegistered,
+
+        // Codes only the task processor reports.
+        [Description("tag_tar_timeout")]
+        timeout = ProductNotInstalled + 1,
+        [Description("tag_tar_communicationError")]
+        communicationError,
+        [Description("tag_tar_taskFailedUnknownReason")]
+        taskFailedUnknownReason,
+        [Description("tag_tar_wmiInvalidClass")]
+        wmiInvalidClass,
+        [Description("tag_tar_wmiObjectNotFound")]
+        wmiObjectNotFound,
+        [Description("tag_tar_workstationActionMailFailedToGetStatus")]
+        workstationActionMailFailedToGetStatus,
+        [Description("tag_tar_DatastoreServerUnreachableTaskLaunchFailed")]
+        DatastoreServerUnreachableTaskLaunchFailed,
+        [Description("tag_tar_ServerIdUnknown")]
+        ServerIdUnknown,
+        [Description("tag_tar_DigitalSigningVerificationFailed")]
+        DigitalSigningVerificationFailed,
     }
 
     #region PropertyValueChangedHandler delegate

@@ -15,7 +15,8 @@ namespace Obvilix.Console.Common
     /// Base of the settings classes. Through XmlSerializer (IXmlSerializable) each public property
     /// that can be read and written, and is not XmlIgnore, becomes one element named after the
     /// property or its XmlElement name. TimeSpan, DateTime, enums, byte[] (base 64), nested settings
-    /// and Dictionary&lt;string, string&gt; are written in a form that reads back. An element with
+    /// and dictionaries (one Item element per entry) are written in a form that reads back; other
+    /// values go through XmlSerializer. An element with
     /// no matching property goes to HandleUnkownPropertyName and is skipped, so settings dropped
     /// from a class do not stop an old file from loading.
     /// Two settings objects are Equal when their properties that EvaluateProperty accepts and that
@@ -346,7 +347,7 @@ namespace Obvilix.Console.Common
                     writer.WriteAttributeString("Key", ToText(entry.Key));
                     if (entry.Value != null)
                     {
-                        writer.WriteString(ToText(entry.Value));
+                        WriteValue(writer, entry.Value);
                     }
                     writer.WriteEndElement();
                 }
@@ -385,7 +386,7 @@ namespace Obvilix.Console.Common
                     while (reader.NodeType == XmlNodeType.Element)
                     {
                         object key = FromText(reader.GetAttribute("Key"), args[0]);
-                        dictionary[key] = FromText(reader.ReadElementContentAsString(), args[1]);
+                        dictionary[key] = ReadValue(reader, args[1], null);
                         reader.MoveToContent();
                     }
                     reader.ReadEndElement();

@@ -13,6 +13,11 @@ namespace Obvilix.Console.Common
         Managed = 2,
         Uninstalled = 4,
         Discovered = 8,
-        LeftForAnotherConsole = 16
+        LeftForAnotherConsole = 16,
+
+        // The names the data store's workstation management uses.
+        Installed = Managed,
+        DistributedAgent = Discovered,
+        NewLDAP = 32
     }
 }

@@ -6,6 +6,7 @@ namespace Obvilix.Console.Common
     [Flags]
     public enum DiscoveredState
     {
+        None = 0,
         Unknown = 1,
         Discovered = 8,
         Reported = 22,

@@ -17,6 +17,10 @@ namespace Obvilix.Console.Common
 		/// Both is 0x1E and leaves out Unknown (0x1), so it does not match every state.
 		/// </summary>
 		Both = 0x2 + Unmanaged,
+
+		// The names the data store's workstation management uses.
+		Installed = Managed,
+		NotInstalled = Unmanaged,
 	}
 
 }

@@ -22,7 +22,16 @@ namespace Obvilix.Console.SDK
             socketSendError = 0x5,
             hostNotResponding = 0x6,
             timeout = 0x7,
-            failedForAll = 0x8
+            failedForAll = 0x8,
+            // The agent's own ping answers, which PingResult maps to action results.
+            eHasRemovalPassword = 0x9,
+            ePendingReboot = 0xA,
+            eDFNeedRoomForKernel = 0xB,
+            eDFNeedRoomForBoot = 0xC,
+            eDFBootRestoreNeedRoomForOS = 0xD,
+            eOSException = 0xE,
+            eConsoleIsNotTrusted = 0xF,
+            eFailedCredentialsCheck = 0x10
         }
         public PingError eError;
         public UInt32 delayMs;

@@ -224,6 +224,35 @@ namespace Obvilix.CoreWorkstation
         }
 
         /// <summary>
+        /// Many callers hand the exception after the message; these take that order too, so the
+        /// exception is logged instead of being taken for a format argument. A null exception logs
+        /// the message alone.
+        /// </summary>
+        public void Trace(string message, Exception ex)
+        {
+            if (ex == null)
+                Trace(message);
+            else
+                Trace(ex, message);
+        }
+
+        public void Warning(string message, Exception ex)
+        {
+            if (ex == null)
+                Warning(message);
+            else
+                Warning(ex, message);
+        }
+
+        public void Error(string message, Exception ex)
+        {
+            if (ex == null)
+                Error(message);
+            else
+                Error(ex, message);
+        }
+
+        /// <summary>
         /// The message is checked only when the condition is false. A passing assert accepts a null
         /// message and logs nothing.
         /// </summary>
