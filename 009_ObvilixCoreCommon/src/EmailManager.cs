@@ -27,7 +27,7 @@ namespace Obvilix.Core.Common
         public void ConfigureSmtpServerInfo(SmtpClient smtpClient)
         {
             m_smtpClient = smtpClient;
-            m_emailClientStatus = EEmailClientStatus.eRunning;
+            m_emailClientStatus = EEmailClientStatus.setupAndReadyToGo;
         }
 
         public EEmailClientStatus GetEmailClientStatus()
@@ -54,15 +54,15 @@ namespace Obvilix.Core.Common
         {
             switch (sendMethod)
             {
-                case SendMethod.eSMAPI:
+                case SendMethod.UseDefaultMailClient:
                     {
                         throw new System.NotImplementedException("You can send asynchronous emails through SMTP only.");
                     }
-                case SendMethod.eMAPI:
+                case SendMethod.UseDefaultMailClientSilently:
                     {
                         throw new System.NotImplementedException("You can send asynchronous emails through SMTP only.");
                     }
-                case SendMethod.eSMTP:
+                case SendMethod.UseSmtpServer:
                     SendEmailThroughSmtp(message, false);
                     break;
             }
@@ -73,18 +73,18 @@ namespace Obvilix.Core.Common
         {
             switch (sendMethod)
             {
-                case SendMethod.eSMAPI:
+                case SendMethod.UseDefaultMailClient:
                     {
 						string StartProcess = ConsoleConstants.CurrentExecutionDir() + (ConsoleConstants.Is64BitOS ? "\\EmailReport64.exe" : "\\EmailReport.exe");
 						string args = CreateCommandline(message);
                         Process.Start(StartProcess, args);
                         break;
                     }
-                case SendMethod.eMAPI:
+                case SendMethod.UseDefaultMailClientSilently:
                     {
                         throw new System.NotImplementedException();
                     }
-                case SendMethod.eSMTP:
+                case SendMethod.UseSmtpServer:
                     SendEmailThroughSmtp(message);
                     break;
             }

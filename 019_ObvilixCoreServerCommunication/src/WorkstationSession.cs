@@ -82,7 +82,7 @@ namespace Obvilix.CoreServer.Communication
             {
                 // An unreachable endpoint marks the workstation offline immediately, with no
                 // throttling.
-                UpdateWorkstation(Workstation, StatusColumnValues.offline);
+                UpdateWorkstation(Workstation, StatusColumnValues.Offline);
                 throw;
             }
 
@@ -99,16 +99,16 @@ namespace Obvilix.CoreServer.Communication
             {
                 ValidateSession();
                 // The action is attempted on each address in turn until one succeeds.
-                ForEachAddress(address => UseChannel(factory, address, channel => action(address, channel)));
+                ForEachAddress(address => UseChannel<TService>(factory, address, channel => action(address, channel)));
             }
             catch (CommunicationException)
             {
-                UpdateWorkstation(Workstation, StatusColumnValues.offline);
+                UpdateWorkstation(Workstation, StatusColumnValues.Offline);
                 throw;
             }
             // Only the online status is throttled by the last-change time; offline updates are
             // always written.
-            TryUpdateWorkstation(Workstation, StatusColumnValues.online);
+            TryUpdateWorkstation(Workstation, StatusColumnValues.Online);
         }
 
         /// <summary>
@@ -427,17 +427,17 @@ namespace Obvilix.CoreServer.Communication
         {
             StatusItemId id = WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId;
 
-            // When no status is stored, the value defaults to active, which suppresses the update.
+            // When no status is stored, the value defaults to Unknown, which suppresses the update.
             StatusColumnValues oldValue = Core.AdvancedWorkstationStatus
                 .GetStatus(new List<WorkstationId> { workstation }, new List<StatusItemId> { id })
-                .SafeGet(workstation, id, StatusColumnValues.active);
+                .SafeGet(workstation, id, StatusColumnValues.Unknown);
             
-            // A workstation whose status is active is never overwritten with online or offline
+            // A workstation whose status is Unknown is never overwritten with online or offline
             // here.
-            if (oldValue != StatusColumnValues.active)
+            if (oldValue != StatusColumnValues.Unknown)
             {
-                var status = new StatusItem(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, StatusItemType.Integer, (int)value);
-                var updatetime = new StatusItem(WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime, StatusItemType.DateTime, DateTime.Now);
+                var status = new StatusItem(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, StatusItemType._Int32, (int)value);
+                var updatetime = new StatusItem(WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime, StatusItemType._DateTime, DateTime.Now);
                 var workstationStatus = new WorkstationStatus(workstation, new List<StatusItem> { status, updatetime });
                 Core.AdvancedWorkstationStatus.Update(new List<WorkstationStatus> { workstationStatus });
             }

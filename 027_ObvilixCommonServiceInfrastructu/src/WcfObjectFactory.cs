@@ -46,6 +46,14 @@ namespace Obvilix.Common.ServiceInfrastructure {
             get { return m_Credentials; }
         }
 
+        /// <summary>
+        /// The published server events of the connected server; a client factory overrides it
+        /// with its event service client.
+        /// </summary>
+        public virtual IEventClient ServiceEvents {
+            get { return null; }
+        }
+
         public event ConnectionChangedDelegate Opened;
         public event ConnectionChangedDelegate Faulted;
         public event ConnectionChangedDelegate Closed;

@@ -276,10 +276,10 @@ namespace Obvilix.Common.Loadins
                     Tracer.Assert (((CoreConsole != null || CoreServer != null) && !(CoreConsole != null && CoreServer != null)), "CreateLoadins");
                     CreateAndAddLoadin (loadin, culture, allowUI);
 
-                    if (loadin.MinimumConsoleVersion != null && VersionNumber.LessThan (version, loadin.MinimumConsoleVersion)) {
+                    if (loadin.MinimumConsoleVersion != null && VersionNumber.LessThan (version, loadin.MinimumConsoleVersion, true)) {
                         string msg = String.Format ("The current console version ({0}) is less than the minimum required console version ({1}) for product: {2}.", version.ToString (), loadin.MinimumConsoleVersion.ToString (), loadin.DisplayName);
                         throw new ConsoleException (msg);
-                    } else if (loadin.MaximumConsoleVersion != null && VersionNumber.GreaterThan (version, loadin.MaximumConsoleVersion)) {
+                    } else if (loadin.MaximumConsoleVersion != null && VersionNumber.GreaterThan (version, loadin.MaximumConsoleVersion, true)) {
                         string msg = String.Format ("The current console version ({0}) is greater than the maximum allowed console version ({1}) for product: {2}.", version.ToString (), loadin.MaximumConsoleVersion.ToString (), loadin.DisplayName);
                         throw new ConsoleException (msg);
                     }

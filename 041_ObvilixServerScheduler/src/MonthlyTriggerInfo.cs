@@ -43,22 +43,22 @@ namespace Obvilix.Server.Scheduler
         /// Fires on day dayOfMonth of each selected month. Day and WeekOfTheMonth are set to ALL so
         /// only DayOfMonth decides the date.
         /// </summary>
-        public MonthlyTriggerInfo(int dayOfMonth, MonthsOfTheYear months = MonthsOfTheYear.ALL, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
+        public MonthlyTriggerInfo(int dayOfMonth, MonthsOfTheYear months = MonthsOfTheYear.AllMonths, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
             : base(eventStartTime, eventEndTime, eventDuration)
         {
             TriggerCategory = MonthlyTriggerCategory.OnDayOfTheMonth;
 
             DayOfMonth = dayOfMonth;
             Months = months;
-            Day = DaysOfTheWeek.ALL;
-            WeekOfTheMonth = WhichWeek.ALL;
+            Day = DaysOfTheWeek.AllDays;
+            WeekOfTheMonth = WhichWeek.AllWeeks;
         }
 
         /// <summary>
         /// Fires on the chosen weekday(s) of the chosen week(s) of each selected month. DayOfMonth
         /// is left at zero and is not read on this path.
         /// </summary>
-        public MonthlyTriggerInfo(WhichWeek week, DaysOfTheWeek day, MonthsOfTheYear months = MonthsOfTheYear.ALL, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
+        public MonthlyTriggerInfo(WhichWeek week, DaysOfTheWeek day, MonthsOfTheYear months = MonthsOfTheYear.AllMonths, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
             : base(eventStartTime, eventEndTime, eventDuration)
         {
             TriggerCategory = MonthlyTriggerCategory.OnDayOfTheWeek;
@@ -273,7 +273,7 @@ namespace Obvilix.Server.Scheduler
                 int lastWeek = numberOfWeeksInMonth == 5 ? (int)WhichWeek.Fourth : (int)WhichWeek.Fifth;
                 result = week == (WhichWeek)lastWeek;
             }
-            else if (WeekOfTheMonth == WhichWeek.ALL) //Every week of the month
+            else if (WeekOfTheMonth == WhichWeek.AllWeeks) //Every week of the month
             {
                 result = true;
             }
@@ -291,7 +291,7 @@ namespace Obvilix.Server.Scheduler
         private bool IsScheduledDay(DaysOfTheWeek day)
         {
             bool result = false;
-            if (Day == DaysOfTheWeek.ALL) //Every day of the week
+            if (Day == DaysOfTheWeek.AllDays) //Every day of the week
             {
                 result = true;
             }

@@ -197,11 +197,11 @@ namespace Obvilix.Server.Scheduler
                 // the old list, and not produced again by its event, is dropped.
                 ActionInstances.Clear();
 
-                lock (m_Scheduler.Calendars.SyncRoot)
+                lock (((ICollection)m_Scheduler.Calendars).SyncRoot)
                 {
                     foreach (Calendar cal in m_Scheduler.Calendars)
                     {
-                        lock (cal.Events.SyncRoot)
+                        lock (((ICollection)cal.Events).SyncRoot)
                         {
 
                             foreach (EventDefinition eventDefinition in cal.Events)
@@ -252,11 +252,11 @@ namespace Obvilix.Server.Scheduler
             List<EventInstance> eventInstances;
             List<ActionInstance> actionInstances;
 
-            lock (m_Scheduler.Calendars.SyncRoot)
+            lock (((ICollection)m_Scheduler.Calendars).SyncRoot)
             {
                 foreach (Calendar cal in m_Scheduler.Calendars)
                 {
-                    lock (cal.Events.SyncRoot)
+                    lock (((ICollection)cal.Events).SyncRoot)
                     {
                         foreach (EventDefinition eventDefinition in cal.Events)
                         {
@@ -760,7 +760,7 @@ namespace Obvilix.Server.Scheduler
                     for (int i = 0; i < ActionInstances.Count; i++)
                     {
                         ActionInstance actionInstance = ActionInstances[i] as ActionInstance;
-                        if (actionInstance.ActionDefinition.OwnerEvent.Equals(removedEvent))
+                        if (actionInstance.ActionDefinition.OwnerEvent.Equals(removedEvent.EventId))
                         {
                             // Stepping i back makes up for the shift left after RemoveAt, so the
                             // element that moves into slot i is still checked.
@@ -779,7 +779,7 @@ namespace Obvilix.Server.Scheduler
         /// signaled change flag is set (SchedulerEngineThread.Signaled)
         /// </summary>
         /// <param name="candidateNewNextFireTime">Used to determine the lower value</param>
-        internal void SignalSchedulingChange(DateTime? candidateNewNextFireTime)
+        internal void SignalSchedulingChange(DateTime? candidateNewNextFireTime = null)
         {
             m_Tracer.Trace("SignalSchedulingChange( " + candidateNewNextFireTime + " )");
             lock (signalLock)

@@ -23,7 +23,7 @@ namespace Obvilix.Server.Scheduler
         /// Fires on the Days flags every WeeksInterval weeks, with weeks starting on Sunday.
         /// WeeksInterval must not be zero, or the modulo below fails.
         /// </summary>
-        public WeeklyTriggerInfo(DaysOfTheWeek days = DaysOfTheWeek.ALL, int weeksInterval = 1, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
+        public WeeklyTriggerInfo(DaysOfTheWeek days = DaysOfTheWeek.AllDays, int weeksInterval = 1, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
             : base(eventStartTime, eventEndTime, eventDuration)
         {
             Days = days;

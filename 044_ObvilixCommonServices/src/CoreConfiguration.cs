@@ -89,11 +89,11 @@ namespace Obvilix.Common.Services
         /// </summary>
         public bool AllowOnCoreServer(ActionInfo action, Obvilix.Console.Common.Tracing tracer)
         {
-            bool isInstall = (action.Attributes & ActionAttributeFlags.IsAgentInstallAction) == ActionAttributeFlags.IsAgentInstallAction;
-            bool isUninstall = (action.Attributes & ActionAttributeFlags.IsAgentUninstallAction) == ActionAttributeFlags.IsAgentUninstallAction;
+            bool isInstall = (action.Attributes & ActionAttributes.IsAgentInstallAction) == ActionAttributes.IsAgentInstallAction;
+            bool isUninstall = (action.Attributes & ActionAttributes.IsAgentUninstallAction) == ActionAttributes.IsAgentUninstallAction;
             // A reboot counts only when the action is neither an install nor an uninstall. So an
             // install that also reboots is judged by AllowInstall alone.
-            bool isReboot = (uint)(action.Attributes & ActionAttributeFlags.IsReboot) == (uint)ActionAttributeFlags.IsReboot
+            bool isReboot = (uint)(action.Attributes & ActionAttributes.IsReboot) == (uint)ActionAttributes.IsReboot
                 && !isInstall && !isUninstall;
 
             bool allowInstall = (AllowedServerActions & ServerActionsFlags.AllowInstall) == ServerActionsFlags.AllowInstall;

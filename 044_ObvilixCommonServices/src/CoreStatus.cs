@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using Obvilix.Console.Common;
+using Obvilix.Console.SDK;
 
 namespace Obvilix.Common.Services
 {

@@ -6,6 +6,12 @@ namespace Obvilix.Common.Services
     public enum EAddressMode
     {
         ConnectByIp,
-        ConnectByName
+        ConnectByName,
+
+        /// <summary>
+        /// The names the address lists use for trying the workstation name before its IPs.
+        /// </summary>
+        PreferHostname = ConnectByName,
+        eLocalADAddress = ConnectByName
 	}
 }

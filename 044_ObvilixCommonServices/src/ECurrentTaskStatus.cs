@@ -43,6 +43,27 @@ namespace Obvilix.Common.Services
         InitializingEventNotificationManager,
 
 		[Description]
-		FinishedInitialization
+		FinishedInitialization,
+
+        /// <summary>
+        /// The names the core host uses for the entries above, each with its entry's tag.
+        /// </summary>
+        [Description]
+        TS_NONE = StartedInitialization,
+
+        [Description("tag_sniex_InitializingDatabase")]
+        InitializingDataStore = InitializingDatabase,
+
+        [Description("tag_sniex_InitializingCoreServices")]
+        InitializingTcpServices = StartingTcpServices,
+
+        [Description("tag_sniex_FailedToStartCoreServices")]
+        InitializingTcpServicesFailed = FailedToStartTcpServices,
+
+        [Description("tag_sniex_InitializingTaskProcessor")]
+        RestoringRecurringTasks = InitializingTasksProcessor,
+
+        [Description]
+        Started = FinishedInitialization
 	}
 }

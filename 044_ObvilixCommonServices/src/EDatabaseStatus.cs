@@ -1,13 +1,26 @@
 namespace Obvilix.Common.Services
 {
     /// <summary>
-    /// Implicit values 0 to 3. Created is 0, so an unset field reads Created.
+    /// Implicit values from 0. Created is 0, so an unset field reads Created.
     /// </summary>
     public enum EDatabaseStatus
     {
         Created,
         NotCreated,
         Empty,
-        Unknown
+        Unknown,
+
+        /// <summary>
+        /// The states the database manager, the core host and the console report.
+        /// </summary>
+        NotFound,
+        Available,
+        Configured,
+        ElementNotFound,
+        Error,
+        GetMachineNameFailed,
+        Installed,
+        NotInstalled,
+        Ok
 	}
 }

@@ -45,6 +45,34 @@ namespace Obvilix.Common.Services
 		/// Set explicitly to -1 so it lies outside the implicit range.
 		/// </summary>
 		[Description("tag_ldap_Invalid")]
-		Invalid = -1
+		Invalid = -1,
+
+		/// <summary>
+		/// The names the LDAP discovery and the console use for the entries above, each with its
+		/// entry's tag.
+		/// </summary>
+		[Description("tag_ldap_ServerUnavailable")]
+		ServiceNotAvailable = ServerUnavailable,
+
+		[Description("tag_ldap_ServerUnavailable")]
+		TimedOut = ServerUnavailable,
+
+		[Description("tag_ldap_WrongCredentials")]
+		AuthenticationFailed = InvalidCredentials,
+
+		[Description("tag_ldap_FailedRetrieveFormatErrorCode")]
+		Exception = FailedRetrieveFormatErrorCode,
+
+		[Description("tag_ldap_FailedRetrieveFormatErrorCode")]
+		InternalError = FailedRetrieveFormatErrorCode,
+
+		[Description("tag_ldap_LdapSearchError")]
+		NoAccess = LdapSearchError,
+
+		[Description("tag_ldap_FailedRetrieve")]
+		NoResponse = FailedRetrieve,
+
+		[Description("tag_ldap_Failed")]
+		OtherError = Failed
 	}
 }

@@ -1,12 +1,19 @@
 namespace Obvilix.Common.Services
 {
 	/// <summary>
-	/// Implicit values 0 to 2. PackageManager is the default.
+	/// Implicit values from 0. PackageManager is the default.
 	/// </summary>
 	public enum EModuleType
 	{
 		PackageManager,
 		IISManager,
-		WebWolManager
+		WebWolManager,
+		None,
+
+		/// <summary>
+		/// The names the install results use for the entries above.
+		/// </summary>
+		IIS = IISManager,
+		WolWebConsole = WebWolManager
 	}
 }

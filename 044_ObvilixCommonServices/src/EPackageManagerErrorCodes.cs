@@ -10,6 +10,21 @@ namespace Obvilix.Common.Services
         InsufficientPermissions = 2,
         TimeoutExpired = 3,
         Exception = 4,
-        UserCanceled = 5
+        UserCanceled = 5,
+        MgrFailure = 6,
+        EPMEC_PM_CONFIG_ERROR = 7,
+        OtherErrors = 8,
+        UnknownError = 9,
+
+        /// <summary>
+        /// The names the site, IIS and wakeup service managers use; every success is OK, which
+        /// is what the core configuration server tests for.
+        /// </summary>
+        Success = OK,
+        MgrSuccess = OK,
+        EPMEC_NO_ERROR = OK,
+        ExeNotFound = FileNotFound,
+        AccessDenied = InsufficientPermissions,
+        ProcessTimedOut = TimeoutExpired
 	}
 }

@@ -7,6 +7,15 @@ namespace Obvilix.Common.Services
         /// </summary>
         Unknown = 0,
         Offline = 1,
-        Online = 2
+        Online = 2,
+        NotConfigured = 3,
+        RunningWithoutPermissions = 4,
+
+        /// <summary>
+        /// The names the core host and the console use for the entries above.
+        /// </summary>
+        NotChecked = Unknown,
+        NotRunning = Offline,
+        RunningWithPermissions = Online
 	}
 }

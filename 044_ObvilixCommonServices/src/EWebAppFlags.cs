@@ -10,6 +10,7 @@ namespace Obvilix.Common.Services
 	public enum EWebAppFlags
 	{
 		NoFlag = 0,
-		ShowAllManagedWorkstations = 1
+		ShowAllManagedWorkstations = 1,
+		InvertFlagForManagedComputers = 2
     }
 }

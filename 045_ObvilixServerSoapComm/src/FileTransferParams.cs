@@ -11,7 +11,7 @@ namespace Obvilix.Server.SoapComm
 		public EObvilixDataLocation DataLocation { get; set; }
 		public bool EncryptData { get; set; }
 		/// <summary>
-		/// Defaults require the file name to match, target the workstation data location and
+		/// Defaults require the file name to match, target the temporary data location and
 		/// encrypt data.
 		/// </summary>
 		public FileTransferParams(WorkstationId targetWks, ConnectionInfo cInfo, string filePathToSend)
@@ -20,7 +20,7 @@ namespace Obvilix.Server.SoapComm
 			this.ConnInfo = cInfo;
 			this.FilePath = filePathToSend;
 			this.RequireFilenameToMatch = true;
-			this.DataLocation = EObvilixDataLocation.workstation;
+			this.DataLocation = EObvilixDataLocation.ObvilixTemporary;
 			this.EncryptData = true;
 		}
 		/// <summary>

@@ -87,7 +87,14 @@ namespace Obvilix.Server.SoapComm
         Error = None + 7,
 
         [Description("tag_securityCommRes_PrivatePublicKeyMismatch")]
-        PrivatePublicKeyMismatch = None + 8
+        PrivatePublicKeyMismatch = None + 8,
+
+        /// <summary>
+        /// The session key an agent sent could not be decrypted with the server certificate; it
+        /// shows the key mismatch text.
+        /// </summary>
+        [Description("tag_securityCommRes_PrivatePublicKeyMismatch")]
+        CorruptedSymmetricKey = None + 9
     }
 
     /// <summary>

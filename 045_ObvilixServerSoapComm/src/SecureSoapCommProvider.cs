@@ -112,7 +112,7 @@ namespace Obvilix.Server.SoapComm
 			VersionNumber tempVersionNumber = new VersionNumber("3.32.0.0");
 			bool encryptDataSetting = true;
 
-			VersionNumber currentVersionNumber = new VersionNumber(cInfo.CoreAgentVersion);
+			VersionNumber currentVersionNumber = cInfo.CoreAgentVersion == null ? new VersionNumber(0, 0, 0, 0, 0) : new VersionNumber(cInfo.CoreAgentVersion);
 			// Written as "equal or greater" because the comparison is done with the VersionNumber
 			// operators.
 			if (currentVersionNumber == tempVersionNumber || currentVersionNumber > tempVersionNumber)
@@ -1290,13 +1290,13 @@ namespace Obvilix.Server.SoapComm
 			// their own codes; every other reason maps to a generic error.
 			switch (ex.Reason)
 			{
-				case SecureCommException.ESecureCommReason.eSecureComm_PrivatePublicKeyMismatch:
+				case SecureCommException.ESecureCommReason.PrivatePublicKeyMismatch:
 					m_tracer.Trace("In HandleSecureCommException(): There was a problem decrypting the SessionKeyResponse data from the workstation. ");
 
 					// If there's a problem signing data with the private key, there was an issue with negotiating the session key.
 					return new SecurityCommunicationResult(ESecureCommunicationError.PrivatePublicKeyMismatch);
 
-				case SecureCommException.ESecureCommReason.eSecureComm_PublicKeyNotLoaded:
+				case SecureCommException.ESecureCommReason.ErrorRetrievingPublicKey:
 					m_tracer.Trace("In HandleSecureCommException(): There was a problem retrieving the public key on the workstation. ");
 
 					// If there was a problem loading or retrieving the public key

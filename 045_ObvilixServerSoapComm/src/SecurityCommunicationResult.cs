@@ -18,14 +18,14 @@ namespace Obvilix.Server.SoapComm
 
         public override bool Succeeded
         {
-            // Success is the only passing code; any other value, including one outside the enum,
+            // None is the only passing code; any other value, including one outside the enum,
             // counts as failed.
-            get { return (ResultCode == (int)ESecureCommunicationError.Success); }
+            get { return (ResultCode == (int)ESecureCommunicationError.None); }
         }
 
         public override bool Failed
         {
-            get { return (ResultCode != (int)ESecureCommunicationError.Success); }
+            get { return (ResultCode != (int)ESecureCommunicationError.None); }
         }
 
         public override string FailureMessage

@@ -8,7 +8,7 @@ namespace Obvilix.Server.SoapComm
     public class SoapCommunicationResult : CommunicationResult
     {
         /// <summary>
-        /// Stores the HRESULT unchanged; Succeeded is then true only if it equals the Success value
+        /// Stores the HRESULT unchanged; Succeeded is then true only if it equals the None value
         /// of ESoapCommunicationError.
         /// </summary>
         public SoapCommunicationResult(int wmiHResult) : base(wmiHResult) { }
@@ -24,12 +24,12 @@ namespace Obvilix.Server.SoapComm
 
         public override bool Succeeded
         {
-            get { return (ResultCode == (int)ESoapCommunicationError.Success); }
+            get { return (ResultCode == (int)ESoapCommunicationError.None); }
         }
 
         public override bool Failed
         {
-            get { return (ResultCode != (int)ESoapCommunicationError.Success); }
+            get { return (ResultCode != (int)ESoapCommunicationError.None); }
         }
 
         public override string FailureMessage

@@ -177,14 +177,14 @@ namespace Obvilix.Server.SoapComm
             catch (FaultException fex)
             {
                 // Compares the end of the fault code name without regard to case, so a code such
-                // as "Server.SecureComm.FailRetrievePublicKey" maps to KM_E_INVALID_CERTIFICATE.
+                // as "Server.SecureComm.FailRetrievePublicKey" maps to ErrorRetrievingPublicKey.
                 // Every other fault is rethrown unchanged.
                 if (fex.Code.Name.ToLowerInvariant().EndsWith(g_Fault_SecureComm_FailRetrievePublicKey.ToLowerInvariant()))
                 {
                     String errorMessage = String.Format("In WksSoapHttpClient.NegotiateSessionKey(): exception ServiceModel.FaultException caught while executing NegotiateSessionKey. ");
                     m_tracer.Error(errorMessage, fex);
 
-                    throw new SecureCommException(SecureCommException.ESecureCommReason.KM_E_INVALID_CERTIFICATE, errorMessage);
+                    throw new SecureCommException(SecureCommException.ESecureCommReason.ErrorRetrievingPublicKey, errorMessage);
                 }
                 else
                 {
@@ -479,7 +479,7 @@ namespace Obvilix.Server.SoapComm
                 }
                 else
                 {
-                    // Both decryption failures become FAIL_DECRYPT, so callers see one reason
+                    // Both decryption failures become ErrorDecryptingData, so callers see one reason
                     // whatever SecureCommCS threw.
                     try
                     {
@@ -490,14 +490,14 @@ namespace Obvilix.Server.SoapComm
                     {
                         String errMsg = "Cannot decrypt the message. The request was sent encrypted, so the response must be encrypted as well.";
                         m_tracer.Trace(errMsg);
-                        throw new SecureCommException(SecureCommException.ESecureCommReason.FAIL_DECRYPT, errMsg);
+                        throw new SecureCommException(SecureCommException.ESecureCommReason.ErrorDecryptingData, errMsg);
                     }
                     catch (SecureCommException)
                     {
                         // handle errors
                         String errMsg = "Cannot decrypt the message. Session key and/or encrypted text may not be compatible.";
                         m_tracer.Trace(errMsg);
-                        throw new SecureCommException(SecureCommException.ESecureCommReason.FAIL_DECRYPT, errMsg);
+                        throw new SecureCommException(SecureCommException.ESecureCommReason.ErrorDecryptingData, errMsg);
                     }
                 }
 

@@ -95,7 +95,7 @@ namespace Obvilix.Server.SoapComm
                     // ReadToDescendant searches its children.
                     for (var bReadStatusItem = reader.ReadToDescendant("statusItem"); bReadStatusItem; bReadStatusItem = reader.ReadToNextSibling("statusItem"))
                     {
-                        StatusItemType itemType = StatusItemType.Unknown;
+                        StatusItemType itemType = StatusItemType.invalid;
 
                         if (reader.Name == "statusItem")
                         {

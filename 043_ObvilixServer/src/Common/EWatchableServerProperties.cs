@@ -48,6 +48,20 @@ namespace Obvilix.Server.Common
 		AlertsConfig,
 
 		[Watchable("SmtpServer")]
-		SmtpServerConfig
+		SmtpServerConfig,
+
+		/// <summary>
+		/// The names the subscribers use for the entries above.
+		/// </summary>
+		EnableNamedPipeCommunication = EnableNetNamedPipeBinding,
+		EnableCoreStatusServiceProperty = EnableCoreStatusService,
+		DataStore = SqlConfig,
+		EnableWebWolProperty = WebConsole,
+		CoreConfigurationProperty = CoreConfiguration,
+		DefaultCertificate = CertificateConfiguration,
+		ServiceConfigProperty = ServicePortNumber,
+		ConfiguredProperty = ServiceConfiguration,
+		ServiceConfig = ServiceConfiguration,
+		Alerts = AlertsConfig
 	}
 }

@@ -5,6 +5,9 @@ using System.Text;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
 using System.Data.SqlClient;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 
 using Obvilix.Common;
 using Obvilix.Console.Common;
@@ -1124,6 +1127,438 @@ namespace Obvilix.Server.Common
             WorkstationEtlMinimumFrequencyMs = 60000;
             MaxChunkSizeForBulkETL = 250;
         }
+        #endregion
+    }
+
+    /// <summary>
+    /// The server's settings, kept in ServerConfig.xml in ServerConstants.ServerConfigPath. Instance
+    /// loads the file on first use; where it is missing, the copy shipped beside the programs is
+    /// put there first (or, without one, the defaults are written). The file is watched: after a
+    /// Save or an outside edit the settings are read again into Instance, OnReload is raised, and
+    /// each subscriber whose watched settings (EWatchableServerProperties) differ from the last
+    /// read of the file is called with the first setting found changed.
+    /// </summary>
+    public class ServerConfig : ServerConfigXmlBase
+    {
+        #region Static Members
+
+        public static new Tracing Tracer = new Tracing("CoreServer", "ServerConfig");
+
+        private static readonly object m_Sync = new object();
+        private static ServerConfig m_Instance;
+        // What the file held at the last read; reloads are compared with it, not with Instance,
+        // so changes made in memory and then saved still reach the subscribers.
+        private static ServerConfig m_LastRead;
+        private static FileSystemWatcher m_Watcher;
+        private static Timer m_ReloadTimer;
+        private static readonly Dictionary<EWatchableServerProperties, PropertyValueChangedHandler> m_Subscribers =
+            new Dictionary<EWatchableServerProperties, PropertyValueChangedHandler>();
+        private static List<string> m_ConnectedUsers = new List<string>();
+
+        public static event ServerConfigReloadHanlder OnReload;
+
+        public static string ConfigFilePath
+        {
+            get { return ServerConstants.ServerConfigPath + ServerConstants.ServerConfigFilename; }
+        }
+
+        public static ServerConfig Instance
+        {
+            get
+            {
+                lock (m_Sync)
+                {
+                    if (m_Instance == null)
+                    {
+                        try
+                        {
+                            // The constructor makes itself the instance before it builds the data
+                            // store settings, which encrypt with Instance.MachineId.
+                            new ServerConfig();
+                            LoadInstance();
+                        }
+                        catch
+                        {
+                            m_Instance = null;
+                            throw;
+                        }
+                    }
+                    return m_Instance;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes Instance to the config file and reads it back, so subscribers hear of what
+        /// changed.
+        /// </summary>
+        public static void Save()
+        {
+            lock (m_Sync)
+            {
+                WriteFile(Instance, ConfigFilePath);
+            }
+            Reload();
+        }
+
+        public static void Subscribe(EWatchableServerProperties property, PropertyValueChangedHandler handler)
+        {
+            lock (m_Sync)
+            {
+                PropertyValueChangedHandler handlers;
+                m_Subscribers.TryGetValue(property, out handlers);
+                m_Subscribers[property] = handlers + handler;
+            }
+        }
+
+        public static void Unsubscribe(EWatchableServerProperties property, PropertyValueChangedHandler handler)
+        {
+            lock (m_Sync)
+            {
+                PropertyValueChangedHandler handlers;
+                if (m_Subscribers.TryGetValue(property, out handlers))
+                {
+                    handlers -= handler;
+                    if (handlers == null)
+                        m_Subscribers.Remove(property);
+                    else
+                        m_Subscribers[property] = handlers;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Makes sure the folders the web WOL site's virtual directories point at exist.
+        /// </summary>
+        public static void EnsureWebWolFilesExists()
+        {
+            Directory.CreateDirectory(ServerConstants.WebSitePhysicalPath);
+            Directory.CreateDirectory(ServerConstants.FarWebConsoleDirectoryPhysicalPath);
+            Directory.CreateDirectory(ServerConstants.WolDirectoryPhysicalPath);
+        }
+
+        /// <summary>
+        /// Makes sure the folder the wakeup API service's virtual directory points at exists.
+        /// </summary>
+        public static void EnsureWakeupServiceFilesExists()
+        {
+            Directory.CreateDirectory(ServerConstants.WebSitePhysicalPath);
+            Directory.CreateDirectory(ServerConstants.FarWebWOLServiceDirectoryPhysicalPath);
+        }
+
+        private static void LoadInstance()
+        {
+            string path = ConfigFilePath;
+            if (!File.Exists(path))
+            {
+                Directory.CreateDirectory(ServerConstants.ServerConfigPath);
+                string shipped = ServerConstants.GetExecutionDir() + ServerConstants.ServerConfigFilename;
+                if (File.Exists(shipped))
+                {
+                    Tracer.Trace("ServerConfig: no config file, copying " + shipped + " to " + path);
+                    File.Copy(shipped, path);
+                }
+                else
+                {
+                    Tracer.Trace("ServerConfig: no config file, writing the defaults to " + path);
+                    WriteFile(m_Instance, path);
+                }
+            }
+
+            ServerConfig read = ReadFile(path);
+            m_Instance.DeepCopyFrom(read);
+            m_LastRead = read;
+
+            // Upgrades newer than the file's version are applied once and saved.
+            bool upgraded = false;
+            foreach (ServerConfigUpgrades.Upgrade upgrade in ServerConfigUpgrades.Upgrades)
+            {
+                if (upgrade.Version > m_Instance.ConfigVersion)
+                {
+                    upgrade.Apply(m_Instance);
+                    m_Instance.ConfigVersion = upgrade.Version;
+                    upgraded = true;
+                }
+            }
+            if (upgraded)
+            {
+                WriteFile(m_Instance, path);
+                m_LastRead = ReadFile(path);
+            }
+
+            StartWatching();
+        }
+
+        private static ServerConfig ReadFile(string path)
+        {
+            var serializer = new XmlSerializer(typeof(ServerConfig));
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                return (ServerConfig)serializer.Deserialize(stream);
+            }
+        }
+
+        private static void WriteFile(ServerConfig config, string path)
+        {
+            var serializer = new XmlSerializer(typeof(ServerConfig));
+            using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read))
+            {
+                serializer.Serialize(stream, config);
+            }
+        }
+
+        private static void StartWatching()
+        {
+            if (m_Watcher != null)
+                return;
+            try
+            {
+                m_ReloadTimer = new Timer(state => Reload(), null, Timeout.Infinite, Timeout.Infinite);
+                // The watcher is given the folder with this system's separators: it does not go
+                // through the path mapping that lets the other file calls take backslashes.
+                string folder = ServerConstants.ServerConfigPath.Replace('\\', Path.DirectorySeparatorChar);
+                m_Watcher = new FileSystemWatcher(folder, ServerConstants.ServerConfigFilename);
+                m_Watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.Size | NotifyFilters.FileName;
+                // A save raises several events; the reload waits until they have stopped.
+                FileSystemEventHandler changed = (sender, args) => m_ReloadTimer.Change(500, Timeout.Infinite);
+                m_Watcher.Changed += changed;
+                m_Watcher.Created += changed;
+                m_Watcher.Renamed += (sender, args) => m_ReloadTimer.Change(500, Timeout.Infinite);
+                m_Watcher.EnableRaisingEvents = true;
+            }
+            catch (Exception e)
+            {
+                Tracer.Error("ServerConfig: cannot watch " + ConfigFilePath + " for changes", e);
+            }
+        }
+
+        /// <summary>
+        /// Reads the file again into Instance, then raises OnReload and notifies the subscribers of
+        /// the watched settings that differ from the previous read. A file that cannot be read is
+        /// traced and leaves the settings as they are.
+        /// </summary>
+        private static void Reload()
+        {
+            var notifications = new List<KeyValuePair<PropertyValueChangedHandler, PropertyChangedEventArgs>>();
+            ServerConfigReloadHanlder reloadHandlers;
+            ServerConfig instance;
+            lock (m_Sync)
+            {
+                if (m_Instance == null)
+                    return;
+                ServerConfig read;
+                try
+                {
+                    read = ReadFile(ConfigFilePath);
+                }
+                catch (Exception e)
+                {
+                    Tracer.Error("ServerConfig: cannot read " + ConfigFilePath, e);
+                    return;
+                }
+
+                foreach (KeyValuePair<EWatchableServerProperties, PropertyValueChangedHandler> subscription in m_Subscribers)
+                {
+                    PropertyChangedEventArgs change = FindChange(subscription.Key, m_LastRead, read);
+                    if (change != null)
+                        notifications.Add(new KeyValuePair<PropertyValueChangedHandler, PropertyChangedEventArgs>(subscription.Value, change));
+                }
+
+                m_Instance.DeepCopyFrom(read);
+                m_LastRead = read;
+                reloadHandlers = OnReload;
+                instance = m_Instance;
+            }
+
+            if (reloadHandlers != null)
+                reloadHandlers();
+            foreach (KeyValuePair<PropertyValueChangedHandler, PropertyChangedEventArgs> notification in notifications)
+            {
+                try
+                {
+                    notification.Key(instance, notification.Value);
+                }
+                catch (Exception e)
+                {
+                    Tracer.Error("ServerConfig: a handler of " + notification.Value.PropertyName + " failed", e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The first of the settings named by the property's Watchable attribute that differs
+        /// between the two configs, or null.
+        /// </summary>
+        private static PropertyChangedEventArgs FindChange(EWatchableServerProperties property, ServerConfig before, ServerConfig after)
+        {
+            foreach (FieldInfo field in typeof(EWatchableServerProperties).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                if (!property.Equals(field.GetValue(null)))
+                    continue;
+                foreach (WatchableAttribute watchable in field.GetCustomAttributes(typeof(WatchableAttribute), false))
+                {
+                    foreach (string name in watchable.Names)
+                    {
+                        PropertyInfo setting = typeof(ServerConfig).GetProperty(name);
+                        object oldValue = setting.GetValue(before, null);
+                        object newValue = setting.GetValue(after, null);
+                        // Nested settings compare by their values (XmlSerializerBase.Equals).
+                        if (!Object.Equals(oldValue, newValue))
+                            return new PropertyChangedEventArgs(name, oldValue, newValue);
+                    }
+                }
+            }
+            return null;
+        }
+
+        #endregion
+
+        #region Public Properties
+
+        protected override string FileDescription
+        {
+            get
+            {
+                return "Obvilix Core Server configuration";
+            }
+        }
+
+        /// <summary>
+        /// The server's id; the default all-zero id is replaced by a generated one on first start.
+        /// </summary>
+        public string MachineId { get; set; }
+
+        /// <summary>
+        /// The last of ServerConfigUpgrades applied to the file.
+        /// </summary>
+        public int ConfigVersion { get; set; }
+
+        public int ServicePortNumber { get; set; }
+        public bool EnabledNamedPipeConnections { get; set; }
+        public bool EnableCoreStatusService { get; set; }
+        public bool EnableCoreStatusWebPage { get; set; }
+        public string CoreStatusWebPageURL { get; set; }
+        public EAddressMode AddressMode { get; set; }
+        public TimeSpan LogEventsExpiry { get; set; }
+
+        public SqlConfig DataStore { get; set; }
+        public WcfServiceConfig ServiceConfig { get; set; }
+        public TaskProcessorConfig TaskProcessor { get; set; }
+        public SoapConfig SoapComm { get; set; }
+        public CertificateConfig DefaultCertificate { get; set; }
+        public WebConsoleConfig WebConsole { get; set; }
+        public AlertsConfig Alerts { get; set; }
+        public CoreAlertsConfig CoreAlerts { get; set; }
+        public CoreEtlConfig CoreEtl { get; set; }
+        public SmtpServerConfig SmtpServer { get; set; }
+        public AutoInstallConfig AutoInstall { get; set; }
+        public SynchronousCoreActionsConfig CoreActions { get; set; }
+        public GroupsManagerConfig GroupsManager { get; set; }
+        public DiscoveryGroupsConfig DiscoveryGroupsConfig { get; set; }
+        public WorkstationNotificationsConfig WorkstationNotifications { get; set; }
+        public UpdateWindowsConfig UpdateWindows { get; set; }
+        public WorkstationCommunication WorkstationCommunication { get; set; }
+        public CoreStatusColumnConfiguration WorkstationOnlineStatusConfig { get; set; }
+
+        /// <summary>
+        /// Users logged on to this server now; kept in memory only, the same list for every
+        /// reload.
+        /// </summary>
+        [XmlIgnore]
+        public List<string> ConnectedUsers
+        {
+            get { return m_ConnectedUsers; }
+            set { m_ConnectedUsers = value ?? new List<string>(); }
+        }
+
+        [XmlIgnore]
+        public ServerId ServerId
+        {
+            get { return new ServerId(MachineId); }
+        }
+
+        /// <summary>
+        /// This machine's name, with its domain where it has one.
+        /// </summary>
+        [XmlIgnore]
+        public string HostName
+        {
+            get
+            {
+                IPGlobalProperties properties = IPGlobalProperties.GetIPGlobalProperties();
+                string hostName = properties.HostName;
+                if (!string.IsNullOrEmpty(properties.DomainName) && properties.DomainName != "(none)"
+                    && !hostName.EndsWith("." + properties.DomainName, StringComparison.OrdinalIgnoreCase))
+                {
+                    hostName += "." + properties.DomainName;
+                }
+                return hostName;
+            }
+        }
+
+        /// <summary>
+        /// Both the data store and the certificate that secures the service are set.
+        /// </summary>
+        [XmlIgnore]
+        public bool Configured
+        {
+            get { return DataStore.Configured && DefaultCertificate.Configured; }
+        }
+
+        [XmlIgnore]
+        public string Version
+        {
+            get { return ServerConstants.AssemblyVersion; }
+        }
+
+        [XmlIgnore]
+        public string ProductName
+        {
+            get { return ServerConstants.AssemblyProduct; }
+        }
+
+        #endregion
+
+        #region Constructors
+
+        public ServerConfig()
+        {
+            MachineId = ServerConstants.DefaultServerGuid;
+            ConfigVersion = 0;
+            ServicePortNumber = ServerConstants.DefaultServicePortNumber;
+            EnabledNamedPipeConnections = false;
+            EnableCoreStatusService = true;
+            EnableCoreStatusWebPage = false;
+            CoreStatusWebPageURL = string.Empty;
+            AddressMode = EAddressMode.ConnectByIp;
+            LogEventsExpiry = new TimeSpan(30, 0, 0, 0);
+
+            // SqlConfig encrypts its master key password with Instance.MachineId, so the first
+            // config built becomes the instance before its data store settings are made.
+            if (m_Instance == null)
+            {
+                m_Instance = this;
+            }
+            DataStore = new SqlConfig(ServerConstants.DefaultDataStoreSqlServerMasterKeyPw, ServerConstants.DefaultSqlCommandTimeoutSeconds);
+            ServiceConfig = new WcfServiceConfig();
+            TaskProcessor = new TaskProcessorConfig();
+            SoapComm = new SoapConfig();
+            DefaultCertificate = new CertificateConfig();
+            WebConsole = new WebConsoleConfig();
+            Alerts = new AlertsConfig();
+            CoreAlerts = new CoreAlertsConfig();
+            CoreEtl = new CoreEtlConfig();
+            SmtpServer = new SmtpServerConfig();
+            AutoInstall = new AutoInstallConfig();
+            CoreActions = new SynchronousCoreActionsConfig();
+            GroupsManager = new GroupsManagerConfig();
+            DiscoveryGroupsConfig = new DiscoveryGroupsConfig();
+            WorkstationNotifications = new WorkstationNotificationsConfig();
+            UpdateWindows = new UpdateWindowsConfig();
+            WorkstationCommunication = new WorkstationCommunication();
+            WorkstationOnlineStatusConfig = new CoreStatusColumnConfiguration();
+        }
+
         #endregion
     }
 }

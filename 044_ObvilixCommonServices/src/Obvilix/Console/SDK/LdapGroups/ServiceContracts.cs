@@ -70,7 +70,12 @@ namespace Obvilix.Common.Services
         AllowInstall = 0x04,
         AllowUninstall = 0x08,
 
-        AllowAll = AllowUninstall | AllowInstall | AllowReboot
+        AllowAll = AllowUninstall | AllowInstall | AllowReboot,
+
+        AllowBasicServerActions = 0x10,
+        AllowAdvanceServerActions = 0x20,
+        AllowSilentServerActions = 0x40,
+        IncludeSelfForServerActions = 0x80
     }
 
     [ServiceContract(Namespace = "Obvilix.Services.UpdateManager", Name = "Contract")]

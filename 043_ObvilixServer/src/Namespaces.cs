@@ -1,0 +1,4 @@
+// Namespaces that this part's files import but that hold none of the types those files use;
+// declared here so that the imports resolve.
+namespace Obvilix.Console.Common.Database { }
+namespace Obvilix.Server.Common.DataStoreAccess { }
