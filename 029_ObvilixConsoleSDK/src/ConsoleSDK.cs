@@ -172,7 +172,14 @@ namespace Obvilix.Console.SDK
         [Obsolete("This flag is not used.", false)]
         LogEventsMostRecent_ExtraDataGuid = 0x0010,
         HiddenByDefault = 0x0020,
-        Computed = 0x0040
+        Computed = 0x0040,
+
+        // The names the loadins and the server use for the options above.
+        ShowInListColumn = Visible,
+        NotPersisted = Computed,
+        ShowInIconView = 0x0080,
+        ShowInSearchResults = 0x0100,
+        Storable = 0x0200
     }
 
     public enum StatusItemType : int
@@ -192,7 +199,21 @@ namespace Obvilix.Console.SDK
         _DateTime = 8,
         _LongString = 9,
         _Guid = 10,
-        _Char = 11
+        _Char = 11,
+
+        // The names the loadins, the groups and the server use for the types above.
+        Boolean = _Bool,
+        Int = _Int32,
+        Integer = _Int32,
+        Enum = _Int32,
+        Int64 = _Int64,
+        Double = _Double,
+        String = _String,
+        Text = _String,
+        AutoWrap = _LongString,
+        DateTime = _DateTime,
+        UInt32 = 12,
+        Decimal = 13
     }
 
     public delegate void OnActionInfoPropertyChangeDelegate(ActionInfo sender);

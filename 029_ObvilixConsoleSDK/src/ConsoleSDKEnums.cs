@@ -37,6 +37,34 @@ namespace Obvilix.Console.SDK
         UninstallApplication = 0x4000, // action subtracts reference count from the Install application feature
         DoesNotRequireLatestAgent = 0x8000, // action can run in old agents
         PerformReboot = 0x10000, // action may reboot the target workstation. will display dialog to warn user. will allow reboot to be cancelled.
+
+        // The names the loadins, the task processor and the server configuration use for the attributes above.
+        SingleSelect = SingleWorkstationAction,
+        DirectExecution = CanRunImmediate,
+        DisplayInToolbar = Visible,
+        Interactive = RequiresConfiguration, // the user supplies the action's parameters through the action's own UI
+        Install = InstallApplication,
+        IsAgentInstallAction = InstallApplication,
+        Uninstall = UninstallApplication,
+        IsAgentUninstallAction = UninstallApplication,
+        IsReboot = PerformReboot,
+
+        // The attributes below take the free bits 0x40000 up to the sign bit, then 0x0001. No bit is left free after them.
+        CanValidate = 0x40000, // the task processor validates the file that a remote launch runs
+        ThawWorkstation = 0x80000, // action thaws a frozen workstation
+        DisableProtection = 0x100000, // set by the task processor on actions of loadins too old to disable protection themselves
+        DisplayConfirmationBeforeActing = 0x200000, // UI asks for confirmation instead of showing the schedule dialog
+        LifetimeOneSec = 0x400000, // agent push/uninstall that reboots: runs at once with a one second lifetime
+        DataRetrieval = 0x800000, // action only reads data; loadins always let it through
+        RequireAEInstalled = 0x1000000, // checked against the product's install state before the action runs
+        RequireAEUnInstalled = 0x2000000, // checked against the product's install state before the action runs
+        RequiresPassword = 0x4000000, // action asks for the product's password
+        DependsOnVersion = 0x8000000, // action is offered according to the product version on the workstation
+        ServiceDitributed = 0x10000000, // action is sent out by the service to the workstations
+        PolicyTemplateTool = 0x20000000, // action works on policy templates rather than on workstations
+        Optional = 0x40000000, // action is offered but not required
+        Background = unchecked((int)0x80000000), // action runs in the background; the sign bit, so combinations with it are negative
+        AvailabilityTriggered = 0x0001, // action runs when the workstation becomes available
     }
 
     /// <summary>
@@ -51,7 +79,14 @@ namespace Obvilix.Console.SDK
         Configuration = 3, // Appropriate for Configuration actions that appear in Configuration scope-view context menu, Configuration-view context menu and also corresponding entries in the Action region menu.
         AdvancedConfiguration = 4, // Appropriate for Configuration actions that appear in Configuration scope-view context menu, Configuration-view context menu and also corresponding entries in the Action region menu.
         None = 5, // menu should not be used
-        Any = 6  // Action can appear in any region.
+        Any = 6,  // Action can appear in any region.
+
+        // The names the loadins use for the menus above.
+        ContextMenu = Basic,
+        SelectedView = Report,
+        IdleView = None,
+        ActionsPane = 7, // Actions pane of the selected node
+        NowOnly = 8 // Action runs at once and cannot be scheduled
     }
 
     /// <summary>
@@ -69,7 +104,9 @@ namespace Obvilix.Console.SDK
     {
         Started = 0,
         Progressed = 1,
-        Completed = 2
+        Completed = 2,
+        Aborted = 3,
+        Rejected = 4
     }
 
     public enum ConsoleNode
@@ -110,6 +147,17 @@ namespace Obvilix.Console.SDK
         SelectedAlertsResultNodes = 33,
         RemoteLaunchLearnMore = 34,
         UpdateWindowsLearnMore = 35,
+
+        // The names the loadins use for the nodes above.
+        Computer = SelectedWorkstationResultNode,
+        Workstation = SelectedWorkstationsResultNodes,
+        ManageWorkstations = ManagedWorkstationsScopeNode,
+        Reports = ReportsScopeNode,
+        ManagementConsole_Reporting = ReportsScopeNode,
+        Report = ProductReportScopeNode,
+        Tag = 36,
+        AddWorkstations = 37, // help topic: adding workstations to a task
+        TaskSchedulerWindow = 38, // help topic: the task scheduler window
     }
 
     /// <summary>
@@ -140,7 +188,19 @@ namespace Obvilix.Console.SDK
         none = 0x0000,
         doNotShowInScheduled = 0x0001,
         doNotShowInActive = 0x0002,
-        doNotShowInHistory = 0x0004
+        doNotShowInHistory = 0x0004,
+
+        // The names the task processor and the loadins use for the options above.
+        HideFromActive = doNotShowInActive,
+        HideTaskPassedIcon = doNotShowInScheduled,
+        HideTaskInProgressIcon = doNotShowInActive,
+        HideTaskCompletedIcon = doNotShowInHistory,
+        HideFromProcessingListsBecauseNoActiveWorkstations = 0x0008,
+        ShowOnlyExecutingStatus = 0x0010,
+        ShowOnlyCompletedStatus = 0x0020,
+        WorkstationsPercentComplete = 0x0040, // progress is shown as a percentage of the workstations
+        Loadin = 0x0080, // task was created by a loadin
+        HideTaskProperties = 0x0100 // no schedule dialog when the task is queued
     }
 
     public enum EEmailClientStatus
@@ -165,13 +225,17 @@ namespace Obvilix.Console.SDK
     public enum EObvilixDataLocation
     {
         ObvilixTemporary = 0,
-        ObvilixPermanent = 1
+        ObvilixPermanent = 1,
+        eCommonAppData = 2,
+        WksInstallationFolder = 3
     }
 
     public enum EFileManagerLocation
     {
         ObvilixTemp = 0,
-        ObvilixPermanent = 1
+        ObvilixPermanent = 1,
+        Temp = ObvilixTemp,
+        TempFolder = ObvilixTemp
     }
 
     enum EPromptTime
@@ -193,7 +257,8 @@ namespace Obvilix.Console.SDK
         Invalid = 0,
         Shipping = 1,
         Trial = 2,
-        Beta = 3
+        Beta = 3,
+        Public = Shipping
     }
 
     public enum EReportState
@@ -223,11 +288,54 @@ namespace Obvilix.Console.SDK
         completedAvailableWorkstations = 0x1000,
         allOnlineWorkstationsCompleted = 0x2000,
         noAvailableWorkstations = 0x4000,
+        eRemovedFromActive = 0x8000, // task leaves the active list; the last bit inside all
         /// <summary>
         /// all is 0xFFFF, covering bits 0-15, and the named events use bits 0-14. A flag added
         /// above 0x8000 would fall outside all.
         /// </summary>
-        all = 0xFFFF
+        all = 0xFFFF,
+
+        // The names the task processor, its subscribers and the console use for the events above.
+        NONE = invalid,
+        All = all,
+        Created = newTask,
+        EAssigningTask = newTask,
+        StateChanged = statusChange,
+        StatusChangeToNonTerminal = statusChange,
+        TenseChanged = tenseChange,
+        eActive = tenseChange,
+        eStarted = taskStarted,
+        eUpdate = taskInProgress,
+        Task_Progress_Changed = taskInProgress,
+        eFinished = taskFinished,
+        TaskFinished = taskFinished,
+        TaskCompleted = taskFinished,
+        ActionResult = taskFinished,
+        eDeleted = taskDeleted,
+        Deleted = taskDeleted,
+        EDeletingTask = taskDeleted,
+        eTaskCancelled = taskCancelled,
+        eModified = taskRenamed,
+        eActiveTimeEnded = taskExpired,
+        ModifiedSettings = taskScheduleChanged,
+        Statistics = taskWorkstationListChanged,
+        EUnassigningTask = taskWorkstationListChanged,
+        eAvailableWorkstations = completedAvailableWorkstations,
+        TaskCurrExpiryTimeUpdate = completedAvailableWorkstations,
+        WakeupFailed = completedAvailableWorkstations,
+        eCompletedOnlineWorkstations = allOnlineWorkstationsCompleted,
+        eNoAvailableWorkstations = noAvailableWorkstations,
+        TaskCancelRequested = noAvailableWorkstations,
+        WorkstationAssignedActionPersistedFailed = noAvailableWorkstations,
+        All_Task_Terminated_States = taskFinished | taskCancelled | taskDeleted | taskExpired | completedAvailableWorkstations | noAvailableWorkstations,
+
+        // Events with no name above, from 0x10000 on (outside all).
+        eQueued = 0x10000,
+        eRecurrentTaskFired = 0x20000,
+        WorkstationCompleted = 0x40000,
+        WorkstationRanOffline = 0x80000,
+        ExistInCache = 0x100000,
+        Modified = 0x200000
     }
 
     /// <summary>
@@ -248,7 +356,19 @@ namespace Obvilix.Console.SDK
         [System.ComponentModel.Description("tag_tps_waitingForOffline")]
         waitingForOfflineWorkstations = 3,
         [System.ComponentModel.Description("tag_tps_waitingForAvailbleWorkstations")]
-        waitingForWorkstationsToBecomeAvailable = 4
+        waitingForWorkstationsToBecomeAvailable = 4,
+
+        // The names the task processor uses for the statuses above.
+        [System.ComponentModel.Description("tag_tps_invalid")]
+        None = invalid,
+        [System.ComponentModel.Description("tag_tps_queued")]
+        Pending = queued,
+        [System.ComponentModel.Description("tag_tps_processing")]
+        InProgress = processing,
+        [System.ComponentModel.Description("tag_tps_waitingForOffline")]
+        OKToReboot = waitingForOfflineWorkstations,
+        [System.ComponentModel.Description("tag_tps_waitingForAvailbleWorkstations")]
+        Completed = waitingForWorkstationsToBecomeAvailable
     }
 
     [Serializable]
@@ -269,7 +389,24 @@ namespace Obvilix.Console.SDK
         invalid = 0,
         past = 1,
         present = 2,
-        future = 3
+        future = 3,
+
+        // The names the task processor, the loadins and the console use for the tenses above.
+        Completed = past,
+        Handled = past,
+        PastConclusive = past,
+        eInactive = past,
+        InProgress = present,
+        Running = present,
+        eActive = present,
+        Present = present,
+        Now = present,
+        RunNow = present,
+        Scheduled = future,
+        Future = future,
+        Planned = future,
+        Saved = future,
+        METricDeploy = 4 // task deployed from a loadin's submenu
     }
 
     /// <summary>
@@ -290,6 +427,24 @@ namespace Obvilix.Console.SDK
         failed = 4,
         [System.ComponentModel.Description("tag_ts_cannotRun")]
         cannotRun = 5,
+
+        // The names the task processor uses for the states above.
+        [System.ComponentModel.Description("tag_ts_pending")]
+        Pending = pending,
+        [System.ComponentModel.Description("tag_ts_pending")]
+        ePending = pending,
+        [System.ComponentModel.Description("tag_ts_active")]
+        In_Progress = active,
+        [System.ComponentModel.Description("tag_ts_active")]
+        eRunning = active,
+        [System.ComponentModel.Description("tag_ts_succeeded")]
+        Successful = succeeded,
+        [System.ComponentModel.Description("tag_ts_succeeded")]
+        eFinished = succeeded,
+        [System.ComponentModel.Description("tag_ts_failed")]
+        Failed = failed,
+        [System.ComponentModel.Description("tag_ts_failed")]
+        eFailed = failed,
     }
 
     /// <summary>
