@@ -440,7 +440,7 @@ namespace Obvilix.Console.DataStore
 
         public static TestConnectionResult TestConnection(string hostName, string instanceName, AuthenticationInfo authInfo)
         {
-            TestConnectionResult testResult = TestConnectionResult.UnknownError;
+            TestConnectionResult testResult = TestConnectionResult.UnrecognizedError;
 
             Server testServer = GetServer(hostName, instanceName, authInfo);
 
@@ -454,7 +454,7 @@ namespace Obvilix.Console.DataStore
                 {
                     testServer.ConnectionContext.Connect();
                     testServer.ConnectionContext.Disconnect();
-                    testResult = TestConnectionResult.Success;
+                    testResult = TestConnectionResult.Ok;
                 }
             }
 
@@ -470,7 +470,7 @@ namespace Obvilix.Console.DataStore
                 if (ex is ConnectionFailureException)
                 {
                     m_trace.Trace(string.Format("Connection Failure Exception while connecting to SQL Server instance '{0}'.  This is may be due to an error in a Windows user name or password, or the use of a local Windows user with a remote database server, unless it is found to contain a SQL Exception.", testServer.Name));
-                    testResult = TestConnectionResult.HostConnectFailure;
+                    testResult = TestConnectionResult.NotReachableError;
                 }
 
                 for (Exception impl = ex; impl != null; impl = impl.InnerException)
@@ -485,25 +485,25 @@ namespace Obvilix.Console.DataStore
                         if (kSqlErrNo_LoginFailed == sqlEx.Number)
                         {
                             m_trace.Trace("SQL Server was reachable but user could not login.");
-                            testResult = TestConnectionResult.AccessDenied_SqlLoginFail;
+                            testResult = TestConnectionResult.LoginFailedError;
                             break;
                         }
                         else if (kSqlErrNo_LoginFailed_PasswordChangeRequired == sqlEx.Number)
                         {
                             m_trace.Trace("SQL Server was reachable but user could not login.  Password policy required a password change.");
-                            testResult = TestConnectionResult.AccessDenied_SqlLoginFail_PasswordChangeRequired;
+                            testResult = TestConnectionResult.PasswordChangeRequiredError;
                             break;
                         }
                         else if (kSqlErrNo_LoginFailed_AccountDisabled == sqlEx.Number)
                         {
                             m_trace.Trace("SQL Server was reachable but user could not login.  Account is disabled");
-                            testResult = TestConnectionResult.AccessDenied_SqlLoginFail_AccountDisabled;
+                            testResult = TestConnectionResult.AccountDisabledError;
                             break;
                         }
                         else if (kSqlErrNo_LoginWindowsOnly == sqlEx.Number)
                         {
                             m_trace.Trace("SQL Server was reachable but configured for Windows Authentication only (or hosts are not in same domain).");
-                            testResult = TestConnectionResult.AccessDenied_SqlLoginFail_WindowsAuthOnly;
+                            testResult = TestConnectionResult.WindowsAuthOnlyError;
                             break;
                         }
                         else if (kSqlErrNo_ServerNotReachable_ServerNotFoundOrNotAccessible == sqlEx.Number || kSqlErrNo_ServerNotReachable_ServerNotFound == sqlEx.Number || kSqlErrNo_ServerNotReachable_WrongInstanceName == sqlEx.Number || kSqlErrNo_ServerNotReachable_PortError == sqlEx.Number)
@@ -512,7 +512,7 @@ namespace Obvilix.Console.DataStore
                             // through SqlException, so they mean the server was not reached, not
                             // that a login was refused.
                             m_trace.Trace("SQL Server was not reachable.");
-                            testResult = TestConnectionResult.ServerNotFound;
+                            testResult = TestConnectionResult.NotReachableError;
                             break;
                         }
                         else
@@ -520,7 +520,7 @@ namespace Obvilix.Console.DataStore
                             m_trace.Trace("Unrecognized SQL Exception.");
                             m_trace.Warning("SQL Exception while connecting to SQL Server instance '" + testServer.Name + "'.  The error message from SQL Server was: " + sqlEx.Message + "  SQL Server Error Number: '" + sqlEx.Number + "' Severity/Class: '" + sqlEx.Class + "' State: '" + sqlEx.State + "'.");
                             // default
-                            testResult = TestConnectionResult.UnknownError;
+                            testResult = TestConnectionResult.UnrecognizedError;
                             break;
                         }
                     }
@@ -539,17 +539,17 @@ namespace Obvilix.Console.DataStore
             DatabaseManager databaseManager = new DatabaseManager(hostName, instanceName, dbAdminAuthInfo);
 
             TestConnectionResult testConnectionResult = DatabaseManager.TestConnection(hostName, instanceName, dbAdminAuthInfo);
-            if (TestConnectionResult.Success == testConnectionResult)
+            if (TestConnectionResult.Ok == testConnectionResult)
             {
                 m_trace.Trace("Connection succeeded");
             }
-            else if (TestConnectionResult.AccessDenied_SqlLoginFail == testConnectionResult)
+            else if (TestConnectionResult.LoginFailedError == testConnectionResult)
             {
-                return InitializeDatabaseResult.DbAdminAuthorizationFailure;
+                return InitializeDatabaseResult.DbAdminRequired;
             }
             else
             {
-                return InitializeDatabaseResult.ConnectionFailure;
+                return InitializeDatabaseResult.ConnectionFailed;
             }
 
             if (DatabaseManager.IsUserSysAdmin(hostName, instanceName, dbAdminAuthInfo))
@@ -558,7 +558,7 @@ namespace Obvilix.Console.DataStore
             }
             else
             {
-                return InitializeDatabaseResult.DbAdminAuthorizationFailure;
+                return InitializeDatabaseResult.DbAdminRequired;
             }
 
             AuthenticationInfo connMachineAuthInfo = null;
@@ -583,13 +583,13 @@ namespace Obvilix.Console.DataStore
                 {
                     if (isRemoteMachine && !databaseManager.CreateLogin(connMachineAuthInfo, out lg))
                     {
-                        return InitializeDatabaseResult.ServerAuthorizationFailure;
+                        return InitializeDatabaseResult.AccessCreation_UnrecognizedError;
                     }
                 }
                 catch (Exception ex)
                 {
                     m_trace.Trace("Failed to create account for Local System on remote machine.", ex);
-                    return InitializeDatabaseResult.ServerAuthorizationFailure;
+                    return InitializeDatabaseResult.AccessCreation_UnrecognizedError;
                 }
                 
                 
@@ -600,11 +600,11 @@ namespace Obvilix.Console.DataStore
                     m_trace.Trace("InstallDatabase succeeded.");
                     break;
                 case DeploymentResult.Restart:
-                    return InitializeDatabaseResult.ServerRestartNeeded;
+                    return InitializeDatabaseResult.DbCreation_RestartRequired;
                 case DeploymentResult.Failure:
-                    return InitializeDatabaseResult.CreateOrUpdateDatabaseFailure;
+                    return InitializeDatabaseResult.DbCreation_Failed;
                 default:
-                    return InitializeDatabaseResult.CreateOrUpdateDatabaseFailure;
+                    return InitializeDatabaseResult.DbCreation_Failed;
             }
 
             AuthenticationInfo dbUserAuthInfo = null;
@@ -633,19 +633,19 @@ namespace Obvilix.Console.DataStore
                         m_trace.Trace("AddDatabaseAccess succeeded for network services user.");
                         break;
                     case AddDatabaseAccessResult.UnrecognizedError:
-                        return InitializeDatabaseResult.ServerAuthorizationFailure;
+                        return InitializeDatabaseResult.AccessCreation_UnrecognizedError;
                     case AddDatabaseAccessResult.ServerPrincipalExistsError:
-                        return InitializeDatabaseResult.ServerPrincipalExists;
+                        return InitializeDatabaseResult.AccessCreation_ServerPrincipalExistsError;
                     case AddDatabaseAccessResult.WindowsPrincipalNotFoundError:
-                        return InitializeDatabaseResult.WindowsPrincipalNotFound;
+                        return InitializeDatabaseResult.AccessCreation_WindowsPrincipalNotFoundError;
                     case AddDatabaseAccessResult.PasswordPolicyError:
-                        return InitializeDatabaseResult.ServerPasswordPolicyNotMet;
+                        return InitializeDatabaseResult.AccessCreation_PasswordPolicyError;
                     case AddDatabaseAccessResult.WindowsAuthOnlyError:
-                        return InitializeDatabaseResult.ServerWindowsAuthOnlyError;
+                        return InitializeDatabaseResult.AccessCreation_WindowsAuthOnlyError;
                     case AddDatabaseAccessResult.UserExistsButCouldNotAddRoleError:
-                        return InitializeDatabaseResult.ServerPrincipalExistsNoRole;
+                        return InitializeDatabaseResult.AccessCreation_UserExistsButCouldNotAddRoleError;
                     default:
-                        return InitializeDatabaseResult.ServerAuthorizationFailure;
+                        return InitializeDatabaseResult.AccessCreation_UnrecognizedError;
                 }
                 
             }
@@ -654,7 +654,7 @@ namespace Obvilix.Console.DataStore
             // the initial catalog set to ObvilixCore.
             if (!databaseManager.CanUserLoginToDatabase("ObvilixCore"))
             {
-                return InitializeDatabaseResult.DbAdminAuthorizationFailure;
+                return InitializeDatabaseResult.DbAdminRequired;
             }
 
             switch (databaseManager.AddDatabaseAccess("ObvilixCore", dbUserAuthInfo))
@@ -663,19 +663,19 @@ namespace Obvilix.Console.DataStore
                         m_trace.Trace("AddDatabaseAccess succeeded for configured user.");
                         break;
                     case AddDatabaseAccessResult.UnrecognizedError:
-                        return InitializeDatabaseResult.ServerAuthorizationFailure;
+                        return InitializeDatabaseResult.AccessCreation_UnrecognizedError;
                     case AddDatabaseAccessResult.ServerPrincipalExistsError:
-                        return InitializeDatabaseResult.ServerPrincipalExists;
+                        return InitializeDatabaseResult.AccessCreation_ServerPrincipalExistsError;
                     case AddDatabaseAccessResult.WindowsPrincipalNotFoundError:
-                        return InitializeDatabaseResult.WindowsPrincipalNotFound;
+                        return InitializeDatabaseResult.AccessCreation_WindowsPrincipalNotFoundError;
                     case AddDatabaseAccessResult.PasswordPolicyError:
-                        return InitializeDatabaseResult.ServerPasswordPolicyNotMet;
+                        return InitializeDatabaseResult.AccessCreation_PasswordPolicyError;
                     case AddDatabaseAccessResult.WindowsAuthOnlyError:
-                        return InitializeDatabaseResult.ServerWindowsAuthOnlyError;
+                        return InitializeDatabaseResult.AccessCreation_WindowsAuthOnlyError;
                     case AddDatabaseAccessResult.UserExistsButCouldNotAddRoleError:
-                        return InitializeDatabaseResult.ServerPrincipalExistsNoRole;
+                        return InitializeDatabaseResult.AccessCreation_UserExistsButCouldNotAddRoleError;
                     default:
-                        return InitializeDatabaseResult.ServerAuthorizationFailure;
+                        return InitializeDatabaseResult.AccessCreation_UnrecognizedError;
                 }
                     
                                   
@@ -686,11 +686,11 @@ namespace Obvilix.Console.DataStore
                     m_trace.Trace("UpgradeStoredProcedures succeeded.");
                     break;
                 case UpgradeStoredProceduresResult.DowngradeNotSupported:
-                    return InitializeDatabaseResult.DowngradeNotSupported;
+                    return InitializeDatabaseResult.SpUpgrade_DowngradeNotSupported;
                 case UpgradeStoredProceduresResult.UpgradeFailed:
-                    return InitializeDatabaseResult.StoredProcUpgradeFailure;
+                    return InitializeDatabaseResult.SpUpgrade_Failed;
                 default:
-                    return InitializeDatabaseResult.StoredProcUpgradeFailure;
+                    return InitializeDatabaseResult.SpUpgrade_Failed;
             }
 
             
@@ -738,7 +738,7 @@ namespace Obvilix.Console.DataStore
             }
             else
             {
-                return InitializeDatabaseResult.DbAdminAuthorizationFailure;
+                return InitializeDatabaseResult.DbAdminRequired;
             }
 
             switch (DeployReportingDatabase(dbAdminAuthInfo))
@@ -747,11 +747,11 @@ namespace Obvilix.Console.DataStore
                     m_trace.Trace("InstallDatabase succeeded.");
                     return InitializeDatabaseResult.Ok;
                  case DeploymentResult.Restart:
-                    return InitializeDatabaseResult.ServerRestartNeeded;
+                    return InitializeDatabaseResult.DbCreation_RestartRequired;
                 case DeploymentResult.Failure:
-                    return InitializeDatabaseResult.CreateOrUpdateDatabaseFailure;
+                    return InitializeDatabaseResult.DbCreation_Failed;
                 default:
-                    return InitializeDatabaseResult.CreateOrUpdateDatabaseFailure;
+                    return InitializeDatabaseResult.DbCreation_Failed;
 
             }
         }

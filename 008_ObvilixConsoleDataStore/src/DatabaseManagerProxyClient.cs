@@ -36,7 +36,7 @@ namespace Obvilix.Console.DataStore
         public TestConnectionResult TestConnection(string hostName, string instanceName, AuthenticationInfo authInfo)
         {
             return RemoteCall(service => service.TestConnection(hostName, instanceName, authInfo))
-                .OnError(() => TestConnectionResult.UnexpectedError)
+                .OnError(() => TestConnectionResult.UnrecognizedError)
                 .Execute();
         }
 
@@ -54,8 +54,8 @@ namespace Obvilix.Console.DataStore
         public InitializeDatabaseResult EndInitializeDatabase(IAsyncResult asyncResult)
         {
             // The End call on the service needs the service-side async result, which is held in
-            // Instance. The client-side wrapper itself cannot be passed through.
-            IAsyncResult ar = ((ClientAsyncResult<IDatabaseManagerContract>)asyncResult).Instance;
+            // Inner. The client-side wrapper itself cannot be passed through.
+            IAsyncResult ar = ((ClientAsyncResult<IDatabaseManagerContract>)asyncResult).Inner;
             return RemoteEnd(asyncResult, service => service.EndInitializeDatabase(ar))
                 .Execute();
         }
@@ -75,7 +75,7 @@ namespace Obvilix.Console.DataStore
         public InitializeDatabaseResult EndInitializeSecurityDatabase(IAsyncResult asyncResult)
         {
             // Unwraps the service-side async result for the same reason as EndInitializeDatabase.
-            IAsyncResult ar = ((ClientAsyncResult<IDatabaseManagerContract>)asyncResult).Instance;
+            IAsyncResult ar = ((ClientAsyncResult<IDatabaseManagerContract>)asyncResult).Inner;
             return RemoteEnd(asyncResult, service => service.EndInitializeSecurityDatabase(ar))
                 .Execute();
         }
@@ -104,7 +104,7 @@ namespace Obvilix.Console.DataStore
         public InitializeDatabaseResult EndInitializeReportingDatabase(IAsyncResult asyncResult)
         {
             // Unwraps the service-side async result for the same reason as EndInitializeDatabase.
-            IAsyncResult ar = ((ClientAsyncResult<IDatabaseManagerContract>)asyncResult).Instance;
+            IAsyncResult ar = ((ClientAsyncResult<IDatabaseManagerContract>)asyncResult).Inner;
             return RemoteEnd(asyncResult, service => service.EndInitializeReportingDatabase(ar))
                 .Execute();
         }

@@ -335,7 +335,7 @@ namespace Obvilix.Console.DataStore
             {
                 // Every status item must carry the computed option, because this store only holds
                 // computed status and has no persistent table.
-                if ((column.Options & StatusItemOption.computed) != StatusItemOption.computed)
+                if ((column.Options & StatusItemOptions.Computed) != StatusItemOptions.Computed)
                 {
                     string error = string.Format("Column {0} is not a computed column", column.StatusItemId);
                     throw new DataStoreException(error);
@@ -350,7 +350,7 @@ namespace Obvilix.Console.DataStore
         {
             foreach (var column in columns)
             {
-                if ((column.Options & StatusItemOption.computed) != StatusItemOption.computed)
+                if ((column.Options & StatusItemOptions.Computed) != StatusItemOptions.Computed)
                 {
                     string error = string.Format("Column {0} is not a computed column", column.StatusItemId);
                     throw new DataStoreException(error);

@@ -1,5 +1,4 @@
 using Obvilix.Console.Common;
-using Obvilix.Console.Server;
 using Obvilix.Console.SDK.Datastore;
 using System;
 using System.Data.SqlClient;

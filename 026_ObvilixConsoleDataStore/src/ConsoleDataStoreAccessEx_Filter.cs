@@ -136,7 +136,7 @@ namespace Obvilix.Console.DataStore
         /// <param name="filter"></param>
         /// <param name="datastore"></param>
         protected ConsoleDataStoreAccessEx_Filter(bool enableNotification, WorkstationFilter filter, DataStoreAccessHelper datastore)
-            : base(datastore)
+            : base((DataStoreAccessBase)datastore)
         {
             this.Tracer = new Obvilix.Console.Common.Tracing("DataStoreAccess", "CDSAFilter");
             this.Cache = new HashSet<WorkstationId>();
@@ -786,8 +786,8 @@ namespace Obvilix.Console.DataStore
                 // expected to have a matching entry.
                 if (!Filter.Evaluate(statusItemResults.Data[workstationId]))
                 {
-                    rows.Add(dtr);
-                    statusItemResults.Data.Remove(workstationId);
+                    rows.AddRange(input.DataTable.Rows.Cast<DataRow>().Where(r => workstationId.Equals(new WorkstationId((string)r["NewId"]))));
+                    recentSwitches.Remove(workstationId);
                 }
             }
 

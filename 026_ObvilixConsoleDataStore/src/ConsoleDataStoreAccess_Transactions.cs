@@ -1,7 +1,4 @@
 using Obvilix.Console.Common;
-using Obvilix.Console.Server;
-using Obvilix.Console.Server.DataStore;
-using Obvilix.Console.Server.Util;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using System;

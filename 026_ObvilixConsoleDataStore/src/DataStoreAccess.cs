@@ -3,10 +3,7 @@ using System.Linq;
 
 using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Console.Common;
-using Obvilix.Console.DataTier;
 using Obvilix.Console.SDK;
-using Obvilix.Core.Services.Common;
-using Obvilix.Core.Interop.Common;
 using Obvilix.Console.SDK.Datastore;
 
 namespace Obvilix.Console.DataStore

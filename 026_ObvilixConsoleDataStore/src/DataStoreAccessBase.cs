@@ -5,7 +5,6 @@ using System.Linq;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
-using Obvilix.Console.SDK.Executors;
 
 namespace Obvilix.Console.DataStore
 {
@@ -526,8 +525,8 @@ namespace Obvilix.Console.DataStore
             // Both filters are lazy and re-enumerate columns; a null columns throws
             // ArgumentNullException from Where. The two tests are exact opposites, so every column
             // lands on exactly one side.
-            var persisted = columns.Where(column => ((column.Options & StatusItemOptions.IsComputed) != StatusItemOptions.IsComputed));
-            var computed = columns.Where(column => ((column.Options & StatusItemOptions.IsComputed) == StatusItemOptions.IsComputed));
+            var persisted = columns.Where(column => ((column.Options & StatusItemOptions.Computed) != StatusItemOptions.Computed));
+            var computed = columns.Where(column => ((column.Options & StatusItemOptions.Computed) == StatusItemOptions.Computed));
             // Registered before either store is asked, so ComputedItemsList already covers this
             // product even if the check returns false or throws.
             UpdateComputedItems(computed);
@@ -542,8 +541,8 @@ namespace Obvilix.Console.DataStore
         {
             //First, split the columns between Computed and normal, using the 
             //distinguishing characteristic
-            var persisted = columns.Where(column => ((column.Options & StatusItemOptions.IsComputed) != StatusItemOptions.IsComputed));
-            var computed = columns.Where(column => ((column.Options & StatusItemOptions.IsComputed) == StatusItemOptions.IsComputed));
+            var persisted = columns.Where(column => ((column.Options & StatusItemOptions.Computed) != StatusItemOptions.Computed));
+            var computed = columns.Where(column => ((column.Options & StatusItemOptions.Computed) == StatusItemOptions.Computed));
             UpdateComputedItems(computed);
             // Same short-circuit as CheckProductLoadin: the computed table is created only when
             // the persisted call returns false.

@@ -6,9 +6,7 @@ using System.Text;
 
 using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Console.Common;
-using Obvilix.Console.DataTier;
 
-using Obvilix.Core.Services.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 
@@ -195,7 +193,7 @@ namespace Obvilix.Console.DataStore
             {
                 if(status[StatusItemIdConstants.CoreVersion] == null)
                 {            
-                    status.StatusItems.Add(new StatusItem(StatusItemIdConstants.CoreVersion, StatusItemType.Version, null));
+                    status.StatusItems.Add(new StatusItem(StatusItemIdConstants.CoreVersion, StatusItemType._String, null));
                     status = new WorkstationStatus(workstation, status.StatusItems);
                 }
                 Cache[workstation] = status;

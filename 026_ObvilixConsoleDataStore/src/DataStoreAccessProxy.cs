@@ -476,6 +476,15 @@ namespace Obvilix.Console.DataStore
             return DataStoreServer.RemoteCall(service => service.CreateProductStatusTable(productInfo, columns)).OnError(() => false).Execute();
         }
 
+        /// <summary>
+        /// The console cannot change the server's tables: a product counts as loaded when its
+        /// table is there.
+        /// </summary>
+        public override bool CheckProductLoadin(ProductInfo prodInf, IEnumerable<StatusItemInfo> columns)
+        {
+            return IsProductTableCreated(prodInf.ProductId);
+        }
+
         public override bool DeleteProductStatusTable(ProductId productId)
         {
             return DataStoreServer.RemoteCall(service => service.DeleteProductStatusTable(productId)).OnError(() => false).Execute();

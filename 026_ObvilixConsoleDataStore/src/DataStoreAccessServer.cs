@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
-using Obvilix.Core.Enterprise;
 using Obvilix.Server.Common;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK;
-using Obvilix.Core.Enterprise.ServiceInfrastructure.Contracts;
 
 namespace Obvilix.Console.DataStore
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
-using Obvilix.Console.SDK.Tables;
 using Obvilix.Server.Common;
 
 namespace Obvilix.Console.DataStore
@@ -276,7 +275,7 @@ namespace Obvilix.Console.DataStore
             // The item name and product id must match the ServerIdColumn name below, or filtering
             // never sees the written values.
             ServerStatusItemId = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId,"ServerId");
-            ServerStatusItem = new StatusItem(ServerStatusItemId,StatusItemType.REGISTRY_SZ,Obvilix.Server.Common.ServerConfig.Instance.ServerId);
+            ServerStatusItem = new StatusItem(ServerStatusItemId,StatusItemType._String,Obvilix.Server.Common.ServerConfig.Instance.ServerId);
 
             ServerIdColumn = "tblB6267655_C0DE_4057_B801_F9FF8612A9C9_Status_ServerId";
             // Works as a DataTable.Select expression; the id is quoted as a string literal.

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK.Datastore;
-using Obvilix.Console.SDK.Configuration.Common;
 
 namespace Obvilix.Console.DataStore
 {

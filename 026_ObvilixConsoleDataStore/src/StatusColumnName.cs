@@ -1,6 +1,5 @@
 using System;
 using Obvilix.Console.SDK;
-using Obvilix.Core.Agent;
 
 namespace Obvilix.Console.DataStore
 {

@@ -24,7 +24,7 @@ namespace Obvilix.Console.DataStore
             }
 
             var computedItems = from item in items
-                                where ((item.Options & StatusItemOptions.IsComputed) == StatusItemOptions.IsComputed)
+                                where ((item.Options & StatusItemOptions.Computed) == StatusItemOptions.Computed)
                                 select item;
 
             return computedItems;
@@ -40,7 +40,7 @@ namespace Obvilix.Console.DataStore
             // An item counts as persisted only when none of the IsComputed bits are set, while
             // GetComputedItems requires all of them.
             var persistedItems = from item in items
-                                 where ((item.Options & StatusItemOptions.IsComputed) == StatusItemOptions.None)
+                                 where ((item.Options & StatusItemOptions.Computed) == StatusItemOptions.None)
                                  select item;
 
             return persistedItems;

@@ -3,7 +3,6 @@ using System.Data;
 
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK.Datastore;
-using Obvilix.Console.SDK.Configuration.Common;
 
 namespace Obvilix.Console.DataStore
 {

@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Data;
 using System.Data.SqlClient;
 using Obvilix.Console.Common;
-using Obvilix.Console.Database;
 using Obvilix.Server.Common;
 using System.Text.RegularExpressions;
 

@@ -698,28 +698,28 @@ namespace Obvilix.Console.DataStore
 
             List<StatusItem> statusItemList = new List<StatusItem>();
 
-            StatusItem machineNameNewStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "MachineName", StatusItemType.String, newDiscWks.Name);
+            StatusItem machineNameNewStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "MachineName", StatusItemType._String, newDiscWks.Name);
             statusItemList.Add(machineNameNewStatusItem);
 
-            StatusItem machineNetBiosNameNewStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "MachineNetBiosName", StatusItemType.String, newDiscWks.Name);
+            StatusItem machineNetBiosNameNewStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "MachineNetBiosName", StatusItemType._String, newDiscWks.Name);
             statusItemList.Add(machineNetBiosNameNewStatusItem);
 
-            StatusItem worgroupNewStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "WorkgroupNetBios", StatusItemType.String, newDiscWks.DomainOrWorkgroup);
+            StatusItem worgroupNewStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "WorkgroupNetBios", StatusItemType._String, newDiscWks.DomainOrWorkgroup);
             statusItemList.Add(worgroupNewStatusItem);
 
-            StatusItem domainNewStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "DomainDns", StatusItemType.String, newDiscWks.DomainOrWorkgroup);
+            StatusItem domainNewStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "DomainDns", StatusItemType._String, newDiscWks.DomainOrWorkgroup);
             statusItemList.Add(domainNewStatusItem);
 
             // "true" is stored as text so that the string comparisons against 'true' in the select
             // filters match it.
-            StatusItem isDiscoveredItemNew = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "IsDiscovered", StatusItemType.Bool, "true");
+            StatusItem isDiscoveredItemNew = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "IsDiscovered", StatusItemType._Bool, "true");
             statusItemList.Add(isDiscoveredItemNew);
 
             // Only Novell LDAP entries store an address, which is the field they are later matched
             // on.
             if (newDiscWks.IsNovellLdapWorkstation)
             {
-                StatusItem newAddressStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "IpAddresses", StatusItemType.String, newDiscWks.NetworkAddress);
+                StatusItem newAddressStatusItem = new StatusItem(ObvilixCoreConstants.CoreLoadinProductId, "IpAddresses", StatusItemType._String, newDiscWks.NetworkAddress);
                 statusItemList.Add(newAddressStatusItem);
             }
 
@@ -903,7 +903,7 @@ namespace Obvilix.Console.DataStore
 
             // The last-event column is compared with the enum's integer value written as a string.
             // For example, an event value of 3 becomes "= '3'".
-            string keepInstalledExpression = string.Format("({0} = '{1}')", StatusColumnName.WksAgentLastEvent, ((int)ECoreAgentEvent.EVENT_UNINSTALL));
+            string keepInstalledExpression = string.Format("({0} = '{1}')", StatusColumnName.WksAgentLastEvent, ((int)ECoreAgentEvent.EwiEvent_Uninstall));
             string keepUninstalledExpression = string.Format("({0} = '{1}')", StatusColumnName.WksAgentLastEvent, ((int)ECoreAgentEvent.EVENT_LDAP_WACTIVATE));
             string keepUninstalledOkExpression = "(NOT " + keepInstalledExpression + ")";
 
@@ -999,9 +999,9 @@ namespace Obvilix.Console.DataStore
         private static bool IsUninstalledStatus(WorkstationStatus wksStatus)
         {
             // A null last event becomes the enum's default value, which counts as uninstalled only
-            // if EVENT_UNINSTALL is that default.
+            // if EwiEvent_Uninstall is that default.
             ECoreAgentEvent lastEvent = (ECoreAgentEvent?)wksStatus[StatusItemIdConstants.WksAgentLastEvent].Value ?? default(ECoreAgentEvent);
-            bool uninstalled = (lastEvent == ECoreAgentEvent.EVENT_UNINSTALL);
+            bool uninstalled = (lastEvent == ECoreAgentEvent.EwiEvent_Uninstall);
             return uninstalled;
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Obvilix.Common.Services;
 using Obvilix.Common.Loadins;
 using Obvilix.Console.SDK;
-using Obvilix.Console.CommonTypes;
 using Obvilix.Console.Common;
 using Obvilix.Core.Common.Alerts;
 using System.Linq;

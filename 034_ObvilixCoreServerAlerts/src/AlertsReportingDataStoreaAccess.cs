@@ -12,6 +12,7 @@ using Obvilix.Console.SDK;
 using Obvilix.Server.Common;
 
 using ProductId = Obvilix.Console.Common.ProductId;
+using SqlClientFactory = Obvilix.Console.DataStore.SqlClientFactory;
 
 namespace Obvilix.Core.Server.Alerts
 {
