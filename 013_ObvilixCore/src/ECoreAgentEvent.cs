@@ -89,5 +89,11 @@ namespace Obvilix.Core
         /// Must stay one above the highest code; move it up when a code is added.
         /// </summary>
         EwiEvent_UpperBound = 1407,
+
+        /// <summary>
+        /// The last event that 026's WksManagement selects for its NewLDAP state. No agent reports
+        /// it, so it stands outside the agent's bounds above.
+        /// </summary>
+        EVENT_LDAP_WACTIVATE = 1500,
     }
 }

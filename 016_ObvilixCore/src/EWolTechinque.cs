@@ -12,7 +12,9 @@ namespace Obvilix.Core
         SendToTargetIP = 0x0008,
         SendToIPs = 0x0010,
         UseLocalNetmask = 0x0020,
-        UseTargetNetmask = 0x0040
+        UseTargetNetmask = 0x0040,
+        // Every technique above (ConsoleConstants.DefaultWolTechniquesToUse).
+        All = Basic_0 | Basic_255 | SendToTargetIP | SendToIPs | UseLocalNetmask | UseTargetNetmask
     }
 
     [System.Serializable]
