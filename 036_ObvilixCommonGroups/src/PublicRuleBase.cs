@@ -61,7 +61,7 @@ namespace Obvilix.Common.Groups
         /// Changing the id changes Equals and GetHashCode. Do not change it while the rule sits in
         /// a hash-based collection.
         /// </summary>
-        internal void SetRuleId(RuleId id)
+        internal override void SetRuleId(RuleId id)
         {
             m_RuleId = id;
         }

@@ -79,7 +79,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                     connection.Bind(null);
                     connection.AuthType = AuthType.Anonymous;
                     break;
-                case LdapConnectionInfo.AuthenticationMode.Password:
+                case LdapConnectionInfo.AuthenticationMode.UserAuthentication:
                     string username = connectInfo.m_sUsername;
                     string password = connectInfo.m_sPassword;
                     if (!connectInfo.m_bWindows)

@@ -36,11 +36,13 @@ namespace Obvilix.Server.Scheduler
         private object calendarsLock = new object();
         private object m_FileAccessLock;
         private String SchedulerInfoFilePath;
-        public Scheduler(Tracing tracer)
+        /// <param name="internalScheduler">true for the scheduler service's own scheduler, which
+        /// keeps its schedules apart from the task processor's (both live in one assembly here, so
+        /// the calling assembly no longer tells them apart)</param>
+        public Scheduler(Tracing tracer, bool internalScheduler = false)
         {
             m_Tracer = tracer;
-            var callingAssembly = Assembly.GetCallingAssembly();
-            if (callingAssembly.Equals(Assembly.GetExecutingAssembly()))
+            if (internalScheduler)
             {
                 SchedulerInfoFilePath = SchedulerCommon.PersistedSchedulesFilePath(InternalSchedulerInfoFileName);
             }

@@ -86,7 +86,7 @@ namespace Obvilix.Tests
             {
                 Type type = typeof(EventDefinition).Assembly.GetType("Obvilix.Server.Scheduler.Scheduler", true);
                 scheduler = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
-                    new object[] { new Tracing("CoreServer", "SchedulerTests") }, null);
+                    new object[] { new Tracing("CoreServer", "SchedulerTests"), false }, null);
             }
 
             object Call(string name, Type[] types, object[] args)
