@@ -6,6 +6,7 @@ using Obvilix.Server.Common;
 
 namespace Obvilix.Server.DBMaintenance
 {
+	using Console = System.Console;
 	public class DBUpgConsStaticHelper
 
 	{
