@@ -9,7 +9,16 @@ namespace Obvilix.Common.ServiceInfrastructure {
         UserCreated = 0x1,
         UserDeleted = 0x2,
         UserActivated = 0x4,
-        UserDeactivated = 0x8
+        UserDeactivated = 0x8,
+        ePasswordChangedByAdmin = 0x10,
+        ePasswordExpired = 0x20,
+        eAuthenticationResyncRequired = 0x40,
+
+        /// <summary>
+        /// The console's names for the changes the membership manager raises above.
+        /// </summary>
+        eDeletedByAdmin = UserDeleted,
+        eBlacklistedByAdmin = UserDeactivated
     }
     [Flags]
     public enum ERoleEventType {
@@ -22,7 +31,8 @@ namespace Obvilix.Common.ServiceInfrastructure {
     
     public enum EConnectionError {
         CallbackFault,
-        ContractFault
+        ContractFault,
+        eNone
     }
 
     internal interface ICoreErrorWrapper {

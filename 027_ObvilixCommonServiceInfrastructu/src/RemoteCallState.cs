@@ -27,7 +27,7 @@ namespace Obvilix.Common.ServiceInfrastructure {
                 if (m_ChannelFactory == null || m_ChannelFactory.State == CommunicationState.Faulted
                     || m_ChannelFactory.State == CommunicationState.Closed) {
                     CloseFactory();
-                    m_ChannelFactory = ServiceFactory.GetOneWayClientFactory<I>(ServiceName);
+                    m_ChannelFactory = CreateChannelFactory();
                 }
                 return m_ChannelFactory.CreateChannel();
             }
@@ -49,6 +49,13 @@ namespace Obvilix.Common.ServiceInfrastructure {
             } catch (TimeoutException) {
                 co.Abort();
             }
+        }
+
+        /// <summary>
+        /// The secured factory of the service.
+        /// </summary>
+        protected virtual ChannelFactory<I> CreateChannelFactory() {
+            return ServiceFactory.GetOneWayClientFactory<I>(ServiceName);
         }
 
         public void Dispose() {
