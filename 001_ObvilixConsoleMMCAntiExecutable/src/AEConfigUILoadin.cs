@@ -245,7 +245,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
             }
         }
 
-        private delegate void EnableApplyBtnState(bool i_bVal);
 
         /// <summary>
         /// May be called from task threads; the call is marshalled to the UI thread before the

@@ -197,6 +197,14 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
         public static char[] AE_WKT_USER_NAME_INVALID_CHAR = new char[] { '\\','/', '"', '[', ']', ':', '|', '<', '>', '+', '=', ';', ',', '?', '*', '@' };
         public const string Wmi_ManagementPath = @"\root\cimv2";
+        // The agent's WMI provider and the methods the initialize task calls on it (the names
+        // the other action processors pass to InvokeRemoteMethod).
+        public const string AEWMINameSpace = "root\\Obvilix|AntiExecutable_v2|";
+        public const string SetLicense = "SetLicense";
+        public const string SetConfig = "SetConfig";
+        // Root element that marks a configuration as the one that initializes a policy
+        // (ReassignPolicyActionProcessor adds the same element).
+        public const string PolicyInitializerId = "POLICYINITIALIZER";
 
         public const string Unknown = "Unknown";
         /// <summary>

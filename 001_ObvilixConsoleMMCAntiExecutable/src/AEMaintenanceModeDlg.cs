@@ -598,7 +598,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                                     // More than three digits after the separator is rejected here
                                     // with the error dialog, and the dialog stays open.
                                     AEMaintenanceModeErrorDlg errorDlg = new AEMaintenanceModeErrorDlg();
-                                    errorDlg.ShowDialog(Obvilix.Console.MMC.ForegroundWindow.Instance);
+                                    errorDlg.ShowDialog(ForegroundWindow.Instance);
                                     return;
                                 }
                             }
@@ -622,7 +622,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     if (IsDurationInValid())
                     {
                         AEMaintenanceModeErrorDlg errorDlg = new AEMaintenanceModeErrorDlg();
-                        errorDlg.ShowDialog(Obvilix.Console.MMC.ForegroundWindow.Instance);
+                        errorDlg.ShowDialog(ForegroundWindow.Instance);
                         return;
                     }
                     base.DialogResult = DialogResult.OK;

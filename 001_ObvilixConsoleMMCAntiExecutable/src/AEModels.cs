@@ -239,7 +239,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
     public enum UpdatePolicyAddType
     {
         AddFiles,
-        AddFolder
+        AddFolder,
+        AddPublishers
     }
     #endregion
 

@@ -22,6 +22,7 @@ using System.Diagnostics.Eventing.Reader;
 using System.Net.NetworkInformation;
 using Obvilix.Console.Common.RDBHelpers;
 using Obvilix.Core.LoadinServiceExtensions;
+using Rule = Obvilix.Console.SDK.Groups.Rule;
 
 namespace Obvilix.Console.MMC.AntiExecutable
 {
@@ -404,7 +405,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                                 rule.Allowed = true;
                                 rule.ECLItemId = id;
                                 rule.Trusted = false;
-                                rule.RulePattern = (int)AERuleType.Publisher;
+                                rule.RulePattern = (int)RuleTypes.Publisher;
                                 rule.PublisherInformation = dic[id];
                                 allowPublisherRules.Add(rule);
                             }
@@ -671,7 +672,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             Rule rule = groupManager.Factory.CreateRule();
             // This group matches workstations flagged MigratedAE and stays hidden. Its id is
             // cached only when the group is created here, not when the group already exists.
-            rule.Add(new BitClause(this.m_sidAeStatusFlags, EBitClauseOperations.Set, (long)AEWksFlags.MigratedAE));
+            rule.Add(new BitClause(this.m_sidAeStatusFlags, EBitClauseOperations.Set, (int)AEWksFlags.MigratedAE));
             filter.AddRule(rule);
             
             GroupInfo groupInfo = null;
@@ -700,7 +701,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 EClauseOperations.EqualTo, (long)policySettings.Id));
             // The visible policy group holds initialized workstations whose policy id matches this
             // policy.
-            rule.Add(new BitClause(this.m_sidAeStatusFlags, EBitClauseOperations.Set, (long)AEWksFlags.Initialized));
+            rule.Add(new BitClause(this.m_sidAeStatusFlags, EBitClauseOperations.Set, (int)AEWksFlags.Initialized));
             filter.AddRule(rule);
             
             GroupInfo groupInfo = null;
@@ -730,7 +731,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             // timestamp differs from the current one, that is, machines that still need the latest
             // settings. The compare is case-sensitive, so the timestamps must match exactly.
             rule.Add(groupManager.Factory.CreateStringClause(AELoadinConstants.m_sidAEPolicyTimeStamp, EClauseOperations.NotEqualTo, policySettings.TimeStamp, EStringCompareOptions.CaseSensitive));
-            rule.Add(new BitClause(this.m_sidAeStatusFlags, EBitClauseOperations.Set, (long)AEWksFlags.Initialized));
+            rule.Add(new BitClause(this.m_sidAeStatusFlags, EBitClauseOperations.Set, (int)AEWksFlags.Initialized));
             filter.AddRule(rule);
             
             GroupInfo groupInfo = null;

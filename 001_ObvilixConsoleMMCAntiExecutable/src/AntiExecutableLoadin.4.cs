@@ -48,7 +48,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             ReportingDatabaseHandler rdbHndlr = new ReportingDatabaseHandler(OwnerServer.RDBConnectionString);
 
             // Get all policy and for each policy check for non compliant workstation and update the client.
-            Dictionary<long, PolicySettings> policyDictionary = rdbHndlr.GetAllPolicySettings();
+            Dictionary<string, PolicySettings> policyDictionary = rdbHndlr.GetAllPolicySettings();
 
             foreach (PolicySettings policySettings in policyDictionary.Values)
             {

@@ -51,7 +51,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// <summary>
         /// Members
         /// </summary>
-        private delegate void EmptyCCLNotificationDlgDelegate();
         #endregion Members
 
         /// <summary>

@@ -160,7 +160,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             dlgEnableDFMCompatibility.objDataStoreAccessHelper = OwnerConsole.CreateDataStoreAccessHelper();
             // The dialog receives the selection by ref, so the caller's workstation list can be
             // changed by this call.
-            bRetCheckWksInDFrozenMode = dlgEnableDFMCompatibility.CheckSelectedWktInFrozenMode(bRetCheckWksInDFrozenMode, ref i_selectedWorkstations);
+            dlgEnableDFMCompatibility.CheckSelectedWktInFrozenMode(bRetCheckWksInDFrozenMode, ref i_selectedWorkstations);
             // Finding even one workstation in frozen mode shows the warning dialog and makes the
             // method return false, whatever the dialog result.
             if (dlgEnableDFMCompatibility.nDFFrozenModeWorkStationsCount > 0)
@@ -687,7 +687,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             {
                 // The status is set to processing before the XML is built, so it is updated even
                 // if building later fails.
-                console.UpdateReportStatus(reportGenArgs.ReportId, (int)AEReportStatus.UnderProcessing);
+                console.UpdateReportStatus(reportGenArgs.ReportId, (int)EReportStatus.Generating);
                
                 MemoryStream msXmlData = CreateFileReportXml(reportItemList, serverIdToName, reportGenArgs.IdentiFileWebsite);
                
@@ -711,7 +711,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
             try
             {
-                console.UpdateReportStatus(reportGenArgs.ReportId, (int)AEReportStatus.UnderProcessing);
+                console.UpdateReportStatus(reportGenArgs.ReportId, (int)EReportStatus.Generating);
 
                 MemoryStream msXmlData = CreatePublisherReportXml(reportItemList, serverIdToName);
 

@@ -402,7 +402,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// Empty input returns an empty list before parsing, since XDocument.Parse throws on an
         /// empty string. The file name is taken from PATHNAME.
         /// </summary>
-        private List<ECLItem> GetECLItemsFromXML(string strEcl)
+        internal static List<ECLItem> GetECLItemsFromXML(string strEcl)
         {
             List<ECLItem> retValue = new List<ECLItem>();
 
@@ -721,7 +721,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             IntPtr outputECL = IntPtr.Zero;
             bool succeeded = AELoadinConstants.ScanEcl(selectedPubPath, true, subDir, 
                 true, 1, allowComment, 
-                ref outputECL);
+                ref outputECL) != 0;
             String retValue = "";
             if (outputECL != IntPtr.Zero)
             {

@@ -132,12 +132,25 @@ namespace Obvilix.Console.MMC.AntiExecutable
         [Description("tag_clar_Error_AVScanFailed")]
         Error_AVScanFailed = 7038,
 
+        // Codes the install, uninstall and reassign processors report.
+        [Description("tag_clar_uninstallError_MSIAlreadyInProcess")]
+        uninstallError_MSIAlreadyInProcess = 7040,
+
+        [Description("tag_clar_installError_ProgramBlocked")]
+        installError_ProgramBlocked = 7041,
+
+        [Description("tag_clar_ManifestAccess_Denied")]
+        ManifestAccess_Denied = 7042,
+
+        [Description("tag_clar_InstalledProductProperties_NotFound")]
+        InstalledProductProperties_NotFound = 7043,
+
         /// <summary>
-        /// These two bounds sit one past each end of the real codes (6999 and 7039). A check
-        /// written as strictly between them accepts exactly 7000..7038. Adding a code past 7038
+        /// These two bounds sit one past each end of the real codes (6999 and 7044). A check
+        /// written as strictly between them accepts exactly 7000..7043. Adding a code past 7043
         /// means raising the maximum.
         /// </summary>
-        MaxAELoadinActionFailureCode = 7039,
+        MaxAELoadinActionFailureCode = 7044,
         MinAELoadinActionFailureCode = 6999
     }
 }

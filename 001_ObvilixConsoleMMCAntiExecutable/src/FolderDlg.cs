@@ -692,7 +692,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     objFolderRule.FileInformation = null;
                     objFolderRule.FolderPath = path;
                     objFolderRule.RuleId = 0;
-                    objFolderRule.RulePattern = RULE_PATTERN.FOLDER;
+                    objFolderRule.RulePattern = (int)RuleTypes.Folder;
                     objFolderRule.Trusted = false;
 
                     policyFolderRules.Add(objFolderRule);

@@ -47,7 +47,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             TaskActionResult result = new AELoadinActionResult(EAELoadinActionFailureCode.failed);
             bool bOnlyComVersionLow = false;
 
-            bool bCompatible = WksInfoHelper.CheckVersionCompitablity(info.DataStoreAccessHelper, info.WorkstationId, out bOnlyComVersionLow);
+            bool bCompatible = WksInfoHelper.CheckVersionCompitablity(info.DataStoreAccessHelper, info.WorkstationId, ref bOnlyComVersionLow);
             if (!bCompatible && !bOnlyComVersionLow)
             {
                 result = new AELoadinActionResult(EAELoadinActionFailureCode.installError_DiffVersionFound);
@@ -63,7 +63,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             if (!string.IsNullOrEmpty(AEActionParams.EntLicenseKey) || !string.IsNullOrEmpty(AEActionParams.ServerLicenseKey))
             {
                 object[] arrInputParams = { "License", "string", "" };
-                if (wmiPasswordHandler.PrepareInputParam(out result, ref arrInputParams))
+                if (wmiPasswordHandler.PrepareInputParam(ref result, ref arrInputParams))
                 {
                     if (AEActionParams != null)
                     {
@@ -113,7 +113,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             }
 
             object[] arrInputParamsConfig = { "ConfigXml", "string", "" };
-            if (wmiPasswordHandler.PrepareInputParam(out result, ref arrInputParamsConfig))
+            if (wmiPasswordHandler.PrepareInputParam(ref result, ref arrInputParamsConfig))
             {
                 m_tracer.Assert(AEActionParams != null);
                 if (AEActionParams != null)

@@ -36,14 +36,14 @@ namespace Obvilix.Console.MMC.AntiExecutable
             bool bOnlyComVersionLow = false;
             // An incompatible version fails at once unless only the component version is low; in
             // that case the task carries on.
-            bool bCompatible = WksInfoHelper.CheckVersionCompitablity(threadProcInfo.DataStoreAccessHelper, threadProcInfo.WorkstationId, out bOnlyComVersionLow);
+            bool bCompatible = WksInfoHelper.CheckVersionCompitablity(threadProcInfo.DataStoreAccessHelper, threadProcInfo.WorkstationId, ref bOnlyComVersionLow);
             if (!bCompatible && !bOnlyComVersionLow)
             {
                 result = new AELoadinActionResult(EAELoadinActionFailureCode.installError_DiffVersionFound);
                 threadProcInfo.Done(result);
                 return;
             }
-            bool bIsWksHasValidLicense = WksInfoHelper.IsWksHasValidLicense(threadProcInfo, out result, this.NetComm);
+            bool bIsWksHasValidLicense = WksInfoHelper.IsWksHasValidLicense(threadProcInfo, ref result, this.NetComm);
             if (bIsWksHasValidLicense)
             {
                 // Each remote parameter is a name, type, value triple, so the values sit at
@@ -52,7 +52,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 CWMIPasswordHandler wmiPasswordHandler = new CWMIPasswordHandler(threadProcInfo, this.NetComm);
 				// PrepareInputParam may change the array by reference, so the value slots are
 				// filled only after it returns.
-				if(wmiPasswordHandler.PrepareInputParam(out result, ref arrInputParams))
+				if(wmiPasswordHandler.PrepareInputParam(ref result, ref arrInputParams))
 				{
 					LocaScanActionParams LocalScanActionParams = (LocaScanActionParams)(threadProcInfo.TaskActionParams);
 					arrInputParams[2] = LocalScanActionParams.ScanPriority;

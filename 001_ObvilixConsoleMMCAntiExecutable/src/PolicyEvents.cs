@@ -20,12 +20,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
     }
 
 
-    [Serializable()]
-    public enum UpdatePolicyAddType
-    {
-        AddFiles,
-        AddPublishers
-    }
 
 
     /// <summary>

@@ -77,7 +77,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     {
                         string destinationPath = string.Empty;
                         comResult = base.NetComm.SendFile(procInfo.WorkstationId, procInfo.ConnectionInfo, alertFilePath,
-                                                          true, EObvilixDataLocation.WksInstallationFolder, ref destinationPath);
+                                                          true, EObvilixDataLocation.WksInstallationFolder, out destinationPath);
                         if (comResult.Failed)
                         {
                             taskActionResult = TaskActionResult.CreateTaskCommunicationResult(comResult);

@@ -98,7 +98,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 _UpdatePolicyInfo = new UpdatePolicyInfo();
                 _UpdatePolicyInfo.UpdatePolicies = chkAddAs.Checked;
                 _UpdatePolicyInfo.AddAsAllowed = cmbAllowBlock.SelectedIndex == 0;  //0 is for allow, 1 is for block
-                _UpdatePolicyInfo.AddType = _bPublisher ? UpdatePolicyAddType.PUBLISHER : UpdatePolicyAddType.FILE;
+                _UpdatePolicyInfo.AddType = _bPublisher ? UpdatePolicyAddType.AddPublishers : UpdatePolicyAddType.AddFiles;
                 foreach (object obj in chkListBoxPolicies.CheckedItems)
                 {
                     _UpdatePolicyInfo.PolicyIds.Add(_PolicyNameToId[obj.ToString()]);

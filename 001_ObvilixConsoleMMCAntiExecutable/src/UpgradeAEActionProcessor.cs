@@ -86,7 +86,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 // Get last scan expiry event count.
                 int scanExpiryEvenCountBeforeUpgrade = GetFaveLastScanExpiryEventCount(info, false);
 
-                CommunicationResult sendfileret = netcomm.SendFile(info.WorkstationId, info.ConnectionInfo, msiFileName, true, EObvilixDataLocation.eCommonAppData, ref localPath);
+                CommunicationResult sendfileret = netcomm.SendFile(info.WorkstationId, info.ConnectionInfo, msiFileName, true, EObvilixDataLocation.eCommonAppData, out localPath);
                 if (sendfileret.Failed)
                 {
                     result = TaskActionResult.CreateTaskCommunicationResult(sendfileret);
