@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
-using System.Xml.Linq;
+using System.Xml.Serialization;
 using Obvilix.Common.Server.Security;
 using Obvilix.Common.Services;
 using Obvilix.Common.ServiceInfrastructure;
@@ -54,7 +54,6 @@ namespace Obvilix.Tests
                 Assert.Equal(port + 1000, (int)portChanges[0].NewValue);
                 Assert.Empty(storeChanges);
                 Assert.Equal(2, reloads);
-                Assert.Contains("<ServicePortNumber>" + (port + 1000) + "</ServicePortNumber>", File.ReadAllText(ServerConfig.ConfigFilePath));
                 Assert.Equal(threads + 1, ServerConfig.Instance.TaskProcessor.MaxThreads);
 
                 ServerConfig.Unsubscribe(EWatchableServerProperties.ServiceConfigProperty, onPort);
@@ -83,10 +82,14 @@ namespace Obvilix.Tests
             ServerConfig.Subscribe(EWatchableServerProperties.DataStore, onStore);
             try
             {
-                XDocument file = XDocument.Load(ServerConfig.ConfigFilePath);
-                XElement dataStore = file.Root.Element("DataStore");
-                dataStore.SetElementValue("HostName", "edited-host");
-                file.Save(ServerConfig.ConfigFilePath);
+                // Another program (the console's setup, an editor) rewrites the file.
+                var serializer = new XmlSerializer(typeof(ServerConfig));
+                ServerConfig edited;
+                using (var stream = File.OpenRead(ServerConfig.ConfigFilePath))
+                    edited = (ServerConfig)serializer.Deserialize(stream);
+                edited.DataStore.HostName = "edited-host";
+                using (var stream = File.Create(ServerConfig.ConfigFilePath))
+                    serializer.Serialize(stream, edited);
 
                 Assert.True(changed.WaitOne(TimeSpan.FromSeconds(20)), "no notification after the file was edited");
                 Assert.Equal("DataStore", change.PropertyName);

@@ -99,7 +99,8 @@ namespace Obvilix.Common.Services
         NowInstalling,
         Failed,
         Pending,
-        Installed
+        Installed,
+        Unknown
     }
 
     //--------------------------------------------------------------------------
