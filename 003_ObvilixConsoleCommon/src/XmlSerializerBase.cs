@@ -14,9 +14,11 @@ namespace Obvilix.Console.Common
     /// <summary>
     /// Base of the settings classes. Through XmlSerializer (IXmlSerializable) each public property
     /// that can be read and written, and is not XmlIgnore, becomes one element named after the
-    /// property or its XmlElement name. TimeSpan, DateTime, enums, byte[] (base 64), nested settings
-    /// and dictionaries (one Item element per entry) are written in a form that reads back; other
-    /// values go through XmlSerializer. An element with
+    /// property or its XmlElement name. A plain value (number, string, bool, enum, TimeSpan as
+    /// TimeSpan.ToString, DateTime, byte[] in base 64) stands in its value attribute,
+    /// <c>&lt;ServicePortNumber value="7753" /&gt;</c>, the form the server's other readers of the
+    /// settings file take; nested settings and dictionaries (one Item element per entry, keyed by
+    /// its Key attribute) hold child elements; other values go through XmlSerializer. An element with
     /// no matching property goes to HandleUnkownPropertyName and is skipped, so settings dropped
     /// from a class do not stop an old file from loading.
     /// Two settings objects are Equal when their properties that EvaluateProperty accepts and that
@@ -214,7 +216,8 @@ namespace Obvilix.Console.Common
 
                 writer.WriteStartElement(GetElementName(property));
                 WriteValue(writer, value);
-                writer.WriteEndElement();
+                // A settings element always gets its end tag: readers walk to it even when empty.
+                if (IsText(value.GetType())) writer.WriteEndElement(); else writer.WriteFullEndElement();
             }
         }
 
@@ -308,7 +311,7 @@ namespace Obvilix.Console.Common
 
         private static string ToText(object value)
         {
-            if (value is TimeSpan) return XmlConvert.ToString((TimeSpan)value);
+            if (value is TimeSpan) return ((TimeSpan)value).ToString();
             if (value is DateTime) return XmlConvert.ToString((DateTime)value, XmlDateTimeSerializationMode.RoundtripKind);
             if (value is bool) return XmlConvert.ToString((bool)value);
             if (value is byte[]) return Convert.ToBase64String((byte[])value);
@@ -318,7 +321,7 @@ namespace Obvilix.Console.Common
         private static object FromText(string text, Type type)
         {
             if (type == typeof(string)) return text;
-            if (type == typeof(TimeSpan)) return XmlConvert.ToTimeSpan(text);
+            if (type == typeof(TimeSpan)) return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
             if (type == typeof(DateTime)) return XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.RoundtripKind);
             if (type == typeof(bool)) return XmlConvert.ToBoolean(text.ToLowerInvariant());
             if (type == typeof(byte[])) return Convert.FromBase64String(text);
@@ -333,7 +336,7 @@ namespace Obvilix.Console.Common
 
             if (IsText(type))
             {
-                writer.WriteString(ToText(value));
+                writer.WriteAttributeString("value", ToText(value));
             }
             else if (value is XmlSerializerBase)
             {
@@ -362,7 +365,10 @@ namespace Obvilix.Console.Common
         {
             if (IsText(type))
             {
-                return FromText(reader.ReadElementContentAsString(), type);
+                // Without a value attribute the setting keeps what it holds.
+                string text = reader.GetAttribute("value");
+                reader.Skip();
+                return text == null ? current : FromText(text, type);
             }
 
             if (typeof(XmlSerializerBase).IsAssignableFrom(type))

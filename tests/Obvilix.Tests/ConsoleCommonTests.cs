@@ -173,10 +173,10 @@ namespace Obvilix.Tests
             var writer = new StringWriter();
             new XmlSerializer(typeof(TestSettings)).Serialize(writer, settings);
             string xml = writer.ToString();
-            Assert.Contains("<Secret>AQID</Secret>", xml);
+            Assert.Contains("<Secret value=\"AQID\" />", xml);
             Assert.DoesNotContain("Ignored", xml);
 
-            var read = RoundTrip(xml.Replace("<Period>", "<Dropped>old</Dropped><Period>"));
+            var read = RoundTrip(xml.Replace("<Period ", "<Dropped>old</Dropped><Period "));
             Assert.Equal(TimeSpan.FromMinutes(90), read.Period);
             Assert.Equal("2020-01-01", read.LastFired["alert"]);
             Assert.True(read.Nested.Enabled);

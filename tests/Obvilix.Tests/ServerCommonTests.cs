@@ -103,6 +103,38 @@ namespace Obvilix.Tests
                 ServerConfig.Save();
             }
         }
+
+        [Fact]
+        public void TheServiceFactoryReadsTheShippedSettingsAfterASave()
+        {
+            // 032's ServiceFactory takes the port, certificate and WCF limits from the same file
+            // through its own reader (ServerConfigReader).
+            ServerConfig current = ServerConfig.Instance;
+            var before = new ServerConfig();
+            before.DeepCopyFrom(current);
+            ServerConfig shipped;
+            using (var stream = File.OpenRead(ServerConstants.GetExecutionDir() + ServerConstants.ServerConfigFilename))
+                shipped = (ServerConfig)new XmlSerializer(typeof(ServerConfig)).Deserialize(stream);
+            try
+            {
+                ServerConfig.Instance.DeepCopyFrom(shipped);
+                ServerConfig.Save();
+
+                Type readerType = typeof(Obvilix.Core.Extensions.ServiceFactory).Assembly.GetType("Obvilix.Core.Extensions.ServerConfigReader", true);
+                object reader = Activator.CreateInstance(readerType, true);
+                object read = readerType.GetMethod("ReadConfiguration").Invoke(reader, null);
+                Func<object, string, object> get = (o, name) => o.GetType().GetProperty(name).GetValue(o, null);
+                Assert.Equal(7753, get(read, "PortNumber"));
+                Assert.Equal(50, get(get(read, "Parameters"), "MaxConcurrentSessions"));
+                Assert.Equal(TimeSpan.FromMinutes(1), get(get(read, "Parameters"), "SendTimeout"));
+                Assert.Equal("", get(get(read, "Certificate"), "Thumbprint"));
+            }
+            finally
+            {
+                ServerConfig.Instance.DeepCopyFrom(before);
+                ServerConfig.Save();
+            }
+        }
     }
 
     public class SecureCommTests
