@@ -7,10 +7,8 @@ using Obvilix.Common.Services;
 using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Console.SDK;
 using Obvilix.Console.Common;
-using Obvilix.Core.Common.Tracing;
 using Obvilix.Console.Common.Threading;
 using Obvilix.Core.Common.Alerts;
-using Obvilix.Common.Tracing;
 
 namespace Obvilix.Console.MMC
 {

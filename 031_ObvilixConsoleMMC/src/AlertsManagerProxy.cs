@@ -12,7 +12,7 @@ namespace Obvilix.Console.MMC
 	/// <summary>
 	/// Provides access to Obvilix alerts
 	/// </summary>
-	public class AlertsManagerProxy : IAlertsManager
+	public class AlertsManagerProxy : IAlertsManager, IDisposable
 	{
 		/// <summary>
 		/// CTor.  Requires a non-null core client.

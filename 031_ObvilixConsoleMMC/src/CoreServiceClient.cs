@@ -18,7 +18,6 @@ using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
 using System.ServiceModel.Description;
 using Obvilix.Common;
-using Obvilix.Console.MMC.Common;
 using System.ComponentModel;
 using Obvilix.Common.Security.Control;
 using System.ServiceModel.Configuration;
@@ -1174,7 +1173,7 @@ namespace Obvilix.Console.MMC
 
         #region Faults to events
 
-        protected override void GenerateFaultedEvent(EConnectionError reason, Exception ex)
+        protected internal override void GenerateFaultedEvent(EConnectionError reason, Exception ex)
         {
             if (!DisableFaults)
             {
@@ -1418,9 +1417,9 @@ namespace Obvilix.Console.MMC
                 }
                 Tracer.Assert(null != statusInfo);
 
-                // Only items flagged CanTransform are formatted by their plug-in. A
+                // Only items flagged RequiresDisplayStringLookup are formatted by their plug-in. A
                 // NullReferenceException from that call is logged and gives an empty string.
-                if ((statusInfo != null) && (statusInfo.Options & StatusItemInfoOptions.CanTransform) == StatusItemInfoOptions.CanTransform)
+                if ((statusInfo != null) && (statusInfo.Options & StatusItemOptions.RequiresDisplayStringLookup) == StatusItemOptions.RequiresDisplayStringLookup)
                 {
                     try
                     {

@@ -6,7 +6,6 @@ using Obvilix.Common;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
-using Obvilix.Obvilix.Console.Common;
 
 namespace Obvilix.Console.MMC
 {

@@ -8,6 +8,7 @@ using Obvilix.Console.SDK.WolRelay;
 using Obvilix.Common.Asset;
 using Obvilix.Common.Groups;
 using Obvilix.Common.ServiceInfrastructure;
+using Obvilix.Common.Services;
 using Obvilix.Common.Data.Common;
 using Obvilix.Common.Loadins;
 

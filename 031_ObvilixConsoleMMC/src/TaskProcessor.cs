@@ -174,10 +174,10 @@ namespace Obvilix.Console.MMC
             bool isCore = actionInfo.ActionId.ProductId == ObvilixCoreConstants.CoreLoadinProductId;
 
             // Core actions never count as server actions, whatever their attributes say.
-            bool isServerAction = !isCore && ((int)actionInfo.Attributes & (int)EActionAttributes.IsServerActionLocal) == (int)EActionAttributes.IsServerActionLocal;
-            bool isGlobalServerAction = !isCore && ((int)actionInfo.Attributes & (int)EActionAttributes.IsServerActionGlobal) == (int)EActionAttributes.IsServerActionGlobal;
+            bool isServerAction = !isCore && ((uint)actionInfo.Attributes & (long)EActionAttributes.IsServerActionLocal) == (long)EActionAttributes.IsServerActionLocal;
+            bool isGlobalServerAction = !isCore && ((uint)actionInfo.Attributes & (long)EActionAttributes.IsServerActionGlobal) == (long)EActionAttributes.IsServerActionGlobal;
             // TargetsEveryone counts only when the action is neither kind of server action.
-            bool targetsEveryone = !isServerAction && !isGlobalServerAction && ((int)actionInfo.Attributes & (int)EActionAttributes.TargetsEveryone) == (int)EActionAttributes.TargetsEveryone;
+            bool targetsEveryone = !isServerAction && !isGlobalServerAction && ((uint)actionInfo.Attributes & (long)EActionAttributes.TargetsEveryone) == (long)EActionAttributes.TargetsEveryone;
             bool isCheckWksOnlineStatusAction = task.Configuration.ActionId.Equals(CoreLoadinConstants.checkWksOnlineStatusActionId);
 
             // The online-status check action is exempt; otherwise a check is forced when server

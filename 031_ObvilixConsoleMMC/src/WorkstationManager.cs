@@ -5,7 +5,6 @@ using Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
-using DatabaseContext = Obvilix.Server.DataStoreAccess.DatabaseContext;
 
 namespace Obvilix.Console.MMC
 {

@@ -13,7 +13,7 @@ namespace Obvilix.Common.Groups
     /// WorkstationGroupsManagerClient, and the group and rule events the server publishes are
     /// handed to the handlers subscribed here.
     /// </summary>
-    public class WorkstationGroupsManagerProxy : IWorkstationGroupsManager
+    public class WorkstationGroupsManagerProxy : IWorkstationGroupsManager, IDisposable
     {
         public WorkstationGroupsManagerProxy(WcfObjectFactory wcfFactory, string objectName, ITaskProcessor taskProcessor,
             DataStoreAccessHelper dataStore, GetDisplayStringDelegate displayStringHandler, Tracing tracer)
@@ -201,6 +201,27 @@ namespace Obvilix.Common.Groups
                 publicRule.SetRuleId(rule);
             }
             RuleEvents.PerformNotification(new RuleEventArgs(publicRule, mask));
+        }
+
+        /// <summary>
+        /// Raises a group event to this console's subscribers as if the server had published it.
+        /// </summary>
+        protected void GenerateGroupEvent(GroupId group, EWorkstationGroupsEvents eventMask)
+        {
+            GroupEvents.PerformNotification(new GroupEventArgs(group, eventMask));
+        }
+
+        /// <summary>
+        /// A group made here under the given id, for groups the server does not hold (discovery groups).
+        /// </summary>
+        protected GroupInfo CreateCustomGroupInfo(GroupId group, GroupId parent, string name, WorkstationFilter filter)
+        {
+            return GroupFactory.CreateGroup(group, parent, name, filter);
+        }
+
+        public void Dispose()
+        {
+            Client.Dispose();
         }
 
         protected virtual void OnGroupCallback(IEnumerable<GroupEventHandler> handlers, GroupEventArgs args)

@@ -13,7 +13,7 @@ namespace Obvilix.Server.TaskProcessor
 	///This class is the Schedule Management Dialog. It derives from CoreForm so
 	///that it can utilize the CoreConsole SDK utility functions.
 	///</summary>
-	public class ScheduledOrImmediateTaskDlg : CoreForm
+	public partial class ScheduledOrImmediateTaskDlg : CoreForm
 	{
 		#region Private Information
 
@@ -253,7 +253,7 @@ namespace Obvilix.Server.TaskProcessor
 			{
 				if (!whichWeek.Equals("AllWeeks"))
 				{
-					WeekInfo weekInfo;
+					TaskSchedulerDlg.WeekInfo weekInfo;
 					weekInfo.WhichWeek = whichWeek;
 					weekInfo.DisplayName = ConsoleResourceMgr.GetString("tag_ts_" + whichWeek);
 					comboWhichWeek.Items.Add(weekInfo);
@@ -267,7 +267,7 @@ namespace Obvilix.Server.TaskProcessor
 			{
 				if (!dayOfWeek.Equals("AllDays"))
 				{
-					DaysInfo daysInfo;
+					TaskSchedulerDlg.DaysInfo daysInfo;
 					daysInfo.WhichDay = dayOfWeek;
 					daysInfo.DisplayName = ConsoleResourceMgr.GetString("tag_ts_" + dayOfWeek);
 					comboDayOfWeek.Items.Add(daysInfo);
@@ -995,7 +995,7 @@ namespace Obvilix.Server.TaskProcessor
 
 			foreach (object item in dialog.comboWhichWeek.Items)
 			{
-				WeekInfo weekInfoItem = (WeekInfo)item;
+				TaskSchedulerDlg.WeekInfo weekInfoItem = (TaskSchedulerDlg.WeekInfo)item;
 
 				if (whichweek.Equals(weekInfoItem.WhichWeek))
 				{
@@ -1008,7 +1008,7 @@ namespace Obvilix.Server.TaskProcessor
 
 			foreach (object item in dialog.comboDayOfWeek.Items)
 			{
-				DaysInfo daysInfoItem = (DaysInfo)item;
+				TaskSchedulerDlg.DaysInfo daysInfoItem = (TaskSchedulerDlg.DaysInfo)item;
 
 				if (daysweek.Equals(daysInfoItem.WhichDay))
 				{

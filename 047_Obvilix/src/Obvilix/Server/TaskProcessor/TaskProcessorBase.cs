@@ -1306,7 +1306,7 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 			eventDef = m_SchedulerFactory.CreateEvent(task.Name, calendarNormal, seeFestTrigger, taskOwner.ToString(), task.Id);
 
 			TimeSpan lateToGo = new TimeSpan(0, 0, 0);
-			ActionDefinition actionDef = m_SchedulerFactory.CreateAction(task.Name, eventDef, lateToGo, string.Empty, RelativeTimeType.TimeType_None);
+			ActionDefinition actionDef = m_SchedulerFactory.CreateAction(task.Name, eventDef, lateToGo, string.Empty, RelativeTimeType.FromEventStart);
 			eventDef.AddAction(actionDef);
 
 			int conflicts = 0;

@@ -13,6 +13,7 @@ using Obvilix.Console.Common;
 using Obvilix.CoreServer.CommunicationProvider;
 using Obvilix.Common.Services;
 using Obvilix.Common.ServiceInfrastructure;
+using ETaskDisplayOptions = Obvilix.Console.SDK.EDisplayOptions;
 
 namespace Obvilix.Server.TaskProcessor
 {
@@ -854,7 +855,7 @@ namespace Obvilix.Server.TaskProcessor
                 // 1. Get the current tasks from the task processor
                 List<TaskId> currentTasks = GetCurrentTasks();
 
-                Base.Tracer.Trace(String.Format("in SynchronizeTaskList(), there are {0} existing tasks",
+                base.Tracer.Trace(String.Format("in SynchronizeTaskList(), there are {0} existing tasks",
                     currentTasks.Count));
 
                 // 2. Update the cache and notify task listeners
@@ -913,7 +914,7 @@ namespace Obvilix.Server.TaskProcessor
                     }
 
                     // Notify the task listeners
-                    Base.Tracer.Trace("SynchronizeTaskList() Notifying "
+                    base.Tracer.Trace("SynchronizeTaskList() Notifying "
                         + taskId + ": " + flags.ToString());
 
                     base.SendTaskEvent(taskId, flags);
@@ -931,7 +932,7 @@ namespace Obvilix.Server.TaskProcessor
 
             catch (ThreadAbortException)
             {
-                Base.Tracer.Trace("Task synchronization thread was aborted");
+                base.Tracer.Trace("Task synchronization thread was aborted");
             }
             catch (Exception)
             {

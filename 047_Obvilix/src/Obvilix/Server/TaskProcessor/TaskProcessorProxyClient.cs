@@ -8,8 +8,8 @@ namespace Obvilix.Server.TaskProcessor
     using Console.SDK.Groups;
     using Infrastructure.WorkstationCommunication;
     using Scheduler;
-    using Common.ServiceInfrastructure;
-    using Common.Services;
+    using Obvilix.Common.ServiceInfrastructure;
+    using Obvilix.Common.Services;
 
     /// <summary>
     /// Task Processor proxy client. Provides connection to taskProcessorService

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Obvilix.Console.Common;
+using Obvilix.Console.MMC;
+using Obvilix.Console.SDK;
+using Xunit;
+
+namespace Obvilix.Tests
+{
+    public class ConsoleMmcTests
+    {
+        /// <summary>The console's alert cache (AlertsManagerClient's private AlertsCache), through its own members.</summary>
+        private sealed class AlertCache
+        {
+            private readonly object m_Cache = Activator.CreateInstance(
+                typeof(CoreServiceClient).Assembly.GetType("Obvilix.Console.MMC.AlertsManagerClient+AlertsCache", true));
+
+            private object Call(string method, object arg)
+            {
+                return m_Cache.GetType().GetMethod(method).Invoke(m_Cache, new[] { arg });
+            }
+
+            public void Add(Alert alert) { Call("CacheAlert", alert); }
+            public Alert Get(long id) { return (Alert)Call("GetAlert", new AlertId(id)); }
+            public List<AlertId> Update(AlertEvent e) { return ((IEnumerable<AlertId>)Call("Update", e)).ToList(); }
+        }
+
+        private static Alert NewAlert(long id, params WorkstationId[] workstations)
+        {
+            var info = new AlertInfo(new AlertModelId(ObvilixCoreConstants.CoreLoadinProductId, 1), workstations.ToList(), "alert");
+            return new Alert(new AlertId(id), info, DateTime.Now);
+        }
+
+        [Fact]
+        public void DeletedWorkstationsShrinkCachedAlertsOrDropThem()
+        {
+            WorkstationId a = new WorkstationId(), b = new WorkstationId(), c = new WorkstationId();
+            var cache = new AlertCache();
+            Alert shared = NewAlert(1, a, b, c);
+            shared.Status = Alert.EStatus.Acknowledged;
+            cache.Add(shared);
+            cache.Add(NewAlert(2, b));
+
+            var updated = cache.Update(new AlertEvent(AlertEvent.EAlertEventType.DeletedWorkstations, new List<WorkstationId> { b }));
+
+            Assert.Equal(new[] { new AlertId(1) }, updated);
+            Assert.Equal(new[] { a, c }, cache.Get(1).Info.WorkstationIds);
+            Assert.Equal(Alert.EStatus.Acknowledged, cache.Get(1).Status);
+            Assert.Null(cache.Get(2));
+        }
+
+        [Fact]
+        public void StatusEventsChangeOnlyCachedAlertsOtherEventsDropThem()
+        {
+            var cache = new AlertCache();
+            cache.Add(NewAlert(1, new WorkstationId()));
+            cache.Add(NewAlert(2, new WorkstationId()));
+
+            var updated = cache.Update(new AlertEvent(AlertEvent.EAlertEventType.Status,
+                new List<AlertId> { new AlertId(1), new AlertId(9) }, null, Alert.EStatus.Closed));
+            Assert.Equal(new[] { new AlertId(1) }, updated);
+            Assert.Equal(Alert.EStatus.Closed, cache.Get(1).Status);
+            Assert.Null(cache.Get(9));
+
+            Assert.Empty(cache.Update(new AlertEvent(AlertEvent.EAlertEventType.DeleteAlert, new List<AlertId> { new AlertId(2) }, null, null)));
+            Assert.Null(cache.Get(2));
+            Assert.NotNull(cache.Get(1));
+        }
+
+        [Fact]
+        public void ConnectStatusFoldsInTheLoadinShareAndRejectsOvercompletion()
+        {
+            var status = new CoreServiceConnectStatus();
+            status.AddWork(3);
+            status.LoadinStatus.AddWork(2);
+            status.Message = "Connecting";
+            Assert.Equal("Connecting", status.Message);
+            status.LoadinStatus.Message = "Core";
+
+            Assert.Equal(5, status.TotalWork);
+            Assert.Equal("Connecting: Core", status.Message);
+            status.CompleteWork(3);
+            Assert.Equal(2, status.WorkRemaining);
+            status.LoadinStatus.Cancel();
+            Assert.True(status.Cancelled);
+            Assert.ThrowsAny<Exception>(() => status.CompleteWork(3));
+        }
+
+        [Fact]
+        public void LoadinVersionMismatchTellsWhichSideIsBehind()
+        {
+            var mismatch = new LoadinVersionMismatchException();
+            Assert.False(mismatch.ShouldThrow);
+
+            // Cached (console) version 3.2 against 3.1 on the server: the server is behind.
+            mismatch.Add(null, new VersionNumber(3, 2, 0, 0, 0), new VersionNumber(3, 1, 0, 0, 0));
+            Assert.True(mismatch.ShouldThrow);
+            Assert.True(mismatch.ServerNeedsUpgrade);
+            Assert.False(mismatch.ConsoleNeedsUpgrade);
+        }
+    }
+}
