@@ -94,6 +94,14 @@ namespace Obvilix.Common.Groups
 
         #endregion
 
+        /// <summary>
+        /// Reads the saved groups and rules again, after another process changed the file.
+        /// </summary>
+        public void ReloadGroups()
+        {
+            RestoreFromDisk();
+        }
+
         public WcfGroupContents GetWcfGroupContents(GroupId group)
         {
             GroupContents contents = GetGroupContents(group);
