@@ -7,6 +7,7 @@ using System.ServiceModel.Channels;
 
 namespace Obvilix.Console.EventReceiverWebServiceConsoleHost
 {
+    using EventReceiver = Obvilix.Console.EventReceiverWebService.EventReceiver;
     struct LaunchParams
     {
         public bool ShowHelp;

@@ -436,8 +436,8 @@ namespace Obvilix.CoreServer.Communication
             // here.
             if (oldValue != StatusColumnValues.Unknown)
             {
-                var status = new StatusItem(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, StatusItemType._Int32, (int)value);
-                var updatetime = new StatusItem(WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime, StatusItemType._DateTime, DateTime.Now);
+                var status = new StatusItem(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, StatusItemType.Integer, (int)value);
+                var updatetime = new StatusItem(WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime, StatusItemType.DateTime, DateTime.Now);
                 var workstationStatus = new WorkstationStatus(workstation, new List<StatusItem> { status, updatetime });
                 Core.AdvancedWorkstationStatus.Update(new List<WorkstationStatus> { workstationStatus });
             }

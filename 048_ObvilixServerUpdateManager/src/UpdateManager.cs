@@ -7,6 +7,7 @@ using System.Threading;
 
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
+using Obvilix.Console.SDK.LdapGroups;
 using Obvilix.Server.Core;
 
 namespace Obvilix.Server.UpdateManager {

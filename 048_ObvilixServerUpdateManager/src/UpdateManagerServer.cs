@@ -7,6 +7,7 @@ using System.ServiceModel;
 
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
+using Obvilix.Console.SDK.LdapGroups;
 
 namespace Obvilix.Server.UpdateManager {
 
@@ -43,7 +44,7 @@ namespace Obvilix.Server.UpdateManager {
         select build.product;
 
       foreach (UpdateManagerProduct product in remainingProducts) {
-        ProductInstalls[product] = InstallationStatus.Idle;
+        ProductInstalls[product] = InstallationStatus.Pending;
       }
     }
 
@@ -57,7 +58,7 @@ namespace Obvilix.Server.UpdateManager {
 
     public void InstallProduct(UpdateManagerProduct product) {
       InstallationStatus status = GetInstallStatus(product);
-      if (status == InstallationStatus.Installing) {
+      if (status == InstallationStatus.NowInstalling) {
         var msg = string.Format("{0} is already installing", product.Name);
         throw new InvalidOperationException(msg);
       }
@@ -98,7 +99,7 @@ namespace Obvilix.Server.UpdateManager {
     /// </summary>
     private void LaunchInstall(UpdateManagerProduct product) {
       if (!File.Exists(product.Filepath)) {
-        ProductInstalls[product] = InstallationStatus.Complete_Failure;
+        ProductInstalls[product] = InstallationStatus.Failed;
         Tracer.Trace(string.Format("File does not exist for product {0}, strange.", product.Name));
         return;
       }
@@ -136,11 +137,11 @@ namespace Obvilix.Server.UpdateManager {
           Tracer.Trace("Notifying of OnInstallLaunched");
           installStartedHandle();
         }
-        ProductInstalls[product] = InstallationStatus.Installing;
+        ProductInstalls[product] = InstallationStatus.NowInstalling;
         childProcess.Start();
       } catch (Exception e) {
         Tracer.Error("Exception while spawning process.", e);
-        ProductInstalls[product] = InstallationStatus.Complete_Failure;
+        ProductInstalls[product] = InstallationStatus.Failed;
       }
     }
 
@@ -148,24 +149,24 @@ namespace Obvilix.Server.UpdateManager {
       switch (process.ExitCode) {
       case 0:
         Tracer.Trace("Installation completed sucessfully with ExitCode: " + process.ExitCode);
-        return InstallationStatus.Complete_Success;
+        return InstallationStatus.Installed;
       case 1641:  // ERROR_SUCCESS_REBOOT_INITIATED
       case 3010:  // ERROR_SUCCESS_REBOOT_REQUIRED
       case 3011:  // ERROR_SUCCESS_RESTART_REQUIRED
         Tracer.Warning("Installation completed sucessfully with ExitCode: " + process.ExitCode);
-        return InstallationStatus.Complete_Success;
+        return InstallationStatus.Installed;
       case 1618:  // ERROR_INSTALL_ALREADY_RUNNING
       default:
         Tracer.Error("Installation failed with ExitCode: " + process.ExitCode);
-        return InstallationStatus.Complete_Failure;
+        return InstallationStatus.Failed;
       }
     }
 
     private void TryCleanupFile(UpdateManagerProduct product, InstallationStatus result) {
       try {
-        if (result == InstallationStatus.Complete_Success) {
+        if (result == InstallationStatus.Installed) {
           File.Delete(product.Filepath);
-        } else if (result == InstallationStatus.Complete_Failure) {
+        } else if (result == InstallationStatus.Failed) {
           FileInfo fi = new FileInfo(product.Filepath);
           string errorPath = Path.Combine(ErrorPath, fi.Name);
           File.Move(product.Filepath, errorPath);

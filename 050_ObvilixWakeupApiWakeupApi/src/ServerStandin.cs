@@ -63,7 +63,7 @@ namespace Obvilix.WakeupApi.WakeupApi
             coreLoadin = new CoreLoadin(ConsoleResourceMgr.CurrCulture, false);
 
             // Set CoreLoadin computed items
-            IEnumerable<StatusItemInfo> itemInfos = coreLoadin.StatusInfo.Where(item => ((item.Options & DataStoreOptions.ComputedField) == DataStoreOptions.ComputedField));
+            IEnumerable<StatusItemInfo> itemInfos = coreLoadin.StatusInfo.Where(item => ((item.Options & StatusItemOptions.Computed) == StatusItemOptions.Computed));
             foreach (StatusItemInfo info in itemInfos)
             {
                 m_WorkstationStatusProvider.ComputedItems.Add(info.StatusItemId);
@@ -123,7 +123,7 @@ namespace Obvilix.WakeupApi.WakeupApi
                     }
                 }
 
-                if (itemInfo != null && (itemInfo.Options & DataStoreOptions.CustomDisplayString) == DataStoreOptions.CustomDisplayString)
+                if (itemInfo != null && (itemInfo.Options & StatusItemOptions.RequiresDisplayStringLookup) == StatusItemOptions.RequiresDisplayStringLookup)
                 {
                     try
                     {

@@ -37,7 +37,7 @@ namespace Obvilix.WakeupApi.WakeupApi
             StatusDataResult statusAll = ((Obvilix.Common.Groups.WorkstationGroupsManagerBase)Parameters.groupManager).DataStore.GetStatusDataAll();
             wksStatus = statusAll.Data;
 
-            if (filterType == ManagedWksFiler.GroupName)
+            if (filterType == ManagedWksFiler.WksGroupName)
             {
                 string grpRequest = value1 as string;
                 if (string.IsNullOrEmpty(grpRequest))

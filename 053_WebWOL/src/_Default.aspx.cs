@@ -469,7 +469,7 @@ namespace WebWOL
             // EmptyDataText.
             if (guidList.Count > 0)
             {
-                dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.SelectedMachines, guidList, null, ref m_data);
+                dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.WksList, guidList, null, ref m_data);
                 m_tracer.Trace("In GetUserWorkstations() returns # of workstations: " + dt.Rows.Count);
                 // A result needs rows and more than one column before its names are shortened and
                 // it is used as the grid source.
@@ -879,10 +879,10 @@ namespace WebWOL
                         // wildcard name match.
                         if (!string.IsNullOrEmpty(TextBoxMultiPurpose1.Text))
                         {
-                            dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.NamesLikeSearchStringPlusWildcard, TextBoxMultiPurpose1.Text, null, ref m_data);
+                            dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.WksName, TextBoxMultiPurpose1.Text, null, ref m_data);
                             break;
                         }
-                        dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.AllMachines, TextBoxMultiPurpose1.Text, null, ref m_data);
+                        dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.AllWorkstations, TextBoxMultiPurpose1.Text, null, ref m_data);
                         break;
                     case "IPRangeFilterItem":
                         if (IPAddessesAreValid())
@@ -898,13 +898,13 @@ namespace WebWOL
                         }
                         break;
                     case "MacAddressFilterItem":
-                        dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.MacAddressesLikeSearchStringPlusWildcard, TextBoxMultiPurpose1.Text, null, ref m_data);
+                        dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.MACAddress, TextBoxMultiPurpose1.Text, null, ref m_data);
                         break;
                     case "WorkstationGroupFilterItem":
                         // The group text is remembered so that OnRefreshTimerTick reloads the grid
                         // only for this same group.
                         prm.LastSearchedGroup = TextBoxMultiPurpose1.Text;
-                        dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.GroupNameLikeSearchPlusWildcard, TextBoxMultiPurpose1.Text, null, ref m_data);
+                        dt = prm.wakeupApi.GetManagedWorkstations(ManagedWksFiler.WksGroupName, TextBoxMultiPurpose1.Text, null, ref m_data);
                         break;
                     default:
                         m_tracer.Error("Unknow selection for a search filter.");

@@ -22,7 +22,7 @@ namespace Obvilix.Core.Server
         /// Computed status is fetched only for the keys in the persisted result, so the merge
         /// covers exactly the entries the database returned.
         /// </summary>
-        public override Console.SDK.Datastore.StatusDataResult GetStatusDataRecent()
+        public override Obvilix.Console.SDK.Datastore.StatusDataResult GetStatusDataRecent()
         {
             var persisted = Persisted.GetStatusDataRecent();
             var computed = Computed.GetStatusData(persisted.Data.Keys.ToList());

@@ -25,7 +25,7 @@ namespace Obvilix.Core.Server
             // Only the modified table is passed into the returned result.
             return new DSAHStatusDataResult(dt);
         }
-        public override StatusDataResult GetStatusDataRecent2(params Console.SDK.StatusItemId[] prm)
+        public override StatusDataResult GetStatusDataRecent2(params Obvilix.Console.SDK.StatusItemId[] prm)
         {
             var dt = base.GetStatusDataRecent2(prm).DataTable;
             AddServerId(dt);

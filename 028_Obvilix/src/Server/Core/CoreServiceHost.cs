@@ -306,6 +306,17 @@ namespace Obvilix.Server.Core
             return LoadinManager.HasLoadin(id);
         }
 
+        // Not offered by the core, as in the console's CoreServiceClient.
+        public string GetLoadinConfigDir(ProductId id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GetLoadinTempDir(ProductId id)
+        {
+            throw new NotImplementedException();
+        }
+
 #endregion
 
 
@@ -728,7 +739,7 @@ namespace Obvilix.Server.Core
                     // The endpoint is made through TcpServices and then also bound on named pipes,
                     // so one ServiceHost serves both transports.
                     CoreStatusService = TcpServices.MakeUnsecureServiceHost(serviceName, CoreStatusServer);
-                    NamedPipeServices.AddNamedPipeBinding(CoreStatusService, serviceName);
+                    NamedPipeServices.AddNamedPipeBinding<CoreStatusServer>(CoreStatusService, serviceName);
                     CoreStatusService.Open();
                     m_tracer.Trace("Started core status service");
                 }
@@ -1054,7 +1065,7 @@ void OnDatabaseConnectivityTimer(object state)
                 var dbManagerServer = new DatabaseManagerServer();
                 TestConnectionResult connectionStatus = dbManagerServer.TestConnection(
                     dbManager.HostName, dbManager.InstanceName, dbManager.AuthInfo);
-                if (connectionStatus == TestConnectionResult.Failed)
+                if (connectionStatus != TestConnectionResult.Ok)
                 {
                     databaseReachable = ESqlServerStatus.RunningWithoutPermissions;
                 }
@@ -1230,7 +1241,7 @@ void OnDatabaseConnectivityTimer(object state)
                             accountDescription = "Obvilix Core Network Discovery User",
                             pwNeverExpires = true
                         }, WellKnownSidType.BuiltinUsersSid);
-                    m_tracer.Assert(result == RetErrorCode.Ok, "result == RetErrorCode.OK");
+                    m_tracer.Assert(result == RetErrorCode.OK, "result == RetErrorCode.OK");
                     {
                         bool addPermissionPertainingToLogon_WasSuccessful =
                             UserAccountMgr.AddUserPermissionsPertainingToLogon("ObvilixCoreNetEnum");

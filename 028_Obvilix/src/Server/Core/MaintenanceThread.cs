@@ -154,7 +154,7 @@ namespace Obvilix.Server.Core {
             {
                 if (status.Tense == Obvilix.Console.SDK.ETaskTense.PastConclusive)
                 {
-                    if ((status.DisplayOptions & Obvilix.Console.SDK.ETaskDisplayOptions.Loadin) != 0 || status.Owner as Obvilix.Console.SDK.LoadinUser != null) 
+                    if ((status.DisplayOptions & Obvilix.Console.SDK.EDisplayOptions.Loadin) != 0 || status.Owner as Obvilix.Console.SDK.LoadinUser != null) 
                     {
                         if (status.ProcessFinishTime < oldestAllowedLoadinTaskTime)
                             loadinTaskids.Add(status.Id);

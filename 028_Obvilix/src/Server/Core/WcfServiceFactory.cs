@@ -6,7 +6,6 @@ using Obvilix.Common.ServiceInfrastructure.Security;
 using Obvilix.Console.ActiveDirectoryApi;
 using Obvilix.Console.Common;
 using Obvilix.Server.Common;
-using Obvilix.Server.Common.ServerConfig;
 
 namespace Obvilix.Server.Core
 {

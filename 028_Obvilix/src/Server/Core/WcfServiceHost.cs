@@ -183,7 +183,7 @@ namespace Obvilix.Server.Core
         /// <summary>
         /// Local listeners are notified before the base handling runs.
         /// </summary>
-        protected override void HandleServiceEvent(object sender, PublishedEventArgs args)
+        protected internal override void HandleServiceEvent(object sender, PublishedEventArgs args)
         {
             // Copied to a local so an unsubscribe on another thread cannot null it between the
             // check and the call.
