@@ -67,7 +67,6 @@ namespace Obvilix.Core.Extensions
 			reader.Read();
 			while (reader.Name != "DefaultCertificate")
 			{
-				reader.Read();
 				switch (reader.Name)
 				{
 					case "CertificateName":
@@ -77,6 +76,7 @@ namespace Obvilix.Core.Extensions
 						result.Thumbprint = reader.ReadStringValue();
 						break;
 				}
+				reader.Read();
 			}
 			return result;
 		}
@@ -95,7 +95,6 @@ namespace Obvilix.Core.Extensions
 			reader.Read();
 			while (reader.Name != "ServiceConfig")
 			{
-				reader.Read();
 				switch (reader.Name)
 				{
 					case "IncludeExceptionDetailsInFaults":
@@ -144,6 +143,7 @@ namespace Obvilix.Core.Extensions
 						result.ReaderQuotas.MaxStringContentLength = reader.ReadIntValue();
 						break;
 				}
+				reader.Read();
 			}
 
 			return result;

@@ -128,6 +128,7 @@ namespace Obvilix.Tests
                 Assert.Equal(50, get(get(read, "Parameters"), "MaxConcurrentSessions"));
                 Assert.Equal(TimeSpan.FromMinutes(1), get(get(read, "Parameters"), "SendTimeout"));
                 Assert.Equal("", get(get(read, "Certificate"), "Thumbprint"));
+                Assert.Equal("", get(get(read, "Certificate"), "Name"));
             }
             finally
             {
