@@ -36,22 +36,29 @@ namespace Obvilix.Console.MMC.AntiExecutable
         [DllImport("msi.dll")]
         private static extern uint MsiCloseHandle(IntPtr hAny);
 
+        [DllImport("msi.dll")]
+        private static extern IntPtr MsiCreateRecord(uint cParams);
+
+        [DllImport("msi.dll", CharSet = CharSet.Unicode)]
+        private static extern uint MsiRecordSetString(IntPtr hRecord, uint iField, string szValue);
+
         /// <summary>
         /// Reads one row of the package's Property table into o_strValue; leaves it unchanged and
         /// returns false when the package or the property cannot be read.
         /// </summary>
         public static bool GetMsiProperty(string i_strMsiPath, string i_strProperty, ref string o_strValue)
         {
-            IntPtr hDatabase = IntPtr.Zero, hView = IntPtr.Zero, hRecord = IntPtr.Zero;
+            IntPtr hDatabase = IntPtr.Zero, hView = IntPtr.Zero, hRecord = IntPtr.Zero, hParams = IntPtr.Zero;
             try
             {
                 if (MsiOpenDatabase(i_strMsiPath, MSIDBOPEN_READONLY, out hDatabase) != ERROR_SUCCESS)
                 {
                     return false;
                 }
-                string query = "SELECT `Value` FROM `Property` WHERE `Property`='" + i_strProperty.Replace("'", "''") + "'";
-                if (MsiDatabaseOpenView(hDatabase, query, out hView) != ERROR_SUCCESS
-                    || MsiViewExecute(hView, IntPtr.Zero) != ERROR_SUCCESS
+                hParams = MsiCreateRecord(1);
+                if (MsiRecordSetString(hParams, 1, i_strProperty) != ERROR_SUCCESS
+                    || MsiDatabaseOpenView(hDatabase, "SELECT `Value` FROM `Property` WHERE `Property`=?", out hView) != ERROR_SUCCESS
+                    || MsiViewExecute(hView, hParams) != ERROR_SUCCESS
                     || MsiViewFetch(hView, out hRecord) != ERROR_SUCCESS)
                 {
                     return false;
@@ -80,6 +87,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             finally
             {
                 if (hRecord != IntPtr.Zero) MsiCloseHandle(hRecord);
+                if (hParams != IntPtr.Zero) MsiCloseHandle(hParams);
                 if (hView != IntPtr.Zero) MsiCloseHandle(hView);
                 if (hDatabase != IntPtr.Zero) MsiCloseHandle(hDatabase);
             }
