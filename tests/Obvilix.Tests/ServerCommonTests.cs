@@ -142,7 +142,7 @@ namespace Obvilix.Tests
     {
         private static X509Certificate2 Certificate()
         {
-            string pfx = Path.Combine(TestPaths.Root, "tests", "Obvilix.Tests", "ServerCommonData", "securecomm.pfx");
+            string pfx = Path.Combine(TestPaths.Root, "tests", "Obvilix.Tests", "TestData", "CommunicationTestServer.pfx");
             return new X509Certificate2(pfx, "test", X509KeyStorageFlags.Exportable);
         }
 
