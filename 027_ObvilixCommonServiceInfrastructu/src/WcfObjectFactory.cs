@@ -131,7 +131,9 @@ namespace Obvilix.Common.ServiceInfrastructure {
         public virtual ServiceHost MakeUnsecureServiceHost<T>( string objectName, T singletonInstance ) {
             Type baseType = typeof (T);
             Type contractType = GetServiceContract( baseType );
-            ServiceHost host = new WebServiceHost(singletonInstance);
+            // A plain host: the web behaviour goes on the HTTP endpoint only, as the net.tcp one
+            // cannot take it (Mono's WebServiceHost puts it on every endpoint).
+            ServiceHost host = new ServiceHost(singletonInstance);
             NetTcpBinding tcpBinding = GetNonSecureBinding();
             Uri r = GetAddress(objectName, tcpBinding);
             host.AddServiceEndpoint( contractType, tcpBinding, r );
@@ -139,7 +141,7 @@ namespace Obvilix.Common.ServiceInfrastructure {
             if (ServerConfig.Instance.EnableCoreStatusWebPage) {
                 WebHttpBinding httpBinding = new WebHttpBinding(WebHttpSecurityMode.None);
                 r = new Uri(ServerConfig.Instance.CoreStatusWebPageURL);
-                host.AddServiceEndpoint(contractType, httpBinding, r);
+                host.AddServiceEndpoint(contractType, httpBinding, r).Behaviors.Add(new WebHttpBehavior());
             }
 
             // ApplyServiceBehaviours sets the throttle from the configured limits, so the
