@@ -40,7 +40,7 @@ namespace Obvilix.Console.DataStore
 
         private byte[] m_StatusTimeStamp;
         private byte[] m_SwitchesTimeStamp;
-        private readonly ODBCacheProvider m_Cache;
+        private ODBCacheProvider m_CacheProvider;
         private readonly Dictionary<EnterpiseNotification, DBChanged> m_Subscribers;
         private DBChanged m_StatusInsertUpdate;
         private DBChanged m_LogEventsInsert;
@@ -52,12 +52,20 @@ namespace Obvilix.Console.DataStore
 
         protected ConsoleDataStoreAccess(bool notify)
         {
-            m_Cache = new ODBCacheProvider(ServerConfig.Instance.DataStore.ConnectionString);
             m_Subscribers = new Dictionary<EnterpiseNotification, DBChanged>();
             if (notify)
             {
                 m_ChangeTimer = new Timer(OnChangeTimer, null, ChangePollPeriodMS, ChangePollPeriodMS);
             }
+        }
+
+        /// <summary>
+        /// The ODB cache loads from the database on first use, not when the store is made: the
+        /// server builds its stores before it has checked that the database is reachable.
+        /// </summary>
+        private ODBCacheProvider m_Cache
+        {
+            get { return m_CacheProvider ?? (m_CacheProvider = new ODBCacheProvider(ServerConfig.Instance.DataStore.ConnectionString)); }
         }
 
         /// <summary>
