@@ -408,7 +408,7 @@ namespace Obvilix.CoreServer.Communication
 
         private void TryUpdateWorkstation(WorkstationId workstation, StatusColumnValues value)
         {
-            StatusItemId id = WorkstationStatusExtensions.StatusItems.LastStatusChangeTime;
+            StatusItemId id = WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime;
 
             DateTime lastUpdate = Core.AdvancedWorkstationStatus
                 .GetStatus(new List<WorkstationId> {workstation}, new List<StatusItemId> {id})

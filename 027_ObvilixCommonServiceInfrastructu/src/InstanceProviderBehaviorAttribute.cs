@@ -28,9 +28,12 @@ namespace Obvilix.Common.ServiceInfrastructure {
             if (host == null)
                 return;
             var provider = new InstanceProvider(host, m_Factory);
-            // The singleton is used by the host directly, so it is connected once here.
-            if (host.Singleton != null)
+            // The singleton is used by the host directly, so it is connected here, and
+            // disconnected when this host closes: the next start's host connects it again.
+            if (host.Singleton != null) {
                 provider.Connect(host.Singleton);
+                host.Closed += (sender, args) => provider.Disconnect(host.Singleton);
+            }
             foreach (ChannelDispatcherBase channelDispatcherBase in serviceHostBase.ChannelDispatchers) {
                 var channelDispatcher = channelDispatcherBase as ChannelDispatcher;
                 if (channelDispatcher == null)
@@ -68,12 +71,16 @@ namespace Obvilix.Common.ServiceInfrastructure {
             public void ReleaseInstance( InstanceContext instanceContext, object instance ) {
                 if (instance == m_Host.Singleton)
                     return;
-                var publisher = instance as IEventPublisher;
-                if (publisher != null)
-                    publisher.OnEvent -= m_Factory.HandleServiceEvent;
+                Disconnect(instance);
                 var disposable = instance as IDisposable;
                 if (disposable != null)
                     disposable.Dispose();
+            }
+
+            public void Disconnect( object instance ) {
+                var publisher = instance as IEventPublisher;
+                if (publisher != null)
+                    publisher.OnEvent -= m_Factory.HandleServiceEvent;
             }
 
             public void Connect( object instance ) {

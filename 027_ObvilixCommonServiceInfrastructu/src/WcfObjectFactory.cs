@@ -232,16 +232,17 @@ namespace Obvilix.Common.ServiceInfrastructure {
         }
 
         /// <summary>
-        /// The first interface that carries ServiceContractAttribute wins. If baseType is itself
-        /// such an interface, it takes precedence. Throws when neither applies.
+        /// The first interface that carries ServiceContractAttribute wins, unless another such
+        /// interface extends it (as a service's contract extends ILockableContract and
+        /// IRemoteLock): the order GetInterfaces gives is not the declared one. If baseType is
+        /// itself such an interface, it takes precedence. Throws when neither applies.
         /// </summary>
         protected virtual Type GetServiceContract( Type baseType ) {
             Type result = null;
             foreach( Type contract in baseType.GetInterfaces() ) {
                 var attributes = contract.GetCustomAttributes( typeof(ServiceContractAttribute), true );
-                if( attributes != null && attributes.Length > 0 ) {
+                if( attributes != null && attributes.Length > 0 && (result == null || result.IsAssignableFrom( contract )) ) {
                     result = contract;
-                    break;
                 }
             }
 

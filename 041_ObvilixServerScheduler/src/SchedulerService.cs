@@ -7,9 +7,10 @@ namespace Obvilix.Server.Scheduler
     using Obvilix.Console.SDK;
 
     /// <summary>
-    /// The Core Server's scheduler service (IScheduler): a scheduler of its own, with its own
-    /// schedules file, apart from the task processor's. The Core Server creates it at start and
-    /// shuts it down at stop.
+    /// The Core Server's scheduler service (IScheduler, hosted as Scheduler.svc): a scheduler of
+    /// its own, with its own schedules file, apart from the task processor's. Each fire goes to
+    /// its subscribers (the Core Server's task processor, which runs the task the event names);
+    /// the Core Server creates it at start and shuts it down at stop.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     public class SchedulerService : IScheduler
@@ -19,6 +20,21 @@ namespace Obvilix.Server.Scheduler
         public SchedulerService()
         {
             m_Scheduler = new Scheduler(new Tracing("CoreServer", "SchedulerService"), true);
+            m_Scheduler.OnFireEvent += FireEvent;
+        }
+
+        public event DelegateFireEvent OnFireEvent;
+
+        /// <summary>
+        /// A fire no subscriber takes counts as failed; a fired event that will not fire again is
+        /// removed, as the task processor's scheduler does with its own.
+        /// </summary>
+        private bool FireEvent(string productId, SchedulerEventArgs eventArgs)
+        {
+            DelegateFireEvent handler = OnFireEvent;
+            bool fired = handler != null && handler(productId, eventArgs);
+            m_Scheduler.DeleteThisEventIfPossible(eventArgs.ActionInstance, eventArgs.ActionDefinition.OwnerEvent);
+            return fired;
         }
 
         public void Shutdown()

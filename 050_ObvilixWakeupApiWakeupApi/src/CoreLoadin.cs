@@ -11,15 +11,18 @@ namespace Obvilix.Console.MMC
 {
     /// <summary>
     /// The core product's loadin: the status items every managed workstation reports to the core
-    /// (name, addresses, last agent event, status flags) and the core's wake-up action, which it
-    /// runs as a task on the server it is initialized with.
+    /// (name, addresses, last agent event, status flags) and those the server keeps for it, the
+    /// core's privileges and roles, and the core's wake-up action, which it runs as a task on the
+    /// server it is initialized with. It is also the core's action handler on the server.
     /// </summary>
-    public class CoreLoadin : Loadin
+    public class CoreLoadin : Loadin, IActionHandler
     {
         private readonly ProductInfo m_ProductInfo;
         private readonly List<StatusItemInfo> m_StatusInfo = new List<StatusItemInfo>();
         private readonly List<ActionInfo> m_Actions = new List<ActionInfo>();
         private readonly List<Privilege> m_Privileges = new List<Privilege>();
+        private readonly List<PrivilegeGroup> m_PrivilegeGroups = new List<PrivilegeGroup>();
+        private INetworkCommunication m_NetComm;
         private readonly Tracing m_Tracer = new Tracing("CoreConsole", "CoreLoadin");
 
         public CoreLoadin(CultureInfo localeToUse, bool allowUI)
@@ -36,19 +39,49 @@ namespace Obvilix.Console.MMC
             AddStatusItem(ConsoleConstants.coreStatusItemName_CoreEventDateTime, StatusItemType._DateTime, StatusItemOptions.ShowInListColumn | StatusItemOptions.Storable, "tag_cl_LastEventDateTime");
             AddStatusItem(ConsoleConstants.coreStatusItemName_Version, StatusItemType._String, StatusItemOptions.ShowInListColumn | StatusItemOptions.Storable, "tag_cl_CoreWksAgentVersion");
             AddStatusItem(ConsoleConstants.coreStatusItemName_StatusFlags, StatusItemType._Int32, StatusItemOptions.Storable, null);
+            // Written by the agent's reports and by discovery, and the server id by the server on
+            // each update; read by the task processor and the workstation management.
+            AddStatusItem(ConsoleConstants.coreStatusItemName_IpAdapters, StatusItemType._String, StatusItemOptions.Storable, null);
+            AddStatusItem(ConsoleConstants.coreStatusItemName_WksPortNo, StatusItemType._Int32, StatusItemOptions.Storable, null);
+            AddStatusItem(ConsoleConstants.coreStatusItemName_IsDiscovered, StatusItemType._Bool, StatusItemOptions.Storable, null);
+            AddStatusItem(ConsoleConstants.coreStatusItemName_MachineNetBiosName, StatusItemType._String, StatusItemOptions.Storable, null);
+            AddStatusItem(ConsoleConstants.coreStatusItemName_WorkgroupNetBios, StatusItemType._String, StatusItemOptions.Storable, null);
+            AddStatusItem(ConsoleConstants.coreStatusItemName_DomainDns, StatusItemType._String, StatusItemOptions.Storable, null);
+            AddStatusItem(ConsoleConstants.coreStatusItemName_ServerId, StatusItemType._String, StatusItemOptions.Storable, null);
             // Online state and the running task are worked out by the server, not reported by the
             // agent.
             AddStatusItem(ConsoleConstants.coreStatusItemName_WorkstationStatus, StatusItemType._Int32, StatusItemOptions.ShowInListColumn | StatusItemOptions.Computed, "tag_cl_StatusColumnName");
             AddStatusItem(ConsoleConstants.coreStatusItemName_ActiveTaskStatus, StatusItemType._String, StatusItemOptions.ShowInListColumn | StatusItemOptions.Computed, "tag_cl_ActiveTaskColumnName");
+            AddStatusItem(ConsoleConstants.coreStatusItemName_LastOnlineUpdatedTime, StatusItemType._DateTime, StatusItemOptions.Computed, null);
+            AddStatusItem(ConsoleConstants.coreStatusItemName_BestAddress, StatusItemType._String, StatusItemOptions.Computed, null);
 
             Privilege wakeup = new Privilege(core, ConsoleConstants.canWakeupPrivName, ConsoleResourceMgr.GetString("tag_cl_priv_desc_wakeup"), ConsoleResourceMgr.GetString("tag_cl_priv_name_wakeup"));
             m_Privileges.Add(wakeup);
+            Privilege editServer = new Privilege(core, ConsoleConstants.canEditPropertiesServerPrivName, ConsoleResourceMgr.GetString("tag_cl_priv_desc_canEditPropertiesServer"), ConsoleResourceMgr.GetString("tag_cl_priv_name_canEditPropertiesServer"));
+            m_Privileges.Add(editServer);
+            // The core's roles, each holding the privileges of the one before it; the
+            // administrator's is the role ConsoleConstants.CoreAdminRole names.
+            AddPrivilegeGroup("Guest", "tag_cl_PrivGroup_FCGuests");
+            AddPrivilegeGroup("User", "tag_cl_PrivGroup_FCUsers", wakeup);
+            AddPrivilegeGroup("PowerUser", "tag_cl_PrivGroup_FCPowerUsers");
+            AddPrivilegeGroup(ConsoleConstants.TopLevelAdminGroupNamePostFix, "tag_cl_PrivGroup_FCAdministrators", editServer);
             m_Actions.Add(new ActionInfo(core, CoreLoadinConstants.wakeupActionId,
                 ConsoleResourceMgr.GetString("tag_wlv_WakeupActionDisplayName"), ConsoleResourceMgr.GetString("tag_wlv_WakeupActionDescription"),
                 ActionMenu.ContextMenu,
                 ActionAttributes.Visible | ActionAttributes.SingleWorkstationAction | ActionAttributes.MultiWorkstationAction | ActionAttributes.CanRunImmediate | ActionAttributes.CanBeScheduled,
                 new ActionBehaviour(), new List<ConsoleNode> { ConsoleNode.SelectedWorkstationResultNode, ConsoleNode.SelectedWorkstationsResultNodes },
                 ReportAttributes.None, "Wakeup", wakeup));
+        }
+
+        private void AddPrivilegeGroup(string name, string displayNameTag, params Privilege[] added)
+        {
+            var privileges = new List<Privilege>();
+            if (m_PrivilegeGroups.Count > 0)
+            {
+                privileges.AddRange(m_PrivilegeGroups[m_PrivilegeGroups.Count - 1].Privileges);
+            }
+            privileges.AddRange(added);
+            m_PrivilegeGroups.Add(new PrivilegeGroup(name, ObvilixCoreConstants.CoreLoadinProductId.ToString(), ConsoleResourceMgr.GetString(displayNameTag), privileges));
         }
 
         private void AddStatusItem(string name, StatusItemType type, StatusItemOptions options, string displayNameTag)
@@ -98,7 +131,7 @@ namespace Obvilix.Console.MMC
 
         public override IList<PrivilegeGroup> DefaultPrivilegeGroups
         {
-            get { return new List<PrivilegeGroup>(); }
+            get { return m_PrivilegeGroups; }
         }
 
         public override ICollection<ActionInfo> Actions
@@ -191,6 +224,46 @@ namespace Obvilix.Console.MMC
         public override void HandleProductAction(ActionId actionId)
         {
             throw new NotSupportedException("The core loadin has no product action here");
+        }
+
+        #endregion
+
+        #region IActionHandler
+
+        public void Initialize(CultureInfo localeInfo, INetworkCommunication netComm)
+        {
+            m_NetComm = netComm;
+        }
+
+        public string GetTaskResultMessage(int taskResultCode)
+        {
+            if (taskResultCode == (int)WolActionFailureCode.failed)
+            {
+                return ConsoleResourceMgr.GetString("tag_wol_FailedSendWOL");
+            }
+            return ((WolActionFailureCode)taskResultCode).ToString();
+        }
+
+        /// <summary>
+        /// The wake-up's processor; the core has no other action here, so any other id gives null.
+        /// </summary>
+        public ActionProcessor GetActionProcessor(ActionId actionId)
+        {
+            if (CoreLoadinConstants.wakeupActionId.Equals(actionId))
+            {
+                return new WakeupActionProcessor(m_NetComm);
+            }
+            m_Tracer.Error("The core loadin has no action processor for " + actionId);
+            return null;
+        }
+
+        /// <summary>
+        /// The core puts no condition of its own on the actions of any product.
+        /// </summary>
+        public bool OkToProcessAction(TaskActionParams taskActionParams, WorkstationId workstationId, WorkstationStatus workstationLKS, out TaskActionResult doNotProcessReason)
+        {
+            doNotProcessReason = null;
+            return true;
         }
 
         #endregion

@@ -1322,6 +1322,7 @@ void OnDatabaseConnectivityTimer(object state)
             // Task Processor
             m_tracer.Trace("Initializing TaskProcessor");
             TaskProcessorServer = new TaskProcessorServer(this, LoadinManager);
+            SchedulerService.OnFireEvent += TaskProcessorServer.FireScheduledEvent;
             
 
             // Process Workstation Group Changes
@@ -1690,6 +1691,7 @@ void OnDatabaseConnectivityTimer(object state)
                 factory.MakeServiceHost<NetNeighbourhoodManager>("NetNeighbourhoodManager.svc"),
                 factory.MakeServiceHost<DataStoreAccessServerComplete>("DataStoreAccess.svc"),
                 factory.MakeServiceHost<TaskProcessorServer>("TaskProcessor.svc", TaskProcessorServer),
+                factory.MakeServiceHost<SchedulerService>("Scheduler.svc", SchedulerService),
                 factory.MakeServiceHost<WorkstationGroupsManagerServer>("GroupsManager.svc", GroupsManagerServer),
                 factory.MakeServiceHost<CoreConfigServer>("CoreConfig.svc", CoreConfiguration),
                 factory.MakeServiceHost<AlertsManagerServer>("AlertsManager.svc", AlertsManagerServer),

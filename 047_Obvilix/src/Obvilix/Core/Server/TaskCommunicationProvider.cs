@@ -134,7 +134,7 @@ namespace Obvilix.Core.Server
     /// </summary>
     void TryUpdateWorkstation(WorkstationId workstation, StatusColumnValues value)
     {
-      StatusItemId key = WorkstationStatusExtensions.StatusItems.LastStatusChangeTime;
+      StatusItemId key = WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime;
 
       // A workstation with no recorded change time defaults to DateTime.MinValue, so the timeout
       // is always exceeded and the update goes through.

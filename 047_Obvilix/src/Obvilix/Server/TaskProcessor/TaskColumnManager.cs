@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 
 namespace Obvilix.Server.TaskProcessor
 {
     /// <summary>
-    /// Keeps the core's "ActiveTaskStatus" status item: the state of the task a workstation is
-    /// running an action for, cleared when the workstation leaves the task.
+    /// Keeps the core's "ActiveTaskStatus" status item, a string as the core loadin declares it:
+    /// the task a workstation is running an action for, the workstation's state in it and the
+    /// task's start, cleared when the workstation leaves the task.
     /// </summary>
     public class TaskColumnManager
     {
@@ -23,20 +25,20 @@ namespace Obvilix.Server.TaskProcessor
 
         internal void UpdateActiveTaskColumn(IEnumerable<WorkstationId> workstations, TaskId task, EWksState state, DateTime taskStartTime)
         {
-            Update(workstations, (int)state);
+            Update(workstations, string.Format(CultureInfo.InvariantCulture, "{0},{1},{2:o}", task, state, taskStartTime));
         }
 
         internal void ClearActiveTaskColumn(IEnumerable<WorkstationId> workstations)
         {
-            Update(workstations, (int)EWksState.invalid);
+            Update(workstations, null);
         }
 
-        private void Update(IEnumerable<WorkstationId> workstations, int value)
+        private void Update(IEnumerable<WorkstationId> workstations, string value)
         {
             var statuses = new List<WorkstationStatus>();
             foreach (WorkstationId workstation in workstations)
             {
-                var item = new StatusItem(ActiveTaskStatusItem, StatusItemType._Int32, value);
+                var item = new StatusItem(ActiveTaskStatusItem, StatusItemType._String, value);
                 statuses.Add(new WorkstationStatus(workstation, new List<StatusItem> { item }));
             }
             Core.AdvancedWorkstationStatus.Update(statuses);

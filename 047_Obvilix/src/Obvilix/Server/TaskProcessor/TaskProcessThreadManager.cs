@@ -8,7 +8,8 @@ namespace Obvilix.Server.TaskProcessor
 {
     /// <summary>
     /// Counts the action threads of all tasks and grants new ones within the configured limits:
-    /// MaxThreads in all and MaxThreadsPerTask for one task. Shutdown stops the threads still
+    /// MaxThreads in all and the task's own MaxThreads (MaxThreadsPerTask unless its behaviour
+    /// recommends another number, as the wake-up's does) for one task. Shutdown stops the threads still
     /// registered.
     /// </summary>
     internal class TaskProcessThreadManager
@@ -33,7 +34,7 @@ namespace Obvilix.Server.TaskProcessor
                 int running = m_Threads.Count(t => !t.Finished);
                 int runningForTask = m_Threads.Count(t => !t.Finished && t.TaskId.Equals(task.Task.Id));
                 return running < ServerConfig.Instance.TaskProcessor.MaxThreads
-                    && runningForTask < ServerConfig.Instance.TaskProcessor.MaxThreadsPerTask;
+                    && runningForTask < task.MaxThreads;
             }
         }
 

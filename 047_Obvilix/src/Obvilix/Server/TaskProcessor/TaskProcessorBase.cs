@@ -875,6 +875,9 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 		// Initialize loadins
 		InitializeProductActionHandlers();
 
+		// Restore the tasks saved to disk; the database's legacy tasks are added to them below
+		RestoreTasks();
+
 		// Restore tasks from Database
 		RestoreDBTasks();
 
@@ -1224,7 +1227,7 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 	
 	// Tries to fire a scheduled task.
 	// isFirstAttempt - true if this is the first attempt at running this task
-	private bool FireScheduledTask(TaskId tid, DateTime triggerTime, bool bIsFirstAttempt=true)
+	protected bool FireScheduledTask(TaskId tid, DateTime triggerTime, bool bIsFirstAttempt=true)
 	{
         bool result = true;
 

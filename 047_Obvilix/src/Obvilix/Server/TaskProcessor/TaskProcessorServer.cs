@@ -7,6 +7,7 @@ using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
+using Obvilix.Server.Scheduler;
 
 namespace Obvilix.Server.TaskProcessor
 {
@@ -63,6 +64,14 @@ namespace Obvilix.Server.TaskProcessor
                 result &= SetActionBehaviour(entry.Key, entry.Value);
             }
             return result;
+        }
+
+        /// <summary>
+        /// A fire of the Core Server's scheduler service runs the scheduled task its event names.
+        /// </summary>
+        public bool FireScheduledEvent(string productId, SchedulerEventArgs eventArgs)
+        {
+            return FireScheduledTask(eventArgs.ActionDefinition.TaskId, eventArgs.ActionInstance.ExpectedFireTime);
         }
 
         public bool RefreshLock(LockId key)
