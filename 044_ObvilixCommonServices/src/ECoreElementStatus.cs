@@ -8,6 +8,19 @@ namespace Obvilix.Common.Services
         Created,
         NotCreated,
         Empty,
-        Unknown
+        Unknown,
+
+        /// <summary>
+        /// CoreStatus sends an EDatabaseStatus through this type, so it names the same values.
+        /// </summary>
+        NotFound,
+        Available,
+        Configured,
+        ElementNotFound,
+        Error,
+        GetMachineNameFailed,
+        Installed,
+        NotInstalled,
+        Ok
 	}
 }
