@@ -8,6 +8,8 @@ using Obvilix.Console.SDK;
 
 namespace Obvilix.Common.Loadins
 {
+	// The server's loadins travel in CoreStatus.Loadins as this type.
+	[System.Runtime.Serialization.DataContract(Namespace = "Obvilix.Services.Data", Name = "LoadinInfo")]
 	public class LoadinInfo : LoadinDescription
 	{
 		// if the loadin also implements IActionHandler, then LoadinType may = ActionHandlerType

@@ -11,6 +11,7 @@ namespace Obvilix.Common.Services
     /// one for CoreStatus.Loadins to transfer.
     /// </summary>
     [DataContract(Namespace = "Obvilix.Services.Data", Name = "LoadinDescription")]
+    [KnownType(typeof(Obvilix.Common.Loadins.LoadinInfo))]
 	public abstract class LoadinDescription
 	{
 		[DataMember]
