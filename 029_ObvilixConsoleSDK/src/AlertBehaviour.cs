@@ -15,7 +15,8 @@ namespace Obvilix.Console.SDK
             LogToDisk = 1,
             ShowInConsole = 2,
             SendEmail = 3,
-            DisplayAsPopup = 4
+            // The alert history manager's name for showing the alert in the console.
+            DisplayAsPopup = ShowInConsole
         }
 
         private Dictionary<EActionType, List<string>> m_actions;

@@ -721,7 +721,8 @@ namespace Obvilix.Console.SDK
             GroupNameChanged = Renamed,
             GroupVisibilityChanged = VisibilityChanged,
             GroupMembershipChanged = MembershipChanged,
-            EMembershipChanged = MembershipChanged,
+            // The group contents manager re-applies the group's filter on this event.
+            EMembershipChanged = Changed,
             ContentsChanged = MembershipChanged,
 			/// <summary>
 			/// The 0xFFFF value sets every bit up to 0x8000, including bits no member uses. A mask

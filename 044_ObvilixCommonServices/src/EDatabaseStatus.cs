@@ -11,16 +11,22 @@ namespace Obvilix.Common.Services
         Unknown,
 
         /// <summary>
-        /// The states the database manager, the core host and the console report.
+        /// The states the database manager returns: the server could not be reached, the
+        /// database is missing, or it is there (Empty above when it has no tables).
         /// </summary>
-        NotFound,
-        Available,
-        Configured,
-        ElementNotFound,
-        Error,
         GetMachineNameFailed,
-        Installed,
         NotInstalled,
-        Ok
+        Installed,
+
+        /// <summary>
+        /// The names the core host, the console and the security database deployment read for
+        /// those states.
+        /// </summary>
+        Available = Installed,
+        Configured = Installed,
+        Ok = Installed,
+        NotFound = NotInstalled,
+        ElementNotFound = NotInstalled,
+        Error = GetMachineNameFailed
 	}
 }

@@ -11,6 +11,7 @@ namespace Obvilix.Common.Services
 	{
 		NoFlag = 0,
 		ShowAllManagedWorkstations = 1,
-		InvertFlagForManagedComputers = 2
+		// The WOL page's name for the key the server writes: true shows all managed workstations.
+		InvertFlagForManagedComputers = ShowAllManagedWorkstations
     }
 }
