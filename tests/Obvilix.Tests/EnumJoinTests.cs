@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using Obvilix.Common.Groups;
+using Obvilix.Common.Services;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
@@ -124,6 +125,35 @@ namespace Obvilix.Tests
             {
                 manager.StopContentManager();
             }
+        }
+    
+        static string NotConfiguredMessage(EDatabaseStatus enterprise)
+        {
+            if (!ConsoleResourceMgr.InitializeDone)
+                ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
+            // The status as the core host stores what DatabaseManager.GetDatabaseStatus returned
+            // and the status server hands it to the console.
+            var status = new CoreStatus
+            {
+                IsDatabaseConnectionConfigured = true,
+                SqlServerStatus = ESqlServerStatus.Online,
+                EnterpriceDatabaseStatus = enterprise,
+                MembershipDatabaseStatus = EDatabaseStatus.Installed,
+                ReportingDatabaseStatus = EDatabaseStatus.Installed,
+                CoreDatabaseVersion = EDatabaseVersion.Current,
+                ServerId = new ServerId()
+            };
+            status.CertificateName = "server";
+            status.CertificateThumbprint = "01";
+            return new Obvilix.Console.MMC.ServerNotConfiguredException("host", status, "tag_sncex_ServerCannotAcceptRemoteConnections").Message;
+        }
+
+        [Fact]
+        public void TheConsoleTakesAnInstalledDatabaseAsConfiguredAndAMissingOneAsNot()
+        {
+            // Past every database check, the console stops at the empty server id.
+            Assert.Equal(string.Format(ConsoleResourceMgr.GetString("tag_sncex_InvalidServerId"), "host"), NotConfiguredMessage(EDatabaseStatus.Installed));
+            Assert.Equal(string.Format(ConsoleResourceMgr.GetString("tag_sncex_ServerEnterpriseDBNotConfigured"), "host"), NotConfiguredMessage(EDatabaseStatus.NotInstalled));
         }
     }
 }
