@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Threading;
 using Obvilix.Common.Groups;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
@@ -31,13 +32,34 @@ namespace Obvilix.Tests
         /// </summary>
         class Store : ComputedStatusDataStoreAccess
         {
+            readonly Dictionary<EnterpiseNotification, DBChanged> m_Others = new Dictionary<EnterpiseNotification, DBChanged>();
+
             public Store() : base(false) { }
 
             public override void SubscribeToLksNotifications(DBChanged delegateChanged, EnterpiseNotification notifType)
             {
                 if (notifType == EnterpiseNotification.LKSInsertUpdate)
                     base.SubscribeToLksNotifications(delegateChanged, notifType);
+                else
+                    m_Others[notifType] = delegateChanged;
             }
+
+            /// <summary>
+            /// What the database store raises when its workstation switch log moves on.
+            /// </summary>
+            public void RaiseWorkstationIdChanged()
+            {
+                m_Others[EnterpiseNotification.WorkstationIdChanged](this, new ChangeEventArgs(EnterpiseNotification.WorkstationIdChanged));
+            }
+        }
+
+        /// <summary>
+        /// The filtered store the console and the server put over the database store.
+        /// </summary>
+        class Filtered : ConsoleDataStoreAccessEx_Filter
+        {
+            public Filtered(DataStoreAccessHelper store)
+                : base(true, new GroupManagerFactoryBase(null, null, null).CreateFilter(), store) { }
         }
 
         /// <summary>
@@ -155,5 +177,23 @@ namespace Obvilix.Tests
             Assert.Equal(string.Format(ConsoleResourceMgr.GetString("tag_sncex_InvalidServerId"), "host"), NotConfiguredMessage(EDatabaseStatus.Installed));
             Assert.Equal(string.Format(ConsoleResourceMgr.GetString("tag_sncex_ServerEnterpriseDBNotConfigured"), "host"), NotConfiguredMessage(EDatabaseStatus.NotInstalled));
         }
-    }
+    
+        [Fact]
+        public void AWorkstationIdChangeReachesTheSubscribersOfTheTaskProcessorAndTheConsole()
+        {
+            var store = new Store();
+            var filtered = new Filtered(store);
+            var received = new List<EnterpiseNotification>();
+            var done = new CountdownEvent(2);
+            DataStoreAccessHelper.DBChanged handler = (sender, args) => { lock (received) received.Add(args.EventType); done.Signal(); };
+            // The names TaskProcessorBase and the console's WorkstationManager subscribe with.
+            filtered.SubscribeToLksNotifications(handler, EnterpiseNotification.Table);
+            filtered.SubscribeToLksNotifications((sender, args) => handler(sender, args), EnterpiseNotification.WkSwitchIdChangedTableChange);
+
+            store.RaiseWorkstationIdChanged();
+
+            Assert.True(done.Wait(5000));
+            Assert.Equal(new[] { EnterpiseNotification.WorkstationIdChanged, EnterpiseNotification.WorkstationIdChanged }, received.ToArray());
+        }
+}
 }
