@@ -427,7 +427,7 @@ namespace WebWOL
 
             try
             {
-                string appSettingKey = EWebAppFlags.InvertFlagForManagedComputers.ToString();
+                string appSettingKey = EWebAppFlags.ShowAllManagedWorkstations.ToString();
                 // The setting is read from web.config on every call, so an edit to that file takes
                 // effect on the next page load.
                 Configuration config = WebConfigurationManager.OpenWebConfiguration("~");
