@@ -81,6 +81,11 @@ namespace WebServer
         public override int GetLocalPort() { return m_context.Request.LocalEndPoint.Port; }
         public override string GetServerName() { return m_context.Request.Url.Host; }
 
+        // The whole path names the file: the site's pages take no path info.
+        public override string GetUriPath() { return m_context.Request.Url.AbsolutePath; }
+        public override string GetFilePath() { return m_context.Request.Url.AbsolutePath; }
+        public override string GetPathInfo() { return string.Empty; }
+
         public override string GetKnownRequestHeader(int index)
         {
             return m_context.Request.Headers[GetKnownRequestHeaderName(index)];
