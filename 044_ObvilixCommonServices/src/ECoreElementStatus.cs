@@ -13,14 +13,8 @@ namespace Obvilix.Common.Services
         /// <summary>
         /// CoreStatus sends an EDatabaseStatus through this type, so it names the same values.
         /// </summary>
-        NotFound,
-        Available,
-        Configured,
-        ElementNotFound,
-        Error,
         GetMachineNameFailed,
-        Installed,
         NotInstalled,
-        Ok
+        Installed
 	}
 }

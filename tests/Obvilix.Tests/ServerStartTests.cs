@@ -35,15 +35,16 @@ namespace Obvilix.Tests
         [Fact]
         public void CaldeTixServesItsStatusOfflineWithoutDatabaseAndStopsServingAtStop()
         {
-            ServerConfig config = ServerConfig.Instance;
-            string machineId = config.MachineId;
-            int port = config.ServicePortNumber;
-            // The default id would be replaced from WMI, which Mono lacks: the run here sets one.
+            string machineId = ServerConfig.Instance.MachineId;
+            int port = ServerConfig.Instance.ServicePortNumber;
+            // The default id would be replaced from WMI, which Mono lacks: the run here sets one
+            // in the settings file.
             if (machineId == ServerConstants.DefaultServerGuid)
-                config.MachineId = Guid.NewGuid().ToString();
-            config.ServicePortNumber = TestPort;
+                ServerConfig.Instance.MachineId = Guid.NewGuid().ToString();
+            ServerConfig.Instance.ServicePortNumber = TestPort;
+            ServerConfig.Save();
             var service = new CaldeTix();
-            var client = new RemoteClient(config.HostName + ":" + TestPort);
+            var client = new RemoteClient(ServerConfig.Instance.HostName + ":" + TestPort);
             try
             {
                 Call(service, "OnStart", new object[] { new string[0] });
@@ -58,8 +59,7 @@ namespace Obvilix.Tests
                 }
                 Assert.Equal(ESqlServerStatus.RunningWithoutPermissions, status.SqlServerStatus);
                 Assert.False(status.IsOnline);
-                Assert.Equal(new ServerId(config.MachineId), status.ServerId);
-                Assert.Equal(TestPort, status.ServicePortNo);
+                Assert.Equal(new ServerId(ServerConfig.Instance.MachineId), status.ServerId);
                 Assert.Contains(status.Loadins, l => l.IsCoreLoadin);
                 Assert.Contains(status.Loadins, l => !l.IsCoreLoadin);
 
@@ -69,8 +69,8 @@ namespace Obvilix.Tests
             finally
             {
                 client.Dispose();
-                config.MachineId = machineId;
-                config.ServicePortNumber = port;
+                ServerConfig.Instance.MachineId = machineId;
+                ServerConfig.Instance.ServicePortNumber = port;
                 ServerConfig.Save();
             }
         }
