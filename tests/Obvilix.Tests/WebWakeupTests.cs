@@ -84,11 +84,11 @@ namespace Obvilix.Tests
     public class WakeupApiStoreTests
     {
         [Fact]
-        public void ServiceIsNotCreatedWhenItsStoreCannotBeReached()
+        public void ServiceFindsNoWorkstationsWhenItsStoreCannotBeReached()
         {
-            var error = Assert.Throws<TypeInitializationException>(() => new WakeupApiService());
-
-            Assert.IsType<SqlException>(error.InnerException);
+            // The store reaches the database at its first use, not when the service is made; the
+            // lookup takes the failed query as no workstations.
+            Assert.Null(new WakeupApiService().GetAllWorkstations());
         }
     }
 }
