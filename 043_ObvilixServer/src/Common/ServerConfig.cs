@@ -27,6 +27,16 @@ namespace Obvilix.Server.Common
         /// </remarks>
         public static void DeepCopyFrom(this XmlSerializerBase target, XmlSerializerBase source)
         {
+            CopyFrom(target, source, target);
+        }
+
+        /// <summary>
+        /// Copies the saved settings from source; the runtime state (XmlIgnore properties with a
+        /// plain backing field, such as the database status or WebWolConsole.Created) is taken
+        /// from kept, the object the target replaces, so a reload does not wipe it.
+        /// </summary>
+        private static void CopyFrom(XmlSerializerBase target, XmlSerializerBase source, XmlSerializerBase kept)
+        {
             // Both objects must have the same runtime type, because every property found on the
             // target's type is read from the source by reflection.
             if (target.GetType() != source.GetType())
@@ -41,6 +51,13 @@ namespace Obvilix.Server.Common
             {
                 if (property.CanRead && property.CanWrite)
                 {
+                    if (property.IsDefined(typeof(XmlIgnoreAttribute), true))
+                    {
+                        // Views over saved values (the decrypted passwords) follow those values.
+                        if (kept != null && kept != target && property.GetSetMethod().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false))
+                            property.SetValue(target, property.GetValue(kept, null), null);
+                        continue;
+                    }
                     object sourceValue = property.GetValue(source, null);
                     // A nested XmlSerializerBase value gets a fresh instance that is deep-copied,
                     // so target and source never share nested config objects.
@@ -55,7 +72,9 @@ namespace Obvilix.Server.Common
                                                                                           new ParameterModifier[0]);
                         var newTargetValue = (XmlSerializerBase)contructor.Invoke(new object[0]);
                         var targetXmlSerializerBase = (XmlSerializerBase)sourceValue;
-                        newTargetValue.DeepCopyFrom(targetXmlSerializerBase);
+                        var keptValue = kept == null ? null : property.GetValue(kept, null) as XmlSerializerBase;
+                        CopyFrom(newTargetValue, targetXmlSerializerBase,
+                                 keptValue != null && keptValue.GetType() == newTargetValue.GetType() ? keptValue : null);
                         property.SetValue(target, newTargetValue, null);
                     }
                     else
@@ -1149,6 +1168,8 @@ namespace Obvilix.Server.Common
         // What the file held at the last read; reloads are compared with it, not with Instance,
         // so changes made in memory and then saved still reach the subscribers.
         private static ServerConfig m_LastRead;
+        // The text of that read: the watcher's reload after a Save finds it unchanged and stops.
+        private static string m_LastReadText;
         private static FileSystemWatcher m_Watcher;
         private static Timer m_ReloadTimer;
         private static readonly Dictionary<EWatchableServerProperties, PropertyValueChangedHandler> m_Subscribers =
@@ -1265,7 +1286,7 @@ namespace Obvilix.Server.Common
                 }
             }
 
-            ServerConfig read = ReadFile(path);
+            ServerConfig read = ReadFile(path, out m_LastReadText);
             m_Instance.DeepCopyFrom(read);
             m_LastRead = read;
 
@@ -1283,18 +1304,20 @@ namespace Obvilix.Server.Common
             if (upgraded)
             {
                 WriteFile(m_Instance, path);
-                m_LastRead = ReadFile(path);
+                m_LastRead = ReadFile(path, out m_LastReadText);
             }
 
             StartWatching();
         }
 
-        private static ServerConfig ReadFile(string path)
+        private static ServerConfig ReadFile(string path, out string text)
         {
             var serializer = new XmlSerializer(typeof(ServerConfig));
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream))
             {
-                return (ServerConfig)serializer.Deserialize(stream);
+                text = reader.ReadToEnd();
+                return (ServerConfig)serializer.Deserialize(new StringReader(text));
             }
         }
 
@@ -1334,8 +1357,9 @@ namespace Obvilix.Server.Common
 
         /// <summary>
         /// Reads the file again into Instance, then raises OnReload and notifies the subscribers of
-        /// the watched settings that differ from the previous read. A file that cannot be read is
-        /// traced and leaves the settings as they are.
+        /// the watched settings that differ from the previous read. A file that cannot be read, or
+        /// that holds what was read last, leaves the settings as they are. A handler that throws is
+        /// traced and the others still run.
         /// </summary>
         private static void Reload()
         {
@@ -1347,15 +1371,18 @@ namespace Obvilix.Server.Common
                 if (m_Instance == null)
                     return;
                 ServerConfig read;
+                string text;
                 try
                 {
-                    read = ReadFile(ConfigFilePath);
+                    read = ReadFile(ConfigFilePath, out text);
                 }
                 catch (Exception e)
                 {
                     Tracer.Error("ServerConfig: cannot read " + ConfigFilePath, e);
                     return;
                 }
+                if (text == m_LastReadText)
+                    return;
 
                 foreach (KeyValuePair<EWatchableServerProperties, PropertyValueChangedHandler> subscription in m_Subscribers)
                 {
@@ -1366,21 +1393,37 @@ namespace Obvilix.Server.Common
 
                 m_Instance.DeepCopyFrom(read);
                 m_LastRead = read;
+                m_LastReadText = text;
                 reloadHandlers = OnReload;
                 instance = m_Instance;
             }
 
             if (reloadHandlers != null)
-                reloadHandlers();
+            {
+                foreach (ServerConfigReloadHanlder handler in reloadHandlers.GetInvocationList())
+                {
+                    try
+                    {
+                        handler();
+                    }
+                    catch (Exception e)
+                    {
+                        Tracer.Error("ServerConfig: a reload handler failed", e);
+                    }
+                }
+            }
             foreach (KeyValuePair<PropertyValueChangedHandler, PropertyChangedEventArgs> notification in notifications)
             {
-                try
+                foreach (PropertyValueChangedHandler handler in notification.Key.GetInvocationList())
                 {
-                    notification.Key(instance, notification.Value);
-                }
-                catch (Exception e)
-                {
-                    Tracer.Error("ServerConfig: a handler of " + notification.Value.PropertyName + " failed", e);
+                    try
+                    {
+                        handler(instance, notification.Value);
+                    }
+                    catch (Exception e)
+                    {
+                        Tracer.Error("ServerConfig: a handler of " + notification.Value.PropertyName + " failed", e);
+                    }
                 }
             }
         }
