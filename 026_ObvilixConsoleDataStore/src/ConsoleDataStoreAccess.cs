@@ -44,6 +44,9 @@ namespace Obvilix.Console.DataStore
         private readonly Dictionary<EnterpiseNotification, DBChanged> m_Subscribers;
         private DBChanged m_StatusInsertUpdate;
         private DBChanged m_LogEventsInsert;
+        // A removal is made through whichever store the caller holds (a per-call store of the
+        // service, the console's), so its subscribers are kept for every store.
+        private static DBChanged g_StatusDelete;
         private Timer m_ChangeTimer;
         private readonly object m_CheckLock = new object();
         private byte[] m_LastStatusStamp;
@@ -139,6 +142,10 @@ namespace Obvilix.Console.DataStore
             {
                 LogEventsInsert += delegateChanged;
             }
+            else if (notifType == EnterpiseNotification.StatusDelete)
+            {
+                lock (g_eventsLock) { g_StatusDelete = (DBChanged)Delegate.Combine(Delegate.Remove(g_StatusDelete, delegateChanged), delegateChanged); }
+            }
             else
             {
                 lock (g_eventsLock)
@@ -164,6 +171,7 @@ namespace Obvilix.Console.DataStore
             LogEventsInsert -= delegateChanged;
             lock (g_eventsLock)
             {
+                g_StatusDelete = (DBChanged)Delegate.Remove(g_StatusDelete, delegateChanged);
                 foreach (EnterpiseNotification type in m_Subscribers.Keys.ToList())
                 {
                     m_Subscribers[type] = (DBChanged)Delegate.Remove(m_Subscribers[type], delegateChanged);
@@ -184,6 +192,8 @@ namespace Obvilix.Console.DataStore
                     handler = m_StatusInsertUpdate;
                 else if (args.EventType == EnterpiseNotification.LogEventsInsert)
                     handler = m_LogEventsInsert;
+                else if (args.EventType == EnterpiseNotification.StatusDelete)
+                    handler = g_StatusDelete;
                 else
                     m_Subscribers.TryGetValue(args.EventType, out handler);
             }
@@ -559,9 +569,18 @@ namespace Obvilix.Console.DataStore
             });
         }
 
+        /// <summary>
+        /// The workstations changed since StatusTimeStamp, with the tables of the products the
+        /// items belong to; with no items, as GetStatusDataRecent.
+        /// </summary>
         public override StatusDataResult GetStatusDataRecent2(params StatusItemId[] prm)
         {
-            return GetStatusDataRecent();
+            StatusDataResult recent = GetStatusDataRecent();
+            if (prm == null || prm.Length == 0)
+                return recent;
+            List<WorkstationId> changed = recent.Data.Keys.ToList();
+            return Run(conn => new DSAHStatusDataResult(QueryStatus(conn,
+                prm.Select(i => i.ProductId).Distinct().Select(p => m_Cache.GetTableName(p)), changed, null)));
         }
 
         public override StatusDataResult GetWorkstationsByCoreStatusFlags(int flags)

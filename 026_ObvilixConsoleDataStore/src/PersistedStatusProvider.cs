@@ -13,7 +13,7 @@ namespace Obvilix.Console.DataStore
     /// StatusChanged (the status changed since the last read) and StatusRemoved (the workstations
     /// deleted). With no stores given, the server's own stores are used.
     /// </summary>
-    public class PersistedStatusProvider : IPartialWorkstationStatusProvider
+    public class PersistedStatusProvider : IPartialWorkstationStatusProvider, IDisposable
     {
         private DataStoreAccessHelper Store { get; set; }
 
@@ -81,6 +81,16 @@ namespace Obvilix.Console.DataStore
             return list;
         }
         #endregion
+
+        /// <summary>
+        /// Stops the notifying store (its subscriptions and its look at the database).
+        /// </summary>
+        public void Dispose()
+        {
+            NotifyingStore.UnsubscribeFromNotifications(OnStatusChanged);
+            NotifyingStore.UnsubscribeFromNotifications(OnStatusDeleted);
+            NotifyingStore.Dispose();
+        }
 
         private void OnStatusChanged(object sender, ChangeEventArgs args)
         {

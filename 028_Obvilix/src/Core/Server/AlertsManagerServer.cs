@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Core.Common.Alerts;
+using Obvilix.Server.Common;
 
 namespace Obvilix.Core.Server
 {
@@ -30,12 +32,17 @@ namespace Obvilix.Core.Server
             AlertModelEvent.EAlertModelEventType.Delete;
 
         private Alerts.AlertsManager m_alertsManager;
+        private ICoreServer m_coreServer;
+        // When each alert model's last e-mail went out; also serializes the sends on the one
+        // SMTP client of the e-mail manager.
+        private readonly Dictionary<AlertModelId, DateTime> m_lastAlertEmail = new Dictionary<AlertModelId, DateTime>();
 
         public AlertsManagerServer(Alerts.AlertsManager alertsManager, ICoreServer coreServer)
         {
             g_tracer.Assert(null != alertsManager, "Must not construct AlertsManagerServer with null AlertsManager.");
             g_tracer.Assert(null != coreServer, "Must not construct AlertsManagerServer with null core server.");
             m_alertsManager = alertsManager;
+            m_coreServer = coreServer;
         }
 
         public event Action<object, PublishedEventArgs> OnEvent;
@@ -162,6 +169,13 @@ namespace Obvilix.Core.Server
         /// </summary>
         private void HandleAlertEvent(object sender, AlertEvent alertEvent)
         {
+            Alert added = alertEvent.NewValue as Alert;
+            if (alertEvent.EventType == AlertEvent.EAlertEventType.AddAlert && added != null
+                && ServerConfig.Instance.Alerts.EnableAlertsEmailNotification)
+            {
+                // Mailed off the thread that added the alert, which holds the history's lock.
+                ThreadPool.QueueUserWorkItem(state => SendAlertEmail(m_alertsManager.GetAlertModelById(added.Info.ModelId), added));
+            }
             var info = new ServerEventInfo();
             info["type"] = (int)alertEvent.EventType;
             if (alertEvent.EventType == AlertEvent.EAlertEventType.DeletedWorkstations)
@@ -185,6 +199,50 @@ namespace Obvilix.Core.Server
                 }
             }
             Publish("AlertManager/Alert", info);
+        }
+
+        /// <summary>
+        /// Mails a new alert to the SendEmail destinations of its model through the server's
+        /// e-mail manager when EnableAlertsEmailNotification is set, at most once per
+        /// AlertsEmailThrottleMS for each model. A failure is traced.
+        /// </summary>
+        public void SendAlertEmail(AlertModel model, Alert alert)
+        {
+            IList<string> destinations;
+            AlertsConfig config = ServerConfig.Instance.Alerts;
+            if (!config.EnableAlertsEmailNotification || model == null
+                || !model.AlertBehaviour.TryGetDestinations(AlertBehaviour.EActionType.SendEmail, out destinations))
+            {
+                return;
+            }
+            lock (m_lastAlertEmail)
+            {
+                DateTime last;
+                if (m_lastAlertEmail.TryGetValue(model.AlertModelId, out last) && DateTime.UtcNow - last < config.AlertsEmailThrottleMS)
+                {
+                    g_tracer.Trace("Alert e-mail of " + model.ShortName + " held back: one went out " + (DateTime.UtcNow - last) + " ago.");
+                    return;
+                }
+                try
+                {
+                    IEmailManager mail = m_coreServer.EmailManager;
+                    EmailMessage message = mail.CreateEmailMessage();
+                    message.Subject = model.ShortName;
+                    message.Body = alert.DateTime + ": " + alert.Info.Description;
+                    message.Recipients = destinations.Select(address =>
+                    {
+                        EmailRecipient recipient = mail.CreateEmailRecipient();
+                        recipient.RecipientAddress = address;
+                        return recipient;
+                    }).ToArray();
+                    mail.SendEmailMessage(message, SendMethod.UseSmtpServer);
+                    m_lastAlertEmail[model.AlertModelId] = DateTime.UtcNow;
+                }
+                catch (Exception e)
+                {
+                    g_tracer.Error("Cannot send the e-mail of alert " + alert.Id + ".", e);
+                }
+            }
         }
 
         private void HandleAlertModelEvent(object sender, AlertModelEvent alertModelEvent)

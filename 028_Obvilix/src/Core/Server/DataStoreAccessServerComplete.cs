@@ -48,7 +48,8 @@ namespace Obvilix.Core.Server
             {
                 var throwOnException = true;
 
-                var persisted = ConsoleDataStoreAccess.CreateServerDataStoreAccess(throwOnException);
+                // A per-call store does not poll the database for changes.
+                var persisted = ConsoleDataStoreAccess.CreateServerDataStoreAccess(false);
                 var computed = new ComputedStatusDataStoreAccess(throwOnException, ComputedStorage);
 
                 // Wraps the computed store so its recent-status tables gain a server-id column.

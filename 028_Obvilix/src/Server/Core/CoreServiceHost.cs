@@ -284,6 +284,7 @@ namespace Obvilix.Server.Core
         #region Workstation Status Provider
 
         private WorkstationStatusProvider m_WorkstationStatusProvider;
+        private PersistedStatusProvider m_PersistedStatusProvider;
 
         public IWorkstationStatusProvider WorkstationStatus
         {
@@ -579,6 +580,7 @@ namespace Obvilix.Server.Core
             ServerConfig.Subscribe(EWatchableServerProperties.EnableWebWolProperty, OnWebWolConfigChanged);
             ServerConfig.Subscribe(EWatchableServerProperties.ServiceConfigProperty, OnServicePortChanged);
             ServerConfig.Subscribe(EWatchableServerProperties.ConfiguredProperty, OnServiceConfigurationChange);
+            ServerConfig.Subscribe(EWatchableServerProperties.SmtpServerConfig, OnSmtpServerConfigChanged);
         }
 
         /// <summary>
@@ -595,6 +597,28 @@ namespace Obvilix.Server.Core
                 EWatchableServerProperties.ConfiguredProperty, OnServiceConfigurationChange);
             ServerConfig.Unsubscribe(EWatchableServerProperties.EnableWebWolProperty, OnWebWolConfigChanged);
             ServerConfig.Unsubscribe(EWatchableServerProperties.ServiceConfigProperty,OnServicePortChanged);
+            ServerConfig.Unsubscribe(EWatchableServerProperties.SmtpServerConfig, OnSmtpServerConfigChanged);
+        }
+
+        private void OnSmtpServerConfigChanged(object sender, PropertyChangedEventArgs args)
+        {
+            ConfigureEmailManager();
+        }
+
+        /// <summary>
+        /// Points the e-mail manager at the SMTP server of the settings; the SMTP user, an e-mail
+        /// address, is the sender. Without a server name the manager stays as it is.
+        /// </summary>
+        private void ConfigureEmailManager()
+        {
+            SmtpServerConfig smtp = ServerConfig.Instance.SmtpServer;
+            if (EmailManagerServer == null || string.IsNullOrEmpty(smtp.SmtpServerName))
+                return;
+            EmailManagerServer.ConfigureSmtpServerInfo(new System.Net.Mail.SmtpClient(smtp.SmtpServerName, smtp.SmtpPort)
+            {
+                EnableSsl = smtp.UseSSL,
+                Credentials = new System.Net.NetworkCredential(smtp.SmtpUser, smtp.SmtpPassword)
+            });
         }
 
         /// <summary>
@@ -1331,6 +1355,7 @@ void OnDatabaseConnectivityTimer(object state)
 
             m_tracer.Trace("Initializing EmailManager");
             EmailManagerServer = new EmailManager();
+            ConfigureEmailManager();
 
             m_tracer.Trace("Initializing AlertsManager");
             var alertsManager = new AlertsManager(LoadinManager);
@@ -1563,7 +1588,7 @@ void OnDatabaseConnectivityTimer(object state)
             // create to Product table
             InitializeDatabase();
 
-            IPartialWorkstationStatusProvider persistedStore = new PersistedStatusProvider();
+            PersistedStatusProvider persistedStore = m_PersistedStatusProvider = new PersistedStatusProvider();
 
             // Handlers from an earlier start are dropped before a new ComputedStatusProvider is
             // built on the same shared storage. Without this, a restart after a configuration
@@ -1668,6 +1693,11 @@ void OnDatabaseConnectivityTimer(object state)
             {
                 EventNotificationManagerServer.Stop();
                 EventNotificationManagerServer.Dispose();
+            }
+            if (m_PersistedStatusProvider != null)
+            {
+                m_PersistedStatusProvider.Dispose();
+                m_PersistedStatusProvider = null;
             }
             m_maintenanceThread.Stop();
         }

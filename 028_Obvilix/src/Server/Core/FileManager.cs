@@ -164,6 +164,15 @@ namespace Obvilix.Server.Core
         /// </summary>
         public bool RemoveFile(FileId file)
         {
+            return RemoveFile(file, true);
+        }
+
+        /// <summary>
+        /// Drops the file from the list, and deletes its folder only when actuallyDeleteFile is
+        /// set; false when the id is unknown.
+        /// </summary>
+        public bool RemoveFile(FileId file, bool actuallyDeleteFile)
+        {
             lock (m_Sync)
             {
                 FileEntry entry = Find(file);
@@ -174,7 +183,7 @@ namespace Obvilix.Server.Core
                 m_Files.Remove(file);
                 Save();
                 string dir = GetDirectory(file, entry);
-                if (Directory.Exists(dir))
+                if (actuallyDeleteFile && Directory.Exists(dir))
                 {
                     Directory.Delete(dir, true);
                 }

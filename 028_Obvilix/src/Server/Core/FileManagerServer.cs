@@ -46,7 +46,7 @@ namespace Obvilix.Server.Core {
         /// <returns>Status of deletion</returns>
         public bool RemoveFile(FileId file, bool actuallyDeleteFile) {
             Tracer.Trace("Removing file: " + file);
-            var ret = RemoveFile(file);
+            var ret = base.RemoveFile(file, actuallyDeleteFile);
             return ret;
         }
         #endregion
