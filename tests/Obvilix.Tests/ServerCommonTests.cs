@@ -21,6 +21,7 @@ namespace Obvilix.Tests
     /// ServerConfig reads and saves the one settings file of this machine, so these run one after
     /// the other and put back what they change.
     /// </summary>
+    [Collection("ServerConfig")]
     public class ServerConfigTests
     {
         [Fact]
