@@ -131,7 +131,9 @@ namespace Obvilix.Common.ServiceInfrastructure {
         public virtual ServiceHost MakeUnsecureServiceHost<T>( string objectName, T singletonInstance ) {
             Type baseType = typeof (T);
             Type contractType = GetServiceContract( baseType );
-            ServiceHost host = new WebServiceHost(singletonInstance);
+            // A plain host: the web behaviour goes on the HTTP endpoint only, as the net.tcp one
+            // cannot take it (Mono's WebServiceHost puts it on every endpoint).
+            ServiceHost host = new ServiceHost(singletonInstance);
             NetTcpBinding tcpBinding = GetNonSecureBinding();
             Uri r = GetAddress(objectName, tcpBinding);
             host.AddServiceEndpoint( contractType, tcpBinding, r );
@@ -139,7 +141,7 @@ namespace Obvilix.Common.ServiceInfrastructure {
             if (ServerConfig.Instance.EnableCoreStatusWebPage) {
                 WebHttpBinding httpBinding = new WebHttpBinding(WebHttpSecurityMode.None);
                 r = new Uri(ServerConfig.Instance.CoreStatusWebPageURL);
-                host.AddServiceEndpoint(contractType, httpBinding, r);
+                host.AddServiceEndpoint(contractType, httpBinding, r).Behaviors.Add(new WebHttpBehavior());
             }
 
             // ApplyServiceBehaviours sets the throttle from the configured limits, so the
@@ -232,16 +234,17 @@ namespace Obvilix.Common.ServiceInfrastructure {
         }
 
         /// <summary>
-        /// The first interface that carries ServiceContractAttribute wins. If baseType is itself
-        /// such an interface, it takes precedence. Throws when neither applies.
+        /// The first interface that carries ServiceContractAttribute wins, unless another such
+        /// interface extends it (as a service's contract extends ILockableContract and
+        /// IRemoteLock): the order GetInterfaces gives is not the declared one. If baseType is
+        /// itself such an interface, it takes precedence. Throws when neither applies.
         /// </summary>
         protected virtual Type GetServiceContract( Type baseType ) {
             Type result = null;
             foreach( Type contract in baseType.GetInterfaces() ) {
                 var attributes = contract.GetCustomAttributes( typeof(ServiceContractAttribute), true );
-                if( attributes != null && attributes.Length > 0 ) {
+                if( attributes != null && attributes.Length > 0 && (result == null || result.IsAssignableFrom( contract )) ) {
                     result = contract;
-                    break;
                 }
             }
 
