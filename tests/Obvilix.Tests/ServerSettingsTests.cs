@@ -136,12 +136,13 @@ namespace Obvilix.Tests
             var published = new List<PublishedEventArgs>();
             var removed = new List<WorkstationId> { new WorkstationId(Guid.NewGuid()) };
             // The event service's store and the per-call store that removes are two stores.
-            using (var service = new DatabaseEventService(StoreWithoutDatabase<ConsoleDataStoreAccess>(),
+            using (var service = new DatabaseEventService(ConsoleDataStoreAccess.CreateServerDataStoreAccess(false),
                                                           new WorkstationStatusProvider(new ComputedStatusProvider(), new ComputedStatusProvider())))
             {
                 service.OnEvent += (sender, args) => published.Add(args);
                 service.Subscribe();
-                StoreWithoutDatabase<RemovingStore>().Removed(removed);
+                using (var perCall = new RemovingStore())
+                    perCall.Removed(removed);
             }
 
             PublishedEventArgs delete = Assert.Single(published);
@@ -150,19 +151,8 @@ namespace Obvilix.Tests
         }
 
         /// <summary>
-        /// A store whose constructor, which reads the database's product tables, has not run (SQL
-        /// Server is absent here); it has the subscriber list the constructor makes.
-        /// </summary>
-        private static T StoreWithoutDatabase<T>() where T : ConsoleDataStoreAccess
-        {
-            var store = (T)FormatterServices.GetUninitializedObject(typeof(T));
-            typeof(ConsoleDataStoreAccess).GetField("m_Subscribers", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(store, new Dictionary<EnterpiseNotification, SDK.Datastore.DataStoreAccessHelper.DBChanged>());
-            return store;
-        }
-
-        /// <summary>
-        /// Reports a removal the way RemoveWorkstation does once the database has deleted the rows.
+        /// Reports a removal the way RemoveWorkstation does once the database has deleted the rows
+        /// (SQL Server is absent here).
         /// </summary>
         private class RemovingStore : ConsoleDataStoreAccess
         {
