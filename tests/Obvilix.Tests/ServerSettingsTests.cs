@@ -75,8 +75,10 @@ namespace Obvilix.Tests
         {
             Assert.Equal("3.0.0.0", ConsoleConstants.AssemblyVersion);
             Assert.Equal("3.0.0.0", ServerConfig.Instance.Version);
-            // The database upgrade compares the schema's version with this one.
-            Assert.Equal("3.0", new DBUpgrade("Data Source=none").FarCoreVersion);
+            // The database upgrade compares the schema's version, which the create script
+            // writes, with this one: a new database is current.
+            string create = File.ReadAllText(Path.Combine(TestPaths.Root, "006_DBMaintenance", "Scripts", "Database", "Create", "OperationalDatabase", "ObvilixCore.sql"));
+            Assert.Contains("VALUES (N'" + new DBUpgrade("Data Source=none").FarCoreVersion + "')", create);
         }
 
         [Fact]
