@@ -61,7 +61,9 @@ namespace Obvilix.Tests
                 Assert.Equal(new ServerId(config.MachineId), status.ServerId);
                 Assert.Equal(TestPort, status.ServicePortNo);
                 Assert.Contains(status.Loadins, l => l.IsCoreLoadin);
-                Assert.Contains(status.Loadins, l => !l.IsCoreLoadin);
+                // The AE loadin allows consoles up to 2.0 (its ProductInfo's maximum, named expiry),
+                // so the 3.0 core leaves it out.
+                Assert.DoesNotContain(status.Loadins, l => !l.IsCoreLoadin);
 
                 Call(service, "OnStop");
                 Assert.ThrowsAny<Exception>(() => new CoreStatusProxyClient(client).Retrieve());
