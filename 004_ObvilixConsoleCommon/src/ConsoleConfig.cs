@@ -46,6 +46,18 @@ namespace Obvilix.Console.Common
         private static int MinNumLoadinsForAutoProductSubmenus { get; set; }
 
         /// <summary>
+        /// The Core Servers the console connects to, each "host:port".
+        /// </summary>
+        public static string[] CoreServers { get; private set; }
+
+        /// <summary>
+        /// The user name and password the console gives each Core Server.
+        /// </summary>
+        public static string UserName { get; private set; }
+
+        public static string Password { get; private set; }
+
+        /// <summary>
         /// Products with at least the configured number of loadins get their own submenu.
         /// </summary>
         public static bool UseLoadinProductSubmenus(int loadinCount)
@@ -66,6 +78,9 @@ namespace Obvilix.Console.Common
                 DelayBetweenSynchronizeNotification = ReadInt(key, "DelayBetweenSynchronizeNotification", ConsoleConstants.DefaultResynchronizeDelay);
                 WorkstationCachingInitialBuildChunkSize = ReadInt(key, "WorkstationCachingInitialBuildChunkSize", DefaultWorkstationCachingInitialBuildChunkSize);
                 MinNumLoadinsForAutoProductSubmenus = ReadInt(key, "MinNumLoadinsForAutoProductSubmenus", ConsoleConstants.defaultMinNumLoadinsForAutoProductSubmenus);
+                CoreServers = ReadString(key, "CoreServers", "localhost:7753").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                UserName = ReadString(key, "UserName", Environment.UserName);
+                Password = ReadString(key, "Password", string.Empty);
 
                 string guid = ReadString(key, "ConsoleGuid", null);
                 if (guid == null)
