@@ -52,6 +52,10 @@ namespace Obvilix.Console.MMC
         /// </summary>
         public ScopeNode Start()
         {
+            if (!ConsoleResourceMgr.InitializeDone)
+            {
+                ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
+            }
             ConsoleConfig.Initialize();
             m_ReportManager = new ReportManager();
             ((IReportManagerEvents)m_ReportManager).ReportNodeUpdated += (sender, args) => ShowReports();

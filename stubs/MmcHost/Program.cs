@@ -20,7 +20,17 @@ static class Program
             Console.Error.WriteLine("Usage: mmc <snap-in assembly> [snap-in guid]");
             return 1;
         }
-        Assembly assembly = Assembly.LoadFrom(Path.GetFullPath(args[0]));
+        string path = Path.GetFullPath(args[0]);
+        if (AppDomain.CurrentDomain.IsDefaultAppDomain())
+        {
+            // Each snap-in runs in an application domain of its own, based in its folder and
+            // configured by its assembly's .config file when it has one.
+            AppDomainSetup setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(path) };
+            if (File.Exists(path + ".config"))
+                setup.ConfigurationFile = path + ".config";
+            return AppDomain.CreateDomain("snap-in", null, setup).ExecuteAssembly(typeof(Program).Assembly.Location, args);
+        }
+        Assembly assembly = Assembly.LoadFrom(path);
         Type type = assembly.GetExportedTypes().Single(t => t.IsSubclassOf(typeof(SnapIn)) && !t.IsAbstract
             && (args.Length < 2 || t.GetCustomAttribute<SnapInSettingsAttribute>().Guid == new Guid(args[1])));
         SnapInSettingsAttribute settings = type.GetCustomAttribute<SnapInSettingsAttribute>();
