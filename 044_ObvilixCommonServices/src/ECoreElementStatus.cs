@@ -8,6 +8,17 @@ namespace Obvilix.Common.Services
         Created,
         NotCreated,
         Empty,
-        Unknown
+        Unknown,
+
+        // The states EDatabaseStatus adds, in its order: the same number is sent under both.
+        NotFound,
+        Available,
+        Configured,
+        ElementNotFound,
+        Error,
+        GetMachineNameFailed,
+        Installed,
+        NotInstalled,
+        Ok
 	}
 }

@@ -1,0 +1,208 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.ServiceModel;
+using Obvilix.Common.Loadins;
+using Obvilix.Common.Services;
+using Obvilix.Console.Common;
+using Obvilix.Console.MMC;
+using Obvilix.Console.SDK;
+using Obvilix.Server.Core;
+using Xunit;
+
+namespace Obvilix.Tests
+{
+    /// <summary>
+    /// The console's start: its client's connect path against a Core Server's status service
+    /// started here, and the rules LoadinManager keeps for the loadins it has cached.
+    /// </summary>
+    public class ConsoleHostTests
+    {
+        /// <summary>
+        /// The server's own service factory, hosting on this test's port.
+        /// </summary>
+        private class TestServices : WcfServiceFactory
+        {
+            public TestServices(int port)
+            {
+                RemoteHost = "localhost:" + port;
+                EnableNamedPipeBinding = false;
+            }
+        }
+
+        /// <summary>
+        /// The server the loadin manager is made for; making the loadins calls none of its members.
+        /// </summary>
+        private class UncalledServer : RealProxy
+        {
+            public UncalledServer() : base(typeof(ICoreServer)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                throw new NotSupportedException(((IMethodCallMessage)msg).MethodName);
+            }
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private static void InitializeConsole()
+        {
+            if (!ConsoleResourceMgr.InitializeDone)
+                ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
+            ConsoleConfig.Initialize();
+        }
+
+        [Fact]
+        public void ConsoleReportsAnOfflineServerAndTheLoadinsItsStatusNames()
+        {
+            InitializeConsole();
+            var loadins = new LoadinManagerServer((ICoreServer)new UncalledServer().GetTransparentProxy());
+            loadins.CreateLoadins(ConsoleResourceMgr.CurrCulture, new VersionNumber(ConsoleConstants.AssemblyVersion), false, true);
+            var statusServer = new CoreStatusServer(() => loadins.LoadinInfo);
+            int port = FreePort();
+            ServiceHost host = new TestServices(port).MakeUnsecureServiceHost("CoreStatus.svc", statusServer);
+            host.Open();
+            var client = new ConsoleServiceClient(null, "localhost:" + port);
+            try
+            {
+                // A server that has not come online refuses the console before any secure call.
+                Assert.Throws<ServerNotInitializedException>(() => client.Connect(new CoreServiceConnectStatus()));
+                Assert.False(client.Connected);
+
+                CoreStatus status = client.ServerStatus;
+                Assert.Equal(new VersionNumber(ConsoleConstants.AssemblyVersion), status.Version);
+                Assert.Equal(new[] { ObvilixCoreConstants.CoreLoadinProductId, ConsoleConstants.AEE_ProductId }.OrderBy(p => p.ToString()),
+                    status.Loadins.Select(l => l.ProductId).OrderBy(p => p.ToString()));
+            }
+            finally
+            {
+                host.Close();
+            }
+        }
+
+        [Fact]
+        public void ConsoleRefusesAServerItCannotReach()
+        {
+            InitializeConsole();
+            var client = new ConsoleServiceClient(null, "localhost:" + FreePort());
+            Assert.ThrowsAny<Exception>(() => client.Connect(new CoreServiceConnectStatus()));
+            Assert.False(client.Connected);
+            Assert.Empty(client.ServerStatus.Loadins ?? new System.Collections.Generic.List<LoadinDescription>());
+        }
+
+        #region the loadin cache
+
+        private static readonly BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        private static IList Cache
+        {
+            get { return (IList)typeof(LoadinManager).GetProperty("CachedLoadinInfo", Members).GetValue(null); }
+        }
+
+        private static object Call(LoadinManager manager, string method, params object[] args)
+        {
+            try
+            {
+                return typeof(LoadinManager).GetMethod(method, Members).Invoke(manager, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        /// <summary>
+        /// A loadin as the server describes it.
+        /// </summary>
+        private static LoadinInfo Loadin(ProductId product, string version)
+        {
+            var info = new LoadinInfo();
+            typeof(LoadinDescription).GetProperty("ProductId").SetValue(info, product);
+            typeof(LoadinDescription).GetProperty("DisplayName").SetValue(info, product.ToString());
+            typeof(LoadinDescription).GetProperty("Version").SetValue(info, new VersionNumber(version));
+            return info;
+        }
+
+        private static LoadinManager EmptyCacheManager()
+        {
+            InitializeConsole();
+            var manager = new LoadinManager((ICoreConsole)null);
+            Call(manager, "ClearStaticLoadinCache");
+            return manager;
+        }
+
+        [Fact]
+        public void CachedLoadinsWhoseVersionTheServerChangedAreRefusedTogether()
+        {
+            LoadinManager manager = EmptyCacheManager();
+            try
+            {
+                Call(manager, "AddLoadinToCache", Loadin(ConsoleConstants.AEE_ProductId, "3.1.0.0"));
+                Call(manager, "AddLoadinToCache", Loadin(ConsoleConstants.DFE_ProductId, "2.0.0.0"));
+                Call(manager, "AddLoadinToCache", Loadin(ConsoleConstants.WSE_ProductId, "1.0.0.0"));
+
+                // The server's list: one loadin older, one newer, one as cached; a cached loadin
+                // the server does not name is left alone.
+                manager.LoadinInfo.Clear();
+                manager.LoadinInfo.Add(Loadin(ConsoleConstants.AEE_ProductId, "3.0.0.0"));
+                manager.LoadinInfo.Add(Loadin(ConsoleConstants.DFE_ProductId, "2.1.0.0"));
+                manager.LoadinInfo.Add(Loadin(ConsoleConstants.PSE_ProductId, "1.0.0.0"));
+
+                var mismatch = Assert.Throws<LoadinVersionMismatchException>(() => Call(manager, "ValidateCachedLoadins"));
+                var errors = mismatch.Errors.ToDictionary(e => e.Loadin.ProductId);
+                Assert.Equal(2, errors.Count);
+                Assert.Equal(new VersionNumber("3.1.0.0"), errors[ConsoleConstants.AEE_ProductId].Expected);
+                Assert.Equal(new VersionNumber("3.0.0.0"), errors[ConsoleConstants.AEE_ProductId].Actual);
+                Assert.Equal(new VersionNumber("2.1.0.0"), errors[ConsoleConstants.DFE_ProductId].Actual);
+                Assert.True(mismatch.ServerNeedsUpgrade);
+                Assert.True(mismatch.ConsoleNeedsUpgrade);
+
+                manager.LoadinInfo[0] = Loadin(ConsoleConstants.AEE_ProductId, "3.1.0.0");
+                manager.LoadinInfo[1] = Loadin(ConsoleConstants.DFE_ProductId, "2.0.0.0");
+                Call(manager, "ValidateCachedLoadins");
+            }
+            finally
+            {
+                Call(manager, "ClearStaticLoadinCache");
+            }
+        }
+
+        [Fact]
+        public void CacheHoldsEachProductOnceAndNeverTheCoreLoadinAndRestoresAfterTheCore()
+        {
+            LoadinManager manager = EmptyCacheManager();
+            try
+            {
+                Call(manager, "AddLoadinToCache", Loadin(ConsoleConstants.AEE_ProductId, "3.0.0.0"));
+                Call(manager, "AddLoadinToCache", Loadin(ConsoleConstants.AEE_ProductId, "3.1.0.0"));
+                Call(manager, "AddLoadinToCache", Loadin(ObvilixCoreConstants.CoreLoadinProductId, "3.0.0.0"));
+                Call(manager, "AddLoadinToCache", Loadin(ConsoleConstants.DFE_ProductId, "2.0.0.0"));
+                Assert.Equal(2, Cache.Count);
+
+                // A console's own manager starts with the core loadin, then the cached ones in order.
+                var restored = new LoadinManager((ICoreConsole)null);
+                Assert.Equal(new[] { ObvilixCoreConstants.CoreLoadinProductId, ConsoleConstants.AEE_ProductId, ConsoleConstants.DFE_ProductId },
+                    restored.LoadinInfo.Select(l => l.ProductId));
+                Assert.Equal(new VersionNumber("3.0.0.0"), restored.LoadinInfo[1].Version);
+            }
+            finally
+            {
+                Call(manager, "ClearStaticLoadinCache");
+            }
+        }
+
+        #endregion
+    }
+}
