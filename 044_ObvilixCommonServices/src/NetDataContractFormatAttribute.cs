@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -23,25 +24,36 @@ namespace Obvilix.Common.Services
 
         public void ApplyClientBehavior(OperationDescription description, ClientOperation proxy)
         {
-            ReplaceDataContractSerializerOperationBehavior(description);
+            ReplaceDataContractSerializerOperationBehavior(description, proxy.Formatter);
         }
 
         public void ApplyDispatchBehavior(OperationDescription description, DispatchOperation dispatch)
         {
-            ReplaceDataContractSerializerOperationBehavior(description);
+            ReplaceDataContractSerializerOperationBehavior(description, dispatch.Formatter);
         }
 
         public void Validate(OperationDescription description)
         {
         }
 
-        private static void ReplaceDataContractSerializerOperationBehavior(OperationDescription description)
+        private static void ReplaceDataContractSerializerOperationBehavior(OperationDescription description, object formatter)
         {
             DataContractSerializerOperationBehavior dcsOperationBehavior = description.Behaviors.Find<DataContractSerializerOperationBehavior>();
             if (dcsOperationBehavior != null)
             {
                 description.Behaviors.Remove(dcsOperationBehavior);
                 description.Behaviors.Add(new NetDataContractSerializerOperationBehavior(description));
+            }
+            else if (formatter != null)
+            {
+                // Mono keeps no serializer behaviour on the operation: the formatter it made before
+                // the behaviours run wraps one that makes its serializers from the behaviour it holds.
+                const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+                FieldInfo inner = formatter.GetType().GetField("impl", Private);
+                object messages = inner == null ? null : inner.GetValue(formatter);
+                FieldInfo behaviour = messages == null ? null : messages.GetType().GetField("serializerBehavior", Private);
+                if (behaviour != null)
+                    behaviour.SetValue(messages, new NetDataContractSerializerOperationBehavior(description));
             }
         }
 
