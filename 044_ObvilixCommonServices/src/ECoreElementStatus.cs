@@ -10,15 +10,11 @@ namespace Obvilix.Common.Services
         Empty,
         Unknown,
 
-        // The states EDatabaseStatus adds, in its order: the same number is sent under both.
-        NotFound,
-        Available,
-        Configured,
-        ElementNotFound,
-        Error,
+        /// <summary>
+        /// CoreStatus sends an EDatabaseStatus through this type, so it names the same values.
+        /// </summary>
         GetMachineNameFailed,
-        Installed,
         NotInstalled,
-        Ok
+        Installed
 	}
 }
