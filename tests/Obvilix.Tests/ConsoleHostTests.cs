@@ -21,6 +21,7 @@ namespace Obvilix.Tests
     /// The console's start: its client's connect path against a Core Server's status service
     /// started here, and the rules LoadinManager keeps for the loadins it has cached.
     /// </summary>
+    [Collection("ServerConfig")]
     public class ConsoleHostTests
     {
         /// <summary>
