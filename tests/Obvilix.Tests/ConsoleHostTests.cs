@@ -84,8 +84,10 @@ namespace Obvilix.Tests
 
                 CoreStatus status = client.ServerStatus;
                 Assert.Equal(new VersionNumber(ConsoleConstants.AssemblyVersion), status.Version);
-                Assert.Equal(new[] { ObvilixCoreConstants.CoreLoadinProductId, ConsoleConstants.AEE_ProductId }.OrderBy(p => p.ToString()),
-                    status.Loadins.Select(l => l.ProductId).OrderBy(p => p.ToString()));
+                // The loadins the server offers, the core loadin among them.
+                Assert.Contains(ObvilixCoreConstants.CoreLoadinProductId, status.Loadins.Select(l => l.ProductId));
+                Assert.Equal(loadins.LoadinInfo.Select(l => l.ProductId), status.Loadins.Select(l => l.ProductId));
+                Assert.Equal(loadins.LoadinInfo.Select(l => l.Version), status.Loadins.Select(l => l.Version));
             }
             finally
             {
