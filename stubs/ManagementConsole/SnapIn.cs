@@ -23,8 +23,6 @@ namespace Microsoft.ManagementConsole
         public Guid Guid { get; private set; }
 
         public string DisplayName { get; set; }
-
-        public string Description { get; set; }
     }
 
     public sealed class AsyncStatus
