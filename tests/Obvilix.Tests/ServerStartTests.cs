@@ -22,11 +22,6 @@ namespace Obvilix.Tests
         private const int TestPort = 17753;
 
         /// <summary>The console's client, as a remote console makes it (no named pipe).</summary>
-        private class RemoteClient : CoreServiceClient
-        {
-            public RemoteClient(string address) : base(null, address) { }
-        }
-
         private static void Call(ServiceBase service, string name, params object[] args)
         {
             typeof(ServiceBase).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, args);
@@ -44,7 +39,7 @@ namespace Obvilix.Tests
             ServerConfig.Instance.ServicePortNumber = TestPort;
             ServerConfig.Save();
             var service = new CaldeTix();
-            var client = new RemoteClient(ServerConfig.Instance.HostName + ":" + TestPort);
+            var client = new ConsoleServiceClient(null, ServerConfig.Instance.HostName + ":" + TestPort);
             try
             {
                 Call(service, "OnStart", new object[] { new string[0] });
