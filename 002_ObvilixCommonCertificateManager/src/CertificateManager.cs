@@ -243,9 +243,9 @@ namespace Obvilix.Common.CertificateManager
 
             store.Open(OpenFlags.ReadWrite);
 
-            // The collection is taken before the store is closed, so the loop still works on the
-            // certificates already read.
-            X509Certificate2Collection certsInStore = store.Certificates;
+            // A copy of the collection is taken before the store is closed (Mono's Close empties
+            // the store's own), so the loop still works on the certificates already read.
+            X509Certificate2Collection certsInStore = new X509Certificate2Collection(store.Certificates);
             store.Close();
             foreach (X509Certificate2 c in certsInStore)
             {

@@ -5,7 +5,8 @@ using TaskSchedulerInterop;
 namespace ComSchWrapper.TaskScheduler
 {
     /// <summary>
-    /// The Scheduled Tasks folder of this computer's Windows Task Scheduler.
+    /// The Scheduled Tasks folder of this computer's Windows Task Scheduler. Where there is no
+    /// Task Scheduler (no COM, as under Mono off Windows) the folder holds no task.
     /// </summary>
     public class ScheduledTasks : IDisposable
     {
@@ -18,7 +19,14 @@ namespace ComSchWrapper.TaskScheduler
 
         public ScheduledTasks()
         {
-            m_TaskScheduler = (ITaskScheduler)new CTaskScheduler();
+            try
+            {
+                m_TaskScheduler = (ITaskScheduler)new CTaskScheduler();
+            }
+            catch (DllNotFoundException)
+            {
+                m_TaskScheduler = null;
+            }
         }
 
         /// <summary>
@@ -27,6 +35,10 @@ namespace ComSchWrapper.TaskScheduler
         public SchedulerTask OpenTask(string name)
         {
             object task;
+            if (m_TaskScheduler == null)
+            {
+                return null;
+            }
             int result = m_TaskScheduler.Activate(name, ref ITaskGuid, out task);
             return result == 0 && task != null ? new SchedulerTask(name, task) : null;
         }
@@ -36,7 +48,7 @@ namespace ComSchWrapper.TaskScheduler
         /// </summary>
         public bool DeleteTask(string name)
         {
-            return m_TaskScheduler.Delete(name) == 0;
+            return m_TaskScheduler != null && m_TaskScheduler.Delete(name) == 0;
         }
 
         public void Dispose()
