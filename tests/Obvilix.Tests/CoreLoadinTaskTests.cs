@@ -89,8 +89,8 @@ namespace Obvilix.Tests
         }
 
         /// <summary>
-        /// The server the task processor runs in: the workstations' status in memory, the core
-        /// loadin as the program's loadin manager holds it.
+        /// The server the task processor runs in: the workstations' status in memory, the loadins
+        /// as the program's loadin manager loads them.
         /// </summary>
         class Server : ICoreServer
         {
@@ -99,17 +99,9 @@ namespace Obvilix.Tests
 
             public Server()
             {
-                Loadins = new CoreLoadins(this);
-            }
-
-            class CoreLoadins : LoadinManagerServer
-            {
-                public CoreLoadins(ICoreServer server) : base(server)
-                {
-                    var core = new CoreLoadin(CultureInfo.InvariantCulture, false);
-                    Loadins.Add(core);
-                    ActionHandlerMap[core.ProductInfo.ProductId] = core;
-                }
+                // As the Core Server loads them: the core loadin from CoreLoadin.dll beside the library.
+                Loadins = new LoadinManagerServer(this);
+                Loadins.CreateLoadins(CultureInfo.InvariantCulture, new VersionNumber(ConsoleConstants.AssemblyVersion), false, true);
             }
 
             public void SetWorkstation(WorkstationId id, string name, string adapters)
