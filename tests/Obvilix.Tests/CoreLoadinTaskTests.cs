@@ -197,7 +197,7 @@ namespace Obvilix.Tests
         }
 
         [Fact]
-        public void AWakeupTaskSendsTheMagicPacketAndFailsTheWorkstationWithAMalformedMac()
+        public void AWakeupTaskSendsTheMagicPacketAndFailsOnlyTheWorkstationWithAMalformedMac()
         {
             var server = TwoWorkstations();
             var processor = new TaskProcessorServer(server, server.Loadins);
@@ -213,6 +213,7 @@ namespace Obvilix.Tests
                     AssertMagicPacket(Receive(listener, 30000));
                     TaskStatus status = WaitUntilCompleted(processor, task.Id);
                     Assert.Equal(ETaskTense.Completed, status.Tense);
+                    Assert.Equal(EWksState.eFinished, processor.GetTaskWorkstationsStatus(task.Id)[Good].WksState);
                     WorkstationTaskStatus bad = processor.GetTaskWorkstationsStatus(task.Id)[BadMac];
                     Assert.Equal(EWksState.eFailed, bad.WksState);
                     Assert.Equal((int)Obvilix.Core.WolActionFailureCode.failed, bad.ActionResult.ResultCode);
