@@ -29,7 +29,7 @@ namespace Obvilix.Tests
     /// the Core Server's task processor sends the magic packet, a scheduled task outlives a
     /// restart, and each service is hosted under its own contract.
     /// </summary>
-    [Collection("TaskProcessor")]
+    [Collection("ServerConfig")]
     public class CoreLoadinTaskTests : IDisposable
     {
         // The wake-up sends to each of the workstation's addresses on ConsoleConstants'
