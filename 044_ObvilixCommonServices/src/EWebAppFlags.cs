@@ -11,7 +11,6 @@ namespace Obvilix.Common.Services
 	{
 		NoFlag = 0,
 		ShowAllManagedWorkstations = 1,
-		// The WOL page's name for the key the server writes: true shows all managed workstations.
-		InvertFlagForManagedComputers = ShowAllManagedWorkstations
+		InvertFlagForManagedComputers = 2
     }
 }
