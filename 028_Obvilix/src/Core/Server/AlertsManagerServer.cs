@@ -203,15 +203,14 @@ namespace Obvilix.Core.Server
 
         /// <summary>
         /// Mails a new alert to the SendEmail destinations of its model through the server's
-        /// e-mail manager when EnableAlertsEmailNotification is set, at most once per
-        /// AlertsEmailThrottleMS for each model. A failure is traced.
+        /// e-mail manager (HandleAlertEvent calls it when EnableAlertsEmailNotification is set), at
+        /// most once per AlertsEmailThrottleMS for each model. A failure is traced.
         /// </summary>
         public void SendAlertEmail(AlertModel model, Alert alert)
         {
             IList<string> destinations;
             AlertsConfig config = ServerConfig.Instance.Alerts;
-            if (!config.EnableAlertsEmailNotification || model == null
-                || !model.AlertBehaviour.TryGetDestinations(AlertBehaviour.EActionType.SendEmail, out destinations))
+            if (model == null || !model.AlertBehaviour.TryGetDestinations(AlertBehaviour.EActionType.SendEmail, out destinations))
             {
                 return;
             }
