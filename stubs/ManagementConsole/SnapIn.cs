@@ -126,12 +126,6 @@ namespace Microsoft.ManagementConsole
             base.InsertItem(index, item);
         }
 
-        protected override void RemoveItem(int index)
-        {
-            this[index].Parent = null;
-            base.RemoveItem(index);
-        }
-
         protected override void ClearItems()
         {
             foreach (ScopeNode node in this)
@@ -144,23 +138,20 @@ namespace Microsoft.ManagementConsole
     {
     }
 
+    /// <summary>
+    /// An action of the actions pane; this window shows no description or image.
+    /// </summary>
     public sealed class Action : ActionsPaneItem
     {
         public Action(string displayName, string description, int imageIndex, object tag)
         {
             DisplayName = displayName;
-            Description = description;
-            ImageIndex = imageIndex;
             Tag = tag;
         }
 
-        public string DisplayName { get; set; }
+        public string DisplayName { get; private set; }
 
-        public string Description { get; set; }
-
-        public int ImageIndex { get; set; }
-
-        public object Tag { get; set; }
+        public object Tag { get; private set; }
     }
 
     public sealed class ActionsPaneItemCollection : Collection<ActionsPaneItem>
