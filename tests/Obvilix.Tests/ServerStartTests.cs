@@ -21,7 +21,7 @@ namespace Obvilix.Tests
     {
         private const int TestPort = 17753;
 
-        /// <summary>The console's client, as a remote console makes it (no named pipe).</summary>
+        /// <summary>Calls a ServiceBase method as the service manager does.</summary>
         private static void Call(ServiceBase service, string name, params object[] args)
         {
             typeof(ServiceBase).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, args);
