@@ -4,8 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
 using Obvilix.Common.Loadins;
 using Obvilix.Common.Services;
@@ -33,19 +31,6 @@ namespace Obvilix.Tests
             {
                 RemoteHost = "localhost:" + port;
                 EnableNamedPipeBinding = false;
-            }
-        }
-
-        /// <summary>
-        /// The server the loadin manager is made for; making the loadins calls none of its members.
-        /// </summary>
-        private class UncalledServer : RealProxy
-        {
-            public UncalledServer() : base(typeof(ICoreServer)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                throw new NotSupportedException(((IMethodCallMessage)msg).MethodName);
             }
         }
 

@@ -12,24 +12,25 @@ using Xunit;
 namespace Obvilix.Tests
 {
     /// <summary>
+    /// The server a loadin manager is made for in the tests; making the loadins calls none of its
+    /// members.
+    /// </summary>
+    internal class UncalledServer : RealProxy
+    {
+        public UncalledServer() : base(typeof(ICoreServer)) { }
+
+        public override IMessage Invoke(IMessage msg)
+        {
+            throw new NotSupportedException(((IMethodCallMessage)msg).MethodName);
+        }
+    }
+
+    /// <summary>
     /// The server's loadin step, from the files the build puts beside the library: CoreLoadin.dll
     /// and the AE loadin that LoadinXml/AntiExecutableLoadin.xml names.
     /// </summary>
     public class LoadinAssemblyTests
     {
-        /// <summary>
-        /// The server the loadin manager is made for; making the loadins calls none of its members.
-        /// </summary>
-        private class UncalledServer : RealProxy
-        {
-            public UncalledServer() : base(typeof(ICoreServer)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                throw new NotSupportedException(((IMethodCallMessage)msg).MethodName);
-            }
-        }
-
         [Fact]
         public void ServerCreatesTheCoreAndTheAntiExecutableLoadinFromTheBuiltFiles()
         {
