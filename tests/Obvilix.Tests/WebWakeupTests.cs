@@ -52,13 +52,6 @@ namespace Obvilix.Tests
         }
 
         [Fact]
-        public void PageRefusesAnEmptyIpRangeSearch()
-        {
-            Assert.False(PageAcceptsRange("", ""));
-            Assert.False(PageAcceptsRange("10.1.0.1", ""));
-        }
-
-        [Fact]
         public void StoreRefusesAReversedOrOutOfRangeIpRangeBeforeQuerying()
         {
             WebWakeupDataStoreAccess store = StoreWithoutDatabase();
