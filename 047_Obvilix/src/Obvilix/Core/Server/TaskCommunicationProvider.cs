@@ -129,14 +129,14 @@ namespace Obvilix.Core.Server
     }
 
     /// <summary>
-    /// Writes the status only when the last status change is older than the configured timeout, to
-    /// avoid a status write after every successful call.
+    /// Writes the status only when the online state was last written longer ago than the configured
+    /// timeout, to avoid a status write after every successful call.
     /// </summary>
     void TryUpdateWorkstation(WorkstationId workstation, StatusColumnValues value)
     {
       StatusItemId key = WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime;
 
-      // A workstation with no recorded change time defaults to DateTime.MinValue, so the timeout
+      // A workstation with no recorded update time defaults to DateTime.MinValue, so the timeout
       // is always exceeded and the update goes through.
       DateTime currentTime = StatusProvider.GetStatus(new List<WorkstationId> { workstation }, new List<StatusItemId> { key }).SafeGet(workstation, key, DateTime.MinValue);
 
