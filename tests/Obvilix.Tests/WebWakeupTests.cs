@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Web.UI.WebControls;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
@@ -32,17 +31,6 @@ namespace Obvilix.Tests
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
 
-        /// <summary>
-        /// The data store's constructor opens the database, which is not here; the filter rules
-        /// tested run before any connection, so the store is taken without it.
-        /// </summary>
-        static WebWakeupDataStoreAccess StoreWithoutDatabase()
-        {
-            var store = (WebWakeupDataStoreAccess)FormatterServices.GetUninitializedObject(typeof(WebWakeupDataStoreAccess));
-            SetField(store, "m_tracing", new Tracing("CoreConsole", "WebWakeupDataStoreAccess"));
-            return store;
-        }
-
         [Fact]
         public void PageSearchesAnIpRangeOnlyWithinOneSixteenBitPrefix()
         {
@@ -54,7 +42,8 @@ namespace Obvilix.Tests
         [Fact]
         public void StoreRefusesAReversedOrOutOfRangeIpRangeBeforeQuerying()
         {
-            WebWakeupDataStoreAccess store = StoreWithoutDatabase();
+            // Made as the wake-up service makes it; it reaches the database only at a query.
+            var store = new WebWakeupDataStoreAccess();
 
             var reversed = Assert.Throws<DataStoreException>(() => store.GetManagedWorkstations(ManagedWksFiler.IPRange, "10.1.5.1", "10.1.4.1"));
             Assert.IsType<ArgumentException>(reversed.InnerException);
@@ -65,7 +54,7 @@ namespace Obvilix.Tests
         [Fact]
         public void StoreRefusesANameLongerThan300CharactersBeforeQuerying()
         {
-            var error = Assert.Throws<DataStoreException>(() => StoreWithoutDatabase().GetManagedWorkstations(ManagedWksFiler.WksName, new string('a', 301)));
+            var error = Assert.Throws<DataStoreException>(() => new WebWakeupDataStoreAccess().GetManagedWorkstations(ManagedWksFiler.WksName, new string('a', 301)));
 
             Assert.IsType<ArgumentException>(error.InnerException);
         }
