@@ -133,13 +133,15 @@ namespace Obvilix.Tests
             try
             {
                 var group = new GroupId(Guid.NewGuid());
-                Assert.True(manager.AddGroup(new GroupInfo(group, null, "EnumJoinTests", CountFilter(manager.Factory, EClauseOperations.GreaterThan))));
+                // The groups persist in the data folder, where a group's name is taken once.
+                string name = "EnumJoinTests " + group;
+                Assert.True(manager.AddGroup(new GroupInfo(group, null, name, CountFilter(manager.Factory, EClauseOperations.GreaterThan))));
                 Assert.Equal(new[] { W1 }, Members(manager, group));
 
                 LockId key = manager.Lock(group);
                 // The groups manager tells its subscribers at once, and the group's contents
                 // manager applies the new filter there.
-                Assert.True(manager.SetGroupInfo(key, group, new GroupInfo(group, null, "EnumJoinTests", CountFilter(manager.Factory, EClauseOperations.LessThan))));
+                Assert.True(manager.SetGroupInfo(key, group, new GroupInfo(group, null, name, CountFilter(manager.Factory, EClauseOperations.LessThan))));
 
                 Assert.Equal(new[] { W2 }, Members(manager, group));
             }

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 
+// The parts keep process-wide state (the server settings, the data folder's files, the loadin
+// lists), so the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Obvilix.Tests
 {
     /// <summary>Finds the checkout's folders from the test assembly's place.</summary>
