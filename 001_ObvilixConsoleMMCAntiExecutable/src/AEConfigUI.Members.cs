@@ -69,6 +69,20 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
         #endregion
 
+        /// <summary>
+        /// The dialog the loadin keeps for the configure and manage-users actions, as the central
+        /// list dialog is made: the console it works through, the policies and the user that
+        /// comments added items.
+        /// </summary>
+        public AEConfigUI(ICoreConsole console, ProductInfo productInfo, Dictionary<string, PolicySettings> policyNameToSettings, string userName)
+        {
+            InitializeComponent();
+            m_console = console;
+            ProductInfo = productInfo;
+            _PolicyNameToSettings = policyNameToSettings;
+            _UserName = userName;
+        }
+
         #region Page filling
 
         private string GetDefaultConfigXml()

@@ -701,6 +701,82 @@ namespace Obvilix.Console.MMC.AntiExecutable
             base.Initialize(multiServerOwnerConsole);
         }
 
+        /// <summary>
+        /// Console side, for the loadin of one server connection: policies and the central list
+        /// are reached through that server's RDBService, and the configuration dialog is made
+        /// once and shown again by the configure and manage-users actions.
+        /// </summary>
+        public override void Initialize(ICoreConsole ownerConsole)
+        {
+            base.Initialize(ownerConsole);
+            CheckPlatformImplementsLockKbm(ownerConsole);
+            _PolicyManager = new PolicyManager(ownerConsole, ProductInfo);
+            try
+            {
+                _PolicyNameToSettings = _PolicyManager.GetAllPolicySettings() ?? _PolicyNameToSettings;
+            }
+            catch (Exception e)
+            {
+                m_tracer.Error("AntiExecutableLoadin::Initialize cannot read the policies", e);
+            }
+            m_AEConfigDlg = new AEConfigUI(ownerConsole, ProductInfo, _PolicyNameToSettings, ConnectedUserName.Equals("Unknown") ? Environment.UserName : ConnectedUserName);
+            m_AEConfigDlg.WmiHelper = m_WmiHelper;
+            m_AEConfigDlg.TaskTimeOutPeriod = m_aeServerConfiguration.ConfigureAEOrUninstallTimeOut.TotalMilliseconds;
+            m_AEConfigDlg.DataRetrieved += antiExecutableCentralList_ListSaved;
+        }
+
+        /// <summary>
+        /// Server side: the reporting database and the hidden groups the jobs use, RDBService for
+        /// the consoles, the licence alerts, the group events and the periodic workstation sync.
+        /// </summary>
+        public override void Initialize(ICoreServer ownerServer)
+        {
+            base.Initialize(ownerServer);
+            CheckPlatformImplementsLockKbm(ownerServer);
+            RemoveExpiredLicKey();
+            SaveRequiredConfigData(!AELoadinConstants.AssemblyVersion.Equals(m_aeServerConfiguration.ProductVersion));
+            UnlockAllPolicies();
+            try
+            {
+                InitReportingDatabase(ownerServer);
+                InitializeCustomGroups();
+                GroupId existenceCheckGroupId;
+                if (!IsGroupExist(ownerServer.GroupsManager, AELoadinConstants.PolicyExistenceClauseGroupName, out existenceCheckGroupId))
+                {
+                    CreatePolicyExistenceCheckSubGroup(ownerServer.GroupsManager);
+                }
+                CreateAutoLicenseAECustomGroup();
+                CreateInstalledLiceseSubGroup();
+                new Thread(MigrateEventDataThreadProc) { IsBackground = true }.Start(ownerServer.RDBConnectionString);
+            }
+            catch (Exception e)
+            {
+                m_tracer.Error("AntiExecutableLoadin::Initialize cannot prepare the reporting database", e);
+            }
+
+            try
+            {
+                _RDBService = new RDBService(ownerServer);
+                RDBServiceHost = new ServiceHost(_RDBService);
+                Obvilix.Core.Extensions.ServiceFactory factory = new Obvilix.Core.Extensions.ServiceFactory(ownerServer, ProductInfo);
+                System.ServiceModel.Channels.Binding binding = factory.BindingFactory.CreateBinding();
+                RDBServiceHost.AddServiceEndpoint(typeof(IRDBServiceContract), binding, factory.MakeEndpointAddress(binding, AELoadinConstants.RDBServiceName));
+                factory.ConfigureServiceHost(RDBServiceHost);
+                RDBServiceHost.Open();
+            }
+            catch (Exception e)
+            {
+                m_tracer.Error("AntiExecutableLoadin::Initialize cannot open " + AELoadinConstants.RDBServiceName, e);
+            }
+
+            Dictionary<AlertModelId, AlertModelBase> alertModels = new Dictionary<AlertModelId, AlertModelBase>();
+            alertModels[new AlertModelId(AELoadinConstants.AEProductId, (int)AEAlertStatus.AEStatusLicenseExpired)] = new LicenseExpiryStatusAlerts(ownerServer, m_aeServerConfiguration);
+            m_AlertModelManager = new AlertModelManager(alertModels, m_aeServerConfiguration.AlertsConfiguration.CheckTime);
+            m_AlertModelManager.SubscribeForAlerts();
+            CreateThreadToSubscribeGroupEvents();
+            StartWksSyncThreadProc();
+        }
+
         private void InitializeLoadin()
         {
             m_AELoadinSettings = new AELoadinSettings();

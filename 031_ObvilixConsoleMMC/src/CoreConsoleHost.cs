@@ -370,7 +370,7 @@ namespace Obvilix.Console.MMC
 
         public Capability[] ObvilixCoreCapabilities
         {
-            get { return m_Loadins.CoreLoadin.Capabilities; }
+            get { return ObvilixCoreConstants.g_CoreCapabilities; }
         }
 
         public IWorkstationGroupsManager GroupsManager

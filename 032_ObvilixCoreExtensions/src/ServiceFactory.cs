@@ -64,7 +64,7 @@ namespace Obvilix.Core.Extensions
 		/// </summary>
 		private RoleProvider CreateRoleProvider()
 		{
-			var targetAssembly = Utilities.FindAssembly("ServiceInfrastructure.dll");
+			var targetAssembly = Utilities.FindAssembly("Obvilix.dll");
 			var targetType = Utilities.FindType(targetAssembly, "Obvilix.Common.ServiceInfrastructure.MySqlRoleProvider");
 			var cons = targetType.GetConstructor(Type.EmptyTypes);
 			var newInstance = (RoleProvider) cons.Invoke(null);
@@ -77,7 +77,7 @@ namespace Obvilix.Core.Extensions
 
 		private MembershipProvider CreateMembershipProvider()
 		{
-			var targetAssembly = Utilities.FindAssembly("ServiceInfrastructure.dll");
+			var targetAssembly = Utilities.FindAssembly("Obvilix.dll");
 			var targetType = Utilities.FindType(targetAssembly, "Obvilix.Common.ServiceInfrastructure.MySqlMembershipProvider");
 			var cons = targetType.GetConstructor(Type.EmptyTypes);
 			var newInstance = (MembershipProvider) cons.Invoke(null);
