@@ -1,0 +1,341 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Obvilix.Console.Common;
+using Obvilix.Console.MMC.AntiExecutable;
+using Obvilix.Console.SDK;
+using Obvilix.Console.SDK.Datastore;
+using Xunit;
+
+namespace Obvilix.Tests
+{
+    /// <summary>
+    /// The Anti-Executable loadin's jobs through its own classes: the policy export and import,
+    /// the workstation calls its action processors make, a report built from the workstations'
+    /// records, and the rules they rest on.
+    /// </summary>
+    public class AntiExecutableLoadinTests
+    {
+        private static readonly Assembly AE = typeof(AntiExecutableLoadin).Assembly;
+        private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        [Fact]
+        public void PolicyExport_ImportsBackItsSettingsAndFolderRules()
+        {
+            Policy policy = new Policy();
+            policy.Settings.Name = "Lab";
+            policy.Settings.GeneralSettings.MonitorDllExecution = true;
+            policy.Settings.GeneralSettings.StealthModeSettings.HideSysTrayIcon = true;
+            policy.Settings.GeneralSettings.LoggingSettings.Enabled = true;
+            policy.Settings.GeneralSettings.LoggingSettings.RollingFileNumber = 6;
+            policy.Settings.TEMSettings.RollingFileSize = 12;
+            policy.Settings.AlertsSettings.ECLBlockedMessage = "Blocked here";
+            policy.AddRule(new PolicyRule { RulePattern = 5, FolderPath = @"C:\Tools", Allowed = true });
+            policy.AddRule(new PolicyRule { RulePattern = 5, FolderPath = @"C:\Temp", Allowed = false });
+
+            string xml = policy.ToXmlString(PolicySaveLoadOptions.All);
+            Policy imported = new Policy();
+
+            Assert.Equal(ImportActionResult.Success, imported.FromXmlString(null, null, xml, PolicySaveLoadOptions.Settings));
+            Assert.Equal(ImportActionResult.Success, imported.FromXmlString(null, null, xml, PolicySaveLoadOptions.Folders));
+            Assert.True(imported.Settings.GeneralSettings.MonitorDllExecution);
+            Assert.True(imported.Settings.GeneralSettings.StealthModeSettings.HideSysTrayIcon);
+            Assert.False(imported.Settings.GeneralSettings.StealthModeSettings.HideNotification);
+            Assert.True(imported.Settings.GeneralSettings.LoggingSettings.Enabled);
+            Assert.Equal(6, imported.Settings.GeneralSettings.LoggingSettings.RollingFileNumber);
+            Assert.Equal(12, imported.Settings.TEMSettings.RollingFileSize);
+            Assert.Equal("Blocked here", imported.Settings.AlertsSettings.ECLBlockedMessage);
+            Assert.Equal(new[] { @"C:\Tools|True", @"C:\Temp|False" }, imported.FolderRules.Select(r => r.FolderPath + "|" + r.Allowed));
+            // A file that holds only the folders cannot stand in for a settings import.
+            Assert.Equal(ImportActionResult.PolicyItemNotFound,
+                new Policy().FromXmlString(null, null, policy.ToXmlString(PolicySaveLoadOptions.Folders), PolicySaveLoadOptions.Settings));
+        }
+
+        /// <summary>The loadin's own (internal) task parameters, made as its handlers make them.</summary>
+        private static TaskActionParams Parameters(string type, object[] arguments, params object[] properties)
+        {
+            object parameters = Activator.CreateInstance(AE.GetType("Obvilix.Console.MMC.AntiExecutable." + type), arguments);
+            for (int i = 0; i < properties.Length; i += 2)
+                parameters.GetType().GetProperty((string)properties[i]).SetValue(parameters, properties[i + 1]);
+            return (TaskActionParams)parameters;
+        }
+
+        public static IEnumerable<object[]> WorkstationCalls()
+        {
+            yield return new object[] { Parameters("EnableProtectionActionParams", new object[] { AELoadinConstants.EnableProtectionActionId, 1000.0 }), "ChangeMode", new object[] { "Mode", "int", 1003, "State", "int", 2001 } };
+            yield return new object[] { Parameters("EnableKeyboardMouseActionParams", new object[] { AELoadinConstants.DisableKeyboardMouseActionId, 1000.0 }), "ChangeMode", new object[] { "Mode", "int", 1001, "State", "int", 2000 } };
+            yield return new object[] { Parameters("SetMaintenanceActionParams", new object[] { 1000.0 }, "DurationInMin", 30, "KbdMouseLock", 1, "AddToCEcl", 1, "IncludeDLL", 0, "PolicyAEAction", 2, "PolicyIds", "1|3", "Comment", "patch day"),
+                "SetMaintenanceMode", new object[] { "DurationInMin", "int", 30, "KbdMouseLock", "int", 1, "AddToCEcl", "int", 1, "IncludeDLL", "int", 0, "PolicyStatus", "int", 2, "PolicyList", "string", "1|3", "Comment", "string", "patch day" } };
+        }
+
+        // The server's task processor asks the loadin, as its action handler, for the processor of
+        // a task's action and runs it against each workstation: the licence is read first, then
+        // the action's own call carries the task's parameters.
+        [Theory]
+        [MemberData(nameof(WorkstationCalls))]
+        public void ActionProcessor_SendsTheTaskParametersToTheWorkstation(TaskActionParams parameters, string method, object[] expectedInput)
+        {
+            RecordingCommunication agent = new RecordingCommunication();
+            AntiExecutableLoadin loadin = new AntiExecutableLoadin(CultureInfo.InvariantCulture, false);
+            WorkstationStore store = new WorkstationStore();
+            typeof(Loadin).GetField("m_ownerServer", Any).SetValue(loadin, new Server(store).GetTransparentProxy());
+            ((IActionHandler)loadin).Initialize(CultureInfo.InvariantCulture, agent);
+            ActionProcessor processor = loadin.GetActionProcessor(parameters.ActionId);
+            Workstation info = new Workstation(store, parameters);
+
+            processor.ProcessActionThreadProc(info);
+
+            Assert.Equal(new[] { "GetProductCode", method }, agent.Calls.Select(c => c.Item1));
+            Assert.Equal(expectedInput, agent.Calls[1].Item2);
+            Assert.NotNull(info.Result);
+        }
+
+        // A report gathers what each workstation's report task returned, as the report
+        // processor writes it from the reporting database, into one document.
+        [Fact]
+        public void Report_IsBuiltFromEachWorkstationsRecords()
+        {
+            AEResourceManager.Initialize("Obvilix.Console.MMC.AntiExecutable.AEResources", AE);
+            Type reportType = AE.GetType("Obvilix.Console.MMC.AntiExecutable.ServerBasedAEReport");
+            object report = Activator.CreateInstance(reportType, true);
+            object info = Activator.CreateInstance(AE.GetType("Obvilix.Console.MMC.AntiExecutable.OverallReportInfo"), true);
+            ReportData first = new ReportData();
+            first.reportItemList.Add("<ReportItem><WORKSTATIONID>{A}</WORKSTATIONID><LOGDETAILS><LOGRECORD><EVENTTYPE>11</EVENTTYPE><USERNAME>ann</USERNAME><FILEPATH>C:\\x\\game.exe</FILEPATH></LOGRECORD></LOGDETAILS></ReportItem>");
+            ReportData second = new ReportData();
+            second.reportItemList.Add("<ReportItem><WORKSTATIONID>{B}</WORKSTATIONID><LOGDETAILS><LOGRECORD><EVENTTYPE>12</EVENTTYPE><USERNAME>bob</USERNAME><FILEPATH>C:\\y\\tool.exe</FILEPATH></LOGRECORD></LOGDETAILS></ReportItem>");
+            info.GetType().GetProperty("Reports", Any).SetValue(info, new List<ReportData> { first, second });
+            info.GetType().GetField("m_reportType", Any).SetValue(info, AELoadinConstants.AEReportActionId);
+            info.GetType().GetField("commentToGoInXml", Any).SetValue(info, "AE");
+
+            MemoryStream xml = (MemoryStream)reportType.GetMethod("CreateReportXml", Any).Invoke(report, new[] { info });
+
+            XDocument document = XDocument.Parse(System.Text.Encoding.UTF8.GetString(xml.ToArray()).TrimStart('\uFEFF'));
+            Assert.Equal(new[] { "C:\\x\\game.exe", "C:\\y\\tool.exe" }, document.Descendants("FILEPATH").Select(e => e.Value));
+            Assert.Equal(new[] { "ann", "bob" }, document.Descendants("USERNAME").Select(e => e.Value));
+        }
+
+        // The configuration dialog's execution control list is read from the agent's ECL.
+        [Fact]
+        public void ExecutionControlList_TrustsOnlyOne_AndTellsDllsByExtension()
+        {
+            object dialog = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(AEConfigUI));
+            MethodInfo parse = typeof(AEConfigUI).GetMethod("GetECLItemsFromXML", Any);
+            string ecl = "<ECL><ITEM><TRUSTED>1</TRUSTED><PATHNAME>C:\\a\\run.exe</PATHNAME><PRODUCTNAME>Run</PRODUCTNAME></ITEM>"
+                       + "<ITEM><TRUSTED>true</TRUSTED><PATHNAME>C:\\a\\lib.dll</PATHNAME></ITEM>"
+                       + "<ITEM><PATHNAME>C:\\a\\LIB.DLL</PATHNAME></ITEM></ECL>";
+
+            var items = (List<ConfigECLItem>)parse.Invoke(dialog, new object[] { ecl, false });
+
+            Assert.Equal(new[] { 1, 0, 0 }, items.Select(i => i.Trusted));
+            Assert.Equal(new[] { false, true, false }, items.Select(i => i.IsDLL));
+            Assert.Equal(new[] { "run.exe", "lib.dll", "LIB.DLL" }, items.Select(i => i.FileName));
+            Assert.All(items, i => Assert.False(i.IsAllowed));
+            Assert.Equal("Run", items[0].ProductName);
+            Assert.Empty((List<ConfigECLItem>)parse.Invoke(dialog, new object[] { null, true }));
+        }
+
+        // The hidden groups (uninitialised clients, policy existence) match on bits of the AE
+        // status flags.
+        [Fact]
+        public void BitClause_MatchesOnTheNamedBitOfTheStatusValue()
+        {
+            Type clause = AE.GetType("Obvilix.Console.MMC.BitClause");
+            Type operations = AE.GetType("Obvilix.Console.MMC.EBitClauseOperations");
+            StatusItemId flags = new StatusItemId(AELoadinConstants.AEProductId, "StatusFlags");
+            Func<string, int, int?, bool> evaluate = (operation, bit, value) =>
+            {
+                object instance = Activator.CreateInstance(clause, Any, null, new object[] { flags, Enum.Parse(operations, operation), bit }, null);
+                List<StatusItem> items = new List<StatusItem>();
+                if (value.HasValue)
+                    items.Add(new StatusItem(flags, StatusItemType.Enum, value.Value));
+                WorkstationStatus status = new WorkstationStatus(new WorkstationId(Guid.NewGuid()), items);
+                return (bool)clause.GetMethod("Evaluate", new[] { typeof(WorkstationStatus) }).Invoke(instance, new object[] { status });
+            };
+
+            Assert.True(evaluate("Set", 6, 64 | 1));
+            Assert.False(evaluate("Set", 6, 63));
+            Assert.True(evaluate("Unset", 2, 3));
+            Assert.False(evaluate("Unset", 0, 3));
+            Assert.False(evaluate("Set", 6, null));
+        }
+
+        // The central list and configuration columns sort by name, or checked items together.
+        [Fact]
+        public void ListSorting_ByNameOrByChecked_AndDescendingReverses()
+        {
+            Type comparer = AE.GetType("Obvilix.Console.MMC.AntiExecutable.ListViewItemComparer");
+            Func<int, bool, IComparer> make = (column, ascending) => (IComparer)Activator.CreateInstance(comparer, new object[] { column, ascending });
+            ListViewItem a = new ListViewItem(new[] { "", "alpha" }) { Checked = false };
+            ListViewItem b = new ListViewItem(new[] { "", "beta" }) { Checked = true };
+
+            Assert.True(make(1, true).Compare(a, b) < 0);
+            Assert.True(make(1, false).Compare(a, b) > 0);
+            Assert.True(make(0, true).Compare(b, a) > 0);
+            Assert.True(make(0, false).Compare(b, a) < 0);
+            Assert.Equal(0, ((IComparer)Activator.CreateInstance(comparer)).Compare(a, b));
+        }
+
+        // The licence check stays with the native licence library: a key it cannot vouch for
+        // (here none can be, the library is not on this machine) is refused and changes nothing.
+        [Fact]
+        public void LicenseValidator_RefusesAKeyItCannotVouchFor()
+        {
+            LicenseValidator validator = new LicenseValidator();
+
+            Assert.False(validator.IsLicenseKeyValid("AEE-0000-1111-2222-3333"));
+            Assert.False(validator.IsLicenseKeyValid(""));
+            Assert.Null(validator.LicenseTypeDisplayName);
+            Assert.Equal(new DateTime(), validator.ExpiryDate);
+            Lic_LicenseKeyType type = Lic_LicenseKeyType.Lic_LT_First;
+            string expiry = "";
+            bool expired = false;
+            Assert.False(LicenseValidator.IsLicenseKeyValid("AEE-0000-1111-2222-3333", "AEE", ref type, ref expiry, ref expired));
+        }
+
+        /// <summary>The workstation's agent: each call is kept; the licence read answers a valid
+        /// Anti-Executable Enterprise product, every other call a refusal.</summary>
+        private class RecordingCommunication : INetworkCommunication
+        {
+            public readonly List<Tuple<string, object[]>> Calls = new List<Tuple<string, object[]>>();
+
+            public CommunicationResult InvokeRemoteMethod(WorkstationId targetWorkstation, ConnectionInfo cInfo, string serviceName, string methodName, object[] inputParams, out object[] outputParams)
+            {
+                Calls.Add(Tuple.Create(methodName, inputParams == null ? null : (object[])inputParams.Clone()));
+                outputParams = methodName == "GetProductCode"
+                    ? new object[] { "ReturnValue", 1, "ResultCode", 0, "ProductCode", "AEE" }
+                    : new object[] { "ReturnValue", 0, "ResultCode", 0 };
+                return new Answer(0);
+            }
+
+            public object RetrieveParamValue(object[] outParams, string sParamName)
+            {
+                for (int i = 0; i + 1 < outParams.Length; i += 2)
+                    if ((string)outParams[i] == sParamName)
+                        return outParams[i + 1];
+                return null;
+            }
+
+            public CommunicationResult SendFile(WorkstationId targetWorkstation, ConnectionInfo cInfo, string fullPathAndFilenameOfFileToPush, bool requireFilenameToMatch, EObvilixDataLocation locCode, out string assignedFullPathToFile) { throw new NotSupportedException(); }
+            public CommunicationResult DeleteSentFile(WorkstationId targetWorkstation, ConnectionInfo cInfo, string fileNameOfFileToDelete) { throw new NotSupportedException(); }
+            public CommunicationResult CreateAndExecuteRemoteProcess(WorkstationId targetWorkstation, ConnectionInfo cInfo, string remote_PathAndFileNameOfImage, string commandLineOptions) { throw new NotSupportedException(); }
+        }
+
+        [Serializable]
+        private class Answer : CommunicationResult
+        {
+            public Answer(int code) : base(code) { }
+            public override CommunicationResult Clone() { return new Answer(ResultCode); }
+            public override bool Succeeded { get { return ResultCode == 0; } }
+            public override bool Failed { get { return !Succeeded; } }
+            public override string FailureMessage { get { return Failed ? "failed " + ResultCode : ""; } }
+        }
+
+        /// <summary>The server the processors read the data store through.</summary>
+        private class Server : RealProxy
+        {
+            private readonly WorkstationStore m_Store;
+            public Server(WorkstationStore store) : base(typeof(ICoreServer)) { m_Store = store; }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)msg;
+                if (call.MethodName == "CreateDataStoreAccessHelper")
+                    return new ReturnMessage(m_Store, null, 0, call.LogicalCallContext, call);
+                throw new NotSupportedException(call.MethodName);
+            }
+        }
+
+        /// <summary>The data store holding one workstation with no AE status yet.</summary>
+        private class WorkstationStore : DataStoreAccessHelper
+        {
+            public readonly WorkstationId Id = new WorkstationId(Guid.NewGuid());
+
+            public override StatusDataResult GetStatusData(List<WorkstationId> workstationGuids)
+            {
+                return new Statuses(workstationGuids.ToDictionary(w => w, w => new WorkstationStatus(w)));
+            }
+
+            public override void Dispose() { }
+            public override void SubscribeToLksNotifications(DBChanged delegateChanged, EnterpiseNotification notifType) { throw new NotSupportedException(); }
+            public override void SubscribeToLksNotifications(DBChanged delegateChanged, EnterpiseNotification notifType, int minPeriodBetweenNotificationsMS) { throw new NotSupportedException(); }
+            public override void UnsubscribeFromNotifications(DBChanged delegateChanged) { throw new NotSupportedException(); }
+            public override int UpdateStatus(WorkstationStatus workstationStatus) { throw new NotSupportedException(); }
+            public override void UpdateStatusForWorkstationList(IEnumerable<StatusItem> statusItems, IEnumerable<WorkstationId> workstationIds) { throw new NotSupportedException(); }
+            public override int LogProductEvent(WorkstationId workstationId, ProductEvent productEvent) { throw new NotSupportedException(); }
+            public override List<WorkstationId> GetAllWorkstations() { throw new NotSupportedException(); }
+            public override Dictionary<WorkstationId, string> GetAllWksNames() { throw new NotSupportedException(); }
+            public override string GetWorkstationName(WorkstationId wksId) { throw new NotSupportedException(); }
+            public override StatusDataResult GetStatusData(ProductId prodId, List<WorkstationId> workstationGuids) { throw new NotSupportedException(); }
+            public override StatusDataResult GetStatusData(List<StatusItemId> statusItemsIds) { throw new NotSupportedException(); }
+            public override StatusDataResult GetStatusDataAll() { throw new NotSupportedException(); }
+            public override StatusDataResult GetStatusDataRecent() { throw new NotSupportedException(); }
+            public override StatusDataResult GetStatusDataRecent2(params StatusItemId[] prm) { throw new NotSupportedException(); }
+            public override StatusDataResult GetWorkstationsByCoreStatusFlags(int flags) { throw new NotSupportedException(); }
+            public override RecentSwitchesIdResult GetRecentSwitchesId() { throw new NotSupportedException(); }
+            public override int DeleteOldHistory(DateTime deleteToIncl) { throw new NotSupportedException(); }
+            public override int DeleteWorkstationHistory(List<WorkstationId> workstationGuids, DateTime deleteFromIncl, DateTime deleteToIncl) { throw new NotSupportedException(); }
+            public override int RemoveWorkstation(List<WorkstationId> workstationGuids) { throw new NotSupportedException(); }
+            public override bool MarkEventsTobeDeleted(List<WorkstationProductEvent> workstationEvents) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(List<WorkstationId> workstationGuids) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(List<WorkstationId> workstationGuids, ProductId productId) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(WorkstationId workstationGuid, ProductId productId) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(List<WorkstationId> workstationGuids, ProductId productId, int actionEventId) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(WorkstationId workstationGuid, ProductId productId, int actionEventId) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(List<WorkstationId> workstationGuids, DateTime dtFromIncl, DateTime dtToIncl) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(WorkstationId workstationGuid, DateTime dtFromIncl, DateTime dtToIncl) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(WorkstationId workstationGuid, int maxItems, DateTime dtEndExcl) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(WorkstationId workstationGuid, List<ProductEventId> events) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(List<WorkstationId> workstationGuids, List<ProductEventId> events) { throw new NotSupportedException(); }
+            public override LogHistoryResult GetLogHistory(List<WorkstationId> workstationGuids, List<ProductEventId> events, DateTime dtFromIncl, DateTime dtToIncl) { throw new NotSupportedException(); }
+            public override bool CreateProductStatusTable(ProductInfo productInfo, IEnumerable<StatusItemInfo> columns) { throw new NotSupportedException(); }
+            public override bool DeleteProductStatusTable(ProductId productId) { throw new NotSupportedException(); }
+            public override bool IsProductTableCreated(ProductId productId) { throw new NotSupportedException(); }
+        }
+
+        private class Statuses : StatusDataResult
+        {
+            private readonly Dictionary<WorkstationId, WorkstationStatus> m_Data;
+            public Statuses(Dictionary<WorkstationId, WorkstationStatus> data) { m_Data = data; }
+            public override DataTable DataTable { get { throw new NotSupportedException(); } }
+            public override Dictionary<WorkstationId, WorkstationStatus> Data { get { return m_Data; } }
+            protected override void TableToDictionary(DataTable table) { throw new NotSupportedException(); }
+        }
+
+        /// <summary>One workstation's run of a task action, as the task processor hands it over.</summary>
+        private class Workstation : ActionThreadProcInfo
+        {
+            private readonly WorkstationStore m_Store;
+            public TaskActionResult Result;
+
+            public Workstation(WorkstationStore store, TaskActionParams parameters)
+            {
+                m_Store = store;
+                WorkstationId = store.Id;
+                TaskActionParams = parameters;
+            }
+
+            public override void ReportProgress(TaskActionLogEntry entry) { }
+            public override void Done(TaskActionResult result) { if (Result == null) Result = result; }
+            public override WorkstationId WorkstationId { get; set; }
+            public override TaskActionParams TaskActionParams { get; set; }
+            public override ConnectionInfo ConnectionInfo { get; set; }
+            public override IWorkstationChannel SecureChannel { get; set; }
+            public override IWorkstationChannel UnsecureChannel { get; set; }
+            public override bool abortFlag { get; set; }
+            public override TaskActionResult ThreadProcResult { get; set; }
+            public override AutoResetEvent ThreadDoneEvent { get { return null; } }
+            public override DataStoreAccessHelper DataStoreAccessHelper { get { return m_Store; } }
+            public override bool IsManagedWks { get; set; }
+        }
+    }
+}
