@@ -72,10 +72,16 @@ namespace Obvilix.Tests
 
         public static IEnumerable<object[]> WorkstationCalls()
         {
-            yield return new object[] { Parameters("EnableProtectionActionParams", new object[] { AELoadinConstants.EnableProtectionActionId, 1000.0 }), "ChangeMode", new object[] { "Mode", "int", 1003, "State", "int", 2001 } };
-            yield return new object[] { Parameters("EnableKeyboardMouseActionParams", new object[] { AELoadinConstants.DisableKeyboardMouseActionId, 1000.0 }), "ChangeMode", new object[] { "Mode", "int", 1001, "State", "int", 2000 } };
+            yield return new object[] { Parameters("EnableProtectionActionParams", new object[] { AELoadinConstants.EnableProtectionActionId, 1000.0 }), new[] { "GetProductCode", "ChangeMode" }, new object[] { "Mode", "int", 1003, "State", "int", 2001 } };
+            yield return new object[] { Parameters("EnableKeyboardMouseActionParams", new object[] { AELoadinConstants.DisableKeyboardMouseActionId, 1000.0 }), new[] { "GetProductCode", "ChangeMode" }, new object[] { "Mode", "int", 1001, "State", "int", 2000 } };
             yield return new object[] { Parameters("SetMaintenanceActionParams", new object[] { 1000.0 }, "DurationInMin", 30, "KbdMouseLock", 1, "AddToCEcl", 1, "IncludeDLL", 0, "PolicyAEAction", 2, "PolicyIds", "1|3", "Comment", "patch day"),
-                "SetMaintenanceMode", new object[] { "DurationInMin", "int", 30, "KbdMouseLock", "int", 1, "AddToCEcl", "int", 1, "IncludeDLL", "int", 0, "PolicyStatus", "int", 2, "PolicyList", "string", "1|3", "Comment", "string", "patch day" } };
+                new[] { "GetProductCode", "SetMaintenanceMode" }, new object[] { "DurationInMin", "int", 30, "KbdMouseLock", "int", 1, "AddToCEcl", "int", 1, "IncludeDLL", "int", 0, "PolicyStatus", "int", 2, "PolicyList", "string", "1|3", "Comment", "string", "patch day" } };
+            yield return new object[] { Parameters("TEMActionParams", new object[] { 15, AELoadinConstants.EnableTEM15ActionId, 1000.0 }), new[] { "GetProductCode", "SetTEMMode" }, new object[] { "Enable", "int", 1, "DurationInMin", "int", 15 } };
+            yield return new object[] { Parameters("LocaScanActionParams", new object[] { AELoadinConstants.InitiateLCLScan, 2, 1, 1000.0, 0 }), new[] { "GetProductCode", "ReScan" }, new object[] { "ScanPriority", "int", 2, "ScanDLLs", "int", 1, "FaveScanLimit", "int", 0 } };
+            TaskActionParams apply = Parameters("SetAEConfigActionParams", new object[] { 1000.0 });
+            string configuration = ((AEConfiguration)apply.GetType().GetField("m_AEConfiguration").GetValue(apply)).ToXml();
+            yield return new object[] { apply, new[] { "GetProductCode", "SetConfig" }, new object[] { "ConfigXml", "string", configuration } };
+            yield return new object[] { Parameters("SetLicenseActionParams", new object[] { AELoadinConstants.SetLicenseActionId, "ENT-KEY", "SRV-KEY", 1000.0 }), new[] { "SetLicense" }, new object[] { "License", "string", "ENT-KEY" } };
         }
 
         // The server's task processor asks the loadin, as its action handler, for the processor of
@@ -83,7 +89,7 @@ namespace Obvilix.Tests
         // the action's own call carries the task's parameters.
         [Theory]
         [MemberData(nameof(WorkstationCalls))]
-        public void ActionProcessor_SendsTheTaskParametersToTheWorkstation(TaskActionParams parameters, string method, object[] expectedInput)
+        public void ActionProcessor_SendsTheTaskParametersToTheWorkstation(TaskActionParams parameters, string[] methods, object[] expectedInput)
         {
             RecordingCommunication agent = new RecordingCommunication();
             AntiExecutableLoadin loadin = new AntiExecutableLoadin(CultureInfo.InvariantCulture, false);
@@ -95,8 +101,8 @@ namespace Obvilix.Tests
 
             processor.ProcessActionThreadProc(info);
 
-            Assert.Equal(new[] { "GetProductCode", method }, agent.Calls.Select(c => c.Item1));
-            Assert.Equal(expectedInput, agent.Calls[1].Item2);
+            Assert.Equal(methods, agent.Calls.Select(c => c.Item1));
+            Assert.Equal(expectedInput, agent.Calls.Last().Item2);
             Assert.NotNull(info.Result);
         }
 
