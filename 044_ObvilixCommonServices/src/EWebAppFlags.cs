@@ -10,7 +10,6 @@ namespace Obvilix.Common.Services
 	public enum EWebAppFlags
 	{
 		NoFlag = 0,
-		ShowAllManagedWorkstations = 1,
-		InvertFlagForManagedComputers = 2
+		ShowAllManagedWorkstations = 1
     }
 }
