@@ -25,7 +25,7 @@ namespace Obvilix.Console.MMC
         private readonly SnapIn m_SnapIn;
         private readonly Tracing m_Tracer = new Tracing("CoreConsole", "ConsoleHost");
         private readonly List<CoreServiceClient> m_Clients = new List<CoreServiceClient>();
-        private readonly Dictionary<ProductId, LockId> m_ConfigurationLocks = new Dictionary<ProductId, LockId>();
+        private readonly LockManager<ProductId> m_ConfigurationLocks = new LockManager<ProductId>();
         private readonly Dictionary<ReportId, int> m_ReportProgress = new Dictionary<ReportId, int>();
         private readonly Dictionary<ReportId, ReportCancelledHandler> m_ReportCancelled = new Dictionary<ReportId, ReportCancelledHandler>();
         private LoadinManager m_Loadins;
@@ -451,12 +451,8 @@ namespace Obvilix.Console.MMC
         /// </summary>
         public bool SaveConfiguration(LockId key, LoadinConfiguration configuration)
         {
-            LockId held;
-            lock (m_ConfigurationLocks)
-            {
-                if (key == null || !m_ConfigurationLocks.TryGetValue(configuration.Product, out held) || !held.Equals(key))
-                    return false;
-            }
+            if (!m_ConfigurationLocks.IsEveryPartLocked(key, configuration.Product))
+                return false;
             return m_Configurations.Commit(configuration.Product, (ConsoleLoadinConfiguration)configuration);
         }
 
@@ -465,33 +461,17 @@ namespace Obvilix.Console.MMC
         /// </summary>
         public LockId Lock(LoadinConfiguration configuration)
         {
-            lock (m_ConfigurationLocks)
-            {
-                if (m_ConfigurationLocks.ContainsKey(configuration.Product))
-                    return null;
-                LockId key = new LockId();
-                m_ConfigurationLocks[configuration.Product] = key;
-                return key;
-            }
+            return m_ConfigurationLocks.Lock(configuration.Product);
         }
 
         public bool IsLocked(LoadinConfiguration configuration)
         {
-            lock (m_ConfigurationLocks)
-            {
-                return m_ConfigurationLocks.ContainsKey(configuration.Product);
-            }
+            return m_ConfigurationLocks.IsAnyPartLocked(configuration.Product);
         }
 
         public bool Unlock(LockId key, LoadinConfiguration configuration)
         {
-            LockId held;
-            lock (m_ConfigurationLocks)
-            {
-                if (key == null || !m_ConfigurationLocks.TryGetValue(configuration.Product, out held) || !held.Equals(key))
-                    return false;
-                return m_ConfigurationLocks.Remove(configuration.Product);
-            }
+            return m_ConfigurationLocks.Unlock(key, configuration.Product);
         }
 
         #endregion
