@@ -26,8 +26,6 @@ namespace Obvilix.Console.MMC
         private readonly Tracing m_Tracer = new Tracing("CoreConsole", "ConsoleHost");
         private readonly List<CoreServiceClient> m_Clients = new List<CoreServiceClient>();
         private readonly LockManager<ProductId> m_ConfigurationLocks = new LockManager<ProductId>();
-        private readonly Dictionary<ReportId, int> m_ReportProgress = new Dictionary<ReportId, int>();
-        private readonly Dictionary<ReportId, ReportCancelledHandler> m_ReportCancelled = new Dictionary<ReportId, ReportCancelledHandler>();
         private LoadinManager m_Loadins;
         private LoadinConfigurationRepository<ConsoleLoadinConfiguration> m_Configurations;
         private ReportManager m_ReportManager;
@@ -251,8 +249,9 @@ namespace Obvilix.Console.MMC
         }
 
         /// <summary>
-        /// The report is in the repository already (the loadin creates it there first); this
-        /// keeps its progress until FinalizeReport.
+        /// The report is in the repository already (the loadin creates it there first). This
+        /// console shows no progress and offers no cancel, so the progress and cancel calls do
+        /// nothing; FinalizeReport shows the report.
         /// </summary>
         public ReportId BeginNewReport(string reportName, ReportInfo reportInfo, string initialViewTitle, string initialViewMessage)
         {
@@ -261,50 +260,24 @@ namespace Obvilix.Console.MMC
                 m_ReportManager.CreateReport(ref reportInfo);
             }
             m_Tracer.Trace("Report {0}: {1} {2}", reportName, initialViewTitle, initialViewMessage);
-            lock (m_ReportProgress)
-            {
-                m_ReportProgress[reportInfo.ReportId] = 0;
-            }
             return reportInfo.ReportId;
         }
 
         public void UpdateReportStatus(ReportId id, int percentDone)
         {
-            lock (m_ReportProgress)
-            {
-                if (m_ReportProgress.ContainsKey(id))
-                    m_ReportProgress[id] = percentDone;
-            }
         }
 
         public void FinalizeReport(ReportId id)
         {
-            lock (m_ReportProgress)
-            {
-                m_ReportProgress.Remove(id);
-                m_ReportCancelled.Remove(id);
-            }
             ShowReports();
         }
 
         public void ReportCancelledSubscribe(ReportId reportId, ReportCancelledHandler handler)
         {
-            lock (m_ReportProgress)
-            {
-                ReportCancelledHandler handlers;
-                m_ReportCancelled.TryGetValue(reportId, out handlers);
-                m_ReportCancelled[reportId] = handlers + handler;
-            }
         }
 
         public void ReportCancelledUnsubscribe(ReportId reportId, ReportCancelledHandler handler)
         {
-            lock (m_ReportProgress)
-            {
-                ReportCancelledHandler handlers;
-                if (m_ReportCancelled.TryGetValue(reportId, out handlers))
-                    m_ReportCancelled[reportId] = handlers - handler;
-            }
         }
 
         public IEnumerable<ReportInfo> CurrentReports
