@@ -100,7 +100,6 @@ namespace Obvilix.Console.MMC
             ConsoleServiceClient client = new ConsoleServiceClient(this, server);
             m_Clients.Add(client);
             ConsoleScopeNode node = new ConsoleScopeNode(this, ConsoleNode.CoreServerNode, server);
-            node.Tag = client;
             try
             {
                 // The server's status names the certificate its secure services answer with.
@@ -156,7 +155,6 @@ namespace Obvilix.Console.MMC
                 ConsoleScopeNode product = new ConsoleScopeNode(this, ConsoleNode.ManagedWorkstationsScopeNode, owner.ProductInfo.DisplayName);
                 GroupId group = new GroupId(owner.ProductInfo.ProductId.Guid);
                 product.GroupInfo = new GroupInfo(group, null, owner.ProductInfo.DisplayName, null);
-                product.Tag = owner;
                 product.AddActions(owner.GetScopeNodeActions(product.Kind, null, group), action => owner.HandleProductAction(action, product));
                 node.Children.Add(product);
             }
@@ -175,7 +173,6 @@ namespace Obvilix.Console.MMC
             {
                 ReportInfo shown = report;
                 ConsoleScopeNode node = new ConsoleScopeNode(this, ConsoleNode.ProductReportScopeNode, report.DisplayName);
-                node.Tag = report;
                 Loadin creator = m_Loadins.FindLoadin(report.Creator);
                 if (creator != null)
                 {
