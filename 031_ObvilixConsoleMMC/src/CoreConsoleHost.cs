@@ -40,11 +40,6 @@ namespace Obvilix.Console.MMC
         public event ConfigurationChangedHandler OnConfigurationChanged;
 
         /// <summary>
-        /// The node MMC was last asked to select.
-        /// </summary>
-        public IConsoleScopeNode SelectedScopeNode { get; private set; }
-
-        /// <summary>
         /// Loads the console's loadins and connects to each Core Server of the console settings;
         /// returns the root of the scope tree.
         /// </summary>
@@ -312,14 +307,16 @@ namespace Obvilix.Console.MMC
             return FindNode(m_RootNode, node => node.Kind == nodeType);
         }
 
+        /// <summary>
+        /// The selection is left to MMC's window, so a loadin's request to select a node changes
+        /// nothing.
+        /// </summary>
         public void SelectScopeNode(ScopeNodeId nodeId)
         {
-            SelectScopeNode(FindNode(m_RootNode, node => node.ScopeNodeId.Equals(nodeId)));
         }
 
         public void SelectScopeNode(IConsoleScopeNode scopeNode)
         {
-            SelectedScopeNode = scopeNode;
         }
 
         private static ConsoleScopeNode FindNode(ConsoleScopeNode node, Func<ConsoleScopeNode, bool> match)
