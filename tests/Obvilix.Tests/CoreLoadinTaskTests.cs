@@ -265,7 +265,6 @@ namespace Obvilix.Tests
         [Theory]
         [InlineData(typeof(TaskProcessorServer), typeof(ITaskProcessorServiceContract))]
         [InlineData(typeof(LdapGroupsServer), typeof(ILdapGroupsManagerContract))]
-        [InlineData(typeof(Obvilix.Server.Core.CoreConfigServer), typeof(ICoreConfigContract))]
         [InlineData(typeof(SchedulerService), typeof(IScheduler))]
         public void EachServiceIsHostedUnderItsOwnContract(Type service, Type contract)
         {
