@@ -25,9 +25,7 @@ namespace Obvilix.Console.MMC
         private readonly SnapIn m_SnapIn;
         private readonly Tracing m_Tracer = new Tracing("CoreConsole", "ConsoleHost");
         private readonly List<CoreServiceClient> m_Clients = new List<CoreServiceClient>();
-        private readonly Dictionary<ProductId, LockId> m_ConfigurationLocks = new Dictionary<ProductId, LockId>();
-        private readonly Dictionary<ReportId, int> m_ReportProgress = new Dictionary<ReportId, int>();
-        private readonly Dictionary<ReportId, ReportCancelledHandler> m_ReportCancelled = new Dictionary<ReportId, ReportCancelledHandler>();
+        private readonly LockManager<ProductId> m_ConfigurationLocks = new LockManager<ProductId>();
         private LoadinManager m_Loadins;
         private LoadinConfigurationRepository<ConsoleLoadinConfiguration> m_Configurations;
         private ReportManager m_ReportManager;
@@ -40,11 +38,6 @@ namespace Obvilix.Console.MMC
         }
 
         public event ConfigurationChangedHandler OnConfigurationChanged;
-
-        /// <summary>
-        /// The node MMC was last asked to select.
-        /// </summary>
-        public IConsoleScopeNode SelectedScopeNode { get; private set; }
 
         /// <summary>
         /// Loads the console's loadins and connects to each Core Server of the console settings;
@@ -102,7 +95,6 @@ namespace Obvilix.Console.MMC
             ConsoleServiceClient client = new ConsoleServiceClient(this, server);
             m_Clients.Add(client);
             ConsoleScopeNode node = new ConsoleScopeNode(this, ConsoleNode.CoreServerNode, server);
-            node.Tag = client;
             try
             {
                 // The server's status names the certificate its secure services answer with.
@@ -158,7 +150,6 @@ namespace Obvilix.Console.MMC
                 ConsoleScopeNode product = new ConsoleScopeNode(this, ConsoleNode.ManagedWorkstationsScopeNode, owner.ProductInfo.DisplayName);
                 GroupId group = new GroupId(owner.ProductInfo.ProductId.Guid);
                 product.GroupInfo = new GroupInfo(group, null, owner.ProductInfo.DisplayName, null);
-                product.Tag = owner;
                 product.AddActions(owner.GetScopeNodeActions(product.Kind, null, group), action => owner.HandleProductAction(action, product));
                 node.Children.Add(product);
             }
@@ -177,7 +168,6 @@ namespace Obvilix.Console.MMC
             {
                 ReportInfo shown = report;
                 ConsoleScopeNode node = new ConsoleScopeNode(this, ConsoleNode.ProductReportScopeNode, report.DisplayName);
-                node.Tag = report;
                 Loadin creator = m_Loadins.FindLoadin(report.Creator);
                 if (creator != null)
                 {
@@ -251,8 +241,9 @@ namespace Obvilix.Console.MMC
         }
 
         /// <summary>
-        /// The report is in the repository already (the loadin creates it there first); this
-        /// keeps its progress until FinalizeReport.
+        /// The report is in the repository already (the loadin creates it there first). This
+        /// console shows no progress and offers no cancel, so the progress and cancel calls do
+        /// nothing; FinalizeReport shows the report.
         /// </summary>
         public ReportId BeginNewReport(string reportName, ReportInfo reportInfo, string initialViewTitle, string initialViewMessage)
         {
@@ -261,50 +252,24 @@ namespace Obvilix.Console.MMC
                 m_ReportManager.CreateReport(ref reportInfo);
             }
             m_Tracer.Trace("Report {0}: {1} {2}", reportName, initialViewTitle, initialViewMessage);
-            lock (m_ReportProgress)
-            {
-                m_ReportProgress[reportInfo.ReportId] = 0;
-            }
             return reportInfo.ReportId;
         }
 
         public void UpdateReportStatus(ReportId id, int percentDone)
         {
-            lock (m_ReportProgress)
-            {
-                if (m_ReportProgress.ContainsKey(id))
-                    m_ReportProgress[id] = percentDone;
-            }
         }
 
         public void FinalizeReport(ReportId id)
         {
-            lock (m_ReportProgress)
-            {
-                m_ReportProgress.Remove(id);
-                m_ReportCancelled.Remove(id);
-            }
             ShowReports();
         }
 
         public void ReportCancelledSubscribe(ReportId reportId, ReportCancelledHandler handler)
         {
-            lock (m_ReportProgress)
-            {
-                ReportCancelledHandler handlers;
-                m_ReportCancelled.TryGetValue(reportId, out handlers);
-                m_ReportCancelled[reportId] = handlers + handler;
-            }
         }
 
         public void ReportCancelledUnsubscribe(ReportId reportId, ReportCancelledHandler handler)
         {
-            lock (m_ReportProgress)
-            {
-                ReportCancelledHandler handlers;
-                if (m_ReportCancelled.TryGetValue(reportId, out handlers))
-                    m_ReportCancelled[reportId] = handlers - handler;
-            }
         }
 
         public IEnumerable<ReportInfo> CurrentReports
@@ -342,14 +307,16 @@ namespace Obvilix.Console.MMC
             return FindNode(m_RootNode, node => node.Kind == nodeType);
         }
 
+        /// <summary>
+        /// The selection is left to MMC's window, so a loadin's request to select a node changes
+        /// nothing.
+        /// </summary>
         public void SelectScopeNode(ScopeNodeId nodeId)
         {
-            SelectScopeNode(FindNode(m_RootNode, node => node.ScopeNodeId.Equals(nodeId)));
         }
 
         public void SelectScopeNode(IConsoleScopeNode scopeNode)
         {
-            SelectedScopeNode = scopeNode;
         }
 
         private static ConsoleScopeNode FindNode(ConsoleScopeNode node, Func<ConsoleScopeNode, bool> match)
@@ -451,12 +418,8 @@ namespace Obvilix.Console.MMC
         /// </summary>
         public bool SaveConfiguration(LockId key, LoadinConfiguration configuration)
         {
-            LockId held;
-            lock (m_ConfigurationLocks)
-            {
-                if (key == null || !m_ConfigurationLocks.TryGetValue(configuration.Product, out held) || !held.Equals(key))
-                    return false;
-            }
+            if (!m_ConfigurationLocks.IsEveryPartLocked(key, configuration.Product))
+                return false;
             return m_Configurations.Commit(configuration.Product, (ConsoleLoadinConfiguration)configuration);
         }
 
@@ -465,33 +428,17 @@ namespace Obvilix.Console.MMC
         /// </summary>
         public LockId Lock(LoadinConfiguration configuration)
         {
-            lock (m_ConfigurationLocks)
-            {
-                if (m_ConfigurationLocks.ContainsKey(configuration.Product))
-                    return null;
-                LockId key = new LockId();
-                m_ConfigurationLocks[configuration.Product] = key;
-                return key;
-            }
+            return m_ConfigurationLocks.Lock(configuration.Product);
         }
 
         public bool IsLocked(LoadinConfiguration configuration)
         {
-            lock (m_ConfigurationLocks)
-            {
-                return m_ConfigurationLocks.ContainsKey(configuration.Product);
-            }
+            return m_ConfigurationLocks.IsAnyPartLocked(configuration.Product);
         }
 
         public bool Unlock(LockId key, LoadinConfiguration configuration)
         {
-            LockId held;
-            lock (m_ConfigurationLocks)
-            {
-                if (key == null || !m_ConfigurationLocks.TryGetValue(configuration.Product, out held) || !held.Equals(key))
-                    return false;
-                return m_ConfigurationLocks.Remove(configuration.Product);
-            }
+            return m_ConfigurationLocks.Unlock(key, configuration.Product);
         }
 
         #endregion
