@@ -46,7 +46,8 @@ namespace Obvilix.Console.Common
         private static int MinNumLoadinsForAutoProductSubmenus { get; set; }
 
         /// <summary>
-        /// The Core Servers the console connects to, each "host:port".
+        /// The Core Servers the console connects to, each "host:port"; by default the one on this
+        /// machine, under the host name its services are hosted at.
         /// </summary>
         public static string[] CoreServers { get; private set; }
 
@@ -78,7 +79,7 @@ namespace Obvilix.Console.Common
                 DelayBetweenSynchronizeNotification = ReadInt(key, "DelayBetweenSynchronizeNotification", ConsoleConstants.DefaultResynchronizeDelay);
                 WorkstationCachingInitialBuildChunkSize = ReadInt(key, "WorkstationCachingInitialBuildChunkSize", DefaultWorkstationCachingInitialBuildChunkSize);
                 MinNumLoadinsForAutoProductSubmenus = ReadInt(key, "MinNumLoadinsForAutoProductSubmenus", ConsoleConstants.defaultMinNumLoadinsForAutoProductSubmenus);
-                CoreServers = ReadString(key, "CoreServers", "localhost:7753").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                CoreServers = ReadString(key, "CoreServers", System.Net.Dns.GetHostName() + ":7753").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 UserName = ReadString(key, "UserName", Environment.UserName);
                 Password = ReadString(key, "Password", string.Empty);
 
