@@ -22,14 +22,45 @@ namespace Obvilix.Common.ServiceInfrastructure {
         public WcfObjectFactory ServiceFactory { get; private set; }
         public Tracing Tracer { get; private set; }
 
+        /// <summary>
+        /// A new channel, opened within the binding's OpenTimeout. Mono's net.tcp client waits for
+        /// the server's answer to its preamble with no time limit, and Mono's listener drops a
+        /// connection that it accepts while it closes the one before (this client's last call):
+        /// a channel not open in time is aborted and one more is opened on a new connection.
+        /// </summary>
         public I GetChannel() {
-            lock (m_Sync) {
-                if (m_ChannelFactory == null || m_ChannelFactory.State == CommunicationState.Faulted
-                    || m_ChannelFactory.State == CommunicationState.Closed) {
-                    CloseFactory();
-                    m_ChannelFactory = CreateChannelFactory();
+            for (int attempt = 1; ; attempt++) {
+                ChannelFactory<I> factory;
+                I channel;
+                lock (m_Sync) {
+                    if (m_ChannelFactory == null || m_ChannelFactory.State == CommunicationState.Faulted
+                        || m_ChannelFactory.State == CommunicationState.Closed) {
+                        CloseFactory();
+                        m_ChannelFactory = CreateChannelFactory();
+                    }
+                    factory = m_ChannelFactory;
+                    channel = factory.CreateChannel();
                 }
-                return m_ChannelFactory.CreateChannel();
+                var co = (ICommunicationObject)channel;
+                TimeSpan timeout = factory.Endpoint.Binding.OpenTimeout;
+                IAsyncResult opening = co.BeginOpen(null, null);
+                if (opening.AsyncWaitHandle.WaitOne(timeout)) {
+                    try {
+                        co.EndOpen(opening);
+                    } catch {
+                        co.Abort();
+                        throw;
+                    }
+                    return channel;
+                }
+                // Mono's abort of a channel still opening disposes its factory's channel factory
+                // too, so the next channel comes from a new factory.
+                co.Abort();
+                factory.Abort();
+                string message = "The channel to " + ServiceName + " did not open within " + timeout;
+                Tracer.Warning(message);
+                if (attempt == 2)
+                    throw new TimeoutException(message);
             }
         }
 

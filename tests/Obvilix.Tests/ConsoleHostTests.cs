@@ -34,6 +34,23 @@ namespace Obvilix.Tests
             }
         }
 
+        /// <summary>
+        /// The console's client, opening its channels within five seconds.
+        /// </summary>
+        private class QuickOpenClient : ConsoleServiceClient
+        {
+            public QuickOpenClient(string remoteHost) : base(null, remoteHost)
+            {
+            }
+
+            protected override NetTcpBinding GetNonSecureBinding()
+            {
+                NetTcpBinding binding = base.GetNonSecureBinding();
+                binding.OpenTimeout = TimeSpan.FromSeconds(5);
+                return binding;
+            }
+        }
+
         private static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -77,6 +94,34 @@ namespace Obvilix.Tests
             finally
             {
                 host.Close();
+            }
+        }
+
+        [Fact]
+        public void StatusCallOpensAgainWhereTheServerLeavesItsConnectionUnanswered()
+        {
+            InitializeConsole();
+            int port = FreePort();
+            // Takes the client's first connection and never answers it, as Mono's listener does
+            // with one it accepts while closing the one before; the status service then listens.
+            var silent = new TcpListener(IPAddress.Loopback, port);
+            silent.Start();
+            var client = new QuickOpenClient("localhost:" + port);
+            var call = System.Threading.Tasks.Task.Run(() => client.ServerStatus);
+            using (TcpClient unanswered = silent.AcceptTcpClient())
+            {
+                silent.Stop();
+                ServiceHost host = new TestServices(port).MakeUnsecureServiceHost("CoreStatus.svc", new CoreStatusServer(() => new LoadinInfo[0]));
+                host.Open();
+                try
+                {
+                    Assert.True(call.Wait(TimeSpan.FromSeconds(30)), "the status call still waits");
+                    Assert.Equal(new VersionNumber(ConsoleConstants.AssemblyVersion), call.Result.Version);
+                }
+                finally
+                {
+                    host.Close();
+                }
             }
         }
 
