@@ -179,7 +179,8 @@ namespace Obvilix.Tests
         [Fact]
         public void MessagesRoundTripWithTheAgentUnderTheSessionKeyOnly()
         {
-            SymmetricKey key = SecureCommCS.GenerateSymmetricKey();
+            // Fixed keys: under a random wrong key the padding comes out valid one time in 256.
+            var key = new SymmetricKey(Convert.FromBase64String("Q/MEkOBHLNjOILF8B7X6CLC206WJW5o/"));
             const string text = "status: online";
 
             // Agent to server: UTF-16 text, sometimes base-64 encoded a second time.
@@ -193,7 +194,7 @@ namespace Obvilix.Tests
             byte[] toAgent = Convert.FromBase64String(SecureCommCS.EncryptMessage(text, key));
             Assert.Equal(text, Encoding.UTF8.GetString(AgentCipher(key.KeyBytes, false).TransformFinalBlock(toAgent, 0, toAgent.Length)));
 
-            var wrongKey = Assert.Throws<SecureCommException>(() => SecureCommCS.DecryptMessage(fromAgent, SecureCommCS.GenerateSymmetricKey()));
+            var wrongKey = Assert.Throws<SecureCommException>(() => SecureCommCS.DecryptMessage(fromAgent, new SymmetricKey(Convert.FromBase64String("1a/5zjtvnrKPs5mGXKezKFZeMguwUeYi"))));
             Assert.Equal(SecureCommException.ESecureCommReason.ErrorDecryptingData, wrongKey.Reason);
         }
     }
