@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.ServiceModel;
 using Obvilix.Console.Common;
 
@@ -23,10 +24,11 @@ namespace Obvilix.Common.ServiceInfrastructure {
         public Tracing Tracer { get; private set; }
 
         /// <summary>
-        /// A new channel, opened within the binding's OpenTimeout. Mono's net.tcp client waits for
-        /// the server's answer to its preamble with no time limit, and Mono's listener drops a
+        /// A new channel, opened within the binding's OpenTimeout. Mono's net.tcp listener drops a
         /// connection that it accepts while it closes the one before (this client's last call):
-        /// a channel not open in time is aborted and one more is opened on a new connection.
+        /// it never answers it, and Mono's client waits for that answer with no time limit, or
+        /// the connection is reset once the dropped socket is collected. A channel not open in
+        /// time, or reset, is aborted and another opened, three times at the most.
         /// </summary>
         public I GetChannel() {
             for (int attempt = 1; ; attempt++) {
@@ -43,24 +45,27 @@ namespace Obvilix.Common.ServiceInfrastructure {
                 }
                 var co = (ICommunicationObject)channel;
                 TimeSpan timeout = factory.Endpoint.Binding.OpenTimeout;
-                IAsyncResult opening = co.BeginOpen(null, null);
-                if (opening.AsyncWaitHandle.WaitOne(timeout)) {
-                    try {
+                Exception failure;
+                try {
+                    IAsyncResult opening = co.BeginOpen(null, null);
+                    if (opening.AsyncWaitHandle.WaitOne(timeout)) {
                         co.EndOpen(opening);
-                    } catch {
-                        co.Abort();
-                        throw;
+                        return channel;
                     }
-                    return channel;
+                    failure = new TimeoutException("No answer within " + timeout);
+                } catch (IOException ex) {
+                    failure = ex;
+                } catch {
+                    co.Abort();
+                    throw;
                 }
                 // Mono's abort of a channel still opening disposes its factory's channel factory
                 // too, so the next channel comes from a new factory.
                 co.Abort();
                 factory.Abort();
-                string message = "The channel to " + ServiceName + " did not open within " + timeout;
-                Tracer.Warning(message);
-                if (attempt == 2)
-                    throw new TimeoutException(message);
+                Tracer.Warning("The channel to " + ServiceName + " did not open: " + failure.Message);
+                if (attempt == 3)
+                    throw failure;
             }
         }
 
