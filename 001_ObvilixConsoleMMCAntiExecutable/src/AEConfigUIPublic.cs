@@ -11,12 +11,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
     {
         /// <summary>
         /// Opens the default browser with a web search for the Name cell of the first selected row;
-        /// the value is URL-escaped first. An empty selection throws, because SelectedRows is never
-        /// null.
+        /// the value is URL-escaped first. An empty selection does nothing.
         /// </summary>
         private void GoogleSearch_Click(object sender, EventArgs e)
         {
-            if (dgvFiles.SelectedRows != null)
+            if ((dgvFiles.SelectedRows != null) && (dgvFiles.SelectedRows.Count > 0))
             {
                 System.Diagnostics.Process.Start(string.Format("http://google.com/search?q={0}", Uri.EscapeDataString(dgvFiles.SelectedRows[0].Cells["Name"].Value.ToString())));
             }
