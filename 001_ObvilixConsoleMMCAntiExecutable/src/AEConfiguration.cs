@@ -182,6 +182,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 // added for that ECL.
                 foreach (XmlNode publisherNode in publishersNode.ChildNodes)
                 {
+                    if (publisherNode.NodeType == XmlNodeType.Comment) continue;
                     PolicyPublisherInfo pNode = new PolicyPublisherInfo();
                     pNode.Enabled = GetStringAttribute(publisherNode, "Enabled").Equals("1");
                     pNode.Name = GetStringAttribute(publisherNode, "Name");
