@@ -146,6 +146,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 if (!WinApi.CryptEncrypt(hCryptKey, (IntPtr)0, true, 0, encryptedData, ref dwsize, bufflen))
                 {
                     Failed("CryptEncrypt");
+                    return null;
                 }
 
             }
