@@ -362,8 +362,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
         /// <summary>
         /// Field b is the major version and b+1 the minor version. Field b+7 equal to "1" selects
-        /// the client edition over the server edition. Bitness is always read from absolute index
-        /// 10, whatever b is. A string that is too short throws IndexOutOfRange.
+        /// the client edition over the server edition. Bitness is read from field b+8. A string
+        /// that is too short throws IndexOutOfRange.
         /// </summary>
         private WksOsInfo GetOsInfoForWindows(string[] osInfoItems, ref WksOsInfo osInfo, int b)
         {
@@ -462,11 +462,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     osInfo.OsType = OsType.Win2K;
                 }
             }
-            if (osInfoItems[10].Equals("32"))
+            if (osInfoItems[b + 8].Equals("32"))
             {
                 osInfo.OsBits = OsBits.Bit32;
             }
-            if (osInfoItems[10].Equals("64"))
+            if (osInfoItems[b + 8].Equals("64"))
             {
                 osInfo.OsBits = OsBits.Bit64;
             }
