@@ -565,7 +565,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                         string[] strDuration = new string[2];
                         // Splits on the first character of the culture's decimal separator, the
                         // same character the key filter lets through in hours mode.
-                        strDuration = this.AEMaintananceTxtBx.Text.Split(decimalSeparator[0]);
+                        strDuration = (this.AEMaintananceTxtBx.Text.EndsWith(decimalSeparator) ? this.AEMaintananceTxtBx.Text + "0" : this.AEMaintananceTxtBx.Text).Split(decimalSeparator[0]);
                         if (strDuration.Length > 1)
                         {
                             if (!string.IsNullOrEmpty(strDuration[0]) && !string.IsNullOrEmpty(strDuration[1]))
