@@ -55,7 +55,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
             try
             {
                 // Each call starts a fresh thread, so ResubscribeToAlerts unsubscribes first.
-                _AlertModelDetectionThread = new Thread(new ThreadStart(CheckIfAlertNeedsToBeAddedThread));
+                lock (this)
+                {
+                    _AlertModelAutoResetEvent = new AutoResetEvent(false);
+                    _ContinueAlertModelDetectionThread = true;
+                    _AlertModelDetectionThread = new Thread(new ThreadStart(CheckIfAlertNeedsToBeAddedThread));
+                }
                 _AlertModelDetectionThread.IsBackground = true;
                 _AlertModelDetectionThread.Start();
             }
@@ -70,8 +75,14 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// </summary>
         private void CheckIfAlertNeedsToBeAddedThread()
         {
-            _AlertModelAutoResetEvent = new AutoResetEvent(false);
-            _ContinueAlertModelDetectionThread = true;
+            Thread ownThread = Thread.CurrentThread;
+            AutoResetEvent alertEvent;
+            lock (this)
+            {
+                if (ownThread != _AlertModelDetectionThread)
+                    return;
+                alertEvent = _AlertModelAutoResetEvent;
+            }
             // Minus one millisecond is Timeout.Infinite. It is passed as the timer's period, so
             // the timer fires only once and is re-armed after each check.
             TimeSpan dueTime = new TimeSpan(0, 0, 0, 0, -1);
@@ -89,13 +100,22 @@ namespace Obvilix.Console.MMC.AntiExecutable
             TimeSpan period = dtTargetTime - dtSystemTime;
             // The callback only signals the event, so the checks run on this thread and never on a
             // thread-pool thread.
-            _AlertModelTimer = new System.Threading.Timer((evt) =>
+            System.Threading.Timer alertTimer = new System.Threading.Timer((evt) =>
                                           {
                                              ((AutoResetEvent)evt).Set();
                                           },
-                                          _AlertModelAutoResetEvent,
+                                          alertEvent,
                                           period,
                                           dueTime);
+            lock (this)
+            {
+                if (ownThread != _AlertModelDetectionThread)
+                {
+                    alertTimer.Dispose();
+                    return;
+                }
+                _AlertModelTimer = alertTimer;
+            }
 
             try
             {
@@ -103,8 +123,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 {
                     // UnsubscribeToAlerts also sets this event, which is why the flag is tested
                     // again before running checks.
-                    bool success = WaitHandle.WaitAll(new WaitHandle[] { _AlertModelAutoResetEvent });
-                    if (success && _ContinueAlertModelDetectionThread)
+                    bool success = WaitHandle.WaitAll(new WaitHandle[] { alertEvent });
+                    if (success && _ContinueAlertModelDetectionThread && ownThread == _AlertModelDetectionThread)
                     {
                         // ConfigureAlertDetection only flips IsEnabled and never adds keys, so
                         // this enumeration stays valid.
@@ -119,9 +139,9 @@ namespace Obvilix.Console.MMC.AntiExecutable
                         period = new TimeSpan(24, 0, 0);
                         // The timer is re-armed 24 hours after the checks end, so the run time
                         // drifts later by however long the checks take.
-                        _AlertModelTimer.Change(period, dueTime);
+                        alertTimer.Change(period, dueTime);
                     }
-                } while (_ContinueAlertModelDetectionThread == true);
+                } while (_ContinueAlertModelDetectionThread == true && ownThread == _AlertModelDetectionThread);
             }
             catch (Exception ex)
             {
