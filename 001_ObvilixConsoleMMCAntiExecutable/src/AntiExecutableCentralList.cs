@@ -459,7 +459,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 PolicySettings policySettings = policyManager.GetPolicySettings(id);
                 // Policies missing from the dictionary are reloaded but neither stored nor
                 // reported through ListSaved.
-                if(_PolicyNameToSettings.ContainsKey(policySettings.Name))
+                if(_PolicyNameToSettings != null && _PolicyNameToSettings.ContainsKey(policySettings.Name))
                 {
                     _PolicyNameToSettings[policySettings.Name] = policySettings;
                     if (null != ListSaved)
