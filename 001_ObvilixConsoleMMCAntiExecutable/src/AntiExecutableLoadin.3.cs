@@ -291,10 +291,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
             info.NewlyAddedFiles = new Dictionary<string, FileInformation>();
             foreach (FileInformation file in newlyAddedFilesRecords)
             {
-                // The dictionary is keyed by signature. Two items with the same signature make Add
-                // throw, and so does an item without a SIGNATURE element, because the key is then
-                // null.
-                info.NewlyAddedFiles.Add(file.Signature, file);
+                // The dictionary is keyed by signature. For two items with the same signature the
+                // later one is kept, and an item without a SIGNATURE element is skipped.
+                if (file.Signature != null)
+                {
+                    info.NewlyAddedFiles[file.Signature] = file;
+                }
             }
             
             return info;
@@ -553,9 +555,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     if (eventBucket.Count > 0 && rdbHandler.InsertEventData(eventBucket))
                     {
                         // The watermark advances only when the insert succeeds. If the insert
-                        // fails, the same window is read again, and the loop keeps going while
-                        // events keep being found.
+                        // fails, the loop stops and the same window is read on the next run.
                         this.m_aeServerConfiguration.LastSucceedETLEventTime = etlStartTime;
+                    }
+                    else
+                    {
+                        break;
                     }
 
                 } while (eventBucket.Count > 0);
