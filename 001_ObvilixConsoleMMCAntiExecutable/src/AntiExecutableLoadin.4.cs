@@ -133,9 +133,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
             ReportingDatabaseHandler rdbHndlr = new ReportingDatabaseHandler(OwnerServer.RDBConnectionString);
 
-            // The default policy is looked up by name; if it is missing, the Name access below
-            // throws.
+            // The default policy is looked up by name; if it is missing, nothing is queued on
+            // this tick.
             PolicySettings policySettings = rdbHndlr.GetPolicySettings(AELoadinConstants.defaultPolicyName);
+            if (policySettings == null)
+            {
+                return;
+            }
             reassignPolicyActionParams.PolicyName = policySettings.Name;
             reassignPolicyActionParams.PolicyTaskGuid = Guid.NewGuid().ToString();
 
