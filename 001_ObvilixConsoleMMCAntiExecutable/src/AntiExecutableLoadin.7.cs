@@ -689,7 +689,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
             // 'RestartRequired'
             //If AE is in this state, allow only UninstallAE
             if (antiexecProtectionState == 1800 &&
-                taskActionParams.ActionId.ProductId.Equals(AELoadinConstants.AEProductId))
+                taskActionParams.ActionId.ProductId.Equals(AELoadinConstants.AEProductId) &&
+                !taskActionParams.ActionId.Equals(AELoadinConstants.UninstallAntiExecutableActionId))
             {
                 EAELoadinActionFailureCode failureCode = EAELoadinActionFailureCode.failed;
                 failureCode = EAELoadinActionFailureCode.Error_RestartRequired_ActionNotAllowed;
