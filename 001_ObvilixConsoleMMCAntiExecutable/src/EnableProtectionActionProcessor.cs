@@ -119,7 +119,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
 				TaskActionResult result1 = new AELoadinActionResult((EAELoadinActionFailureCode)actionResult.ResultCode);
 				info.Done(result1);
 			}
-			info.Done(actionResult);
 		}
 		
 		private void SetResultCode(ref TaskActionResult result, object[] objOutArray, bool bStatus, EnableProtectionActionParams taskActionParams, WorkstationId workstationId, DataStoreAccessHelper objDsah)
