@@ -63,7 +63,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
             {
                 // KeyPress admits only digits and backspace and MaxLength is 2, so typed values
                 // run from 0 to 99. Only 1 to 10 is kept.
-                int iNumOfLogFiles = string.IsNullOrEmpty(txtRollingFileNumber.Text) ? 4 : int.Parse(txtRollingFileNumber.Text);
+                int iNumOfLogFiles;
+                if (!int.TryParse(txtRollingFileNumber.Text, out iNumOfLogFiles)) iNumOfLogFiles = 0;
                 if (iNumOfLogFiles  > 10 || iNumOfLogFiles <= 0)
                 {
                     // Writing Text raises this handler again with 4, which is in range, so that
@@ -89,7 +90,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
             if (!string.IsNullOrEmpty(txtRollingFileSize.Text))
             {
                 // Same range as the file count, 1 to 10, but an out-of-range value resets to 10.
-                int iLogFileSize = string.IsNullOrEmpty(txtRollingFileSize.Text) ? 10 : int.Parse(txtRollingFileSize.Text);
+                int iLogFileSize;
+                if (!int.TryParse(txtRollingFileSize.Text, out iLogFileSize)) iLogFileSize = 0;
                 if (iLogFileSize > 10 || iLogFileSize <= 0)
                 {
                     // Writing Text re-enters this handler with 10, and that pass updates the total
