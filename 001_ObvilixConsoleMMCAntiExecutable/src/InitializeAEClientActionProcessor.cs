@@ -101,7 +101,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
             listWksId.Add(info.WorkstationId);
             StatusDataResult statusDataValues = info.DataStoreAccessHelper.GetStatusData(AELoadinConstants.AEProductId, listWksId);
 
-            // Row 0 is assumed to exist, so a workstation with no status row throws here.
+            // A workstation with no status row gets a failure result.
+            if (statusDataValues.DataTable.Rows.Count == 0)
+            {
+                result = new AELoadinActionResult(EAELoadinActionFailureCode.failed);
+                info.Done(result);
+                return;
+            }
             int policyId = (int)statusDataValues.DataTable.Rows[0]["tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_PolicyId"];
             string alertFilePath;
             Policy policy = GetPolicyAndSaveAlertIconFile(policyId, AEActionParams, out alertFilePath);  
@@ -175,20 +181,23 @@ namespace Obvilix.Console.MMC.AntiExecutable
         }
 
         /// <summary>
-        /// Checked twice: a lock-free look first, then again under the lock, so one load and one
-        /// bitmap file are made per task guid. The dictionary is still read outside the lock while
-        /// other threads may write to it.
+        /// Checked twice: a quick look under the dictionary lock first, then again under the load
+        /// lock, so one load and one bitmap file are made per task guid. An entry is added only
+        /// once it is complete.
         /// </summary>
         private Policy GetPolicyAndSaveAlertIconFile(int policyId, InitializeAEClientActionParams taskActionParams, out string alertFilePath)
         {
             Policy policy = null;
             alertFilePath = string.Empty;
-            if (_TaskToPolicyData.ContainsKey(taskActionParams.PolicyTaskGuid))
+            lock (_TaskToPolicyData)
             {
-                PolicyData policyData = _TaskToPolicyData[taskActionParams.PolicyTaskGuid];
-                policy = policyData.Policy;
-                alertFilePath = policyData.PolicyAlertImagePath;
-                return policy;
+                if (_TaskToPolicyData.ContainsKey(taskActionParams.PolicyTaskGuid))
+                {
+                    PolicyData policyData = _TaskToPolicyData[taskActionParams.PolicyTaskGuid];
+                    policy = policyData.Policy;
+                    alertFilePath = policyData.PolicyAlertImagePath;
+                    return policy;
+                }
             }
 
 
@@ -222,10 +231,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     {
                         policyData = _TaskToPolicyData[taskActionParams.PolicyTaskGuid];
                     }
-                    else
-                    {
-                        _TaskToPolicyData.Add(taskActionParams.PolicyTaskGuid, policyData);
-                    }
                     policyData.Policy = policy;
 
                     if (policy.Settings.AlertsSettings.Image != null)
@@ -239,6 +244,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
                             alertFilePath = string.Empty;
                     }
                     policyData.PolicyAlertImagePath = alertFilePath;
+                    lock (_TaskToPolicyData)
+                    {
+                        _TaskToPolicyData[taskActionParams.PolicyTaskGuid] = policyData;
+                    }
                 }
             }
             
@@ -378,14 +387,20 @@ namespace Obvilix.Console.MMC.AntiExecutable
             InitializeAEClientActionParams taskActionParams = (taskStatus.TaskActionParams) as InitializeAEClientActionParams;
             if (taskActionParams != null)
             {
-                if (_TaskToPolicyData.ContainsKey(taskActionParams.PolicyTaskGuid))
+                lock (_RdbLock)
                 {
-                    string strAlertPicPath = _TaskToPolicyData[taskActionParams.PolicyTaskGuid].PolicyAlertImagePath;
-                    if (File.Exists(strAlertPicPath))
+                    if (_TaskToPolicyData.ContainsKey(taskActionParams.PolicyTaskGuid))
                     {
-                        File.Delete(strAlertPicPath);
+                        string strAlertPicPath = _TaskToPolicyData[taskActionParams.PolicyTaskGuid].PolicyAlertImagePath;
+                        if (File.Exists(strAlertPicPath))
+                        {
+                            File.Delete(strAlertPicPath);
+                        }
+                        lock (_TaskToPolicyData)
+                        {
+                            _TaskToPolicyData.Remove(taskActionParams.PolicyTaskGuid);
+                        }
                     }
-                    _TaskToPolicyData.Remove(taskActionParams.PolicyTaskGuid);
                 }
             }
         }
