@@ -400,9 +400,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                 //Recover Previous State
-                txtBox_ReportName.Text = txtBox_ReportName.Text.Remove(txtBox_ReportName.Text.Length - 1);
-                // Puts the caret back at the end after the text was replaced.
-                txtBox_ReportName.Select(txtBox_ReportName.Text.Length, 0); //caret location
+                int iBadIndex = txtBox_ReportName.Text.IndexOfAny(badFileNameChars);
+                txtBox_ReportName.Text = string.Join("", txtBox_ReportName.Text.Split(badFileNameChars));
+                // Puts the caret back where the first bad character was after the text was replaced.
+                txtBox_ReportName.Select(iBadIndex, 0); //caret location
                 txtBox_ReportName.Focus();
             }
         }
@@ -442,7 +443,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             }
 
             // If Report Names list exists
-            if (this.m_reportsNameList.Count > 0 && IsReportNameExists(strReportName))
+            if (this.m_reportsNameList != null && this.m_reportsNameList.Count > 0 && IsReportNameExists(strReportName))
             {
                 strTmp = string.Format(AEResourceManager.GetString("tag_ReportNameExistsAlready"), strReportName);
                 MessageBox.Show(this, strTmp, AEResourceManager.GetString("tag_ErrorMsgBoxTitle"),
