@@ -216,11 +216,18 @@ namespace Obvilix.Console.MMC
             catch(UnauthorizedAccessException ex)
             {
                 m_tracer.Error("Failed to save state.", ex);
+                throw;
+            }
+            catch (SerializationException ex)
+            {
+                m_tracer.Error("Failed to save state.", ex);
+                throw;
             }
             catch (Exception ex)
             {
                 m_tracer.Error("Failed to save state.", ex);
                 File.Delete(PersistenceFile);
+                throw;
             }
             finally
             {
@@ -234,12 +241,14 @@ namespace Obvilix.Console.MMC
         private BinaryFormatter StreamAll(Dictionary<TaskId, Task> tasksToStream)
         {
             BinaryFormatter bf = new BinaryFormatter();
+            MemoryStream buffer = new MemoryStream();
+            bf.Serialize(buffer, tasksToStream);
 
             using (Stream stream = File.Open(PersistenceFile, FileMode.Create))
             {
                 try
                 {
-                    bf.Serialize(stream, tasksToStream);
+                    buffer.WriteTo(stream);
                     stream.Close();
                 }
                 catch (SerializationException ex)
