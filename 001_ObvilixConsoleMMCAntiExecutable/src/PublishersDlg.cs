@@ -442,10 +442,15 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 )
             {
                 // The name is recorded before removal so that SaveConfigSettings drops the
-                // publisher's old rules. Since the node is gone, no new rules replace them.
-                if (!_ModifiedPublisherNames.Contains(tvPublishers.SelectedNode.Name))
+                // publisher's old rules. Since the node is gone, no new rules are made for it.
+                TreeNode rootNode = tvPublishers.SelectedNode;
+                while (rootNode.Parent != null)
                 {
-                    _ModifiedPublisherNames.Add(tvPublishers.SelectedNode.Name);
+                    rootNode = rootNode.Parent;
+                }
+                if (!_ModifiedPublisherNames.Contains(rootNode.Name))
+                {
+                    _ModifiedPublisherNames.Add(rootNode.Name);
                 }
                 tvPublishers.Nodes.Remove(tvPublishers.SelectedNode);
                 _AEPolicy.ApplyEnabled = true;                
