@@ -135,6 +135,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             alertFilePath = string.Empty;
             bool bResult = false;
 
+            lock (_RdbLock)
             if (_TaskToPolicyData.ContainsKey(taskActionParams.PolicyTaskGuid))
             {
                 PolicyData objPolicyData = _TaskToPolicyData[taskActionParams.PolicyTaskGuid];
@@ -257,6 +258,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 return;
 
             ReassignPolicyActionParams objTaskActionParams = taskStatus.TaskActionParams as ReassignPolicyActionParams;
+            lock (_RdbLock)
             if (objTaskActionParams != null && _TaskToPolicyData.ContainsKey(objTaskActionParams.PolicyTaskGuid)) //remove alert icon bitmap
             {
                 string alertFilePath = _TaskToPolicyData[objTaskActionParams.PolicyTaskGuid].PolicyAlertImagePath;
