@@ -78,8 +78,9 @@ namespace Obvilix.Console.MMC.AntiExecutable
 			Task task = console.TaskProcessor.Factory.CreateTask(taskConfiguration, taskWks, ETaskTense.Now);
 			if (null == task)
 			{
-				// If no task is created, the caller still increments the task count, so that count
-				// then expects an event that does not come from this task.
+				// If no task is created, the count is lowered here to offset the caller's
+				// increment, since no event will come from this task.
+				--m_tasksAddedCount;
 				return;
 			}
 
@@ -223,8 +224,14 @@ namespace Obvilix.Console.MMC.AntiExecutable
 				}
 
 			}
-			catch (Exception)
-			{				
+			catch (Exception e)
+			{
+				m_tracer.Trace("ServerBasedAEReports::FinishReport, Exception : " + e.Message);
+				this.m_console.ShowMessageBox(
+							AEResourceManager.GetString("tag_RepNoti_CommonErrorMsg"),
+							AEResourceManager.GetString("tag_RepNoti_DlgCaption"),
+							MessageBoxButtons.OK,
+							MessageBoxIcon.Error);
 			}
 
 		}
@@ -806,6 +813,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 				m_onTaskEventCount = 0;
 				m_tasksAddedCount = 0;
 				m_iSucceedWksCount = 0;
+				m_bReportHasBeenCancelled = false;
 			}
 		}
 		#endregion Interface implementations
