@@ -137,7 +137,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 TaskActionResult endresult = new AELoadinActionResult((EAELoadinActionFailureCode)result.ResultCode);
                 threadProcInfo.Done(endresult);
             }
-			threadProcInfo.Done(result);
 		}
 
         /// <summary>
