@@ -68,7 +68,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             if (!string.IsNullOrEmpty(txtTEMRollingFiles.Text))
             {
-                int iNumOfLogFiles = string.IsNullOrEmpty(txtTEMRollingFiles.Text) ? 4 : Int32.Parse(txtTEMRollingFiles.Text);
+                int iNumOfLogFiles;
+                if (!Int32.TryParse(txtTEMRollingFiles.Text, out iNumOfLogFiles)) iNumOfLogFiles = 0;
                 // Valid range is 1 to 10. Writing "4" raises this handler again, and that second
                 // pass refreshes the total.
                 if (iNumOfLogFiles > 10 || iNumOfLogFiles <= 0)
@@ -94,7 +95,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             if (!string.IsNullOrEmpty(txtTEMRollingFilesLimit.Text))
             {
-                int ilogFileSize = string.IsNullOrEmpty(txtTEMRollingFilesLimit.Text) ? 10 : Int32.Parse(txtTEMRollingFilesLimit.Text);
+                int ilogFileSize;
+                if (!Int32.TryParse(txtTEMRollingFilesLimit.Text, out ilogFileSize)) ilogFileSize = 0;
                 // Valid range is 1 to 10 MB. Writing "10" raises this handler again, and that
                 // second pass refreshes the total.
                 if (ilogFileSize > 10 || ilogFileSize <= 0)
