@@ -170,14 +170,17 @@ namespace Obvilix.Console.MMC.AntiExecutable
                         {
                             case (int)MSISUCCESSRETURN.MSI_INSTALL_PASSED:
                             case (int)MSISUCCESSRETURN.MSI_INSTALL_DEFERREBOOT:
-                                // A pass without deferred reboot leaves result as "failed" from
-                                // initialisation, because result is never updated on this path.
+                                // A pass without deferred reboot is reported as succeeding.
                                 if (upgradeAEActionParams.DeferReboot)
                                 {
                                     //Wait for Install to complete.
                                     TaskSynchronizationHelper syncHelper = new TaskSynchronizationHelper(temp_DataStoreAccessHelper);
                                     int iWaitTime = (int)(upgradeAEActionParams.TaskTimeOutPeriod / AELoadinConstants.iWaitTimeSpanForTask);  //Calculate the number of time spans to wait for.
                                     result = syncHelper.WaitForDeferInstallation(info.WorkstationId, iWaitTime);
+                                }
+                                else
+                                {
+                                    result = new AELoadinActionResult(EAELoadinActionFailureCode.no_failure);
                                 }
                                 break;
 
