@@ -357,7 +357,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
             // TryGetValue overwrites this instance, and on a miss it sets it to the default value,
             // which is null.
             WorkstationStatus wkstatus = new WorkstationStatus(i_WorkstationId);
-            sdr.Data.TryGetValue(i_WorkstationId, out wkstatus);
+            if (sdr.Data.TryGetValue(i_WorkstationId, out wkstatus) == false)
+            {
+                return "";
+            }
 
             String strVersion = "";
             foreach (StatusItem si in wkstatus.StatusItems)
