@@ -135,6 +135,7 @@ namespace Obvilix.Console.Common
             m_username = src.m_username;
             m_password = src.m_password;
             m_domain = src.m_domain;
+            m_soapWksPortNo = src.m_soapWksPortNo;
             m_workstationName = src.m_workstationName;
             m_WorkstationVersion = src.m_WorkstationVersion;
 
