@@ -105,7 +105,7 @@ namespace Obvilix.Console.Common
         /// <summary>
         /// Username, password, OU, LDAP domain and authentication mode are not compared.
         /// </summary>
-        public bool Equals( Object other )
+        public override bool Equals( Object other )
         {
             if (other == null || !(other is LdapConnectionInfo))
                 return false;
@@ -115,6 +115,20 @@ namespace Obvilix.Console.Common
             return m_sDistinguishedName.ToLower().Equals(otherLCI.m_sDistinguishedName.ToLower()) &&
                    this.m_bWindows == otherLCI.m_bWindows && this.m_sDomain.ToLower()== otherLCI.m_sDomain.ToLower()
                    && this.m_sServerName.ToLower() == otherLCI.m_sServerName.ToLower();
+        }
+
+        /// <summary>
+        /// Uses the same fields as Equals, ignoring case.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return LowerHash(m_sDistinguishedName) ^ m_bWindows.GetHashCode() ^
+                   LowerHash(m_sDomain) ^ LowerHash(m_sServerName);
+        }
+
+        private static int LowerHash(string s)
+        {
+            return s == null ? 0 : s.ToLower().GetHashCode();
         }
         #endregion
         #region Member variables
