@@ -60,7 +60,7 @@ namespace Obvilix.Console.Common
         /// </summary>
         /// <param name="data">Workstation which has to be compared with the current workstation</param>
         /// <returns>True if display name and distinguished name are equal. False otherwise</returns>
-        public bool Equals( object other )
+        public override bool Equals( object other )
         {
             // Compares the names, the connection info and only the counts of subgroups and
             // workstations, not their contents.
@@ -69,12 +69,18 @@ namespace Obvilix.Console.Common
            
             LdapSerializedGroupData otherGroup = (LdapSerializedGroupData)other; 
 
-            return m_sDisplayName.Equals(otherGroup.m_sDisplayName) &&
-                   m_sGroupName.Equals(otherGroup.m_sGroupName) &&
+            return object.Equals(m_sDisplayName, otherGroup.m_sDisplayName) &&
+                   object.Equals(m_sGroupName, otherGroup.m_sGroupName) &&
                    m_GroupsList.Count == otherGroup.m_GroupsList.Count &&
                    m_WorkstationsList.Count == otherGroup.m_WorkstationsList.Count &&
-                   m_LdapConnInfo.Equals(otherGroup.m_LdapConnInfo);
+                   object.Equals(m_LdapConnInfo, otherGroup.m_LdapConnInfo);
 
+        }
+
+        public override int GetHashCode()
+        {
+            return (m_sDisplayName == null ? 0 : m_sDisplayName.GetHashCode()) ^
+                   (m_sGroupName == null ? 0 : m_sGroupName.GetHashCode());
         }
 
         public bool ContainerIsLdapGroup
