@@ -12,7 +12,7 @@ namespace Obvilix.Console.Common
         // Sends a message to the Terminal Services client session, display the message content and captions as a message box, 
         // and optionally waits for a response from the user. 
         // Refer to http://msdn.microsoft.com/library/default.asp?url=/library/en-us/termserv/termserv/wtssendmessage.asp
-        [ DllImport( "WtsApi32.dll", SetLastError=true ) ]
+        [ DllImport( "WtsApi32.dll", SetLastError=true, CharSet=CharSet.Unicode ) ]
         private static extern bool WTSSendMessage(
             IntPtr hServer, 
             [MarshalAs( UnmanagedType.U4 )] UInt32 SessionId, 
