@@ -310,7 +310,8 @@ namespace Obvilix.Console.Common
 
                 // Get ReportingPeriodSec
                 node = doc.SelectSingleNode(xpathEventReporting + "ReportPeriodSeconds");
-                ReportingPeriodSeconds = UInt32.Parse(GetTextValue(node));
+                if (null != node)
+                    ReportingPeriodSeconds = UInt32.Parse(GetTextValue(node));
 
                 // Get HeartbeatPeriodMins
                 node = doc.SelectSingleNode(xpathEventReporting + "HeartbeatPeriodMinutes");
@@ -326,13 +327,18 @@ namespace Obvilix.Console.Common
                 }
 
                 node = doc.SelectSingleNode(xpathMisc + "WolRelay");
-                ActAsWolRelay = ("0" != GetTextValue(node)) ? true : false;
+                if (null != node)
+                {
+                    string strWolRelay = GetTextValue(node);
+                    if (!string.IsNullOrEmpty(strWolRelay))
+                        ActAsWolRelay = ("0" != strWolRelay) ? true : false;
+                }
 
                 // Get the information about the SoapEventReporting feature
 
                 // Get SoapServerName
                 node = doc.SelectSingleNode(xpathSoapEventReporting + "SoapServerName");
-                ServerMachineName = GetTextValue(node);
+                ServerMachineName = (null != node) ? GetTextValue(node) : null;
 
                 // Get SoapPortNo
                 node = doc.SelectSingleNode(xpathSoapEventReporting + "SoapServerPortNo");
@@ -358,12 +364,12 @@ namespace Obvilix.Console.Common
 
                 // Get ServerPublicCertificateName
                 node = doc.SelectSingleNode(xpathEncryption + "ServerCertificateName");
-                ServerCertificateName = GetTextValue(node);
+                ServerCertificateName = (null != node) ? GetTextValue(node) : null;
 
 
                 // Get ServerPublicCertificateThumbprint
                 node = doc.SelectSingleNode(xpathEncryption + "ServerCertificateThumbprint");
-                ServerCertificateThumbprint = GetTextValue(node);
+                ServerCertificateThumbprint = (null != node) ? GetTextValue(node) : null;
 
 
 
