@@ -386,6 +386,7 @@ namespace DataGridViewAutoFilter
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
+            this.txtSearch.Text = "";
             if (FocusLostEvent != null)
             {
                 FocusLostEvent(sender, e);
