@@ -643,9 +643,9 @@ namespace Obvilix.Server.DBMaintenance
 
                 if (className.Equals("UserDefinedFunctions"))
                 {
-                    // Removes the trailing comma; with no parameters this throws
-                    // ArgumentOutOfRangeException, which is caught and logged below.
-                    strParams.Remove(strParams.Length - 1, 1);
+                    // Removes the trailing comma; with no parameters the list stays empty.
+                    if (prmList.Count > 0)
+                        strParams.Remove(strParams.Length - 1, 1);
                     string strP = strParams.ToString();
                     strCreateProc.AppendFormat("CREATE FUNCTION [dbo].[{0}] ({1}) RETURNS INT AS EXTERNAL NAME [{2}].[{3}].[{0}]\nGO\n", procName, strP, assemblyName, className);
                 }
