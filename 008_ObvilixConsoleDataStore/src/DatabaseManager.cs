@@ -232,7 +232,7 @@ namespace Obvilix.Console.DataStore
                 if (db == null) return isResult;
                 db.DatabaseOptions.UserAccess = DatabaseUserAccess.Single;
                 db.Alter(TerminationClause.RollbackTransactionsImmediately);  
-                foreach (Microsoft.SqlServer.Management.Smo.Table t in db.Tables)
+                foreach (Microsoft.SqlServer.Management.Smo.Table t in new ArrayList(db.Tables))
                 {
                     t.Drop();
                 }
@@ -373,9 +373,8 @@ namespace Obvilix.Console.DataStore
                 return EDatabaseVersion.Unknown;
                 
             }
-            // This is an ordinal-culture string comparison, not a numeric one: "10.0" sorts before
-            // "9.0", so multi-digit version parts can order wrongly.
-            int compareres = string.Compare(dbu.FarCoreVersion, dbu.FCDBversion);
+            // The dot-separated parts are compared numerically, so "10.0" sorts after "9.0".
+            int compareres = CompareVersionStrings(dbu.FarCoreVersion, dbu.FCDBversion);
             if (compareres > 0)
             {
                 return EDatabaseVersion.Upgradable;
@@ -388,6 +387,37 @@ namespace Obvilix.Console.DataStore
             {
                 return EDatabaseVersion.Current;
             }
+        }
+
+        private static int CompareVersionStrings(string left, string right)
+        {
+            if (left == null || right == null)
+            {
+                return string.Compare(left, right);
+            }
+            string[] leftParts = left.Split('.');
+            string[] rightParts = right.Split('.');
+            int count = Math.Max(leftParts.Length, rightParts.Length);
+            for (int i = 0; i < count; i++)
+            {
+                string l = i < leftParts.Length ? leftParts[i] : "0";
+                string r = i < rightParts.Length ? rightParts[i] : "0";
+                int ln, rn;
+                int partResult;
+                if (int.TryParse(l, out ln) && int.TryParse(r, out rn))
+                {
+                    partResult = ln.CompareTo(rn);
+                }
+                else
+                {
+                    partResult = string.Compare(l, r);
+                }
+                if (partResult != 0)
+                {
+                    return partResult;
+                }
+            }
+            return 0;
         }
 
         /// <summary>
@@ -741,7 +771,7 @@ namespace Obvilix.Console.DataStore
                 return InitializeDatabaseResult.DbAdminRequired;
             }
 
-            switch (DeployReportingDatabase(dbAdminAuthInfo))
+            switch (DeployReportingDatabase(dbAuthInfo))
             {
                 case DeploymentResult.Ok:
                     m_trace.Trace("InstallDatabase succeeded.");
@@ -1159,18 +1189,19 @@ namespace Obvilix.Console.DataStore
                 return AddDatabaseAccessResult.UnrecognizedError;
             }
 
+            bool loginExisted = null != authInfo.UserName && IsLoginCreated(authInfo.UserName);
             retAddDatabaseAccessResult = AddDatabaseAccess(database, authInfo, "db_owner", null, out login, out user);
             if (retAddDatabaseAccessResult != AddDatabaseAccessResult.Ok)
             {
                 // The user and login are handed back only when they were created or found, so
                 // cleanup drops exactly those objects. A login that already existed before this
-                // call is dropped too if a later step fails.
+                // call is kept.
                 if( null != user )
                 {
                     m_trace.Trace("Error adding database access, dropping user '" + user.Name + "'.");
                     database.Users[user.Name].Drop();
                 }
-                if( null != login )
+                if( null != login && !loginExisted )
                 {
                     m_trace.Trace("Error adding database access, dropping login '" + login.Name + "'.");
                     this.Server.Logins[login.Name].Drop();
@@ -1208,7 +1239,8 @@ namespace Obvilix.Console.DataStore
                     return DeploymentResult.Ok;
                 }
 
-                installingDB = this.CreateDatabase("ObvilixCore");
+                installingDB = installedDatabase = this.CreateDatabase("ObvilixCore");
+                dbStatus = installStatus.startedOrInstalled;
                 // The growth amount is in KB: 1024 * 100 = 102400 KB, which is 100 MB per growth
                 // step.
                 this.SetDatabaseDataFileGrowthRate(installingDB, FileGrowthType.KB, (double)(1024 * 100));
@@ -1968,9 +2000,9 @@ namespace Obvilix.Console.DataStore
             }
             else
             {
-                // Unlike GetSqlServerName, this always appends a backslash. An empty instance
-                // gives "HOST\", and a null host gives the bare instance name.
-                serverName = hostName + "\\" + instanceName;
+                // An empty instance gives the bare host, and a null host gives the bare
+                // instance name.
+                serverName = string.IsNullOrEmpty(instanceName) ? hostName : hostName + "\\" + instanceName;
             }
 
             retServer = new Microsoft.SqlServer.Management.Smo.Server(serverName);
@@ -2202,11 +2234,11 @@ namespace Obvilix.Console.DataStore
                 }
                 if (className.Equals("UserDefinedFunctions"))
                 {
-                    // The trailing comma added in the loop is removed here. With an empty
-                    // parameter list this Remove runs at index -1 and throws
-                    // ArgumentOutOfRangeException, which the handler below turns into a
-                    // one-character empty builder.
-                    sbProcedureParameters.Remove(sbProcedureParameters.Length - 1, 1);
+                    // The trailing comma added in the loop is removed here, when there is one.
+                    if (sbProcedureParameters.Length > 0)
+                    {
+                        sbProcedureParameters.Remove(sbProcedureParameters.Length - 1, 1);
+                    }
                     string parametersArrayToJoin = sbProcedureParameters.ToString();
                     retVal.AppendFormat("CREATE FUNCTION [dbo].[{0}] ({1}) RETURNS INT AS EXTERNAL NAME [{2}].[{3}].[{0}]\nGO\n",
                     procName, parametersArrayToJoin, nameOnly, className);
