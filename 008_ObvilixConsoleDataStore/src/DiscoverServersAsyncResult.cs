@@ -42,7 +42,7 @@ namespace Obvilix.Console.DataStore
                 {
                     if (m_Handle == null)
                     {
-                        m_Handle = new ManualResetEvent(false);
+                        m_Handle = new ManualResetEvent(IsCompleted);
                     }
                 }
                 return m_Handle;
