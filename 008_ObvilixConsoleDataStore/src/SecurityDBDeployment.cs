@@ -106,14 +106,14 @@ namespace Obvilix.Console.DataStore
                 }
 
                 // dbCreated is set to true only on full success. The catch block reads false as
-                // "nothing to roll back".
+                // "nothing to roll back" unless the database was missing before.
                 dbCreated = true;
 
             }
             catch (Exception e)
             {
-                // A failure before the database existed is rethrown without the inner exception.
-                if (dbCreated == false)
+                // A failure with nothing to roll back is rethrown without the inner exception.
+                if (dbCreated == false && m_DBStatusBeforeCreate != EDatabaseStatus.NotFound)
                 {
                     m_tracer.Trace("Security DB deployment failed: " + e.Message);
                     throw new Exception("Security database installation failed.");
@@ -152,34 +152,16 @@ namespace Obvilix.Console.DataStore
                 string instanceName = db.InstanceName;
                 tracer.Trace("Membership database HostName/InstanceName = " + hostName + "/" + instanceName);
 
-                // The server is always passed as "host\instance", unlike GetSqlServerName, which
-                // omits the separator for an empty instance.
-                string serverArgument = QuoteArgument(hostName + "\\" + instanceName);
+                // The server is passed as "host\instance", or just "host" for an empty instance.
+                string serverArgument = QuoteArgument(string.IsNullOrEmpty(instanceName) ? hostName : hostName + "\\" + instanceName);
                 string arguments; 
                 string argumentsForLog;
                 
                 if(db.AuthInfo.UseSqlAuth)
                 {
                     m_tracer.Trace("Creating membership DB, Sql authentication: hostname,instancename,user: " + hostName + "," + instanceName + "," + db.AuthInfo.UserId);
-                    var connectionBuilder = new SqlConnectionStringBuilder();
-                    
-                    connectionBuilder.Password = db.AuthInfo.Password;
-                    // The builder formats the password as a connection-string value, quoted where
-                    // needed. Stripping the "Password=" prefix leaves just that value.
-                    string ps = connectionBuilder.ToString();
-                    ps = ps.Remove(0,"Password=".Length);
-
-                    if (db.AuthInfo.Password.Contains("\\\""))
-                    {
-                        ps = ps.Replace(@"\", @"\\");
-                    }
-
-                    // Embedded double quotes are backslash-escaped so the password stays one
-                    // command-line argument.
-                    ps = ps.Replace(@"""", @"\""");
-
                     arguments = String.Format("-S {0} -U {1} -P {2} -A mr -Q -d {3}",
-                        serverArgument, QuoteArgument(db.AuthInfo.UserId), ps, "FCCMembership");
+                        serverArgument, QuoteArgument(db.AuthInfo.UserId), QuoteArgument(db.AuthInfo.Password), "FCCMembership");
                     // The log copy masks the password and is otherwise identical to the real
                     // arguments.
                     argumentsForLog = String.Format("-S {0} -U {1} -P {2} -A mr -Q -d {3}",
