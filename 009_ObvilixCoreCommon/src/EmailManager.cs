@@ -228,6 +228,13 @@ namespace Obvilix.Core.Common
                 m_tracer.Warning(String.Format("Failed to send email with subject '{0}'", subject), e);
                 throw;
             }
+            finally
+            {
+                if (bSendSync || !bIsSuccess)
+                {
+                    mailMessage.Dispose();
+                }
+            }
             return bIsSuccess;
         }
     }
@@ -243,6 +250,8 @@ namespace Obvilix.Core.Common
 
             foreach (var prop in smtpClient.GetType().GetProperties(flags))
             {
+                if (!prop.CanWrite)
+                    continue;
 
                 var isCollection = false; ;
 
@@ -329,7 +338,14 @@ namespace Obvilix.Core.Common
             MailInfo mailInfo = obj as MailInfo;
             if (mailInfo != null)
             {
-                mailInfo.SmtpClient.SendMailUsingWebMail(mailInfo.MailMessage);
+                try
+                {
+                    mailInfo.SmtpClient.SendMailUsingWebMail(mailInfo.MailMessage);
+                }
+                catch (Exception e)
+                {
+                    Trace.TraceError(e.ToString());
+                }
             }
         }
 
@@ -374,7 +390,7 @@ namespace Obvilix.Core.Common
             {
                 foreach (System.Net.Mail.Attachment item in mailMessage.Attachments)
                 {
-                    mailMsg.Attachments.Add(item);
+                    mailMsg.Attachments.Add(new System.Web.Mail.MailAttachment(((FileStream)item.ContentStream).Name));
                 }
             }
 
