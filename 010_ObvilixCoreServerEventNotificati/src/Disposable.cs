@@ -28,6 +28,7 @@ namespace Obvilix.Core.Server.EventNotification
         /// </summary>
         ~Disposable ()
         {
+            DisposeUnmanagedResources ();
         }
 
         /// <summary>
@@ -56,8 +57,8 @@ namespace Obvilix.Core.Server.EventNotification
                 }
                 finally
                 {                    
-                    // The finalizer has an empty body, so suppressing it only spares the
-                    // finalization queue.
+                    // Suppressing the finalizer keeps it from releasing unmanaged
+                    // resources a second time.
                     System.GC.SuppressFinalize (this);
                     disposed = true;
                 }
@@ -70,7 +71,7 @@ namespace Obvilix.Core.Server.EventNotification
         /// </summary>
         private void DisposeUnmanagedResources ()
         {
-            // This path releases only unmanaged resources; nothing in this class calls it.
+            // This path releases only unmanaged resources; the finalizer calls it.
             if (!disposed)
             {
                 try
