@@ -164,9 +164,12 @@ namespace Obvilix.Core.Server.EventNotification
                 if (m_notificationQueuePollInterval > withinInterval)
                 {
                     m_notificationQueuePollInterval = withinInterval;
-                    // The change event is created in Start, so subscribing a shorter interval
-                    // before Start throws a NullReferenceException.
-                    m_pollingPeriodChangeEvent.Set();
+                    // The change event is created in Start; before Start the new interval is
+                    // simply picked up when the polling thread begins.
+                    if (m_pollingPeriodChangeEvent != null)
+                    {
+                        m_pollingPeriodChangeEvent.Set();
+                    }
                 }
             }
         }
@@ -251,7 +254,15 @@ namespace Obvilix.Core.Server.EventNotification
                 // no longer match any in-memory subscription.
                 m_notificationQueue.ClearAllMatches();
             }
-            m_filterManager.ClearAllFilters();
+            lock (m_dictionaryLock)
+            {
+                m_filterManager.ClearAllFilters();
+                // re-create the filters of existing subscriptions so they keep matching
+                foreach (FilterInfo filterInfo in m_notificationDictionary.Keys)
+                {
+                    filterInfo.FilterId = m_filterManager.CreateFilterInDB(filterInfo.EventFilter);
+                }
+            }
 
             m_shutdownEvent = new AutoResetEvent(false);
             m_timerEvent = new AutoResetEvent(false);
@@ -369,8 +380,9 @@ namespace Obvilix.Core.Server.EventNotification
                 }
                 else // if Timer event is signalled
                 {
-                    // Locks are always taken dictionary first, then queue; Start takes only the
-                    // queue lock, so no lock-order cycle arises.
+                    // Locks are always taken dictionary first, then queue; Start takes the queue
+                    // lock and the dictionary lock one after the other, so no lock-order cycle
+                    // arises.
                     lock (m_dictionaryLock)
                     {
                         lock (m_queueLock)
