@@ -355,8 +355,7 @@ namespace Obvilix.Console.EventReceiverWebService
 
 			do
 			{
-				// Other nodes fall through without moving the reader, so the loop relies on event
-				// elements being the only siblings.
+				// Other nodes are skipped, so non-event siblings do not stop the loop.
 				if (reader.NodeType == XmlNodeType.Element && reader.Name == "event")
 				{
 					// The reader will be future synchronized in ProductEvent.FromXml
@@ -384,7 +383,11 @@ namespace Obvilix.Console.EventReceiverWebService
 						logMessages.Add(null);
 					}
 				}
-			} while (reader.NodeType != XmlNodeType.EndElement);
+				else
+				{
+					reader.Skip();
+				}
+			} while (reader.NodeType != XmlNodeType.EndElement && !reader.EOF);
 
 			return logMessages;
 		}
