@@ -54,7 +54,7 @@ namespace Obvilix.Core
             // Skips the first node before looping, so callers are expected to position the reader
             // on the wrapper element.
             reader.Read();
-            while (reader.Read())
+            do
             {
                 if (reader.NodeType == XmlNodeType.Element)
                 {
@@ -62,7 +62,7 @@ namespace Obvilix.Core
                     // wins.
                     m_Entries[reader.Name] = reader.ReadString();
                 }
-            }
+            } while (reader.Read());
         }
 
         /// <summary>
