@@ -157,9 +157,11 @@ namespace Obvilix.CoreWorkstation
                 if (manager.CanUseAddress(address))
                 {
                     manager.Using<T>(context, address, lambda);
-                    break;
+                    return;
                 }
             }
+
+            throw new InvalidOperationException("No provider can use address: " + address);
         }
     }
 }
