@@ -14,6 +14,7 @@ namespace Obvilix.CoreWorkstation.MessageInfo
 
         internal IPCMessageHeader(XmlDictionaryReader reader)
         {
+            reader.ReadStartElement();
             ServiceName = reader.ReadElementString();
             ServiceAddress = reader.ReadElementString();
         }
