@@ -53,11 +53,14 @@ namespace Obvilix.CoreWorkstation
         /// </summary>
         public  RijndaelManaged ToRijndael()
         {
-            return new RijndaelManaged()
+            var rijndael = new RijndaelManaged()
             {
-                Key = Key,
-                IV = IV 
+                Key = Key
             };
+            byte[] iv = new byte[rijndael.BlockSize / 8];
+            Array.Copy(IV, iv, Math.Min(IV.Length, iv.Length));
+            rijndael.IV = iv;
+            return rijndael;
         }
 
         public TripleDESCryptoServiceProvider ToTripleDES()
