@@ -196,6 +196,7 @@ namespace Obvilix.Core
             EWolSendSuccess returnResult = EWolSendSuccess.invalid;
 
             UdpClient udp = new UdpClient();
+            udp.EnableBroadcast = true;
             foreach (int portNum in portNumbers)
             {
                 try
@@ -348,7 +349,7 @@ namespace Obvilix.Core
 
                 // Any exception from a technique aborts the remaining targets, and the catch
                 // reports failed even if earlier sends succeeded.
-                if (numSuccesses == 0)
+                if (numSuccesses <= 0)
                 {
                     fc = WolActionFailureCode.failed;
                 }
