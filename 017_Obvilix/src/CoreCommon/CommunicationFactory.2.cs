@@ -186,6 +186,7 @@ namespace Obvilix.CoreCommon
                 elements.Remove(encoding);
             }
             encoding = new TextMessageEncodingBindingElement(MessageVersion.Soap12WSAddressing10, System.Text.Encoding.UTF8);
+            basicHttpBinding.ReaderQuotas.CopyTo(encoding.ReaderQuotas);
             // Inserted at index 0 rather than at the removed encoder's position.
             elements.Insert(0, encoding);
             return new CustomBinding(elements)
