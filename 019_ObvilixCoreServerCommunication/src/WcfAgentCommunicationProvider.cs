@@ -742,14 +742,14 @@ namespace Obvilix.CoreServer.Communication
             }
 
             // Output is flattened into the same name/type/value triplet layout as the input. The
-            // type is the runtime type name of each value.
+            // type is the runtime type name of each value, or System.Object for a null value.
             outputParams = new object[wmiResult.outParams.Length * 3];
 
             int index = 0;
             foreach (WmiParam param  in wmiResult.outParams)
             {
                 outputParams[index++] = param.ParamName;
-                outputParams[index++] = param.ParamValue.GetType().ToString();
+                outputParams[index++] = (param.ParamValue == null) ? typeof(object).ToString() : param.ParamValue.GetType().ToString();
                 outputParams[index++] = param.ParamValue;
             }
 
