@@ -175,13 +175,13 @@ namespace Obvilix.Server.DBMaintenance
 
             string[] allDirPaths = Directory.GetDirectories(scriptDirPath);
             var toUpgradeDirPaths = from p in allDirPaths
-                                    where string.Compare(p.Substring(p.LastIndexOf("\\") + 1), fromVersion, StringComparison.OrdinalIgnoreCase) > 0
-                                    && !(string.Compare(p.Substring(p.LastIndexOf("\\") + 1), toVersion, StringComparison.OrdinalIgnoreCase) > 0)
+                                    where CompareVersionNames(p.Substring(p.LastIndexOf("\\") + 1), fromVersion) > 0
+                                    && !(CompareVersionNames(p.Substring(p.LastIndexOf("\\") + 1), toVersion) > 0)
                                     select p;
             List<string> upgradeDirPaths = toUpgradeDirPaths.ToList();
-            // Paths are sorted by ordinal string order, which sets the order in which version
-            // folders run.
-            upgradeDirPaths.Sort();
+            // Paths are sorted by version order of the folder names, which sets the order in which
+            // version folders run.
+            upgradeDirPaths.Sort((x, y) => CompareVersionNames(x.Substring(x.LastIndexOf("\\") + 1), y.Substring(y.LastIndexOf("\\") + 1)));
 
             List<string> upgradeDirs = new List<string>(20);
 
@@ -192,6 +192,25 @@ namespace Obvilix.Server.DBMaintenance
             }
 
             return upgradeDirs;
+        }
+
+        private static int CompareVersionNames(string a, string b)
+        {
+            if (a == null || b == null)
+                return string.Compare(a, b, StringComparison.OrdinalIgnoreCase);
+            string[] pa = a.Split('.');
+            string[] pb = b.Split('.');
+            for (int i = 0; i < Math.Max(pa.Length, pb.Length); i++)
+            {
+                if (i >= pa.Length) return -1;
+                if (i >= pb.Length) return 1;
+                long na, nb;
+                int c = (long.TryParse(pa[i], out na) && long.TryParse(pb[i], out nb))
+                    ? na.CompareTo(nb)
+                    : string.Compare(pa[i], pb[i], StringComparison.OrdinalIgnoreCase);
+                if (c != 0) return c;
+            }
+            return 0;
         }
 
         private DBUpgrade()
