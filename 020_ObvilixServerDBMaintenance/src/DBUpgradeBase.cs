@@ -75,9 +75,12 @@ namespace Obvilix.Server.DBMaintenance
                 return true;
             }
 
-            // Ordinal-by-culture string comparison, not numeric: "1.10" sorts before "1.9", so a
-            // two-digit minor can look older than a one-digit one.
-            int result = string.Compare(FCDBversion, FarCoreVersion);
+            // Numeric version comparison, so "1.10" ranks above "1.9"; falls back to a string
+            // comparison when either value does not parse as a version.
+            Version dbVer, appVer;
+            int result = (Version.TryParse(FCDBversion, out dbVer) && Version.TryParse(FarCoreVersion, out appVer))
+                ? dbVer.CompareTo(appVer)
+                : string.Compare(FCDBversion, FarCoreVersion);
             if (result < 0)
             {
                 return true;
