@@ -32,7 +32,7 @@ namespace Obvilix.Setup.PrerequisiteHelper
 			bool isWin10OrFaterrr = version.Major >= 10;
 
 			if ( isWin10OrFaterrr )
-				startInfo.Arguments = "Import-Module ServerManager ; -ImportSystemModules Add-WindowsFeature NET-Framework-Features";
+				startInfo.Arguments = "Import-Module ServerManager ; Add-WindowsFeature NET-Framework-Features";
 			else
 				startInfo.Arguments = "Import-Module ServerManager ; Add-WindowsFeature as-net-framework";
 
@@ -53,9 +53,9 @@ namespace Obvilix.Setup.PrerequisiteHelper
 
 			int exitCode = process.ExitCode;
 
-			// The exit code is only traced; Main returns void, so this helper's own exit code does
-			// not reflect it.
+			// The exit code is traced and passed on as this helper's own exit code.
 			Trace.WriteLine("### Exiting PrerequisiteHelper. PS exit code is " + exitCode );
+			System.Environment.ExitCode = exitCode;
 			
 		}
 
