@@ -61,9 +61,14 @@ namespace Obvilix.Console.EventReceiver
             try
             {
                 serviceController1.Start();
-                // Waits with no timeout, so the installer blocks until the service reaches
-                // Running.
-                serviceController1.WaitForStatus(ServiceControllerStatus.Running); 
+                // Waits while the service is starting, so the installer returns once the service
+                // is Running or has left the start-pending state.
+                serviceController1.Refresh();
+                while (serviceController1.Status == ServiceControllerStatus.StartPending)
+                {
+                    System.Threading.Thread.Sleep(250);
+                    serviceController1.Refresh();
+                }
             }
             catch (InvalidOperationException)
             {
