@@ -1420,9 +1420,9 @@ public class FCC_ReportingSP
             // Inserting into tbl_fcc_Alerts
             string StrAlertsInsert = " INSERT INTO tbl_fcc_Alerts (AlertDefinitionId,AlertStatusId,LogTime,AlertDescription) " +
                                              "VALUES(@AlertDefinitionId,@AlertStatusId,@LogTime,@AlertDescription);";
-            // IDENT_CURRENT returns the last identity of the table from any session, so the id is
-            // sent back to the caller as a result set.
-            StrAlertsInsert = StrAlertsInsert + " SELECT IDENT_CURRENT('tbl_fcc_Alerts')";
+            // SCOPE_IDENTITY returns the identity from the INSERT just above in this batch, and the
+            // id is sent back to the caller as a result set.
+            StrAlertsInsert = StrAlertsInsert + " SELECT SCOPE_IDENTITY()";
 
             sqlComm.CommandText = StrAlertsInsert;
 
