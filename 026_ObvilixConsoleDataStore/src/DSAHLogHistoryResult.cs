@@ -90,7 +90,7 @@ namespace Obvilix.Console.DataStore
                 int psn = System.Convert.ToInt32(rows[i]["ProductSequenceNumber"]);
 
                 //As SP 2.0, To avoid xml null convert exceptions.
-                if (rows[i]["XMLData"] != null)
+                if (!rows[i].IsNull("XMLData"))
                 {
                     tmpPE = new ProductEvent(peid, logTime, psn, rows[i]["XMLData"] as string);
                 }
