@@ -116,7 +116,7 @@ namespace Obvilix.Console.DataStore
         public WcfStatusDataResult GetWorkstationsByCoreStatusFlags(int flags)
         {
             // Unlike the timestamped calls, this neither reads nor returns a timestamp.
-            var dataTable = GetWorkstationsByCoreStatusFlags(flags).DataTable;
+            var dataTable = base.GetWorkstationsByCoreStatusFlags(flags).DataTable;
             return new WcfStatusDataResult(dataTable);
         }        
 
