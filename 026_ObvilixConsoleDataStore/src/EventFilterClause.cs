@@ -55,6 +55,8 @@ namespace Obvilix.Console.DataStore
                 return false;
 
             var eventClause = obj as EventFilterClause;
+            if(eventClause == null)
+                return false;
             var areEqual = false;
 
             areEqual = ActionEventId == eventClause.ActionEventId && ProductId.Equals( eventClause.ProductId );
