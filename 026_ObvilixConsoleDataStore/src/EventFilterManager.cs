@@ -227,7 +227,7 @@ namespace Obvilix.Console.DataStore
             {
                 commandRunner.Transaction = transaction;
                 commandRunner.CommandType = CommandType.Text;
-                // IDENT_CURRENT returns numeric(38,0), which ADO.NET reads as decimal, so it must
+                // SCOPE_IDENTITY returns numeric(38,0), which ADO.NET reads as decimal, so it must
                 // be unboxed as decimal before narrowing to int.
                 newId = ( int )( decimal )commandRunner.ExecuteScalar();
                 if( newId == 0 )
@@ -284,14 +284,14 @@ namespace Obvilix.Console.DataStore
 
 
         private static string CreateFilterCommandFormat = "INSERT tbl_Filters DEFAULT VALUES " +
-                                                           "SELECT IDENT_CURRENT('tbl_Filters');";
+                                                           "SELECT SCOPE_IDENTITY();";
         /// <summary>
         /// {0} is the FilterId, {1} the ClauseId and {2} the ActionEventId. The product GUID is
         /// mapped to its numeric id inside the batch.
         /// </summary>
         private static string CreateFilterClauseCommandFormat = "Declare @ProductNumberId int Set @ProductNumberId=ObvilixCore.dbo.GetProductIdFromProductGuid(@ProductGuid); " +
             "INSERT INTO tbl_FilterClauses(FilterId, ClauseId, ActionEventId, ProductNumberId) " +
-        "VALUES ({0}, {1}, {2}, @ProductNumberId); SELECT IDENT_CURRENT('tbl_FilterClauses');";
+        "VALUES ({0}, {1}, {2}, @ProductNumberId); SELECT SCOPE_IDENTITY();";
 
         /// <summary>
         /// {0} is the parameter index and {1} the FilterClauseId.
@@ -318,6 +318,9 @@ namespace Obvilix.Console.DataStore
                 sb.AppendLine( string.Format( CreateFilterClauseWorkstationsCommandFormat, machineIds.Count, filterClauseId ) );
                 machineIds.Add( Convert.ToString( wksId ) );
             }
+
+            if(machineIds.Count == 0)
+                return;
 
             using(SqlCommand commandRunner = SqlClientFactory.CreateCommand( sb.ToString(), Connection ))
             {
