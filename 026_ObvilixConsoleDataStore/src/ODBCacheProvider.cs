@@ -264,6 +264,7 @@ namespace Obvilix.Console.DataStore
         /// </summary>
         public void EnsureAllValidProductTables(List<string> loadedProducts)
         {
+            lock (cacheLock)
             try
             {
                 //if there are no products then do not continue because everything will get deleted
