@@ -195,7 +195,10 @@ namespace Obvilix.Console.DataStore
                 // Unlike GetManagedWorkstations, failures here are logged and an empty table is
                 // returned instead of throwing.
                 m_tracer.Error("Cannot fetch data from database. " + e.Message);
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                {
+                    System.Diagnostics.Debugger.Break();
+                }
                 wksTable = new DataTable("WorkstationsThatMatch");
                 return wksTable;
             }
