@@ -955,7 +955,7 @@ namespace Obvilix.Console.DataStore
                 }
                 else
                 {
-                    whereExpression = whereExpression + " AND " + inClause;
+                    whereExpression = "(" + whereExpression + ") AND " + inClause;
                 }
             }
 
@@ -1094,13 +1094,16 @@ namespace Obvilix.Console.DataStore
                 // method locks on this property, so the re-entrant getter sees a non-null field
                 // and returns it instead of building the map again. Moving the assignment after
                 // the call would recurse without end.
-                if (m_DiscoveredWorkstationMap == null)
+                lock (m_DiscoveredWorkstationMapLock)
                 {
-                    m_DiscoveredWorkstationMap = new Dictionary<WorkstationId, WorkstationId>();
-                    List<WorkstationId> list = GetAllReportedWorkstations();
-                    UpdateDiscoveredIds(list);
+                    if (m_DiscoveredWorkstationMap == null)
+                    {
+                        m_DiscoveredWorkstationMap = new Dictionary<WorkstationId, WorkstationId>();
+                        List<WorkstationId> list = GetAllReportedWorkstations();
+                        UpdateDiscoveredIds(list);
+                    }
+                    return m_DiscoveredWorkstationMap;
                 }
-                return m_DiscoveredWorkstationMap;
             }
         }
         #endregion
@@ -1109,6 +1112,7 @@ namespace Obvilix.Console.DataStore
 
         private static Tracing m_tracer = new Tracing("CoreConsole", "DataStoreAccess");
         private Dictionary<WorkstationId, WorkstationId> m_DiscoveredWorkstationMap;
+        private readonly object m_DiscoveredWorkstationMapLock = new object();
         private List<StatusItemId> m_CoreStatusItems;
 
         // Note: this variable is only used for managed / discovered workstation operations DO NOT USE FOR AGENT ID
