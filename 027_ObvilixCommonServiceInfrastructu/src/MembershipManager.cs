@@ -189,16 +189,13 @@ namespace Obvilix.Common.ServiceInfrastructure
         }
 
         /// <summary>
-        /// Only values matching the same pattern as the password strength rule are looked up.
-        /// Anything else, including null or empty, returns an empty string instead of querying the
-        /// store.
+        /// A null or empty value returns an empty string instead of querying the store.
         /// </summary>
         public string GetUserNameByEmail(string email)
         {
             try
             {
-                if (string.IsNullOrEmpty(email) || 
-                    !System.Text.RegularExpressions.Regex.IsMatch(email, @"^(?=.*[0-9(.*\W)])(?=.*[a-zA-Z])\S{8,15}$"))
+                if (string.IsNullOrEmpty(email))
                     return string.Empty;
 
                 return Membership.GetUserNameByEmail(email);
