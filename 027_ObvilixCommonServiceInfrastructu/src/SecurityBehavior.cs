@@ -232,19 +232,27 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         public SecurityBehaviorAttribute()
         {
-            // The attribute reads the host from OperationContext.Current, so it must be
-            // constructed while an operation context is present; otherwise the lookup fails.
-            m_SecurityBehavior = new SecurityBehavior((ServiceHost)OperationContext.Current.Host);
+            // The security behavior is created once WCF hands the host to this behavior
+            // while the host opens.
+        }
+
+        private SecurityBehavior GetSecurityBehavior(ServiceHostBase serviceHostBase)
+        {
+            if (m_SecurityBehavior == null)
+            {
+                m_SecurityBehavior = new SecurityBehavior((ServiceHost)serviceHostBase);
+            }
+            return m_SecurityBehavior;
         }
 
         void IServiceBehavior.AddBindingParameters(ServiceDescription description, ServiceHostBase serviceHostbase, Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters)
         {
-            m_SecurityBehavior.AddBindingParameters(description, serviceHostbase, endpoints, parameters);
+            GetSecurityBehavior(serviceHostbase).AddBindingParameters(description, serviceHostbase, endpoints, parameters);
         }
 
         void IServiceBehavior.Validate(ServiceDescription description, ServiceHostBase serviceHostBase)
         {
-            m_SecurityBehavior.Validate(description, serviceHostBase);
+            GetSecurityBehavior(serviceHostBase).Validate(description, serviceHostBase);
         }
 
         void IServiceBehavior.ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
