@@ -591,6 +591,7 @@ namespace Obvilix.Server.Core {
                 } catch {
                     Tracer.Warning( "Failed to delete file: " + filePath);
                 }
+                return null;
             }
 
             Tracer.Trace( "Workstation Installer \"" + filePath + "\" created. ");
@@ -886,7 +887,7 @@ namespace Obvilix.Server.Core {
 	            CoreConfiguration coreConfiguration = (CoreConfiguration)configData;
 
 	            // A new data store object replaces the old one; the server name and configured
-	            // flag read in RetrieveCoreLoadinConfiguration are not copied here.
+	            // flag read in RetrieveCoreLoadinConfiguration follow from the host and instance.
 	            SqlConfig datastore = new SqlConfig {
 	                HostName = coreConfiguration.DataStore.HostName,
 	                InstanceName = coreConfiguration.DataStore.InstanceName,
@@ -910,10 +911,9 @@ namespace Obvilix.Server.Core {
 	            ServerConfig.Instance.DefaultCertificate.CertificateName = coreConfiguration.Certificate.Name;
 	            ServerConfig.Instance.DefaultCertificate.CertificateThumbprint = coreConfiguration.Certificate.Thumbprint;
 
-	            // The web console section is rebuilt from scratch, so fields not copied here, such
-	            // as site name, URL and the created flag, take the defaults of a new
-	            // WebConsoleConfig.
-	            WebConsoleConfig webConfiguration = new WebConsoleConfig();
+	            // The web console section is updated in place, so fields not copied here, such
+	            // as site name, URL and the created flag, keep their current values.
+	            WebConsoleConfig webConfiguration = ServerConfig.Instance.WebConsole;
                 webConfiguration.WebWolConsole.Enabled = coreConfiguration.WebConsole.Enable;
                 webConfiguration.WebWolConsole.IncludeWorkstationsInURL = coreConfiguration.WebConsole.IncludeWorkstationsInURL;
                 webConfiguration.WebWolConsole.MustLogin = coreConfiguration.WebConsole.MustLogin;
