@@ -1028,7 +1028,7 @@ namespace Obvilix.Server.Core
         /// <summary>
         /// Called when initialization failed only because the database was unreachable. It stops
         /// what was started and arms the retry timer. StopCoreService can throw when the core was
-        /// never fully built; the exception is traced, and in that case the timer is not re-armed.
+        /// never fully built; the exception is traced, and the timer is armed in that case too.
         /// </summary>
         private void OnDatabaseConnectivityFault(object sender, EventArgs args)
         {
@@ -1042,6 +1042,7 @@ namespace Obvilix.Server.Core
             catch (Exception ex)
             {
                 m_tracer.Error("Unhandled exception while shutting down core service host", ex);
+                this.m_databaseConnectivityTimer.Change(DatabaseConnectivityTimerPeriodMs, Timeout.Infinite);
             }
         }
 
@@ -1123,7 +1124,16 @@ void OnDatabaseConnectivityTimer(object state)
                 if (null == FinishInitializationThread && !ServiceStarted)
                 {
                     FinishInitializationThread = new Thread(FinishServiceInitializationThread);
-                    InitializeCoreService();
+                    try
+                    {
+                        InitializeCoreService();
+                    }
+                    catch (Exception ex)
+                    {
+                        m_tracer.Error("Unhandled exception while initializing core service host", ex);
+                        FinishInitializationThread = null;
+                        return;
+                    }
                     FinishInitializationThread.Start();
                 }
             }
@@ -1587,7 +1597,10 @@ void OnDatabaseConnectivityTimer(object state)
         {
             this.CoreStatusServer.CurrentTaskStatus = ECurrentTaskStatus.InitializingDataStore;
             // create to Product table
-            InitializeDatabase();
+            if (!InitializeDatabase())
+            {
+                return;
+            }
 
             PersistedStatusProvider persistedStore = m_PersistedStatusProvider = new PersistedStatusProvider();
 
