@@ -123,6 +123,10 @@ namespace Obvilix.Server.Core {
         /// goes.
         /// </summary>
         private void CleanupTaskLog() {
+            // Re-armed first, so a deletion below that throws does not stop the next day's run.
+            var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(Obvilix.Console.Common.ConsoleConstants.TasksCleanupTimeOfDay);
+            tasksCleanupTimer.Change(nextCleanupTime.Subtract(DateTime.Now), noRepeat);
+
             var keepDays = ServerConfig.Instance.TaskProcessor.TaskHistoryExpiry;
             var oldestAllowedTaskTime = DateTime.Today - keepDays;
 
@@ -139,11 +143,6 @@ namespace Obvilix.Server.Core {
             m_tracer.Trace( string.Format( "Deleting {0} tasks because they are older than {1}", ids.Count(), oldestAllowedTaskTime ) );
 
             DeleteTasks( ids.ToList() );
-
-            // Re-arming happens only if the deletions above did not throw. Any exception leaves
-            // the loop through the outer catch and ends the thread.
-            var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(Obvilix.Console.Common.ConsoleConstants.TasksCleanupTimeOfDay);
-            tasksCleanupTimer.Change(nextCleanupTime.Subtract(DateTime.Now), noRepeat);
 
             // Finished load-in tasks expire 24 hours after they finished, independent of
             // TaskHistoryExpiry. They are read again after the first deletions.
@@ -231,11 +230,11 @@ namespace Obvilix.Server.Core {
         // that it has accepted the command
         // SYNCHRONIZED
         private void SendCommand(EThreadCommand command) {
-            // Signals only while State is Stopped and the thread has not been aborted; otherwise
+            // Signals only while the thread has not been aborted; otherwise
             // this returns without effect. The lock keeps concurrent callers from overwriting
             // maintThreadCmd, and the wait is capped at 1 second, so the caller cannot block
             // forever.
-            if (!m_bMaintenanceThreadAborted && State == EThreadState.Stopped) {
+            if (!m_bMaintenanceThreadAborted) {
                 lock (m_maintThreadSendCmdSynchObject) {
                     this.maintThreadCmd = command;
 
@@ -296,6 +295,7 @@ namespace Obvilix.Server.Core {
                         this.winSchedulerResyncEvent,
                         this.clearWorkstationTableEvent
                     } );
+                        try {
                         switch ( eventCode ) {
                             // got command to execute
                             case 0:
@@ -366,18 +366,20 @@ namespace Obvilix.Server.Core {
                                 m_tracer.Assert( State == EThreadState.Started, "bThreadStarted" );
                                 m_tracer.Assert( null != consoleDataStoreAccess, "null != consoleDataStoreAccess [1]" );
                                 if ( State == EThreadState.Started ) {
+                                    // Re-armed only while Started, for tomorrow at
+                                    // LogCleanupTimeOfDay, before the deletion, which may throw.
+                                    var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(Obvilix.Console.Common.ConsoleConstants.LogCleanupTimeOfDay);
+                                    // restart timer
+                                    logCleanupTimer.Change(nextCleanupTime.Subtract(DateTime.Now), noRepeat);
+
                                     // use relevant period
                                     var deleteDate = DateTime.Now.Date - Obvilix.Server.Common.ServerConfig.Instance.LogEventsExpiry;
                                     // With an expiry of 7 days, entries before midnight 7 days ago
                                     // are deleted.
-                                    var numDeleted = consoleDataStoreAccess.DeleteOldHistory(deleteDate);
-                                    m_tracer.Trace(string.Format("Deleted {0} entries older than: {1}", numDeleted, deleteDate.ToString()));
-
-                                    // Re-armed only while Started, for tomorrow at
-                                    // LogCleanupTimeOfDay.
-                                    var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(Obvilix.Console.Common.ConsoleConstants.LogCleanupTimeOfDay);
-                                    // restart timer
-                                    logCleanupTimer.Change(nextCleanupTime.Subtract(DateTime.Now), noRepeat);
+                                    if ( consoleDataStoreAccess != null ) {
+                                        var numDeleted = consoleDataStoreAccess.DeleteOldHistory(deleteDate);
+                                        m_tracer.Trace(string.Format("Deleted {0} entries older than: {1}", numDeleted, deleteDate.ToString()));
+                                    }
                                 }
                                 break;
 
@@ -399,11 +401,11 @@ namespace Obvilix.Server.Core {
                                 break;
 
                             case 4:
-                                this.OnTransitionTableExpired();
-                                // Re-arms for the next midnight. At 23:00 the next run is one hour
-                                // away.
+                                // Re-arms for the next midnight, before the job, which may throw.
+                                // At 23:00 the next run is one hour away.
                                 var deltaTime = DateTime.Now.Date.AddDays(1).Subtract(DateTime.Now);
                                 this.clearWorkstationTableTimer.Change(deltaTime, noRepeat);
+                                this.OnTransitionTableExpired();
                                 break;
 
                             // "should never happen", but just in case
@@ -415,6 +417,11 @@ namespace Obvilix.Server.Core {
                             default:
                                 m_tracer.Trace( "Got unexpected event in MaintenanceThreadProc(). Event code: " + eventCode );
                                 break;
+                        }
+                        } catch ( System.Threading.ThreadAbortException ) {
+                            throw;
+                        } catch ( Exception e ) {
+                            m_tracer.Error( "got exception in MaintenanceThreadProc(), continuing", e );
                         }
                         // while ( bThreadRunLoop )
                     }
