@@ -230,8 +230,8 @@ namespace Obvilix.Console.SDK
         /// </summary>
         public bool IsActiveTimeEditable
         {
-            get { return HasVisibleAttribute( EActionBehaviourAttributes.ActiveTime ); }
-            set { SetVisibleAttribute( EActionBehaviourAttributes.ActiveTime, value ); }
+            get { return HasEditableAttribute( EActionBehaviourAttributes.ActiveTime ); }
+            set { SetEditableAttribute( EActionBehaviourAttributes.ActiveTime, value ); }
         }
 
         /// <summary>
@@ -239,8 +239,8 @@ namespace Obvilix.Console.SDK
         /// </summary>
         public bool IsSoftActiveTimeEditable
         {
-            get { return HasVisibleAttribute( EActionBehaviourAttributes.SoftActiveTime ); }
-            set { SetVisibleAttribute( EActionBehaviourAttributes.SoftActiveTime, value ); }
+            get { return HasEditableAttribute( EActionBehaviourAttributes.SoftActiveTime ); }
+            set { SetEditableAttribute( EActionBehaviourAttributes.SoftActiveTime, value ); }
         }
 
         /// <summary>
@@ -248,8 +248,8 @@ namespace Obvilix.Console.SDK
         /// </summary>
         public bool IsAutomaticWOLEditable
         {
-            get { return HasVisibleAttribute( EActionBehaviourAttributes.AutomaticWOL ); }
-            set { SetVisibleAttribute( EActionBehaviourAttributes.AutomaticWOL, value ); }
+            get { return HasEditableAttribute( EActionBehaviourAttributes.AutomaticWOL ); }
+            set { SetEditableAttribute( EActionBehaviourAttributes.AutomaticWOL, value ); }
         }
 
         /// <summary>
@@ -257,8 +257,8 @@ namespace Obvilix.Console.SDK
         /// </summary>
         public bool IsAlwaysPromptEditable
         {
-            get { return HasVisibleAttribute( EActionBehaviourAttributes.AlwaysShowBehaviourPrompt ); }
-            set { SetVisibleAttribute( EActionBehaviourAttributes.AlwaysShowBehaviourPrompt, value ); }
+            get { return HasEditableAttribute( EActionBehaviourAttributes.AlwaysShowBehaviourPrompt ); }
+            set { SetEditableAttribute( EActionBehaviourAttributes.AlwaysShowBehaviourPrompt, value ); }
         }
 
         /// <summary>
@@ -266,8 +266,8 @@ namespace Obvilix.Console.SDK
         /// </summary>
         public bool IsNotifyOnCompletionEditable
         {
-            get { return HasVisibleAttribute( EActionBehaviourAttributes.NotifyOnCompletion ); }
-            set { SetVisibleAttribute( EActionBehaviourAttributes.NotifyOnCompletion, value ); }
+            get { return HasEditableAttribute( EActionBehaviourAttributes.NotifyOnCompletion ); }
+            set { SetEditableAttribute( EActionBehaviourAttributes.NotifyOnCompletion, value ); }
         }
         #endregion
         #endregion // Public Properties
@@ -659,7 +659,7 @@ namespace Obvilix.Console.SDK
 	        }
 
             // both the product and action must match
-	        return (m_productId.Equals(rhs.m_productId)) && 
+	        return (object.Equals(m_productId, rhs.m_productId)) && 
                     (m_actionId.Equals(rhs.m_actionId));
         }
 
@@ -705,7 +705,7 @@ namespace Obvilix.Console.SDK
         {
 	        // Equal ActionIds always produce equal hashes because both inputs come from the fields
 	        // Equals compares.
-	        return m_productId.GetHashCode() | m_actionId.GetHashCode();
+	        return (((object)m_productId == null) ? 0 : m_productId.GetHashCode()) | m_actionId.GetHashCode();
         }
 
         /// <summary>
@@ -724,7 +724,7 @@ namespace Obvilix.Console.SDK
         /// <returns>string containing the ActionId</returns>
         public string ToString( bool bNormalized )
         {
-            if (bNormalized)
+            if (bNormalized && ((object)m_productId != null))
             {
                 // Parse reverses this only when the action string itself contains no separator
                 // character.
