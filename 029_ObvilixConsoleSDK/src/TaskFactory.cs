@@ -201,12 +201,13 @@ namespace Obvilix.Console.SDK
             try
             {
                 lockAquired = Monitor.TryEnter(taskToSchedulesMap, 3000);
-                using (Stream fs = File.Open(fileName, FileMode.Create))
+                using (MemoryStream fs = new MemoryStream())
                 {
                     BinaryFormatter b = new BinaryFormatter();
                     try
                     {
                         b.Serialize(fs, taskToSchedulesMap);
+                        File.WriteAllBytes(fileName, fs.ToArray());
                     }
                     catch (SerializationException exception)
                     {
