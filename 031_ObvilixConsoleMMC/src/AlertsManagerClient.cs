@@ -249,16 +249,17 @@ namespace Obvilix.Console.MMC
 
         public List<AlertId> GetAlerts()
         {
-            // Any cached alert means the cache is answered instead of the service, and a remote
-            // result is never cached here; a partly filled cache can therefore return fewer ids
-            // than the service holds.
+            // The service is asked first; the cache only answers when the remote call fails, and a
+            // remote result is never cached here.
+            var alerts = RemoteCall(service => service.GetAlerts()).OnError(() => (List<AlertId>)null).Execute();
+            if (alerts != null)
+                return alerts;
+
             if (AlertCache.Any())
                 return AlertCache.GetAll();
 
-            // On a remote failure an empty list is returned instead of an exception.
-            var alerts = RemoteCall(service => service.GetAlerts()).OnError(() => new List<AlertId>()).Execute();
-
-            return alerts;
+            // On a remote failure with an empty cache an empty list is returned instead of an exception.
+            return new List<AlertId>();
         }
 
 
