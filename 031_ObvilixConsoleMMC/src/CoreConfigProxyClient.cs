@@ -65,11 +65,11 @@ namespace Obvilix.Console.MMC
 
             set
             {
-                // The Core getter returns the cached instance, so this mutation lands on the
-                // cached object before the whole CoreConfiguration is saved. The same pattern
-                // applies to the sibling setters.
-                Core.Certificate = value;
-                SaveSettings(Core);
+                // Core is read once, so the mutation lands on the same object that is then saved
+                // as the whole CoreConfiguration, even when nothing is cached.
+                CoreConfiguration core = Core;
+                core.Certificate = value;
+                SaveSettings(core);
             }
         }
 
@@ -85,8 +85,9 @@ namespace Obvilix.Console.MMC
 
             set
             {
-                Core.DataStore = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.DataStore = value;
+                SaveSettings(core);
             }
         }
 
@@ -102,8 +103,9 @@ namespace Obvilix.Console.MMC
 
             set
             {
-                Core.WebConsole = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.WebConsole = value;
+                SaveSettings(core);
             }
         }
 
@@ -119,8 +121,9 @@ namespace Obvilix.Console.MMC
 
             set
             {
-                Core.Alerts = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.Alerts = value;
+                SaveSettings(core);
             }
 
         }
@@ -137,8 +140,9 @@ namespace Obvilix.Console.MMC
             set
             {
 
-                Core.SmtpServer = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.SmtpServer = value;
+                SaveSettings(core);
             }
         }
 
@@ -154,8 +158,9 @@ namespace Obvilix.Console.MMC
 
             set
             {
-                Core.CoreEtl = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.CoreEtl = value;
+                SaveSettings(core);
             }
         }
 
@@ -193,8 +198,9 @@ namespace Obvilix.Console.MMC
 
             set
             {
-                Core.CoreAlertsConfig = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.CoreAlertsConfig = value;
+                SaveSettings(core);
             }
         }
 
