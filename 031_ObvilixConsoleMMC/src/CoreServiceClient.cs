@@ -1221,7 +1221,7 @@ namespace Obvilix.Console.MMC
         {
             // Only events for the logged-in user matter. The user name is compared without case,
             // using the current culture.
-            bool currentUser = CurrentUser.Equals(args.User, StringComparison.CurrentCultureIgnoreCase);
+            bool currentUser = CurrentUser != null && CurrentUser.Equals(args.User, StringComparison.CurrentCultureIgnoreCase);
 
             if (currentUser == false)
                 return;
