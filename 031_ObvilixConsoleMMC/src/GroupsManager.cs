@@ -16,6 +16,7 @@ namespace Obvilix.Console.MMC {
     {
         protected CoreServiceClient CoreClient { get; set; }
         protected Dictionary<GroupId, GroupInfo> GroupCache { get; set; }
+        private readonly object cacheLock = new object();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="GroupsManager"/> class.
@@ -56,8 +57,13 @@ namespace Obvilix.Console.MMC {
             }
 
             GroupInfo result;
+            bool cached;
+            lock (cacheLock)
+            {
+                cached = GroupCache.TryGetValue(group, out result);
+            }
 
-            if (GroupCache.TryGetValue(group, out result))
+            if (cached)
             {
                 // A null entry was invalidated by a group event. The key is kept, because
                 // SyncListCallback uses key presence to choose between RulesChanged and
@@ -65,7 +71,10 @@ namespace Obvilix.Console.MMC {
                 if (result == null)
                 {
                     result = base.GetGroupInfo(group);
-                    GroupCache[group] = result;
+                    lock (cacheLock)
+                    {
+                        GroupCache[group] = result;
+                    }
                     return result;
                 }
 
@@ -74,7 +83,10 @@ namespace Obvilix.Console.MMC {
 
             // On a miss, whatever the core returns is stored, so the key now counts as known.
             result = base.GetGroupInfo(group);
-            GroupCache[group] = result;
+            lock (cacheLock)
+            {
+                GroupCache[group] = result;
+            }
             return result;
         }
 
@@ -99,6 +111,8 @@ namespace Obvilix.Console.MMC {
             GroupId group = args.AffectedGroup;
             EWorkstationGroupsEvents mask = args.EventMask;
 
+            lock (cacheLock)
+            {
             // Creation stores null instead of fetching, which defers the core call to the next
             // GetGroupInfo.
             if ((mask & EWorkstationGroupsEvents.GroupCreated) != 0)
@@ -118,6 +132,7 @@ namespace Obvilix.Console.MMC {
                  (mask & EWorkstationGroupsEvents.AdhocGroupChanged) != 0)
             {
                 GroupCache[group] = null;
+            }
             }
 
             // The cache is updated before the handlers run, so a handler that calls GetGroupInfo
@@ -142,7 +157,12 @@ namespace Obvilix.Console.MMC {
                 {
                     // A cached key, even one holding null, counts as known and gets RulesChanged.
                     // Unknown groups get GroupCreated.
-                    if (GroupCache.ContainsKey(group))
+                    bool known;
+                    lock (cacheLock)
+                    {
+                        known = GroupCache.ContainsKey(group);
+                    }
+                    if (known)
                     {
                         GenerateGroupEvent(group, EWorkstationGroupsEvents.RulesChanged);
                         existingGroups.Add(group);
@@ -159,7 +179,11 @@ namespace Obvilix.Console.MMC {
                 }
 
                 // Generate GroupDeleted events for everything that we know about
-                List<GroupId> keys = new List<GroupId>(GroupCache.Keys);
+                List<GroupId> keys;
+                lock (cacheLock)
+                {
+                    keys = new List<GroupId>(GroupCache.Keys);
+                }
                 foreach (GroupId key in keys)
                 {
                     // Discovery groups are built locally, so their absence from GetAllGroups does
