@@ -174,24 +174,25 @@ namespace Obvilix.Console.MMC
                 }
             }
 
-            foreach (var loadin in combinedList)
+            foreach (var loadin in combinedList.ToArray())
             {
                 var info = manager.FindLoadinInfo(loadin.ProductInfo.ProductId);
 
-                // The cache entry is added before creation is attempted. If creation fails, only
-                // LoadinInfo is rolled back, so the cache and the saved file keep the entry.
-                AddLoadinToCache(info);
+                // The cache entry is added only once creation and initialization succeed. If they
+                // fail, LoadinInfo is rolled back and the loadin is not returned as newly added.
                 LoadinInfo.Add(info);
                 
                 try
                 {
                     var l = CreateAndAddLoadin(info, ConsoleResourceMgr.CurrCulture, true);
                     InitializeLoadin(l, console);
+                    AddLoadinToCache(info);
                 }
                 catch (Exception e)
                 {
                     Tracer.Error("Failed to loadin instance of " + loadin.ProductInfo.DisplayName, e);
                     LoadinInfo.Remove(info);
+                    combinedList.Remove(loadin);
                 }
             }
 
