@@ -134,9 +134,14 @@ namespace Obvilix.Console.MMC
             var type = args.Details.Get<EMembershipEventType>("type");
 
             var membershipArgs = new MembershipManagerEventArgs(user, type);
-            // Invoked without a null check, so it relies on there being at least one subscriber
-            // when the event arrives.
-            SynchronizedInvoke(() => OnMembershipManagerUpdatedEvent(this, membershipArgs));
+            // Invoked only when there is at least one subscriber at the time the event is
+            // dispatched.
+            SynchronizedInvoke(() =>
+            {
+                var handler = OnMembershipManagerUpdatedEvent;
+                if (handler != null)
+                    handler(this, membershipArgs);
+            });
         }
 
     }
