@@ -86,7 +86,28 @@ namespace Obvilix.Console.MMC
             // reads it back to find the caller's callback and state.
             AsyncRequestData<NetworkGroupRefreshResult> reqData = new AsyncRequestData<NetworkGroupRefreshResult>(callback, state);
 
-            reqData.AsyncResult = Client.RemoteBegin(service => service.BeginGroupRefresh(group, parentContainer, HandleAsyncComplete, reqData)).Execute();
+            // A synchronous completion is handled only after the Begin result is stored, and
+            // asynchronous completions wait on the lock until then.
+            IAsyncResult syncCompletion = null;
+            lock (reqData)
+            {
+                reqData.AsyncResult = Client.RemoteBegin(service => service.BeginGroupRefresh(group, parentContainer, ar =>
+                {
+                    if (ar.CompletedSynchronously)
+                    {
+                        syncCompletion = ar;
+                    }
+                    else
+                    {
+                        HandleAsyncComplete(ar);
+                    }
+                }, reqData)).Execute();
+            }
+
+            if (syncCompletion != null)
+            {
+                HandleAsyncComplete(syncCompletion);
+            }
 
             return reqData.AsyncResult;
         }
@@ -116,6 +137,11 @@ namespace Obvilix.Console.MMC
         {
             // Get the request data
             AsyncRequestData<NetworkGroupRefreshResult> localData = (AsyncRequestData<NetworkGroupRefreshResult>)asyncResult.AsyncState;
+
+            lock (localData)
+            {
+                // BeginGroupRefresh holds this lock until the Begin result is stored.
+            }
 
             // Check and set up the callback
             if (localData.Callback != null)
