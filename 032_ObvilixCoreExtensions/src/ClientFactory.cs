@@ -31,6 +31,7 @@ namespace Obvilix.Core.Extensions
 		public void UseService<T>(string serviceName, Action<T> callback)
 		{
 			ICommunicationObject channel = null;
+			ICommunicationObject factory = null;
 			try
 			{
 				var binding = BindingFactory.CreateBinding();
@@ -38,11 +39,13 @@ namespace Obvilix.Core.Extensions
 				// A new factory is built on each call, so settings changes in the console take
 				// effect on the next use.
 				var channelFactory = new ChannelFactory<T>(binding, endpoint);
+				factory = channelFactory;
 				ConfigureChannelFactory(channelFactory);
 				var client = channelFactory.CreateChannel();
 				channel = (ICommunicationObject)client;
 				callback.Invoke(client);
 				channel.Close();
+				channelFactory.Close();
 			}
 			catch (CommunicationException)
 			{
@@ -55,6 +58,11 @@ namespace Obvilix.Core.Extensions
 				if (channel != null)
 					channel.Abort();
 				throw;
+			}
+			finally
+			{
+				if (factory != null && factory.State != CommunicationState.Closed)
+					factory.Abort();
 			}
 		}
 
