@@ -83,9 +83,9 @@ namespace Obvilix.WakeupApi.WakeupApiService
 		public void WakeUpWorkstations(string[] wksNames)
 		{
 			var callback = OperationContext.Current.GetCallbackChannel<IWakeupApiCallback>();
-			// Each call adds another handler to the static manager's event, so after n wake-ups a
-			// single completion invokes OnWakeup n times; only the first of those finds the task
-			// in the dictionary.
+			// The handler is detached before it is attached again, so the static manager's event
+			// holds it at most once and a single completion invokes OnWakeup once.
+			m_OpenWakeUpManager.OpenWolTaskEvent -= OnWakeup;
 			m_OpenWakeUpManager.OpenWolTaskEvent += OnWakeup;
 			var task = m_OpenWakeUpManager.WakeUpWorkstations(wksNames);
 
@@ -98,6 +98,7 @@ namespace Obvilix.WakeupApi.WakeupApiService
 		public void WakeUpWorkstationsFromGroup(string wksGroupName)
 		{
 			var callback = OperationContext.Current.GetCallbackChannel<IWakeupApiCallback>();
+			m_OpenWakeUpManager.OpenWolTaskEvent -= OnWakeup;
 			m_OpenWakeUpManager.OpenWolTaskEvent += OnWakeup;
 			var task = m_OpenWakeUpManager.WakeUpWorkstationsFromGroup(wksGroupName);
 			if (m_SubscribersList.ContainsValue(callback) && task != null)
