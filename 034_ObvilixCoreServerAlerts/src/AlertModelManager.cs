@@ -198,12 +198,17 @@ namespace Obvilix.Core.Server.Alerts
                 if (null != alertModelToDelete)
                 {
                     // The Delete event carries the old model and a null new model. It is raised
-                    // only on operational success, yet the method still returns true if that
+                    // only on operational success, and the method returns false if that
                     // delete reports failure.
                     if (m_alertDataStoreAccess.DeleteAlertModel(id) == true)
                     {
                         AlertModelEvent alertModelEvent = new AlertModelEvent(AlertModelEvent.EAlertModelEventType.Delete, id, alertModelToDelete, null);
                         m_alertsManager.NotifyAlertModelSubscribers(alertModelEvent);
+                    }
+                    else
+                    {
+                        g_tracer.Trace("AlertModelManager: DeleteAlertModel could not delete the model from the data store.");
+                        return false;
                     }
                 }
                 else
