@@ -96,7 +96,14 @@ namespace Obvilix.Core.Server.Alerts
                     // transaction failed, so there is then nothing to roll back.
                     if (transaction != null)
                     {
-                        transaction.Rollback();
+                        try
+                        {
+                            transaction.Rollback();
+                        }
+                        catch (Exception rollbackException)
+                        {
+                            Tracer.Warning("Rollback failed in AlertsDataStoreAccess.AddAlert() method.", rollbackException);
+                        }
                     }
 
                     Tracer.Warning("Error occured in AlertsDataStoreAccess.AddAlert() method.", e);
