@@ -106,6 +106,12 @@ namespace Obvilix.Common.Groups.ContentManager
             RunContentManagerThread = false;
             ContentManagerEvent.Set();
 
+            var thread = ContentManagerThread;
+            if (thread != null && thread != Thread.CurrentThread)
+            {
+                thread.Join();
+            }
+
             if (DataStore != null)
             {
                 DataStore.Shutdown();
@@ -251,8 +257,13 @@ namespace Obvilix.Common.Groups.ContentManager
                     break;
 
                 // GetGroupManager can return null for a group that has been deleted, or after the
-                // data store is gone. The next line assumes that it does not.
+                // data store is gone. Such groups are skipped.
                 var manager = GetGroupManager(group);
+                if (manager == null)
+                {
+                    Tracer.Trace(string.Format("Skipping group {0} because no content manager is available", group));
+                    continue;
+                }
                 var groupContents = manager.GetGroupContents();
                 Tracer.Trace(string.Format("Added group {0} with {1} workstation(s)", group, groupContents.Workstations.Count()));
             }
