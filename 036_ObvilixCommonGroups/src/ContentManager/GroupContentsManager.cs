@@ -27,6 +27,8 @@ namespace Obvilix.Common.Groups.ContentManager
 		/// </summary>
 		static TimeSpan m_NoRepeatTime = new TimeSpan(0, 0, 0, 0, -1);
 
+		readonly object m_EvaluationLock = new object();
+
 		public GroupContentsManager(GroupContentManager manager, GroupId target, TimeSpan notificationPeriod)
 		{
 			Manager = manager;
@@ -186,16 +188,19 @@ namespace Obvilix.Common.Groups.ContentManager
 		{
 			// Evaluation starts lazily on first request. For an unknown group it returns empty
 			// contents without starting, so a later call tries again.
-			if (FilteredStatus == null)
+			lock (m_EvaluationLock)
 			{
-				GroupInfo info = CoreServer.GroupsManager.GetGroupInfo(TargetGroup);
-				if (info != null)
+				if (FilteredStatus == null)
 				{
-					StartEvaluation(info.Filter);
-				}
-				else
-				{
-					return new WcfGroupContents(new List<WorkstationId>(), new Dictionary<WorkstationId, FilterMatchReason>());
+					GroupInfo info = CoreServer.GroupsManager.GetGroupInfo(TargetGroup);
+					if (info != null)
+					{
+						StartEvaluation(info.Filter);
+					}
+					else
+					{
+						return new WcfGroupContents(new List<WorkstationId>(), new Dictionary<WorkstationId, FilterMatchReason>());
+					}
 				}
 			}
 			IEnumerable<WorkstationId> members = FilteredStatus.GetWorkstations();
@@ -284,6 +289,10 @@ namespace Obvilix.Common.Groups.ContentManager
 			{
 				Tracer.Trace("Handled Group Changed Event");
 				GroupInfo info = CoreServer.GroupsManager.GetGroupInfo(args.AffectedGroup);
+				if (info == null)
+				{
+					return;
+				}
 				// Subscriptions and status items are rebuilt for the new filter before it is
 				// applied. The refresh timer restarts with the group's current period.
 				InitializeSubscriptions(info.Filter);
