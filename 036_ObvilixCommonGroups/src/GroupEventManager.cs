@@ -94,9 +94,10 @@ namespace Obvilix.Common.Groups
                 }
             }
             
-            if (m_OnNotify != null)
+            OnNotify onNotify = m_OnNotify;
+            if (onNotify != null)
             {
-                m_OnNotify(notifiedHandlers, eventArgs);
+                onNotify(notifiedHandlers, eventArgs);
             }
         }
 
