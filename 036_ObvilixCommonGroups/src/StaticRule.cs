@@ -61,7 +61,10 @@ namespace Obvilix.Common.Groups
 
         public Boolean Contains(WorkstationId workstation)
         {
-            return StaticWorkstations.Contains(workstation);
+            lock (WorkstationsListSync)
+            {
+                return StaticWorkstations.Contains(workstation);
+            }
         }
 
         public Int32 WorkstationCount
@@ -79,7 +82,10 @@ namespace Obvilix.Common.Groups
         {
             get
             {
-                return new HashSet<WorkstationId>(StaticWorkstations);
+                lock (WorkstationsListSync)
+                {
+                    return new HashSet<WorkstationId>(StaticWorkstations);
+                }
             }
         }
 
@@ -146,7 +152,12 @@ namespace Obvilix.Common.Groups
         /// </summary>
         public override bool Evaluate(Obvilix.Console.SDK.WorkstationStatus status)
         {
-            return StaticWorkstations.Contains(status.WorkstationId) && HasCoreInstalled.Evaluate(status);
+            bool listed;
+            lock (WorkstationsListSync)
+            {
+                listed = StaticWorkstations.Contains(status.WorkstationId);
+            }
+            return listed && HasCoreInstalled.Evaluate(status);
         }
     }
 }
