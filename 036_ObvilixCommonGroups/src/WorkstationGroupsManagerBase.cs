@@ -261,18 +261,24 @@ namespace Obvilix.Common.Groups
             GroupId coreGroup = new GroupId( ObvilixCoreConstants.CoreLoadinProductId.Guid );
             HashSet<GroupId> accessibleGroups = new HashSet<GroupId>();
 
-            // Passes repeat until every group is reachable from a root. A group counts once its
+            // Passes repeat until every group is reachable from a root, or until a pass reaches no
+            // further group. A group counts once its
             // parent is null, is the core product group, or is already reached. A child listed
             // before its parent is picked up on the next pass: for example, with the list [child,
             // parent-of-root], the first pass adds 1 group and the second adds the child.
             while( accessibleGroups.Count < allGroups.Count )
             {
+                int reachedBefore = accessibleGroups.Count;
                 foreach( Group group in allGroups )
                 {
                     if (group.Info.Parent == null || group.Info.Parent == coreGroup || accessibleGroups.Contains(group.Info.Parent))
                     {
                         accessibleGroups.Add(group.Id);
                     }
+                }
+                if( accessibleGroups.Count == reachedBefore )
+                {
+                    break;
                 }
             }
             Tracer.Trace( "Returning all groups (" + accessibleGroups.Count + " total)" );
@@ -461,7 +467,7 @@ namespace Obvilix.Common.Groups
                 GenerateGroupEvent(group, EWorkstationGroupsEvents.GroupVisibilityChanged);
             }
 
-            if (!foundGroup.Info.Parent.Equals(groupInfo.Parent))
+            if (foundGroup.Info.Parent != null && !foundGroup.Info.Parent.Equals(groupInfo.Parent))
             {
                 foundGroup.Info.Parent = groupInfo.Parent;
                 // A parent change is reported as a removal followed by an addition, so subscribers
@@ -814,15 +820,24 @@ namespace Obvilix.Common.Groups
                 }
 
                 List<Group> persistedGroups = new List<Group>();
+                Dictionary<RuleId, PublicRule> persistedRules;
 
-                foreach (Group group in this.Groups.Values)
+                lock (GroupLock)
                 {
-                    // Only persistent user groups are written. Standard and product groups are
-                    // rebuilt by AddStandardGroups on every start.
-                    if (group.Info.Persistent && !IsProductGroup(group))
+                    foreach (Group group in this.Groups.Values)
                     {
-                        persistedGroups.Add(group);
+                        // Only persistent user groups are written. Standard and product groups are
+                        // rebuilt by AddStandardGroups on every start.
+                        if (group.Info.Persistent && !this.Loadins.Any(loadin => loadin.ProductInfo.ProductId.ToString().Equals(group.Id.ToString())))
+                        {
+                            persistedGroups.Add(group);
+                        }
                     }
+                }
+
+                lock (RuleLock)
+                {
+                    persistedRules = new Dictionary<RuleId, PublicRule>(this.Rules);
                 }
 
                 Tracer.Trace("Saving user group data");
@@ -832,7 +847,7 @@ namespace Obvilix.Common.Groups
                     BinaryFormatter stream = new BinaryFormatter();
                     // Rules are written before groups. RestoreFromDisk reads them back in the same
                     // order.
-                    stream.Serialize(output, this.Rules);
+                    stream.Serialize(output, persistedRules);
                     stream.Serialize(output, persistedGroups);
                 }
 
