@@ -199,11 +199,11 @@ namespace Obvilix.Server.WebConsole
                     arguments = GetParam(Packages);
                 }
 
-                // The tool runs with no visible window. UseShellExecute false starts the file
-                // directly instead of through the shell.
+                // The tool runs with no visible window. UseShellExecute true starts the file
+                // through the shell, so the runas verb can request elevation.
                 ProcessStartInfo info = new ProcessStartInfo(exePath, arguments);
                 info.WindowStyle = ProcessWindowStyle.Hidden;
-                info.UseShellExecute = false;
+                info.UseShellExecute = true;
                 info.Verb = "runas";
                 process = Process.Start(info);
                 // WaitForExit takes milliseconds, so 1200000 ms gives the package manager 20
