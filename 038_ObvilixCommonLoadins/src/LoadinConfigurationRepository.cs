@@ -149,8 +149,11 @@ namespace Obvilix.Common.Loadins
 
         private void Dispose(bool isDisposing)
         {
-            FileWatcher.Changed -= OnFileChangedHandler;
-            FileWatcher.Dispose();
+            if (FileWatcher != null)
+            {
+                FileWatcher.Changed -= OnFileChangedHandler;
+                FileWatcher.Dispose();
+            }
         }
 
         #endregion
@@ -180,8 +183,8 @@ namespace Obvilix.Common.Loadins
                 }
             }
 
-            bool result = SaveConfigurationMap();
-            result = SaveLoadinConfiguration(key, configuration) && result;
+            bool result = SaveLoadinConfiguration(key, configuration);
+            result = SaveConfigurationMap() && result;
             if (result) FireConfigurationChanged(key, configuration);
             return result;
         }
