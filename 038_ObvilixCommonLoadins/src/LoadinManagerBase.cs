@@ -312,7 +312,7 @@ namespace Obvilix.Common.Loadins
             if (this.LoadinInfo.Count > 0) {
                 // Sort the loadins
                 this.LoadinInfo = this.LoadinInfo.OrderBy ((LoadinInfo loadinInfo) => loadinInfo.DisplayName).ToList ();
-                int index = this.Loadins.IndexOf (CoreLoadin);
+                int index = this.LoadinInfo.FindIndex ((LoadinInfo loadinInfo) => loadinInfo.IsCoreLoadin);
                 if (index >= 0) {
                     LoadinInfo coreLoadin = this.LoadinInfo [index];
                     this.LoadinInfo.RemoveAt (index);
