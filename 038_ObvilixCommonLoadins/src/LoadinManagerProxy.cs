@@ -151,7 +151,7 @@ namespace Obvilix.Common.Loadins
                 byte[] buffer = new byte[bufferSize];
 
                 Tracer.Trace (string.Format ("Saving file: {0} for {1} ({2} bytes)", file.FullName, file.Loadin.DisplayName, file.Length));
-                using (var writeStream = System.IO.File.OpenWrite (filePath)) {
+                using (var writeStream = new System.IO.FileStream (filePath, System.IO.FileMode.Create, System.IO.FileAccess.Write)) {
 
                     IRemoteCall<System.IO.Stream> call = client.RemoteCall ((lm) => lm.DownloadLoadinFile (file)).Throws<System.Exception> ();
                     using (var remoteStream = call.Execute ()) {
