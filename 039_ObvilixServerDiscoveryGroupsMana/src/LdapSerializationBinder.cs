@@ -41,7 +41,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                     // and swap assembly name: ObvilixConsoleSnapin => CommonTypes
 
                     var prefix = place.Contains("Obvilix.Console.MMC.LDAP_Discovery") ? "Obvilix.Console.MMC.LDAP_Discovery" : "Obvilix.Console.MMC";
-                    typeName = place.Replace(prefix, "Obvilix.Console.Common");
+                    typeName = typeName.Replace(place, place.Replace(prefix, "Obvilix.Console.Common")).Replace("ObvilixConsoleSnapin", "CommonTypes");
                     assemblyName = "CommonTypes";
                     break;
                 }
