@@ -28,6 +28,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
 		GroupCategory grpCat;
 		string m_persistFileName;
 		SerializationFormat m_persistFileFormat;
+		private bool lastSaveSucceeded;
         /// <summary>
         /// Static, so one lock serializes file access across all instances and every T, not just
         /// the same file.
@@ -84,6 +85,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
         /// <param name="serializedGroupsFilepath"></param>
         public void SaveGroup(T grp, string serializedGroupsFilepath)
         {
+            lastSaveSucceeded = false;
             // A null group is traced and ignored, so the previous file content is kept.
             if (grp == null)
             {
@@ -96,14 +98,17 @@ namespace Obvilix.Server.DiscoveryGroupsManager
             {
                 lock (fileAccessLock)
                 {
-                    // FileMode.Create truncates an existing file first, so a serialization failure
-                    // can leave it empty or partial.
-                    stream = new FileStream(serializedGroupsFilepath, FileMode.Create, FileAccess.Write, FileShare.None);
+                    // The group is serialized into memory first, so a serialization failure leaves
+                    // the existing file untouched before FileMode.Create truncates it.
                     IFormatter formatter = new BinaryFormatter();
+                    MemoryStream buffer = new MemoryStream();
+                    formatter.Serialize(buffer, grp);
+                    stream = new FileStream(serializedGroupsFilepath, FileMode.Create, FileAccess.Write, FileShare.None);
                     // Stays inside the lock so two writers can never interleave on the same file.
-                    formatter.Serialize(stream, grp);
+                    buffer.WriteTo(stream);
                     stream.Close();
                     stream = null;
+                    lastSaveSucceeded = true;
                 }
             }
             catch (System.Runtime.Serialization.SerializationException se)
@@ -180,8 +185,9 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                 }
                 this.SaveGroup(group);
                 // The legacy file is deleted right after the merged result is saved, so the merge
-                // runs at most once; a failed save is only traced, so deletion still happens.
-                System.IO.File.Delete(legacyDataFile);
+                // runs at most once; after a failed save the legacy file is kept.
+                if (lastSaveSucceeded)
+                    System.IO.File.Delete(legacyDataFile);
             }
             return group;
 
