@@ -966,11 +966,11 @@ namespace Obvilix.Core.Console
 
                 using (ZipFile zip = ZipFile.Read(reportPath))
                 {
-                    String fileNameHashMapPath = TemporaryReportDirectory + new Guid().ToString("B");
+                    String fileNameHashMapPath = TemporaryReportDirectory + Guid.NewGuid().ToString("B");
 
                     if (Directory.Exists(fileNameHashMapPath))
                     {
-                        Directory.Delete(fileNameHashMapPath);
+                        Directory.Delete(fileNameHashMapPath, true);
                     }
 
                     Directory.CreateDirectory(fileNameHashMapPath);
