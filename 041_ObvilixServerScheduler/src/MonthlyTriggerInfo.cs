@@ -197,7 +197,7 @@ namespace Obvilix.Server.Scheduler
                         while (!found)
                         {
                             day = GetCorrespondingDay(currentDateTime.DayOfWeek);
-                            if (IsScheduledDay(day))
+                            if (IsScheduledDay(day) && (WeekOfTheMonth != WhichWeek.Last || currentDateTime.AddDays(7).Month != toCheckMonth))
                             {
                                 if (IsValidFireTime(ref currentDateTime, specifiedStartTime, endTime))
                                 {
@@ -268,10 +268,10 @@ namespace Obvilix.Server.Scheduler
             bool result = false;
             if (WeekOfTheMonth == WhichWeek.Last) //last week of the month
             {
-                // A month spanning 5 Sunday-started weeks makes Fourth the last week, and any
-                // other count makes Fifth the last week.
-                int lastWeek = numberOfWeeksInMonth == 5 ? (int)WhichWeek.Fourth : (int)WhichWeek.Fifth;
-                result = week == (WhichWeek)lastWeek;
+                // The last week is the final seven days of the month. They lie in the last two
+                // Sunday-started weeks, and the day loop keeps only those seven days.
+                WhichWeek lastWeek = GetCorrespondingWeekOfTheMonth(numberOfWeeksInMonth);
+                result = week == lastWeek || week == GetCorrespondingWeekOfTheMonth(numberOfWeeksInMonth - 1);
             }
             else if (WeekOfTheMonth == WhichWeek.AllWeeks) //Every week of the month
             {
