@@ -211,8 +211,7 @@ namespace Obvilix.Server.Scheduler
 
                     }
                 }
-                bRetVal = true;
-                SaveSchdulerInfoInPersistentStore();
+                bRetVal = SaveSchdulerInfoInPersistentStore();
             }
             catch (Exception exception)
             {
@@ -458,15 +457,16 @@ namespace Obvilix.Server.Scheduler
             }
             return bRetVal;
         }
-        internal void SaveSchdulerInfoInPersistentStore()
+        internal bool SaveSchdulerInfoInPersistentStore()
         {
-            DeleteFile(SchedulerInfoFilePath);
+            var tempFilePath = SchedulerInfoFilePath + ".tmp";
+            DeleteFile(tempFilePath);
             FileStream fileStream = null;
             try
             {
                 lock (m_FileAccessLock)
                 {
-                    using (fileStream = new FileStream(SchedulerInfoFilePath, FileMode.Create, FileAccess.Write))
+                    using (fileStream = new FileStream(tempFilePath, FileMode.Create, FileAccess.Write))
                     {
                         if (fileStream != null)
                         {
@@ -477,11 +477,20 @@ namespace Obvilix.Server.Scheduler
                             bf.Serialize(fileStream, persistedScheduler);
                         }
                     }
+                    if (File.Exists(SchedulerInfoFilePath))
+                    {
+                        File.Replace(tempFilePath, SchedulerInfoFilePath, null);
+                    }
+                    else
+                    {
+                        File.Move(tempFilePath, SchedulerInfoFilePath);
+                    }
                 }
             }
             catch (Exception exception)
             {
                 m_Tracer.Error("In Scheduler.SaveSchdulerInfoInPersistentStore(). ", exception);
+                return false;
             }
             finally
             {
@@ -491,6 +500,7 @@ namespace Obvilix.Server.Scheduler
                     fileStream = null;
                 }
             }
+            return true;
         }
 
         public SchedulerFactoryImpl GetSchedulerFactory()
