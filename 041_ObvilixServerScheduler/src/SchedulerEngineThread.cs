@@ -298,6 +298,13 @@ namespace Obvilix.Server.Scheduler
                     m_Tracer.Trace("NotifyMisfiredEvents: firing missed action " + actionInstance.ActionDefinition.ActionName + ": " + actionInstance.ActionDefinition.TaskId);
                     OnFireEventFailure(actionInstance);
                 }
+                else
+                {
+                    lock (MisfiredActions.SyncRoot)
+                    {
+                        MisfiredActions.Remove(actionInstance);
+                    }
+                }
             }
         }
 
