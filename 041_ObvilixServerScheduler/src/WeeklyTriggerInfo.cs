@@ -82,10 +82,10 @@ namespace Obvilix.Server.Scheduler
 
                     // Checking if current week is part of weeks interval or not. 
                     /// If not then calculating next possible date according to following line
-                    int cuWeek = calendar.GetWeekOfYear(EventStartTime, CalendarWeekRule.FirstDay, DayOfWeek.Sunday);
-                    int sWeek = calendar.GetWeekOfYear(startTime, CalendarWeekRule.FirstDay, DayOfWeek.Sunday);
+                    DateTime cuWeek = EventStartTime.Date.AddDays(-(int)calendar.GetDayOfWeek(EventStartTime));
+                    DateTime sWeek = startTime.Date.AddDays(-(int)calendar.GetDayOfWeek(startTime));
 
-                    int weekInterval = sWeek - cuWeek;
+                    int weekInterval = (sWeek - cuWeek).Days / 7;
                     if (weekInterval > 0)
                     {
                         if ((weekInterval % WeeksInterval) != 0)
@@ -98,7 +98,12 @@ namespace Obvilix.Server.Scheduler
                     if (actualStartTime > startTime)
                     {
                         if (weeksInterval == 0)
+                        {
                             startTime = startTime.AddDays(1);
+                            // A Saturday moves on to the Sunday of the next week, which is not in the interval.
+                            if (calendar.GetDayOfWeek(startTime) == DayOfWeek.Sunday)
+                                weeksInterval = WeeksInterval - 1;
+                        }
                     }
                 }
             }
@@ -128,7 +133,7 @@ namespace Obvilix.Server.Scheduler
                     wDay = calendar.GetDayOfWeek(startTime);
                 }
             }
-            else /// Counting the remaining days of the current week
+            else if (wDay != DayOfWeek.Sunday) /// Counting the remaining days of the current week
             {
                 // Lists the rest of the current week, then jumps past the weeks that are not in
                 // the interval.
