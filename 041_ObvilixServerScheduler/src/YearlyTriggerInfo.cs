@@ -65,8 +65,8 @@ namespace Obvilix.Server.Scheduler
                     DateTime actualStartTime = startTime;
 
                     // Moves the start date to the event's anniversary in startTime's year. Feb 29
-                    // in a non-leap year throws here.
-                    startTime = new DateTime(startTime.Year, EventStartTime.Month, EventStartTime.Day, EventStartTime.Hour, EventStartTime.Minute, EventStartTime.Second);
+                    // in a non-leap year falls back to the last day of the month.
+                    startTime = new DateTime(startTime.Year, EventStartTime.Month, Math.Min(EventStartTime.Day, DateTime.DaysInMonth(startTime.Year, EventStartTime.Month)), EventStartTime.Hour, EventStartTime.Minute, EventStartTime.Second);
 
                     // Checking if current year is part of years interval or not. 
                     /// if not then calculating next possible date according to following line
@@ -92,7 +92,7 @@ namespace Obvilix.Server.Scheduler
             }
 
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Calendar calendar = culture.Calendar;
+            Calendar calendar = new GregorianCalendar();
             List<EventInstance> listOfEventInstances = new List<EventInstance>();
 
             startTime = startTime.AddYears(yoffset);
