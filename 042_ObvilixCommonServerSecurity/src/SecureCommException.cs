@@ -40,6 +40,13 @@ namespace Obvilix.Common.Server.Security
         public SecureCommException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            m_Reason = (ESecureCommReason)info.GetValue("Reason", typeof(ESecureCommReason));
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Reason", m_Reason, typeof(ESecureCommReason));
         }
     }
 }
