@@ -81,13 +81,16 @@ namespace Obvilix.Server.Common
 				}
 
 				XmlAttribute attr = workstationNode.Attributes[m_AttributeLastLogTime];
+				DateTime now = DateTime.Now;
+				DateTime previousLogTime;
+				bool sameDay = DateTime.TryParse(attr.Value, out previousLogTime) && previousLogTime.Date == now.Date;
 				// Stored in the current culture's default format; GetLastLogTime parses it back
 				// with DateTime.Parse, so both must run under the same culture.
-				attr.Value = DateTime.Now.ToString();
+				attr.Value = now.ToString();
 
 				var logAttr = 	workstationNode.Attributes[m_AttributeLogCountForTheDay];
-				var logCount = int.Parse(logAttr.Value);
-				// The count only ever grows here; nothing in this class resets it.
+				var logCount = sameDay ? int.Parse(logAttr.Value) : 0;
+				// The count starts again from zero when the previous log was on another day.
 				logAttr.Value = (logCount + 1).ToString();
 
 				// The whole document is rewritten on each call; any failure is traced and
