@@ -103,7 +103,7 @@ namespace Obvilix.Server.Common
                 // This counts actions, not ints, and enumerates the sequence a second time, so it
                 // must yield the same items both times.
                 fa.cActions = actions.Count();
-                fa.dwResetPeriod = daysBeforeFailureReset;
+                fa.dwResetPeriod = (int)TimeSpan.FromDays(daysBeforeFailureReset).TotalSeconds;
                 fa.lpCommand = null;
                 fa.lpRebootMsg = null;
                 fa.lpsaActions = actionsPtr;
