@@ -152,9 +152,9 @@ namespace Obvilix.Server.Common
                 string ConnString = string.Empty;
                 var builder = new SqlConnectionStringBuilder();
 
-                // DataSource always takes the "Host\Instance" form here, unlike ServerName, which
-                // drops the backslash when InstanceName is empty.
-                builder.DataSource = HostName + "\\" + InstanceName;
+                // DataSource comes from ServerName, which drops the backslash when InstanceName is
+                // empty.
+                builder.DataSource = ServerName;
                 builder.InitialCatalog = "FCCMembership";
                 builder.IntegratedSecurity = true;
 
@@ -178,7 +178,7 @@ namespace Obvilix.Server.Common
         {
             get
             {
-                string ConnString = CreateDBConnectionString(HostName + "\\" + InstanceName,
+                string ConnString = CreateDBConnectionString(ServerName,
                                                              "ObvilixEnterpriseDatabase",
                                                              UseSqlAuthentication,
                                                              UserId, Password);
@@ -191,7 +191,7 @@ namespace Obvilix.Server.Common
         {
             get
             {
-                string ConnString = CreateDBConnectionString(HostName + "\\" + InstanceName,
+                string ConnString = CreateDBConnectionString(ServerName,
                                               "ObvilixCore",
                                               UseSqlAuthentication,
                                               UserId, Password);
@@ -204,7 +204,7 @@ namespace Obvilix.Server.Common
         {
             get
             {
-                string ConnString = CreateDBConnectionString(HostName + "\\" + InstanceName,
+                string ConnString = CreateDBConnectionString(ServerName,
                                               "ObvilixCoreReporting",
                                               UseSqlAuthentication,
                                               UserId, Password);
