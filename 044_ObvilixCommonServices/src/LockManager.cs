@@ -90,7 +90,11 @@ namespace Obvilix.Common.Services
             }
             T lockedT;
 
-            bool result = LockMap.TryGetValue(key, out lockedT);
+            bool result;
+            lock (SyncLock)
+            {
+                result = LockMap.TryGetValue(key, out lockedT);
+            }
             if (!result)
             {
                 Tracer.Trace("LockManager.IsEveryPartLocked: Did not find key " + key.ToString() + ".");
@@ -104,13 +108,16 @@ namespace Obvilix.Common.Services
         {
             bool result = false;
 
-            foreach (T lockedT in LockMap.Values)
+            lock (SyncLock)
             {
-                if (CollisionDetector(t, lockedT))
+                foreach (T lockedT in LockMap.Values)
                 {
-                    Tracer.Trace("LockManager.IsAnyPartLocked: Found collision for " + TypeName + ".");
-                    result = true;
-                    break;
+                    if (CollisionDetector(t, lockedT))
+                    {
+                        Tracer.Trace("LockManager.IsAnyPartLocked: Found collision for " + TypeName + ".");
+                        result = true;
+                        break;
+                    }
                 }
             }
             return result;
