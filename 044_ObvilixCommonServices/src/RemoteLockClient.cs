@@ -18,6 +18,7 @@ namespace Obvilix.Common.Services
         private TimeSpan KeepAliveFrequency { get; set; }
         private IRemoteLock Service { get; set; }
         private List<LockId> RemoteKeys { get; set; }
+        private bool IsDisposed { get; set; }
         /// <summary>
         /// The list itself is the lock object. It is created once and never replaced.
         /// </summary>
@@ -46,7 +47,11 @@ namespace Obvilix.Common.Services
         {
             if (isDisposing)
             {
-                ClearTimer();
+                lock (SyncLock)
+                {
+                    IsDisposed = true;
+                    ClearTimer();
+                }
             }
         }
 
@@ -121,10 +126,13 @@ namespace Obvilix.Common.Services
             {
                 // The timer is recreated only while keys remain. Once the list is empty,
                 // MonitorKey starts it again.
-                ClearTimer();
-                if (RemoteKeys.Count > 0)
+                lock (SyncLock)
                 {
-                    SetTimer();
+                    ClearTimer();
+                    if (!IsDisposed && RemoteKeys.Count > 0)
+                    {
+                        SetTimer();
+                    }
                 }
             }
         }
