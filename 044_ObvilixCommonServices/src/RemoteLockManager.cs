@@ -207,8 +207,8 @@ namespace Obvilix.Common.Services
                 lock (SyncLock)
                 {
                     var now = DateTime.Now;
-                    // ToList collects the matches while the lock is held. Unlock and the handlers
-                    // below run outside it.
+                    // ToList collects the matches while the lock is held. The handlers below run
+                    // outside it.
                     expired = LockExpiry.Where(kvp => now > kvp.Value.Value).ToList();
                 }
                 // A local copy, so a handler that unsubscribes during the loop can't null the
@@ -216,10 +216,18 @@ namespace Obvilix.Common.Services
                 var action = LockExpired;
                 foreach (var group in expired)
                 {
-                    Tracer.Trace(string.Format("RemoteLockManager<{0}>.OnTimer: Lock expired for {1}", TypeName, group));
-                    // The lock is released before the event is raised, so a handler can lock the
-                    // item again.
-                    Unlock(group.Key);
+                    lock (SyncLock)
+                    {
+                        KeyValuePair<T, DateTime> current;
+                        if (LockExpiry.TryGetValue(group.Key, out current) && current.Value != group.Value.Value)
+                        {
+                            continue;
+                        }
+                        Tracer.Trace(string.Format("RemoteLockManager<{0}>.OnTimer: Lock expired for {1}", TypeName, group));
+                        // The lock is released before the event is raised, so a handler can lock the
+                        // item again.
+                        Unlock(group.Key);
+                    }
                     if (action != null)
                     {
                         action(group.Value.Key);
