@@ -55,20 +55,20 @@ namespace Obvilix.Server.SoapComm
 				Interlocked.Increment(ref this._RefCount);
 			}
 			/// <summary>
-			/// The count is reread after the decrement, so two concurrent releases can both see
-			/// zero or both miss it.
+			/// The count is decremented under the owner lock, so exactly one release sees zero
+			/// and no new reader can obtain the entry meanwhile.
 			/// </summary>
 			public void Release()
 			{
-				Interlocked.Decrement(ref this._RefCount);
-				if (this._RefCount == 0)
+				lock (this._Owner)
 				{
-					lock (this._Owner)
+					if (Interlocked.Decrement(ref this._RefCount) != 0)
 					{
-						this._Owner.Remove(this._FileName);
+						return;
 					}
-					this.Chunker.Dispose();
+					this._Owner.Remove(this._FileName);
 				}
+				this.Chunker.Dispose();
 			}
 			/// <summary>
 			/// The hard list keeps recent chunks alive; once it exceeds size plus overdraft, the
@@ -142,8 +142,8 @@ namespace Obvilix.Server.SoapComm
 					base64ChunkCache = new FileCache.Base64ChunkCache(this._Chunkers, filename);
 					this._Chunkers[filename] = base64ChunkCache;
 				}
+				return new FileCache.CachedChunker(base64ChunkCache);
 			}
-			return new FileCache.CachedChunker(base64ChunkCache);
 		}
 	}
 }
