@@ -954,6 +954,7 @@ namespace Obvilix.Server.SoapComm
 			
 			if (remoteFileFullPath != null)
 			{
+				int chunksAppended = 0;
 				try
 				{
                     ConnectToWorkstation(fileTransferParams.TargetWks, fileTransferParams.ConnInfo, (wksSoapHttpClient) =>
@@ -965,6 +966,8 @@ namespace Obvilix.Server.SoapComm
 							    {
                                     string blob = fileChunker.NextChunk();
                                     chunkNumber++;
+                                    if (chunkNumber <= chunksAppended)
+                                        continue;
 
 								    // The try count is fixed at 3 per chunk. A successful append
 								    // breaks out early, so a good chunk is sent once.
@@ -1004,10 +1007,10 @@ namespace Obvilix.Server.SoapComm
 											    FileTransferParams ftp = new FileTransferParams(fileTransferParams);
 											    ftp.FilePath = remoteFileFullPath;
 											    DeleteFile(ftp);
-											    // The cast assumes the failed result is a
+											    // A failed result of another type is reported as a
 											    // SoapCommunicationResult. That type is what
 											    // SendFile maps to CommunicationChannelError.
-											    throw new SendFileOverSOAPCommunicationException("Error in SendFileAppendChunk, hr = " + result.ResultCode, (SoapCommunicationResult)result);
+											    throw new SendFileOverSOAPCommunicationException("Error in SendFileAppendChunk, hr = " + result.ResultCode, (result as SoapCommunicationResult) ?? new SoapCommunicationResult(ESoapCommunicationError.InvokeMethodError));
 										    }
 										    else
 										    {
@@ -1017,6 +1020,7 @@ namespace Obvilix.Server.SoapComm
 									    else
 									    {
 										    m_tracer.Trace("SecureSoapCommProvider.SendFileInChunks(): Chunk #" + chunkNumber + "appended successfully. ");
+										    chunksAppended = chunkNumber;
 										    break;
 									    }
 								    }
