@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.IO;
 using System.Xml;
@@ -20,7 +21,8 @@ namespace Obvilix.Server.SoapComm
         #region Constants
         /// <summary>
         /// Type hints are matched by their ending, so a prefixed hint such as "xsd:int" still
-        /// matches "int". The match is case-sensitive: "unsignedInt" ends with "Int", not "int".
+        /// matches "int". The match is case-sensitive, except for the binary hint: "unsignedInt"
+        /// ends with "Int", not "int".
         /// </summary>
         internal const string XmlSchemaTypes_BinaryBase64 = "binary";
         internal const string XmlSchemaTypes_String = "string";
@@ -300,15 +302,15 @@ namespace Obvilix.Server.SoapComm
                 string faultMessage;
                 string faultDetail = string.Empty;
                 xmlReader.ReadStartElement(SoapFault, SoapNamespace); // Fault
-                xmlReader.ReadStartElement(SoapFaultCode, SoapNamespace); // FaultCode
+                xmlReader.ReadStartElement(SoapFaultCode); // FaultCode
                 faultCode = xmlReader.ReadContentAsString();
                 xmlReader.ReadEndElement(); // End Fault Code
-                xmlReader.ReadStartElement(SoapFaultMessage, SoapNamespace); // FaultMessage
+                xmlReader.ReadStartElement(SoapFaultMessage); // FaultMessage
                 faultMessage = xmlReader.ReadContentAsString();
                 xmlReader.ReadEndElement(); // End FaultMessage
                 // Detail is optional, and without it the inner exception message is empty. In this
-                // path faultcode and faultstring must be in the SOAP namespace. The Embedded and
-                // Unencrypted readers expect them with no namespace.
+                // path, as in the Embedded and Unencrypted readers, faultcode and faultstring are
+                // read with no namespace.
                 if (xmlReader.IsStartElement(SoapFaultDetail, SoapNamespace))
                 {
                     xmlReader.ReadStartElement(SoapFaultDetail, SoapNamespace); // Detail
@@ -471,7 +473,7 @@ namespace Obvilix.Server.SoapComm
                 string faultDetail = string.Empty;
                 xmlReader.ReadStartElement(SoapFault, SoapNamespace); // Fault
                 // faultcode, faultstring and detail are matched by local name with an empty
-                // namespace, unlike in Deserialize.
+                // namespace; Deserialize matches detail in the SOAP namespace.
                 xmlReader.ReadStartElement(SoapFaultCode); // FaultCode
                 faultCode = xmlReader.ReadContentAsString();
                 xmlReader.ReadEndElement(); // End Fault Code
@@ -587,8 +589,8 @@ namespace Obvilix.Server.SoapComm
         /// <summary>
         /// Converts reply text using a type hint matched by ending. The output is null when content
         /// is empty or the hint matches nothing, and the method always returns true. Conversion
-        /// errors such as FormatException or OverflowException pass to the caller. Parsing uses the
-        /// current culture, so "1.5" reads as a double only where "." is the decimal separator.
+        /// errors such as FormatException or OverflowException pass to the caller. Double and float
+        /// parsing uses the invariant culture, so "1.5" reads as a double on every machine.
         /// </summary>
         private bool CastObject(string type, string tempReadContent, out object returnValue)
         {
@@ -632,7 +634,7 @@ namespace Obvilix.Server.SoapComm
             {
                 returnValue = Convert.ToBoolean(tempReadContent);
             }
-            else if (type.EndsWith(XmlSchemaTypes_BinaryBase64))
+            else if (type.EndsWith(XmlSchemaTypes_BinaryBase64, StringComparison.OrdinalIgnoreCase))
             {
                 // Binary values are decoded by Base64Codec into a byte array.
                 returnValue = Base64Codec.DecodeToBinaryBytes(tempReadContent);
@@ -643,11 +645,11 @@ namespace Obvilix.Server.SoapComm
             }
             else if (type.EndsWith(XmlSchemaTypes_Double))
             {
-                returnValue = Convert.ToDouble(tempReadContent);
+                returnValue = Convert.ToDouble(tempReadContent, CultureInfo.InvariantCulture);
             }
             else if (type.EndsWith(XmlSchemaTypes_Float))
             {
-                returnValue = float.Parse(tempReadContent);
+                returnValue = float.Parse(tempReadContent, CultureInfo.InvariantCulture);
             }
             else if (type.EndsWith(XmlSchemaTypes_Short))
             {
