@@ -365,17 +365,16 @@ namespace Obvilix.Server.SoapComm
 
             String encryptedRequest;
             bool requestEncrypted = true;
-            // If encryption throws InvalidOperationException, the XML is sent in the clear, and
-            // requestEncrypted records this so the reply is later read without decryption.
+            // If encryption throws InvalidOperationException, nothing is sent and the exception
+            // reaches the caller, so a request never goes out unencrypted on this path.
             try
             {
                 encryptedRequest = SecureCommCS.EncryptMessage(xml, sessionState.SessionKey);
             }
             catch (InvalidOperationException)
             {
-                m_tracer.Warning("The Session Key is null or is empty; communication for this session will not encrypted.");
-                encryptedRequest = xml;
-                requestEncrypted = false;
+                m_tracer.Trace("WksSoapHttpClient.ExecuteEncryptedSoapFunction: The request could not be encrypted and will not be sent.");
+                throw;
             }
 
             String base64UrlSafeEncrypteredRequest = String.Empty;
