@@ -109,7 +109,14 @@ namespace Obvilix.Server.SoapComm
                     }
 
                     // move to the next product
-                    reader.ReadEndElement();
+                    if (reader.IsEmptyElement)
+                    {
+                        reader.Read();
+                    }
+                    else
+                    {
+                        reader.ReadEndElement();
+                    }
                     // IsStartElement moves to the next content node. The loop stops at the first
                     // node that is not a productId start tag.
                     bReadProduct = reader.IsStartElement() && reader.Name == "productId";
