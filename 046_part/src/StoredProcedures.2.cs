@@ -49,7 +49,7 @@ public partial class StoredProcedures
 			query.AppendLine("VALUES(@taskGuid, @taskActionInfoId, @createdTime, @name, @isScheduled, @owner,");
 			query.AppendLine("@displayOptions, @groupName, @actionData, @behaviourRetryTime, @behaviourTimeLimit,");
 			query.AppendLine("@behaviourParallelWorkstations, @behaviourAttributes, @processingAttributes, @tense)");
-			query.AppendLine("SELECT IDENT_CURRENT('[tbl_Tasks]')");
+			query.AppendLine("SELECT SCOPE_IDENTITY()");
 			query.AppendLine("END");
 
 			using (conn = new SqlConnection("context connection = true"))
@@ -136,7 +136,7 @@ public partial class StoredProcedures
 			query.AppendLine("[RecommendedParallelWorkstations], [Attributes], [EditableAttributes], [VisibleAttributes])");
 			query.AppendLine("VALUES (@actionId, @productId, @serverId, @retryTime, @timeLimit, ");
 			query.AppendLine("@recommendedParallelWorkstations, @attributes, @editableAttributes, @visibleAttributes)");
-			query.AppendLine("SELECT IDENT_CURRENT('[tbl_TaskActionInfo]')");
+			query.AppendLine("SELECT SCOPE_IDENTITY()");
 			query.AppendLine("END");
 
 			using (conn = new SqlConnection("context connection = true"))
@@ -245,7 +245,7 @@ public partial class StoredProcedures
 			query.AppendLine("ELSE");
 			query.AppendLine("BEGIN");
 			query.AppendLine("INSERT INTO [tbl_Products] ([ProductGuid]) VALUES (@productGuid)");
-			query.AppendLine("SELECT IDENT_CURRENT('[tbl_Products]')");
+			query.AppendLine("SELECT SCOPE_IDENTITY()");
 			query.AppendLine("END");
 
 			using (conn = new SqlConnection("context connection = true"))
