@@ -205,7 +205,7 @@ public partial class StoredProcedures
 		string query = "DECLARE @MatchedProductFilters TABLE (FilterId int NOT NULL, LogEventId bigint NOT NULL  ) " +
 		               "INSERT INTO @MatchedProductFilters SELECT matches.FilterId, matches.LogEventId FROM tbl_MatchedEvents matches " +
 		               "JOIN tbl_Filters filters ON filters.FilterId=matches.FilterId ORDER BY matches.LogEventId ASC; " +
-		               "DELETE tbl_MatchedEvents WHERE FilterId IN (SELECT FilterId FROM @MatchedProductFilters); " +
+		               "DELETE tbl_MatchedEvents WHERE EXISTS (SELECT 1 FROM @MatchedProductFilters snap WHERE snap.FilterId=tbl_MatchedEvents.FilterId AND snap.LogEventId=tbl_MatchedEvents.LogEventId); " +
 		               "SELECT matches.FilterId, matches.LogEventId, tbl_LogEvents.MachineId, tbl_LogEvents.ActionEventId, tbl_Products.ProductGuid, tbl_LogEvents.LogTime WksLogTime, tbl_LogEvents.ServerLogTime, tbl_LogExtraData.XMLData " +
 		               "FROM @MatchedProductFilters matches JOIN tbl_LogEvents ON " +
 		               "tbl_LogEvents.LogEventId=matches.LogEventId LEFT OUTER JOIN tbl_LogExtraData ON tbl_LogExtraData.LogEventId=tbl_LogEvents.LogEventId " +
