@@ -7,6 +7,10 @@ using Microsoft.SqlServer.Server;
 
 public partial class StoredProcedures
 {
+    private static string QuoteIdentifier(string name)
+    {
+        return "[" + name.Replace("]", "]]") + "]";
+    }
     [SqlProcedure]
     public static void AddAlert(
         SqlInt32 AlertDefinitionId,
@@ -21,7 +25,7 @@ public partial class StoredProcedures
             try
             {
                 string query = " INSERT INTO tbl_Alerts (AlertDefinitionId,AlertStatusId,LogTime,AlertDescription) VALUES(@AlertDefinitionId,@AlertStatusId,@LogTime,@AlertDescription);";
-                query += " SELECT IDENT_CURRENT('tbl_Alerts')";
+                query += " SELECT SCOPE_IDENTITY()";
                 cmd.CommandText = query;
 
                 cmd.Parameters.AddWithValue("@AlertDefinitionId", AlertDefinitionId);
@@ -78,8 +82,8 @@ public partial class StoredProcedures
                     @"DELETE FROM tbl_Alerts
                   OUTPUT deleted.AlertId
                   WHERE AlertId IN
-                     (SELECT AlertId FROM #{0}); DROP TABLE #{0}",
-                    alertIdTableName);
+                     (SELECT AlertId FROM {0}); DROP TABLE {0}",
+                    QuoteIdentifier("#" + alertIdTableName.ToString()));
             cmd.Connection = conn;
             conn.Open();
             SqlContext.Pipe.ExecuteAndSend(cmd);
@@ -121,7 +125,7 @@ public partial class StoredProcedures
                SET AlertStatusId = @alertStatusId 
                OUTPUT inserted.AlertId 
                WHERE AlertId IN 
-                  (SELECT AlertId from #{0}); DROP TABLE #{0}", alertIdTableName);
+                  (SELECT AlertId from {0}); DROP TABLE {0}", QuoteIdentifier("#" + alertIdTableName.ToString()));
             cmd.CommandText = query;
             cmd.Parameters.AddWithValue("@alertStatusId", alertStatusId);
             cmd.Connection = conn;
@@ -323,7 +327,7 @@ public partial class StoredProcedures
     public static void DeleteProductTable(SqlString tableName)
     {
         string deleteTableSql =
-            "DROP TABLE " + tableName.ToString();
+            "DROP TABLE " + QuoteIdentifier(tableName.ToString());
         string queryOws =
             "DELETE FROM tbl_Owners WHERE ProductTableName=@tableName";
 
@@ -372,7 +376,7 @@ public partial class StoredProcedures
                 SqlCommand cmd = CreateCommand();
                 cmd.Connection = conn;
 
-                tmpTableName = (SqlString)("#" + tmpTableName.ToString());
+                tmpTableName = (SqlString)QuoteIdentifier("#" + tmpTableName.ToString());
 
                 cmd.Parameters.AddWithValue("@dtFromIncl", dtFromIncl);
                 cmd.Parameters.AddWithValue("@dtToIncl", dtToIncl);
