@@ -12,9 +12,9 @@ public partial class StoredProcedures
 	{
 		string Machine_NameColumn = coreTableName.ToString() + "_MachineName";
 		StringBuilder STR_query = new StringBuilder();
-		STR_query.AppendFormat("SELECT c.{0} as MachineName ", Machine_NameColumn);
+		STR_query.AppendFormat("SELECT c.{0} as MachineName ", QuoteIdentifier(Machine_NameColumn));
 		STR_query.AppendLine("FROM tbl_Alerts a INNER JOIN tbl_AlertMachines b ON a.AlertId = b.AlertId");
-		STR_query.AppendFormat("INNER JOIN {0} c ON b.MachineId = c.MachineId ", coreTableName);
+		STR_query.AppendFormat("INNER JOIN {0} c ON b.MachineId = c.MachineId ", QuoteIdentifier(coreTableName.ToString()));
 		STR_query.Append("WHERE a.AlertId = @alertId");
 		using (SqlConnection conn = new SqlConnection("context connection=true"))
 		{
