@@ -186,7 +186,7 @@ public partial class StoredProcedures
 	public static void GetAlertsByNewerThanDate(SqlDateTime dtDate)
 	{
 		StringBuilder sb = new StringBuilder();
-		sb.AppendLine("SELECT * FROM tbl_Alerts as a inner join tbl_AlertDefinitionsHistory as c on a.AlertDefinitionId = c.AlertDefinitionId inner join tbl_Products as d on c.ProductId = d.ProductId WHERE a.LogTime < @dtDate");
+		sb.AppendLine("SELECT * FROM tbl_Alerts as a inner join tbl_AlertDefinitionsHistory as c on a.AlertDefinitionId = c.AlertDefinitionId inner join tbl_Products as d on c.ProductId = d.ProductId WHERE a.LogTime > @dtDate");
 		using (SqlConnection conn = new SqlConnection("context connection=true"))
 		{
 			SqlCommand cmd = CreateCommand(sb.ToString(), conn);
@@ -261,7 +261,7 @@ public partial class StoredProcedures
 	[SqlProcedure]
 	public static void GetAlertsByWorkstations(SqlString tempTableName)
 	{
-		tempTableName = (SqlString)("#" + tempTableName.ToString());
+		tempTableName = (SqlString)("[#" + tempTableName.ToString().Replace("]", "]]") + "]");
 		StringBuilder sb = new StringBuilder(255);
 		sb.AppendFormat("SELECT DISTINCT a.AlertId FROM tbl_Alerts as a inner join tbl_AlertMachines as b on a.AlertId = b.AlertId " +
 						"WHERE EXISTS (SELECT c.MachineId from {0} as c where b.MachineId = c.MachineId); DROP TABLE {0}", tempTableName.ToString());
