@@ -277,7 +277,7 @@ public partial class StoredProcedures
 				cmdLogToProducts = GetLogToProductTablesCommand(conn, machineId, productId, actionEventId, coreAgentLogTime, mappedLogTime, mappedActionEventId);
 				cmdLKS = GetUpsertLKSCommand(conn, mappedColumns.ToString(), coreAgentLogTime, serverId);
 				cmdFilter = GetFilterIncomingEventCommand(conn, machineId, actionEventId, productNumberId);
-				if (!string.IsNullOrEmpty(extraDataXML.Value))
+				if (!extraDataXML.IsNull && !string.IsNullOrEmpty(extraDataXML.Value))
 				{
 					cmdLog.CommandText += " IF @errorNumber = 0 BEGIN INSERT INTO tbl_LogExtraData(LogEventId, XMLData) VALUES (@thisLogEventId, @extraDataXML); END";
 					cmdLog.Parameters.AddWithValue("@extraDataXML", extraDataXML);
@@ -551,10 +551,11 @@ public partial class StoredProcedures
 	public static void GetWorkstationName(SqlString coreTableName, SqlString workstationId)
 	{
 		string machineNameColumn = coreTableName.ToString() + "_MachineName";
-		string query = "SELECT " + machineNameColumn + " FROM " + coreTableName.ToString() + " WHERE MachineId = " + workstationId.ToString();
+		string query = "SELECT " + machineNameColumn + " FROM " + coreTableName.ToString() + " WHERE MachineId = @workstationId";
 		using (SqlConnection conn = new SqlConnection("context connection=true"))
 		{
 			SqlCommand cmd = CreateCommand(query, conn);
+			cmd.Parameters.AddWithValue("@workstationId", workstationId);
 			conn.Open();
 			SqlContext.Pipe.ExecuteAndSend(cmd);
 			conn.Close();
@@ -1823,6 +1824,7 @@ public partial class StoredProcedures
                 }
 
                 transaction.Commit();
+                transaction = null;
                 SqlMetaData[] columnStructure = new SqlMetaData[1];
                 columnStructure[0] = new SqlMetaData("count", SqlDbType.Int);
                 SqlDataRecord record = new SqlDataRecord(columnStructure);
