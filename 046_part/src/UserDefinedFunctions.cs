@@ -46,12 +46,17 @@ public class UserDefinedFunctions
             tmpIpTo += ((uint)ipToByteArray[2]) << 8;
             tmpIpTo += ipToByteArray[3];
 
-            // Entries are not trimmed, so a space after a comma reaches IPAddress.Parse unchanged.
+            // Entries are trimmed before parsing, and an entry that does not parse is skipped.
             List<string> ipsToCheck = new List<string>(ipAddresses.ToString().Split(','));
 
             foreach (string ip in ipsToCheck)
 	        {
-                byte[] tmpByteArray = System.Net.IPAddress.Parse(ip).GetAddressBytes();
+                System.Net.IPAddress parsedIp;
+                if (!System.Net.IPAddress.TryParse(ip.Trim(), out parsedIp))
+                {
+                    continue;
+                }
+                byte[] tmpByteArray = parsedIp.GetAddressBytes();
 
 		        uint tmpIp = ((uint)tmpByteArray[0]) << 24;
                 tmpIp += ((uint)tmpByteArray[1]) << 16;
