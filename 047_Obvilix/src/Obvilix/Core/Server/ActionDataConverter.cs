@@ -20,6 +20,7 @@ using Obvilix.CoreServer.Remediation;
 using System.Diagnostics;
 using Obvilix.CoreServer.CommunicationProvider;
 using System.Xml.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Obvilix.Console.Common.Exceptions;
 using Obvilix.Console.Common.Search.ClientManagement;
@@ -154,8 +155,34 @@ namespace Obvilix.Core.Server
             using (var ms = new MemoryStream(bytes))
             {
                 var formatter = new BinaryFormatter();
+                formatter.Binder = new OldDataBinder();
                 var result = (T) formatter.Deserialize(ms);
                 return result;
+            }
+        }
+
+        private sealed class OldDataBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                    throw new SerializationException("Type not permitted in action data: " + typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                    return IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+                    type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid) || type == typeof(Nullable<>))
+                    return true;
+                var ns = type.Namespace ?? String.Empty;
+                return ns == "Obvilix" || ns.StartsWith("Obvilix.") ||
+                       ns == "System.Collections" || ns == "System.Collections.Generic";
             }
         }
     }
