@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -17,9 +18,9 @@ namespace Obvilix.Core.Server
 	{
 		private string OldestAllowedTaskTime
 		{
-			// The cutoff is passed to SQL Server as text in month-day-year order with a 24-hour
-			// clock, so the comparison depends on how the server converts that string to a date.
-			get { return m_oldestAllowedTaskTime.ToString("MM-dd-yyyy HH:mm:ss"); }
+			// The cutoff is passed to SQL Server as ISO 8601 text with a 24-hour clock, which the
+			// server converts to a date whatever the session's date format is.
+			get { return m_oldestAllowedTaskTime.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture); }
         }
 
 		private Tracing m_tracer = new Tracing("TaskProcessor", "DatabaseStorage");
@@ -430,10 +431,10 @@ namespace Obvilix.Core.Server
 					m_tracer.Error("Got exception in DatabaseStorage.ConvertToTaskWorkstations().", ex);
 				}
 			}
-			else if(queuedWksInfoList.Count > 0)
+			if(queuedWksInfoList.Count > 0)
 			{
 				EWksState taskState = EWksState.In_Progress;
-				foreach(WorkstationInfo wksInfo in queuedWksInfoList)
+				foreach(WorkstationInfo wksInfo in queuedWksInfoList.Where(wks => !dbTaskWorkstations.Any(taskWks => taskWks.WorkstationInfo.Id == wks.Id)))
 				{					
 					WorkstationTaskStatus wksTransitionState = new WorkstationTaskStatus(wksInfo, taskState);
 					DBTaskWorkstation dbTaskWks = new DBTaskWorkstation();
@@ -446,10 +447,10 @@ namespace Obvilix.Core.Server
 
 			// The TaskWorkstations set is built from the workstation list first, and the statuses
 			// are then assigned per Id; a workstation with several result rows appears once per
-			// row in the list, and the last row assigned wins in the indexer.
+			// row in the list, and rows are assigned oldest first so the newest row wins in the indexer.
 			List<WorkstationInfo> wksInfoList = dbTaskWorkstations.Select(taskWks => taskWks.WorkstationInfo).ToList();
 			TaskWorkstations taskWorkstations = new TaskWorkstations(wksInfoList);
-			foreach(DBTaskWorkstation dbTaskWks in dbTaskWorkstations)
+			foreach(DBTaskWorkstation dbTaskWks in Enumerable.Reverse(dbTaskWorkstations))
 			{
 				taskWorkstations[dbTaskWks.WorkstationInfo.Id] = dbTaskWks.WorkstationTaskStatus;
 			}
@@ -473,13 +474,13 @@ namespace Obvilix.Core.Server
 					sb.AppendLine("(SELECT [tbl_Tasks].[TaskId] FROM [tbl_Tasks]");
 					sb.AppendLine("INNER JOIN [tbl_TaskActionInfo] ON [tbl_TaskActionInfo].[TaskActionInfoId] = [tbl_Tasks].[TaskActionInfoId]");
 					sb.AppendLine("INNER JOIN [tbl_Products] ON [tbl_Products].[ProductId] = [tbl_TaskActionInfo].[ProductId]");
-					// Tasks for this server that are remote-launch tasks or belong to products not
+					// Tasks of other servers, and tasks for this server that are remote-launch tasks or belong to products not
 					// in installedProductsString are excluded here, so remote-launch tasks are
 					// left for DeleteRemoteLaunchTasks, which removes their files first.
 					// installedProductsString is placed into the SQL text as it stands and must
 					// already be a comma-separated list of quoted product Guids; an empty string
 					// makes the statement invalid and the error is only logged.
-					sb.AppendFormat("WHERE [tbl_TaskActionInfo].[ServerId] = @serverId AND ([tbl_TaskActionInfo].[ActionId] = 'remoteLaunchActionId' OR [tbl_Products].[ProductGuid] NOT IN ({0})))", installedProductsString);
+					sb.AppendFormat("WHERE [tbl_TaskActionInfo].[ServerId] != @serverId OR [tbl_TaskActionInfo].[ActionId] = 'remoteLaunchActionId' OR [tbl_Products].[ProductGuid] NOT IN ({0}))", installedProductsString);
 					dbCommand = new SqlCommand(sb.ToString(), connection);
 					dbCommand.Parameters.AddWithValue("@oldestTime", OldestAllowedTaskTime);
 					dbCommand.Parameters.AddWithValue("@serverId", ServerConfig.Instance.ServerId.ToString());
