@@ -103,7 +103,7 @@ namespace Obvilix.Server.TaskProcessor
             ProcessEvents(notifyObjects);
 
             // The timer is cleared only after delivery, so events arriving meanwhile stay queued
-            // until the next Notify.
+            // and a new timer is set up to deliver them.
             lock (sync)
             {
                 if (timer != null)
@@ -111,6 +111,8 @@ namespace Obvilix.Server.TaskProcessor
                     timer.Dispose();
                     timer = null;
                 }
+                if (_notifications.Count > 0)
+                    timer = new Timer(OnTimer, null, timeout, noRepeat);
             }
         }
 
