@@ -107,7 +107,7 @@ namespace Obvilix.Server.TaskProcessor
 			// own setting says.
 			var isWakeupTask = taskStatus != null && (taskStatus.TaskActionParams != null && Obvilix.Console.MMC.CoreLoadinConstants.wakeupActionId.Equals(taskStatus.TaskActionParams.ActionId));
 			var istakeOverActionBehaviour = taskStatus != null && (taskStatus.TaskActionParams != null && Obvilix.Console.MMC.CoreLoadinConstants.takeOverWorkstationActionId.Equals(taskStatus.TaskActionParams.ActionId));
-			m_bIsEnableBehaviourConfiguration = taskStatus.Behaviour.EnableBehaviourConfiguration && !isWakeupTask && !istakeOverActionBehaviour;
+			m_bIsEnableBehaviourConfiguration = taskStatus != null && taskStatus.Behaviour.EnableBehaviourConfiguration && !isWakeupTask && !istakeOverActionBehaviour;
 
 			m_actionBehaviour = actionBehaviour;
 			DoesCurrentUserHavePrivilegeEditActionBehaviour = true;
@@ -136,7 +136,7 @@ namespace Obvilix.Server.TaskProcessor
 			}
 
 			m_coreHelpContexts = helpContext;
-			if (taskProcessorHelper != null)
+			if (taskProcessorHelper != null && taskStatus != null && taskStatus.TaskActionParams != null)
 			{
 				m_taskProcessorHelper = taskProcessorHelper;
 				// The action id is used later to look up the stored behaviour for this action.
@@ -161,7 +161,7 @@ namespace Obvilix.Server.TaskProcessor
 				// An active time of exactly three minutes with active time switched off is treated
 				// as not yet configured, so the behaviour stored for this action is shown instead
 				// when the helper has one; otherwise the passed-in behaviour is shown.
-				if ((new TimeSpan(0, 3, 0).Equals(m_actionBehaviour.ActiveTime)) && (!m_actionBehaviour.EnableActiveTime))
+				if ((new TimeSpan(0, 3, 0).Equals(m_actionBehaviour.ActiveTime)) && (!m_actionBehaviour.EnableActiveTime) && m_taskProcessorHelper != null)
 				{
 					refBehavour = m_taskProcessorHelper.GetTaskActionBehaviourIfExists(m_currenttaskactionId);
 				}
@@ -915,9 +915,9 @@ namespace Obvilix.Server.TaskProcessor
 			dialog.radioDaily.Checked = true;
 			dialog.dtPickerTime.Value = trigger.FireTime;
 			dialog.dtPickerDate.Value = trigger.FireTime;
-			if (trigger.DaysInterval > 365)
+			if (trigger.DaysInterval > dialog.dailyNumericDays.Maximum)
 			{
-				dialog.dailyNumericDays.Value = 365;
+				dialog.dailyNumericDays.Value = dialog.dailyNumericDays.Maximum;
 			}
 			else
 			{
@@ -935,9 +935,9 @@ namespace Obvilix.Server.TaskProcessor
 			{
 				dialog.weeklyNumericWeeks.Value = 1;
 			}
-			else if (weeklySchedule.WeeklyInterval > 52)
+			else if (weeklySchedule.WeeklyInterval > dialog.weeklyNumericWeeks.Maximum)
 			{
-				dialog.weeklyNumericWeeks.Value = 52;
+				dialog.weeklyNumericWeeks.Value = dialog.weeklyNumericWeeks.Maximum;
 			}
 			else
 			{
