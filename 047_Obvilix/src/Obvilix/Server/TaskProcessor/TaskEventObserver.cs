@@ -120,9 +120,9 @@ namespace Obvilix.Server.TaskProcessor
                 if (mask != ETaskEventType.NONE)
                 {
                     // Only matching event bits are passed on, e.g. mask 0b0110 and flags 0b0011
-                    // deliver 0b0010. A null tid reaching a subscription with a task id throws
-                    // here.
-                    if (subscriberInfo.taskId == null || tid.Equals(subscriberInfo.taskId))
+                    // deliver 0b0010. A null tid matches only subscriptions without a task
+                    // id.
+                    if (subscriberInfo.taskId == null || (tid != null && tid.Equals(subscriberInfo.taskId)))
                     {
                         m_tracer.Trace(string.Format("In NotifySubscribers(ITaskEventSubscriber) >>> Module:{0}, " +
                             "subscriber:{1} subscribed to taskId:{2} with event: {3}",
