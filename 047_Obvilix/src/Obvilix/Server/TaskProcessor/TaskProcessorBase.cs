@@ -37,6 +37,7 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 	private object m_taskSync = new object();
 	private LinkedList<TaskId> m_currentTasksList = new LinkedList<TaskId>(); // Tasks in progress
 	private Dictionary<TaskId, TaskProcess> m_taskProcess = new Dictionary<TaskId, TaskProcess>();
+	private HashSet<TaskId> m_startingTasks = new HashSet<TaskId>(); // Selected by RunTasks but not yet handed to StartProcessing (guarded by m_currentTasksList)
     private TaskEventObserver m_taskEventManager;
 	
 	public ProductActionBehaviourCollection ProductActionBehaviours {get; protected set;}
@@ -153,14 +154,18 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
         TaskProcess process;
         if (RetrieveTaskProcess(tid, out process))
         {
-            bool wasLocked = TaskLockManager.Unlock(key, tid);
-            Task linkedTask;
-            // Only a successful unlock releases a parked fired task; a wrong key leaves it queued
-            // for the next valid unlock.
-            if (wasLocked && m_linkedTasks.TryGetValue(tid, out linkedTask))
+            bool wasLocked;
+            lock (m_linkedTasks)
             {
-                m_linkedTasks.Remove(tid);
-                process.UnlockAndFire(linkedTask);
+                wasLocked = TaskLockManager.Unlock(key, tid);
+                Task linkedTask;
+                // Only a successful unlock releases a parked fired task; a wrong key leaves it queued
+                // for the next valid unlock.
+                if (wasLocked && m_linkedTasks.TryGetValue(tid, out linkedTask))
+                {
+                    m_linkedTasks.Remove(tid);
+                    process.UnlockAndFire(linkedTask);
+                }
             }
 
             result = wasLocked;
@@ -1214,8 +1219,9 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 					ProductId productId =  process.Task.Configuration.ActionId.ProductId;
 					Loadin loadin = LoadinManager.FindLoadin(productId);
 					// FindLoadin returns null when the owning product is no longer installed;
-					// loadin.ProductInfo then throws here.
-					loadedTask.Value.Owner = new LoadinUser(loadin.ProductInfo);
+					// the owner is then left as loaded.
+					if (loadin != null)
+						loadedTask.Value.Owner = new LoadinUser(loadin.ProductInfo);
 				} 
 			}
 			
@@ -1269,17 +1275,20 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
             else
             {
                 // While a console holds a lock on the scheduled task, the fired copy is parked in
-                // m_linkedTasks and started by Unlock. Add throws if a second fire arrives for the
-                // same tid before that unlock.
-                if (TaskLockManager.IsAnyPartLocked(process.Task.Id))
+                // m_linkedTasks and started by Unlock. A second fire for the same tid before that
+                // unlock replaces the parked copy.
+                lock (m_linkedTasks)
                 {
-                    // If the task is locked, we cache the new ("linked") task and pick it
-                    // up at the next unlock
-                    m_linkedTasks.Add(tid, task);
-                }
-                else
-                {
-                    process.UnlockAndFire(task);
+                    if (TaskLockManager.IsAnyPartLocked(process.Task.Id))
+                    {
+                        // If the task is locked, we cache the new ("linked") task and pick it
+                        // up at the next unlock
+                        m_linkedTasks[tid] = task;
+                    }
+                    else
+                    {
+                        process.UnlockAndFire(task);
+                    }
                 }
             }
         }
@@ -1468,9 +1477,10 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
                 TaskProcess process;
                 if (RetrieveTaskProcess(taskId, out process))
                 {
-                    if (!process.Running && !TaskLockManager.IsAnyPartLocked(process.Task.Id))
+                    if (!process.Running && !m_startingTasks.Contains(taskId) && !TaskLockManager.IsAnyPartLocked(process.Task.Id))
                     {
                         toStart.Add(process);
+                        m_startingTasks.Add(taskId);
                         m_activeTaskCount++;
                     }
                 }
@@ -1497,6 +1507,14 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
             {
                 m_tracer.Error("Unhandled exception starting tasks will try again later.", ex);
 			}
+            finally
+            {
+                lock (m_currentTasksList)
+                {
+                    foreach (TaskProcess process in toStart)
+                        m_startingTasks.Remove(process.Task.Id);
+                }
+            }
 		});
 
 		m_tracer.Trace("TaskProcessor.RunTasks: " + m_activeTaskCount + " active tasks");
