@@ -876,6 +876,8 @@ namespace Obvilix.Server.TaskProcessor
                     {
                         TaskStatusCacheEntry cachedStatusEntry;
 
+                        lock (m_lockTaskStatusCache)
+                        {
                         // Task exists in the cache
                         if (m_TaskStatusCache.TryGetValue(taskId, out cachedStatusEntry))
                         {
@@ -910,6 +912,7 @@ namespace Obvilix.Server.TaskProcessor
                             // A task new to the cache gets plain Modified, with no ExistInCache
                             // flag.
                             flags = ETaskEventType.Modified;
+                        }
                         }
                     }
 
