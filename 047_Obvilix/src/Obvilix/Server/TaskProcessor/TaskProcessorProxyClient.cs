@@ -43,10 +43,8 @@ namespace Obvilix.Server.TaskProcessor
         /// </summary>
         public bool RefreshLock(LockId key)
         {
-            // Any result the service returns is ignored, and the method reports true whenever the
-            // call gets through without throwing.
-            RemoteCall<bool>(service => service.RefreshLock(key)).Execute();
-            return true;
+            // The result the service returns is passed back to the caller.
+            return RemoteCall<bool>(service => service.RefreshLock(key)).Execute();
         }
 
         protected void Subscribe()
