@@ -292,6 +292,10 @@ namespace Obvilix.Server.TaskProcessor
         /// </summary>
         private void TimeoutCallback(object input)
         {
+            if (this.Finished)
+            {
+                return;
+            }
             this.ThreadProcInfo.ThreadProcResult = new TaskManagerActionResult(ETaskManagerActionFailureCode.timeout);
             this.ThreadExpiredError = true;
             this.Dispose();
