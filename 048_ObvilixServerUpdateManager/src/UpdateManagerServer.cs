@@ -17,12 +17,21 @@ namespace Obvilix.Server.UpdateManager {
     private Tracing Tracer { get; set; }
     private Dictionary<UpdateManagerProduct, InstallationStatus> ProductInstalls { get; set; }
     private string ErrorPath { get; set; }
+    private readonly object installsLock = new object();
+    private readonly HashSet<UpdateManagerProduct> cleanupTried = new HashSet<UpdateManagerProduct>();
 
     public bool InstallComplete {
       get {
-        foreach (UpdateManagerProduct p in ProductInstalls.Keys) {
-          if (File.Exists(p.Filepath)) {
-            return false;
+        lock (installsLock) {
+          foreach (UpdateManagerProduct p in ProductInstalls.Keys) {
+            // A product whose installer ended and whose status was reported counts as done even
+            // if its file could not be cleaned up.
+            if (cleanupTried.Contains(p)) {
+              continue;
+            }
+            if (File.Exists(p.Filepath)) {
+              return false;
+            }
           }
         }
 
@@ -99,7 +108,9 @@ namespace Obvilix.Server.UpdateManager {
     /// </summary>
     private void LaunchInstall(UpdateManagerProduct product) {
       if (!File.Exists(product.Filepath)) {
-        ProductInstalls[product] = InstallationStatus.Failed;
+        lock (installsLock) {
+          ProductInstalls[product] = InstallationStatus.Failed;
+        }
         Tracer.Trace(string.Format("File does not exist for product {0}, strange.", product.Name));
         return;
       }
@@ -129,7 +140,9 @@ namespace Obvilix.Server.UpdateManager {
         childProcess.Exited += (sender, args) => {
           Tracer.Trace(string.Format("Child process ({0}) completed.", product.Name));
           InstallationStatus result = TransformChildExitCode(childProcess);
-          ProductInstalls[product] = result;
+          lock (installsLock) {
+            ProductInstalls[product] = result;
+          }
         };
 
         var installStartedHandle = OnInstallLaunched;
@@ -137,11 +150,15 @@ namespace Obvilix.Server.UpdateManager {
           Tracer.Trace("Notifying of OnInstallLaunched");
           installStartedHandle();
         }
-        ProductInstalls[product] = InstallationStatus.NowInstalling;
+        lock (installsLock) {
+          ProductInstalls[product] = InstallationStatus.NowInstalling;
+        }
         childProcess.Start();
       } catch (Exception e) {
         Tracer.Error("Exception while spawning process.", e);
-        ProductInstalls[product] = InstallationStatus.Failed;
+        lock (installsLock) {
+          ProductInstalls[product] = InstallationStatus.Failed;
+        }
       }
     }
 
@@ -175,6 +192,11 @@ namespace Obvilix.Server.UpdateManager {
         string msg = string.Format("Could not clean up installer for {0}, please remove the file {1} manually",
                                    product.Name, product.Filepath);
         Tracer.Error(msg, e);
+      }
+      if (result == InstallationStatus.Installed || result == InstallationStatus.Failed) {
+        lock (installsLock) {
+          cleanupTried.Add(product);
+        }
       }
     }
   }
