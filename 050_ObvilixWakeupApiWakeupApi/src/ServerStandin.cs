@@ -28,6 +28,7 @@ namespace Obvilix.WakeupApi.WakeupApi
         private DataStoreAccessHelper m_dataStore;
         private WorkstationGroupsManagerServer m_GroupsManager;
         private IEmailManager m_emailManager;
+        private FileSystemWatcher m_userGroupsFileWatcher;
 
         private WorkstationStatusProvider m_WorkstationStatusProvider;
         private VersionNumber ConsoleVersion = new VersionNumber(ConsoleConstants.AssemblyVersion);
@@ -80,6 +81,7 @@ namespace Obvilix.WakeupApi.WakeupApi
             FileSystemWatcher userGroupsFileWatcher = new FileSystemWatcher(ServerConstants.ServerConfigPath, "UserGroups.bin");
             userGroupsFileWatcher.EnableRaisingEvents = true;
             userGroupsFileWatcher.Changed += new FileSystemEventHandler(userGroupsFileWatcher_Changed);
+            m_userGroupsFileWatcher = userGroupsFileWatcher;
         }
 
         void userGroupsFileWatcher_Changed(object sender, System.IO.FileSystemEventArgs e)
