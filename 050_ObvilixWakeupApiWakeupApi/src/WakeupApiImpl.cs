@@ -318,7 +318,7 @@ namespace Obvilix.WakeupApi.WakeupApi
         }
 
         /// <summary>
-        /// Returns null when no task was created. That happens when wksNames is null, when the data
+        /// Returns null when no task was created. That happens when wksNames is null or empty, when the data
         /// store lookup fails, or when any exception is thrown; exceptions are logged, not
         /// rethrown.
         /// </summary>
@@ -350,7 +350,7 @@ namespace Obvilix.WakeupApi.WakeupApi
 
                     if (task != null)
                     {
-                        m_CurrentTasksList.Add(task.Id);
+                        lock (m_CurrentTasksList) { m_CurrentTasksList.Add(task.Id); }
                     }
 
                     m_Parameters.taskProcessorHelper.SubscribeToTaskEvents(task.Id, ETaskEventType.All, this);
@@ -534,7 +534,7 @@ namespace Obvilix.WakeupApi.WakeupApi
         }
 
         /// <summary>
-        /// Returns null when wksNames is null or the data store fails. Otherwise it returns only
+        /// Returns null when wksNames is null or empty or the data store fails. Otherwise it returns only
         /// the names that exist in the installed-workstation table. Names are compared with 'in',
         /// so they must match exactly.
         /// </summary>
@@ -542,7 +542,7 @@ namespace Obvilix.WakeupApi.WakeupApi
         {
             List<WorkstationInfo> wksInfoList = new List<WorkstationInfo>();
             StringBuilder sb = new StringBuilder();
-            if (wksNames == null)
+            if (wksNames == null || wksNames.Length == 0)
             {
                 return null;
             }
@@ -629,9 +629,12 @@ namespace Obvilix.WakeupApi.WakeupApi
             TaskId taskId = stateObj.TaskId;
             ETaskEventType taskEventType = stateObj.TaskEventType;
 
-            if (m_CurrentTasksList.Count == 0 || !m_CurrentTasksList.Contains(taskId))
+            lock (m_CurrentTasksList)
             {
-                return;
+                if (m_CurrentTasksList.Count == 0 || !m_CurrentTasksList.Contains(taskId))
+                {
+                    return;
+                }
             }
 
             string statusMessage = string.Empty;
@@ -660,8 +663,8 @@ namespace Obvilix.WakeupApi.WakeupApi
             if ((taskEventType & ETaskEventType.TaskCompleted) == ETaskEventType.TaskCompleted)
             {
                 // Removed on completion, so later events for this task return early.
-                m_CurrentTasksList.Remove(taskId);                
-                if (taskStatus.TaskActionParams.ActionId.Equals(m_Parameters.wakeUpActionInfo.ActionId))
+                lock (m_CurrentTasksList) { m_CurrentTasksList.Remove(taskId); }
+                if (m_Parameters.wakeUpActionInfo != null && taskStatus.TaskActionParams.ActionId.Equals(m_Parameters.wakeUpActionInfo.ActionId))
                 {
                     isWakeupTask = true;
                     if (!taskWorkStations.AllWorkstationsSucceeded)
