@@ -74,19 +74,21 @@ namespace Obvilix.WakeupApiManager
                         }
                     }
 
+                    if (myFarWebApp == null)
+                        return res;
+
                     // remove virtual directory.
                     myFarWebApp.VirtualDirectories.Clear();
                     // The virtual directories are cleared before the application itself is removed
                     // from the site.
                     myWebSite.Applications.Remove(myFarWebApp);
 
-                    // stop application pool.
-                    sm.ApplicationPools["ObvilixWakeupApiService"].Stop();
-
                     // remove application pool.
                     if (!appPoolName.Equals(myFarWebApp.ApplicationPoolName))
                     {
                         m_Tracer.Trace("Stopping webservice application pool");
+                        // stop application pool.
+                        sm.ApplicationPools["ObvilixWakeupApiService"].Stop();
                         sm.ApplicationPools.Remove(sm.ApplicationPools["ObvilixWakeupApiService"]);
                     }
                     m_Tracer.Trace("Commiting changes");
