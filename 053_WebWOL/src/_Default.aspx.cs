@@ -802,6 +802,7 @@ namespace WebWOL
             // The cookie is set in the request collection, so reads later in this request see
             // these values.
             Request.Cookies.Set(cookie);
+            Response.Cookies.Set(cookie);
         }
 
         private void InitAvailableRowCountsPerPage()
