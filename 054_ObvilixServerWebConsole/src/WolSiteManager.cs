@@ -498,16 +498,14 @@ namespace Obvilix.Server.WebConsole
                     serverManager.Sites.Remove(farWebSite);
                 }
 
-                // A null pool name ends the method after the site removal. Nothing is committed
-                // here, so the caller must save the changes.
-                if (appPoolName == null)
-                    return;
-
-                ApplicationPool exitstingAppPool = serverManager.ApplicationPools[appPoolName];
+                // A null pool name leaves the pools as they are. Both removals are committed
+                // together, as a ServerManager's objects are read-only after a commit.
+                ApplicationPool exitstingAppPool = appPoolName == null ? null : serverManager.ApplicationPools[appPoolName];
                 if (exitstingAppPool != null)
                 {
                     serverManager.ApplicationPools.Remove(exitstingAppPool);
                 }
+                serverManager.CommitChanges();
             }
             catch (Exception exp)
             {
