@@ -62,7 +62,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
         private void GoogleSearch_Click(object sender, EventArgs e)
         {
-            if (this.dgvFiles.SelectedRows != null)
+            if ((this.dgvFiles.SelectedRows != null) && (this.dgvFiles.SelectedRows.Count > 0))
             {
                 // Only the first selected row is used. The name is percent-encoded, so "my
                 // app.exe" becomes "my%20app.exe".
