@@ -191,6 +191,22 @@ namespace Obvilix.Tests
             Assert.Equal(0, ((IComparer)Activator.CreateInstance(comparer)).Compare(a, b));
         }
 
+        // The workstation's OS info string picks the installer by its bitness, the field after
+        // the version fields, which a v2 string starts one field later than a v1 string.
+        [Fact]
+        public void WorkstationOsInfo_ReadsTheBitnessOfV1AndV2Strings()
+        {
+            MethodInfo parse = typeof(AEDBHandler).GetMethod("GetOsInfoFromString", Any);
+            AEDBHandler handler = new AEDBHandler(null);
+            Func<string, WksOsInfo> read = text => (WksOsInfo)parse.Invoke(handler, new object[] { text });
+
+            Assert.Equal(OsBits.Bit64, read("v1-T-6-1-7601-2-1-0-256-1-64").OsBits);
+            WksOsInfo v2 = read("v2-T-Win-6-1-7601-2-1-0-256-1-64");
+            Assert.Equal(OsType.Win7, v2.OsType);
+            Assert.Equal(OsBits.Bit64, v2.OsBits);
+            Assert.Equal(OsBits.Bit32, read("v2-T-Win-6-1-7601-2-1-0-256-1-32").OsBits);
+        }
+
         // The licence check stays with the native licence library: a key it cannot vouch for
         // (here none can be, the library is not on this machine) is refused and changes nothing.
         [Fact]
