@@ -207,6 +207,22 @@ namespace Obvilix.Tests
             Assert.Equal(OsBits.Bit32, read("v2-T-Win-6-1-7601-2-1-0-256-1-32").OsBits);
         }
 
+        // Files found in maintenance mode are imported keyed by signature: the same file found in
+        // two folders is one entry, and the files after it are still imported.
+        [Fact]
+        public void MaintenanceModeFiles_AreImportedOncePerSignature()
+        {
+            AntiExecutableLoadin loadin = new AntiExecutableLoadin(CultureInfo.InvariantCulture, false);
+            string xml = "<MMINFO><ADDTOCCL>1</ADDTOCCL>"
+                + "<ITEM><SIGNATURE>A1</SIGNATURE><PATHNAME>C:\\One\\tool.exe</PATHNAME></ITEM>"
+                + "<ITEM><SIGNATURE>A1</SIGNATURE><PATHNAME>C:\\Two\\tool.exe</PATHNAME></ITEM>"
+                + "<ITEM><SIGNATURE>B2</SIGNATURE><PATHNAME>C:\\One\\setup.exe</PATHNAME></ITEM></MMINFO>";
+
+            NewlyAddedFilesInfo info = (NewlyAddedFilesInfo)typeof(AntiExecutableLoadin).GetMethod("GetNewlyAddedFilesInfoFromXML", Any).Invoke(loadin, new object[] { xml });
+
+            Assert.Equal(new[] { "A1", "B2" }, info.NewlyAddedFiles.Keys.OrderBy(k => k));
+        }
+
         // The licence check stays with the native licence library: a key it cannot vouch for
         // (here none can be, the library is not on this machine) is refused and changes nothing.
         [Fact]
