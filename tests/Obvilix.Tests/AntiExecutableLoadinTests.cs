@@ -106,6 +106,26 @@ namespace Obvilix.Tests
             Assert.NotNull(info.Result);
         }
 
+        /// <summary>Runs the processor of the task's action against the store's workstation.</summary>
+        private static Workstation Run(TaskActionParams parameters, WorkstationStore store)
+        {
+            AntiExecutableLoadin loadin = new AntiExecutableLoadin(CultureInfo.InvariantCulture, false);
+            typeof(Loadin).GetField("m_ownerServer", Any).SetValue(loadin, new Server(store).GetTransparentProxy());
+            ((IActionHandler)loadin).Initialize(CultureInfo.InvariantCulture, new RecordingCommunication());
+            Workstation info = new Workstation(store, parameters);
+            loadin.GetActionProcessor(parameters.ActionId).ProcessActionThreadProc(info);
+            return info;
+        }
+
+        // The temporary execution mode action completes a workstation's run once.
+        [Fact]
+        public void TemporaryExecutionMode_CompletesTheWorkstationsRunOnce()
+        {
+            Workstation info = Run(Parameters("TEMActionParams", new object[] { 15, AELoadinConstants.EnableTEM15ActionId, 1000.0 }), new WorkstationStore());
+
+            Assert.Equal(1, info.Completions);
+        }
+
         // A report gathers what each workstation's report task returned, as the report
         // processor writes it from the reporting database, into one document.
         [Fact]
@@ -354,6 +374,7 @@ namespace Obvilix.Tests
         {
             private readonly WorkstationStore m_Store;
             public TaskActionResult Result;
+            public int Completions;
 
             public Workstation(WorkstationStore store, TaskActionParams parameters)
             {
@@ -363,7 +384,7 @@ namespace Obvilix.Tests
             }
 
             public override void ReportProgress(TaskActionLogEntry entry) { }
-            public override void Done(TaskActionResult result) { if (Result == null) Result = result; }
+            public override void Done(TaskActionResult result) { Completions++; if (Result == null) Result = result; }
             public override WorkstationId WorkstationId { get; set; }
             public override TaskActionParams TaskActionParams { get; set; }
             public override ConnectionInfo ConnectionInfo { get; set; }
