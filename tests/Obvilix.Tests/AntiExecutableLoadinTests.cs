@@ -126,6 +126,15 @@ namespace Obvilix.Tests
             Assert.Equal(1, info.Completions);
         }
 
+        // A workstation the data store does not list yet counts as one with no version recorded.
+        [Fact]
+        public void ActionProcessor_TakesAnUnlistedWorkstationAsOneWithNoVersion()
+        {
+            Workstation info = Run(Parameters("SetLicenseActionParams", new object[] { AELoadinConstants.SetLicenseActionId, "ENT-KEY", "SRV-KEY", 1000.0 }), new WorkstationStore { Listed = false });
+
+            Assert.Equal(1, info.Completions);
+        }
+
         // A report gathers what each workstation's report task returned, as the report
         // processor writes it from the reporting database, into one document.
         [Fact]
@@ -317,10 +326,11 @@ namespace Obvilix.Tests
         private class WorkstationStore : DataStoreAccessHelper
         {
             public readonly WorkstationId Id = new WorkstationId(Guid.NewGuid());
+            public bool Listed = true;
 
             public override StatusDataResult GetStatusData(List<WorkstationId> workstationGuids)
             {
-                return new Statuses(workstationGuids.ToDictionary(w => w, w => new WorkstationStatus(w)));
+                return new Statuses(workstationGuids.Where(w => Listed).ToDictionary(w => w, w => new WorkstationStatus(w)));
             }
 
             public override void Dispose() { }
