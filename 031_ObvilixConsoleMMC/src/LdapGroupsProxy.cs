@@ -89,8 +89,13 @@ namespace Obvilix.Console.MMC
 			// The request data is passed as the async state so HandleAsyncComplete can find the
 			// caller's callback; the returned async result is stored on it before being handed
 			// back.
-			data.AsyncResult = AsyncClient.RemoteBegin(service => service.BeginGetChildren(group, HandleAsyncComplete<List<LdapGroupData>>, data))
-				               .Execute();
+			lock (data)
+			{
+				data.AsyncResult = AsyncClient.RemoteBegin(service => service.BeginGetChildren(group, HandleAsyncComplete<List<LdapGroupData>>, data))
+					               .Execute();
+			}
+			if (data.AsyncResult != null && data.AsyncResult.CompletedSynchronously)
+				HandleAsyncComplete<List<LdapGroupData>>(((ClientAsyncResult<ILdapGroupsManagerContract>)data.AsyncResult).Inner);
 			
 			return data.AsyncResult;
 		}
@@ -114,8 +119,13 @@ namespace Obvilix.Console.MMC
 		{
 			var data = new AsyncRequestData<List<SerializedWorkstationData>>(callback, state);
 
-			data.AsyncResult = AsyncClient.RemoteBegin(service => service.BeginGetContents(group, HandleAsyncComplete<List<SerializedWorkstationData>>, data))
-							   .Execute();
+			lock (data)
+			{
+				data.AsyncResult = AsyncClient.RemoteBegin(service => service.BeginGetContents(group, HandleAsyncComplete<List<SerializedWorkstationData>>, data))
+								   .Execute();
+			}
+			if (data.AsyncResult != null && data.AsyncResult.CompletedSynchronously)
+				HandleAsyncComplete<List<SerializedWorkstationData>>(((ClientAsyncResult<ILdapGroupsManagerContract>)data.AsyncResult).Inner);
 
 			return data.AsyncResult;
 		}
@@ -221,6 +231,13 @@ namespace Obvilix.Console.MMC
 		private void HandleAsyncComplete<T>(IAsyncResult asyncResult)
 		{
 			var data = (AsyncRequestData<T>) asyncResult.AsyncState;
+			// A completion waits until its Begin has stored the Begin result; one that came
+			// synchronously, inside the Begin, is handed on by the Begin afterwards.
+			lock (data)
+			{
+				if (data.AsyncResult == null)
+					return;
+			}
 			// With no callback, completion is silently ignored; the caller must then call End
 			// itself.
 			if (data.Callback != null)
