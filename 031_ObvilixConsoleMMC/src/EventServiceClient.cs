@@ -92,9 +92,13 @@ namespace Obvilix.Console.MMC {
 		private void InitiateRequest () {
 			
 			var data = new AsyncRequestData<int> (HandleRecentEvents, null);
-			data.AsyncResult = RemoteBegin (
-	            service => service.BeginGetRecentEvents (LastEvent, BufferSize, RecentEventsCompleted, data)
-	        ).Execute();
+			lock (data) {
+				data.AsyncResult = RemoteBegin (
+		            service => service.BeginGetRecentEvents (LastEvent, BufferSize, RecentEventsCompleted, data)
+		        ).Execute();
+			}
+			if (data.AsyncResult != null && data.AsyncResult.CompletedSynchronously)
+				RecentEventsCompleted (((ClientAsyncResult<IEventService>)data.AsyncResult).Inner);
 		}
 
 		/// <summary>
@@ -118,6 +122,12 @@ namespace Obvilix.Console.MMC {
 		private void RecentEventsCompleted (IAsyncResult asyncResult) {
 			
 			var state = (AsyncRequestData<int>)asyncResult.AsyncState;
+			// A completion waits until InitiateRequest has stored the Begin result; one that came
+			// synchronously, inside the Begin, is handed on by InitiateRequest afterwards.
+			lock (state) {
+				if (state.AsyncResult == null)
+					return;
+			}
 			if (state.Callback != null) {
 				var session = new AsyncRequestResult<int> (asyncResult, state);
 				state.Callback (session);
