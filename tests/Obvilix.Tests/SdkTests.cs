@@ -118,6 +118,17 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void ActionIdsWithoutAProductCompareHashAndPrintByTheirAction()
+        {
+            ActionId run = ActionId.Parse("run");
+            Assert.Null(run.ProductId);
+            Assert.Equal(run, ActionId.Parse("run"));
+            Assert.NotEqual(run, new ActionId(Product, "run"));
+            Assert.Contains(ActionId.Parse("run"), new HashSet<ActionId> { run });
+            Assert.Equal("run", run.ToString(true));
+        }
+
+        [Fact]
         public void LoadinSettingsReadBackFromTheirFileEqualOnlyWhenUnchanged()
         {
             // The configuration repository writes each loadin's settings with XmlSerializer and,
