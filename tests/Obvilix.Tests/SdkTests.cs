@@ -246,6 +246,40 @@ namespace Obvilix.Tests
             }
         }
 
+        // A trigger a loadin defines without marking it serializable.
+        class UnmarkedTrigger : Trigger
+        {
+            public override bool Recurrent { get { return false; } }
+            public override TimeSpan MinimumRecurrenceInterval { get { return TimeSpan.MaxValue; } }
+            public override bool GetNextRunTime(out DateTime dateTime) { dateTime = DateTime.MaxValue; return false; }
+        }
+
+        [Fact]
+        public void AStateFileThatCannotBeWrittenKeepsTheSchedulesSavedBefore()
+        {
+            var factory = new Factory();
+            TaskSchedule saved = factory.CreateTaskSchedule();
+            saved.Add(factory.CreateDailyTrigger(DateTime.Now.AddDays(1), 1));
+            TaskSchedule unwritable = factory.CreateTaskSchedule();
+            unwritable.Add(new UnmarkedTrigger());
+
+            string file = Path.GetTempFileName();
+            try
+            {
+                var task = new TaskId();
+                TaskSchedule.SerializeToFile(new Dictionary<TaskId, TaskSchedule> { { task, saved } }, file);
+                TaskSchedule.SerializeToFile(new Dictionary<TaskId, TaskSchedule> { { task, saved }, { new TaskId(), unwritable } }, file);
+
+                Dictionary<TaskId, TaskSchedule> read = TaskSchedule.DeserializeFromFile(file);
+                Assert.NotNull(read);
+                Assert.Equal(saved.ToList(), read[task].ToList());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void AlertSubscriptionsCoverTheKindsAskedFor()
         {
