@@ -15,8 +15,9 @@ namespace Obvilix.Tests
 {
     /// <summary>
     /// The data layer's rules that need no database: merging status results of the persisted and
-    /// computed stores (026), event filter equality (026), the data store's encryption round trip
-    /// (026) and the order of the database scripts (006).
+    /// computed stores (026), the data store service's status-flags query (026), event filter
+    /// equality (026), the data store's encryption round trip (026) and the order of the database
+    /// scripts (006).
     /// </summary>
     public class DataStoreTests
     {
@@ -127,6 +128,28 @@ namespace Obvilix.Tests
 
             Assert.Equal(2, result.DataTable.Rows.Count);
             Assert.Equal("new", result.DataTable.Rows.Find(W1.ToString())["Value"]);
+        }
+
+        /// <summary>A wrapped store that finds W1 for any status flags.</summary>
+        class FlagsStore : ComputedStatusDataStoreAccess
+        {
+            public FlagsStore() : base(false) { }
+
+            public override StatusDataResult GetWorkstationsByCoreStatusFlags(int flags)
+            {
+                return new DSAHStatusDataResult(Table(W1.ToString()));
+            }
+        }
+
+        [Fact]
+        public void DataStoreAccessServer_GivesTheWorkstationsOfTheWrappedStoreForStatusFlags()
+        {
+            var server = new DataStoreAccessServer(new FlagsStore());
+
+            DataTable result = server.GetWorkstationsByCoreStatusFlags(1).DataTable;
+
+            Assert.Equal(1, result.Rows.Count);
+            Assert.Equal(W1.ToString(), result.Rows[0]["MachineId"]);
         }
 
         [Fact]
