@@ -82,6 +82,21 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void ADatabaseOfAnOlderMinorVersionNeedsTheUpgradeAlsoPastMinorNine()
+        {
+            // The versions stand in the fields the database and the assembly would fill.
+            var upgrade = new DBUpgrade("Data Source=none");
+            FieldInfo dbVersion = typeof(DBUpgradeBase).GetField("m_dbVersion", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo appVersion = typeof(DBUpgradeBase).GetField("m_FarCoreVersion", BindingFlags.NonPublic | BindingFlags.Instance);
+            appVersion.SetValue(upgrade, "3.10");
+
+            dbVersion.SetValue(upgrade, "3.9");
+            Assert.True(upgrade.IsDBUpgradeNeeded());
+            dbVersion.SetValue(upgrade, "3.10");
+            Assert.False(upgrade.IsDBUpgradeNeeded());
+        }
+
+        [Fact]
         public void ANewAlertIsMailedToItsDestinationsOncePerThrottlePeriod()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
