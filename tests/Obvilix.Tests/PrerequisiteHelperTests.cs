@@ -22,7 +22,7 @@ namespace Obvilix.Tests
                 Assert.True(process.WaitForExit(60000));
                 Assert.Equal(0, process.ExitCode);
                 string expected = Environment.OSVersion.Version.Major >= 10
-                    ? "Import-Module ServerManager ; -ImportSystemModules Add-WindowsFeature NET-Framework-Features"
+                    ? "Import-Module ServerManager ; Add-WindowsFeature NET-Framework-Features"
                     : "Import-Module ServerManager ; Add-WindowsFeature as-net-framework";
                 Assert.Equal("powershell.exe " + expected, output.Trim());
             }
