@@ -125,7 +125,13 @@ namespace Obvilix.Server.UpdateManager {
             service.Status.Equals(System.ServiceProcess.ServiceControllerStatus.StopPending)) {
           m_tracer.Trace(string.Format("Starting {0} service...", serviceName));
           service.Start();
-          service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+          // Waits while the service is starting, so a service that fails to start does not hold
+          // the update manager for good.
+          service.Refresh();
+          while (service.Status == System.ServiceProcess.ServiceControllerStatus.StartPending) {
+            System.Threading.Thread.Sleep(250);
+            service.Refresh();
+          }
           m_tracer.Trace(string.Format("{0} service is started.", serviceName));
         }
         service.Refresh();
