@@ -74,6 +74,16 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void AnEventListFollowedByAnotherElementIsParsedToTheEnd()
+        {
+            string xml = Events(Wks).Replace("</ProductEventInfo>", "<note/></ProductEventInfo>");
+            var parse = System.Threading.Tasks.Task.Run(() => new WorkstationMessageParser().ParseLogEvents(xml));
+
+            Assert.True(parse.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Single(parse.Result);
+        }
+
+        [Fact]
         public void AReportWithAMalformedWorkstationIdIsRefusedAndNothingIsQueued()
         {
             var queue = new WorkstationMessageQueue(10);
