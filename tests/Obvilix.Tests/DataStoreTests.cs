@@ -200,6 +200,18 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void DiscoverServers_WaitHandleTakenAfterCompletion_IsSignalled()
+        {
+            var discovery = new DiscoverServersAsyncResult(null, null);
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (!discovery.IsCompleted && DateTime.Now < end)
+                System.Threading.Thread.Sleep(100);
+
+            Assert.True(discovery.IsCompleted);
+            Assert.True(discovery.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
         public void DBCommon_ScriptFiles_AreTheSqlFilesInNameOrder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "obvilix-scripts-" + Guid.NewGuid().ToString("N"));
