@@ -108,7 +108,7 @@ namespace Obvilix.Server.Scheduler
             }
 
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Calendar calendar = culture.Calendar;
+            Calendar calendar = new GregorianCalendar();
 
             List<EventInstance> listOfEventInstances = new List<EventInstance>();
             DateTime currentDateTime = startTime;
@@ -159,7 +159,7 @@ namespace Obvilix.Server.Scheduler
         private List<DateTime> GetActionFireTimeIfPossible(DateTime currentDateTime, DateTime specifiedStartTime, DateTime endTime)
         {
             List<DateTime> actionFireTimeList = new List<DateTime>();
-            Calendar calendar = Thread.CurrentThread.CurrentCulture.Calendar;
+            Calendar calendar = new GregorianCalendar();
 
             if (TriggerCategory == MonthlyTriggerCategory.OnDayOfTheMonth)
             {
@@ -308,7 +308,7 @@ namespace Obvilix.Server.Scheduler
         /// </summary>
         private WhichWeek GetWeekOfTheMonth(DateTime currentDateTime)
         {
-            Calendar calendar = Thread.CurrentThread.CurrentCulture.Calendar;
+            Calendar calendar = new GregorianCalendar();
             DateTime dt = new DateTime(currentDateTime.Year, currentDateTime.Month, 1);
             // Weeks are counted from Sunday. The result is 1 for the week holding the 1st, 2 for
             // the next week, and so on.
