@@ -67,6 +67,16 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void MonthlyTriggerOnTheLastWeekdayFiresOnItsLastOccurrence()
+        {
+            // The last Friday of January (a five-week month), February (four weeks) and March 2026.
+            var monthly = NewEvent(new MonthlyTriggerInfo(WhichWeek.Last, DaysOfTheWeek.Friday, MonthsOfTheYear.AllMonths, new DateTime(2026, 1, 1, 8, 0, 0)));
+
+            Assert.Equal(new[] { new DateTime(2026, 1, 30, 8, 0, 0), new DateTime(2026, 2, 27, 8, 0, 0), new DateTime(2026, 3, 27, 8, 0, 0) },
+                Starts(monthly, new DateTime(2026, 1, 1), new DateTime(2026, 3, 31)));
+        }
+
+        [Fact]
         public void OneTimeTriggerOutsideTheWindowYieldsNoInstance()
         {
             var once = NewEvent(new FixedTimeTriggerInfo(new DateTime(2026, 1, 1, 8, 0, 0)));
