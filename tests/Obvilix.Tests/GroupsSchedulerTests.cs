@@ -48,6 +48,15 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void WeeklyTriggerKeepsItsIntervalAcrossTheNewYear()
+        {
+            // Every second Monday from Monday 2025-12-29: January 12 and 26, not 5 and 19.
+            var weekly = NewEvent(new WeeklyTriggerInfo(DaysOfTheWeek.Monday, 2, new DateTime(2025, 12, 29, 9, 0, 0)));
+
+            Assert.Equal(new[] { 12, 26 }, Starts(weekly, new DateTime(2026, 1, 5), new DateTime(2026, 1, 31)).Select(d => d.Day));
+        }
+
+        [Fact]
         public void MonthlyTriggerSkipsMonthsWithoutTheDay()
         {
             var monthly = NewEvent(new MonthlyTriggerInfo(31, MonthsOfTheYear.AllMonths, new DateTime(2026, 1, 1, 8, 0, 0)));
