@@ -57,6 +57,15 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void YearlyTriggerOnFebruary29FallsOnFebruary28InOtherYears()
+        {
+            var yearly = NewEvent(new YearlyTriggerInfo(1, new DateTime(2024, 2, 29, 8, 0, 0)));
+
+            Assert.Equal(new[] { new DateTime(2025, 2, 28, 8, 0, 0), new DateTime(2026, 2, 28, 8, 0, 0) },
+                Starts(yearly, new DateTime(2025, 1, 1), new DateTime(2026, 12, 31)));
+        }
+
+        [Fact]
         public void MonthlyTriggerSkipsMonthsWithoutTheDay()
         {
             var monthly = NewEvent(new MonthlyTriggerInfo(31, MonthsOfTheYear.AllMonths, new DateTime(2026, 1, 1, 8, 0, 0)));
