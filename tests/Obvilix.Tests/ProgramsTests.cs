@@ -103,6 +103,30 @@ namespace Obvilix.Tests
             }
         }
 
+        [Fact]
+        public void UpdateManagerCompletesOnceAFailedInstallerIsReportedThoughItCannotBeMovedAside()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "UpdateManagerTest-" + Guid.NewGuid().ToString("N"));
+            string errorDir = Path.Combine(dir, "error");
+            Directory.CreateDirectory(errorDir);
+            try
+            {
+                string failing = Installer(dir, "c-setup.exe", 1);
+                File.WriteAllText(Path.Combine(errorDir, "c-setup.exe"), "an earlier failed installer");
+                object server = Activator.CreateInstance(
+                    Type.GetType("Obvilix.Server.UpdateManager.UpdateManagerServer, UpdateManager", true),
+                    new object[] { new[] { failing }, errorDir });
+
+                Assert.Equal(InstallationStatus.Failed, InstallAndWait((IUpdateManagerContract)server, ((IUpdateManagerContract)server).GetProducts()[0]));
+                Assert.True(File.Exists(failing));
+                Assert.True((bool)server.GetType().GetProperty("InstallComplete").GetValue(server, null));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         private static string Installer(string dir, string name, int exitCode)
         {
             string path = Path.Combine(dir, name);
