@@ -1,5 +1,7 @@
 using System;
 using System.Threading;
+using Obvilix.Console.Common;
+using Obvilix.Console.SDK;
 using Obvilix.Server.TaskProcessor;
 using Xunit;
 
@@ -65,6 +67,39 @@ namespace Obvilix.Tests
             Assert.False(backoff.Ready);
             Assert.True(handle.WaitOne(5000));
             Assert.True(backoff.Ready);
+        }
+
+        class Subscriber : ITaskEventSubscriber
+        {
+            public Action<ETaskEventType> OnEvent;
+            public void OnTaskEvent(TaskId taskId, Task task, ETaskEventType taskEventType) { OnEvent(taskEventType); }
+        }
+
+        [Fact]
+        public void AnEventThatArrivesWhileDelayedEventsAreDeliveredIsDeliveredLater()
+        {
+            // The delaying observer is internal to the library, so it is driven through reflection.
+            Type type = typeof(EditActionBehaviour).Assembly.GetType("Obvilix.Server.TaskProcessor.DelayedTaskEventObserver", true);
+            object observer = Activator.CreateInstance(type, TimeSpan.FromMilliseconds(200), new Tracing("CoreServer", "TaskProcessor"), ETaskEventType.NONE);
+            TaskId task = new TaskId(Guid.NewGuid().ToString());
+            Action<ETaskEventType> notify = e => type.GetMethod("NotifySubscribers", new[] { typeof(TaskId), typeof(ETaskEventType) }).Invoke(observer, new object[] { task, e });
+            int deliveries = 0;
+            var completed = new ManualResetEvent(false);
+            var subscriber = new Subscriber();
+            subscriber.OnEvent = e =>
+            {
+                // The task completes while the delayed delivery is under way.
+                if (Interlocked.Increment(ref deliveries) == 2)
+                    notify(ETaskEventType.TaskCompleted);
+                if ((e & ETaskEventType.TaskCompleted) != 0)
+                    completed.Set();
+            };
+            type.GetMethod("AddSubscription").Invoke(observer, new object[] { null, ETaskEventType.All, subscriber });
+
+            notify(ETaskEventType.StateChanged);    // delivered at once
+            notify(ETaskEventType.StateChanged);    // delivered by the timer
+
+            Assert.True(completed.WaitOne(5000));
         }
 
         [Theory]
