@@ -780,16 +780,15 @@ public class FCC_ReportingSP
 
    /// <summary>
    /// this stored procedure will be called from data API.
-   /// It will fetech the alerts whose log time is before the specified date
+   /// It will fetech the alerts whose log time is after the specified date
    /// </summary>
    /// <param name="dtDate"></param>
    [Microsoft.SqlServer.Server.SqlProcedure]
    public static void GetAlertsByNewerThanDate(SqlDateTime dtDate)
    {
       StringBuilder SQLStatement = new StringBuilder();
-      // The comparison is strictly less than dtDate, so it returns alerts older than the date even
-      // though the method name says newer.
-      SQLStatement.AppendLine("SELECT * FROM tbl_fcc_Alerts as a inner join tbl_fcc_AlertDefinitionsHistory as c on a.AlertDefinitionId = c.AlertDefinitionId inner join tbl_Products as d on c.ProductId = d.ProductId WHERE a.LogTime < @dtDate");
+      // The comparison is strictly greater than dtDate, so it returns alerts newer than the date.
+      SQLStatement.AppendLine("SELECT * FROM tbl_fcc_Alerts as a inner join tbl_fcc_AlertDefinitionsHistory as c on a.AlertDefinitionId = c.AlertDefinitionId inner join tbl_Products as d on c.ProductId = d.ProductId WHERE a.LogTime > @dtDate");
 
       using (SqlConnection con = new SqlConnection("context connection=true"))
       {
