@@ -23,6 +23,7 @@ namespace Obvilix.Common.Services
         private object SyncLock { get { return LockExpiry; } }
         private LockManager<T> LockManager { get; set; }
         private string TypeName { get; set; }
+        private bool IsDisposed { get; set; }
 
         public event Action<T> LockExpired;
 
@@ -65,7 +66,11 @@ namespace Obvilix.Common.Services
         {
             if (isDisposing)
             {
-                ClearTimer();
+                lock (SyncLock)
+                {
+                    IsDisposed = true;
+                    ClearTimer();
+                }
             }
         }
 
@@ -245,11 +250,15 @@ namespace Obvilix.Common.Services
             }
             finally
             {
-                ClearTimer();
-                // The timer is rescheduled only while locks remain. The next Lock restarts it.
-                if (LockExpiry.Count > 0)
+                // The timer is rescheduled only while locks remain and the manager is not
+                // disposed. The next Lock restarts it.
+                lock (SyncLock)
                 {
-                    SetTimer();
+                    ClearTimer();
+                    if (!IsDisposed && LockExpiry.Count > 0)
+                    {
+                        SetTimer();
+                    }
                 }
             }
         }
