@@ -192,6 +192,25 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void WorkstationStatusGeneratorReadsPastAProductWithNoItems()
+        {
+            var workstation = new WorkstationId(Guid.NewGuid());
+            var empty = new ProductId(Guid.NewGuid());
+            var product = new ProductId(Guid.NewGuid());
+            var status = new WorkstationStatus(workstation, new List<StatusItem>
+            {
+                // An item with no value is not written, so its product element is empty.
+                new StatusItem(new StatusItemId(empty, "Version"), StatusItemType._String, null),
+                new StatusItem(new StatusItemId(product, "Version"), StatusItemType._String, "6.1.0"),
+            });
+
+            WorkstationStatus read = CreateStatusFromXml(status.ToXml());
+
+            Assert.Single(read.StatusItems);
+            Assert.Equal("6.1.0", read.GetStatusItemValue(new StatusItemId(product, "Version")));
+        }
+
+        [Fact]
         public void WorkstationStatusGeneratorRejectsAnUnknownDocumentVersion()
         {
             string xml = "<ProductStatusInfo docVer=\"2.0\"><wksId value=\"" + Guid.NewGuid() + "\" /></ProductStatusInfo>";
