@@ -137,6 +137,25 @@ namespace Obvilix.Tests
                 ServerConfig.Save();
             }
         }
+
+        [Fact]
+        public void AnEmptyInstanceNameConnectsToTheHostsDefaultInstance()
+        {
+            SqlConfig store = ServerConfig.Instance.DataStore;
+            string instance = store.InstanceName;
+            try
+            {
+                store.InstanceName = "";
+                foreach (string connection in new[] { store.ConnectionString, store.RDBConnectionString, store.ConnectionStringFcc24, store.SecurityDbConnString })
+                {
+                    Assert.Equal(store.HostName, new System.Data.SqlClient.SqlConnectionStringBuilder(connection).DataSource);
+                }
+            }
+            finally
+            {
+                store.InstanceName = instance;
+            }
+        }
     }
 
     public class SecureCommTests
