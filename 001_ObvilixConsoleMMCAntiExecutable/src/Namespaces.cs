@@ -1,9 +1,9 @@
 // Namespaces that this part's files name in a using directive but that no part declares and
 // whose types those files do not use; declared here so that the using lines compile.
 namespace Obvilix.Console.ActiveDirectoryHelper { }              // AEConfigUI.cs
-namespace Obvilix.Console.Ae.Server { }                          // AntiExecutableLoadin.4.cs
-namespace Obvilix.Console.Ae.Server.Common { }                   // AntiExecutableLoadin.4.cs
-namespace Obvilix.Console.Ae.Server.Datastore { }                // AntiExecutableLoadin.4.cs
+namespace Obvilix.Console.Ae.Server { }                          // AntiExecutableLoadin.WorkstationSyncAndLicensing.cs
+namespace Obvilix.Console.Ae.Server.Common { }                   // AntiExecutableLoadin.WorkstationSyncAndLicensing.cs
+namespace Obvilix.Console.Ae.Server.Datastore { }                // AntiExecutableLoadin.WorkstationSyncAndLicensing.cs
 namespace Obvilix.Console.DataProvider { }                       // AEWksInstallPropPageControl.cs
 namespace Obvilix.Console.DataProvider.SQL { }                   // AEWksInstallPropPageControl.cs
 namespace Obvilix.Console.GenericControls { }                    // AntiExecutableLoadin.cs
@@ -16,8 +16,8 @@ namespace Obvilix.Console.MMC.Core.Utils { }                     // FilesDlg.cs
 namespace Obvilix.Console.MMC.JitbitReports { }                  // AEServerConfiguration.cs
 namespace Obvilix.Console.MMCClient { }                          // AEConfigUI.Designer.cs
 namespace Obvilix.Console.Mmc { }                                // AntiExecutableLoadin.cs
-namespace Obvilix.Console.SDK.Extensions { }                     // AntiExecutableLoadin.3.cs/.5.cs
-namespace Obvilix.Console.SDK.Server { }                         // AntiExecutableLoadin.3.cs/.5.cs
+namespace Obvilix.Console.SDK.Extensions { }                     // AntiExecutableLoadin.ServerInitialization.cs/.ReportsAndProductActions.cs
+namespace Obvilix.Console.SDK.Server { }                         // AntiExecutableLoadin.ServerInitialization.cs/.ReportsAndProductActions.cs
 namespace Obvilix.Core.LoadinServiceExtensions { }               // AEConfigUI*.cs, AntiExecutableLoadin.*.cs and others
 namespace Obvilix.SDKHelper { }                                  // Loadin-Data.cs
 namespace Obvilix.SDKLicensing { }                               // AEDBHandler.cs
