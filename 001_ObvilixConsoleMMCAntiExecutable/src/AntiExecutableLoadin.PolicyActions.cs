@@ -37,7 +37,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
             if (actionId.Equals(AELoadinConstants.PolicyControlCenter) ||
                 actionId.Equals(AELoadinConstants.ViewPolicyControlCenter))
             {
-                // AE-28260
                 if (!LockAndSaveInUsePolicyIfNotLocked())
                     return;
 
@@ -54,7 +53,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 PleaseWaitHandler.ClosePleaseWaitDialog();
                 base.OwnerConsole.ShowDialog(antiExecutablePolicy);
 
-                // AE-28260
                 UnlockAndSaveInUsePolicy(true);
             }
             else if (actionId.Equals(AELoadinConstants.RenamePolicy))
@@ -79,7 +77,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
                         policySettings_RenamedPolicy.Name = rnDlg.PolicyName;
                         _PolicyNameToSettings.Remove(m_currSelectedPolicyName);
                         _PolicyNameToSettings.Add(policySettings_RenamedPolicy.Name, policySettings_RenamedPolicy);
-                        // AE-28529
                         CreatePolicyGroupIfRequired(base.OwnerConsole.GroupsManager, policySettings_RenamedPolicy); // If a group not existed for the renamed policy, create this group
 
                         // Passing false skips the separate save. The lock entry is only cleared in
@@ -123,7 +120,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 if (!LockAndSaveInUsePolicyIfNotLocked())
                     return;
 
-                // AE-30614 : Do not display InUsePolicyNames in copy-to policy dialog
+                // Do not display InUsePolicyNames in copy-to policy dialog
                 List<String> policyNames = new List<String>(_PolicyNameToSettings.Keys);
                 // Names are compared in upper case, so a name is only removed from the copy
                 // targets if the settings dictionary holds it in upper case. The effect is that a
@@ -149,19 +146,16 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     {
                         _PolicyNameToSettings[tmpPolicySettings.Name] = tmpPolicySettings;
 
-                        // AE-25660, AE-28859
                         UpdateHiddenPolicyGroupFilter(base.OwnerConsole.GroupsManager, tmpPolicySettings); // remove these action belongs to old version
                         // The two-second pause sits between rebuilding the hidden group filter and
                         // syncing the workstations. It blocks the UI thread for that whole time.
                         Thread.Sleep(2000);
 
-                        // AE-25660, AE-28859
                         SyncWksPolicySettings(tmpPolicySettings, /*bRemoveInUseOnly=*/false); //Cancel "In use" flag belongs to old version
                     }
                     else
                     {
                         _PolicyNameToSettings.Add(tmpPolicySettings.Name, tmpPolicySettings);
-                        //AE-28349
                         CreatePolicyGroupIfRequired(base.OwnerConsole.GroupsManager, tmpPolicySettings);
                     }
                     UnlockAndSaveInUsePolicy(false);
@@ -216,12 +210,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
                         if (policy.FromXmlFile(base.OwnerConsole, ProductInfo, PolicySaveLoadOptions.All))
                         {
                             // Reassign HiddenGroup to the policy, only if the import has been done successfully.
-                            // AE-18828 to Reset the HiddenGroup field to the targetted policy to ensure the def policy group filtering.
+                            // Reset the HiddenGroup field to the targetted policy to ensure the def policy group filtering.
                             ReassignPolicy(policy);
                         }
                     }
                 }
-                //LBP-1562
                 UnlockAndSaveInUsePolicy(true);
             }
         }
@@ -248,11 +241,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
             groupManager.RemoveGroup(lockId, groupId);
             groupManager.Unlock(lockId, groupId);
 
-            // AE-18655
             RemoveHiddenPolicyGroup(groupManager, policySettings);
         }
 
-        // AE-18655 Restore the hidden group after an import has been done.
+        // Restore the hidden group after an import has been done.
         public void RemoveHiddenPolicyGroup(IWorkstationGroupsManager groupManager, PolicySettings policySettings)
         {
             GroupId groupId;
@@ -306,14 +298,14 @@ namespace Obvilix.Console.MMC.AntiExecutable
         }
 
         /// <summary>
-        /// Sanity Tests Issue AE-28282 fixed : When console launched, Clear InUse Policies, if there are
+        /// When the console launches, clear InUse Policies, if there are
         /// Inuse Policies holding the policies before the crash of Console.
-        /// Issue AE-28528 is resolved by SaveConfiguration rather than Lock.
+        /// They are cleared by SaveConfiguration rather than Lock.
         /// </summary>
         public void UnlockAllPolicies()
         {
             Dictionary<String, String> inUsePolicyNames = m_aeServerConfiguration.InUsePolicyNames;
-            // Issue AE-29280 fixed : impact the console UI performance, skip SaveConfiguration if there is no InUsePolicy
+            // For the console UI performance, skip SaveConfiguration if there is no InUsePolicy
             if (inUsePolicyNames != null && inUsePolicyNames.Count > 0)
             {
                 inUsePolicyNames.Clear();
@@ -356,7 +348,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             return bSaved;
         }
 
-        // AE-30671 If there are 'In Use' flags on all policies by crash, reset them.
+        // If there are 'In Use' flags on all policies by crash, reset them.
         private Boolean SaveConfiguration(ICoreServer coreServer)
         {
             int iRetryTimes = 5;
@@ -411,7 +403,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             }
         }
 
-        #region ==== Report related for Net Agent Console ========      AE-28021
+        #region ==== Report related for Net Agent Console ========
         public override void HandleReportAction(ActionId actionId, ReportInfo reportInfo)
         {
             if (actionId.Equals(m_exportAEReportAction.ActionId))

@@ -1448,7 +1448,7 @@ public partial class StoredProcedures
                 }
                 else if (tableName == coreTableName.ToString())
                 {
-                    // Fix bug 50399: Data from the _ManagedWorkstations mgmt table should be deleted with 
+                    // Data from the _ManagedWorkstations mgmt table should be deleted with 
                     // overlapping deletion to maintain referential integrity between the tables
                     KwksMgmtQuery = string.Format("DELETE FROM {0} WHERE EXISTS (SELECT MachineId FROM #{1} WHERE #{1}.MachineId={0}.MachineId);",
                                                   tableName, tmpTblName.ToString());
@@ -1461,7 +1461,7 @@ public partial class StoredProcedures
             }
             dr.Close();
 
-            // Fix bug 50399: Data from the _ManagedWorkstations mgmt table should be deleted with 
+            // Data from the _ManagedWorkstations mgmt table should be deleted with 
             // overlapping deletion to maintain referential integrity between the tables
             if (KwksMgmtQuery != null)
             {
