@@ -391,9 +391,9 @@ namespace Obvilix.Server.TaskProcessor
 
                     // The ids collected here are those whose status equals
                     // StatusColumnValues.Online, and they are then removed from the task.
-                    var nonResponding = status.Values.Where(
+                    var onlineWorkstations = status.Values.Where(
                         s => s.SafeGetValue(item, StatusColumnValues.Unknown) == StatusColumnValues.Online).Select(s =>s.WorkstationId).ToList();
-                    Task.Workstations.removeWorkstations(nonResponding);
+                    Task.Workstations.removeWorkstations(onlineWorkstations);
                     if (Task.Workstations.Count == 0)
                     {
                         // If no workstations are left, the task is flagged so that processing
