@@ -29,7 +29,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             ActionThreadProcInfo info = (ActionThreadProcInfo)obj;
 
             //Has AE already been removed
-            if (WksInfoHelper.IsAEInstalled(info.DataStoreAccessHelper, info.WorkstationId))
+            if (WksInfoHelper.IsAERemoved(info.DataStoreAccessHelper, info.WorkstationId))
             {
                 result = new AELoadinActionResult(EAELoadinActionFailureCode.no_failure);
                 info.Done(result);

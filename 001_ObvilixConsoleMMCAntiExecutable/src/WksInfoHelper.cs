@@ -431,7 +431,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// Returns true when no usable version is recorded. The uninstall caller treats this as the
         /// product already being removed.
         /// </summary>
-        public static bool IsAEInstalled(DataStoreAccessHelper i_DataStoreAccessHelper, WorkstationId i_WorkstationId)
+        public static bool IsAERemoved(DataStoreAccessHelper i_DataStoreAccessHelper, WorkstationId i_WorkstationId)
         {
             String version = WksInfoHelper.GetWorkstationVersion(i_DataStoreAccessHelper, i_WorkstationId);
             if (string.IsNullOrEmpty(version) || version.Equals("1700"))
