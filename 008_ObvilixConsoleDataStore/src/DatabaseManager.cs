@@ -373,8 +373,9 @@ namespace Obvilix.Console.DataStore
                 return EDatabaseVersion.Unknown;
                 
             }
-            // The dot-separated parts are compared numerically, so "10.0" sorts after "9.0".
-            int compareres = CompareVersionStrings(dbu.FarCoreVersion, dbu.FCDBversion);
+            // The application's version against the database's, compared numerically, so "10.0"
+            // sorts after "9.0".
+            int compareres = -dbu.CompareDBVersionToAppVersion();
             if (compareres > 0)
             {
                 return EDatabaseVersion.Upgradable;
@@ -387,37 +388,6 @@ namespace Obvilix.Console.DataStore
             {
                 return EDatabaseVersion.Current;
             }
-        }
-
-        private static int CompareVersionStrings(string left, string right)
-        {
-            if (left == null || right == null)
-            {
-                return string.Compare(left, right);
-            }
-            string[] leftParts = left.Split('.');
-            string[] rightParts = right.Split('.');
-            int count = Math.Max(leftParts.Length, rightParts.Length);
-            for (int i = 0; i < count; i++)
-            {
-                string l = i < leftParts.Length ? leftParts[i] : "0";
-                string r = i < rightParts.Length ? rightParts[i] : "0";
-                int ln, rn;
-                int partResult;
-                if (int.TryParse(l, out ln) && int.TryParse(r, out rn))
-                {
-                    partResult = ln.CompareTo(rn);
-                }
-                else
-                {
-                    partResult = string.Compare(l, r);
-                }
-                if (partResult != 0)
-                {
-                    return partResult;
-                }
-            }
-            return 0;
         }
 
         /// <summary>

@@ -75,12 +75,7 @@ namespace Obvilix.Server.DBMaintenance
                 return true;
             }
 
-            // Numeric version comparison, so "1.10" ranks above "1.9"; falls back to a string
-            // comparison when either value does not parse as a version.
-            Version dbVer, appVer;
-            int result = (Version.TryParse(FCDBversion, out dbVer) && Version.TryParse(FarCoreVersion, out appVer))
-                ? dbVer.CompareTo(appVer)
-                : string.Compare(FCDBversion, FarCoreVersion);
+            int result = CompareDBVersionToAppVersion();
             if (result < 0)
             {
                 return true;
@@ -91,6 +86,16 @@ namespace Obvilix.Server.DBMaintenance
                 return false; // Downgrade scenario, unsupported case.
             }
             return false;
+        }
+
+        // Numeric version comparison, so "1.10" ranks above "1.9"; falls back to a string
+        // comparison when either value does not parse as a version.
+        public int CompareDBVersionToAppVersion()
+        {
+            Version dbVer, appVer;
+            return (Version.TryParse(FCDBversion, out dbVer) && Version.TryParse(FarCoreVersion, out appVer))
+                ? dbVer.CompareTo(appVer)
+                : string.Compare(FCDBversion, FarCoreVersion);
         }
 
         // Gets Obvilix database version.
