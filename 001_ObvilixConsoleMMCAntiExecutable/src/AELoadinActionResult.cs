@@ -66,7 +66,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             get
             {
-                bool returnValue = (m_resultCode == 7001);
+                bool returnValue = (m_resultCode == (int)EAELoadinActionFailureCode.no_failure);
 
                 return returnValue;
             }
