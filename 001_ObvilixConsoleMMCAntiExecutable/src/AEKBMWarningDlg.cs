@@ -106,12 +106,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
                     for (int wktCnt = 0; wktCnt < statusData.Data.Count; wktCnt++)
                     {
-                        string wktAEStatus = statusData.DataTable.Rows[wktCnt]["tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_Protection"].ToString();
+                        string wktAEStatus = statusData.DataTable.Rows[wktCnt][AELoadinConstants.AE_PROTECTION_COLUMN_NAME].ToString();
 
                         // Empty status values are skipped. A non-numeric value makes int.Parse
                         // throw, which ends the loop through the catch and keeps the workstations
                         // counted so far.
-                        if (!string.IsNullOrEmpty(wktAEStatus) && (1102 == int.Parse(wktAEStatus)))
+                        if (!string.IsNullOrEmpty(wktAEStatus) && (AELoadinConstants.AE_WKT_PROTECTION_MAINTENANCE == int.Parse(wktAEStatus)))
                         {
                             nMaintenaceModeWorkStationsCount++;
                         }
