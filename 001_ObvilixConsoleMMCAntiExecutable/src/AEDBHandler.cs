@@ -50,7 +50,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
              {
 
                 StatusDataResult objStatDataRes = m_objDataStoreAccessHelper.GetStatusData(AELoadinConstants.AEProductId, i_selectedWorkstations);
-                string sValue = objStatDataRes.DataTable.Rows[0]["tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_Protection"].ToString();
+                string sValue = objStatDataRes.DataTable.Rows[0][AELoadinConstants.AE_PROTECTION_COLUMN_NAME].ToString();
                 int iValue = int.Parse(sValue);
                 if ((int)AEMessageIDs.MessageIDs.MSG_AES_PROTECTION_SECURED == iValue)
                 {
@@ -90,7 +90,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
              if (i_selectedWorkstations.Count == 1)
             {
                      StatusDataResult objStatDataRes = m_objDataStoreAccessHelper.GetStatusData(AELoadinConstants.AEProductId, i_selectedWorkstations);
-                     sValue                          = objStatDataRes.DataTable.Rows[0]["tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_DeepFreezeState"].ToString();
+                     sValue                          = objStatDataRes.DataTable.Rows[0][AELoadinConstants.AE_DFREEZE_STATUS_COLUMN_NAME].ToString();
                  if (int.Parse(sValue) == (int)AEScheduleTask.DFState.DF_STATE_INCOMPATIBLE_VERSION)
                  {
                    bDFincompatible = true;
@@ -119,7 +119,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 if (i_selectedWorkstations.Count == 1)
                 {
                     StatusDataResult objStatDataRes = m_objDataStoreAccessHelper.GetStatusData(AELoadinConstants.AEProductId, i_selectedWorkstations);
-                    sValue = objStatDataRes.DataTable.Rows[0]["tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_FaveInstalled"].ToString();
+                    sValue = objStatDataRes.DataTable.Rows[0][AELoadinConstants.AE_FAV_STATUS_COLUMN_NAME].ToString();
                     if (int.Parse(sValue) == 1)
                     {
                         bFaveInstalled = true;
