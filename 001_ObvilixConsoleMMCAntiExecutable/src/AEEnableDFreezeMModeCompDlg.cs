@@ -98,7 +98,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             else
             {
                 //If its FM UI, we need count of frozen and protected wkts
-                szSql = "tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_Protection<>" + 1102 + " AND "
+                szSql = "tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_Protection<>" + AELoadinConstants.AE_WKT_PROTECTION_MAINTENANCE + " AND "
                     + "tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_DeepFreezeState=" + 1 + " AND "
                     + "tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_DFCompatibility=" + 1;
                 wktDataArray = results.DataTable.Select(szSql);
