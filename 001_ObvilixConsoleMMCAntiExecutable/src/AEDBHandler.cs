@@ -553,9 +553,9 @@ namespace Obvilix.Console.MMC.AntiExecutable
         internal bool IsWksAEOffOrMaintenance(WorkstationId i_WksId)
         {
             string sExpression = null;
-            // Matches rows where protection is neither 1100 nor under maintenance.
+            // Matches rows where protection is neither secured nor under maintenance.
             sExpression = "tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_Protection<>"
-                          + 1100
+                          + (int)AEMessageIDs.MessageIDs.MSG_AES_PROTECTION_SECURED
                           + " AND tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_Protection<>"
                           + (int)AEMessageIDs.MessageIDs.MSG_AES_PROTECTION_UNDER_MAINTENANCE;
             return GetWksProtectionStatus(i_WksId, sExpression);
