@@ -281,7 +281,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 // Only a completion event for the task this dialog is tracking is handled here;
                 // completion is tested as a flag bit, so an event that carries TaskCompleted
                 // together with other flags still counts.
-                if ((m_CurrTaskId == taskId) && ((int)(ETaskEventType.TaskCompleted) == (int)(ETaskEventType.TaskCompleted & taskEventType)))
+                if ((m_CurrTaskId == taskId) && (ETaskEventType.TaskCompleted == (ETaskEventType.TaskCompleted & taskEventType)))
                 {
                     // If task is cancelled, don't want to execute following code.
                     // Retrieve will further subscribe to this task once old one is finished/cancelled.
