@@ -60,9 +60,9 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// Only the direct child controls of one page are touched: the Users page in users-only
         /// mode, otherwise the Status page. Other tabs keep their state.
         /// </summary>
-        private void SetChildCtrlState(bool _ShowOnlyUsersTabPage)
+        private void SetChildCtrlState(bool bShowOnlyUsersTabPage)
         {
-            TabPage tPage = _ShowOnlyUsersTabPage ? tabPage_Users : tabPage_Status;
+            TabPage tPage = bShowOnlyUsersTabPage ? tabPage_Users : tabPage_Status;
 
             foreach (Control cwin in tPage.Controls)
             {
