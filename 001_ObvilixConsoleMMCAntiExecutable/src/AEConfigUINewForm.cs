@@ -61,7 +61,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
                                              FileVersion = (item.Element(XName.Get("FILEVERSION")) != null) ? item.Element(XName.Get("FILEVERSION")).Value.ToString() : AEResourceManager.GetString("tag_column_UnknownVersion"),
 
-                                             IsDLL = ((item.Element(XName.Get("PATHNAME")) != null) ? (Path.GetExtension(item.Element(XName.Get("PATHNAME")).Value.ToString()).Equals(".dll") ? 1 : 0) : 0) != 0,
+                                             IsDLL = (item.Element(XName.Get("PATHNAME")) != null) && Path.GetExtension(item.Element(XName.Get("PATHNAME")).Value.ToString()).Equals(".dll"),
                                              IsAllowed = bAllow
                                          };
 
