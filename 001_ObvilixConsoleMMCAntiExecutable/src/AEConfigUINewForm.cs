@@ -180,11 +180,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// </summary>
         private bool OnlySingleSource()
         {
-            bool bAdded = false;
+            bool bSingleSource = false;
             int nSingleSource = -1;
             foreach (DataGridViewRow dr in dgvFiles.SelectedRows)
             {
-                bAdded = true;
+                bSingleSource = true;
                 bool isLocal = dr.Cells["Source"].Value.Equals(AEResourceManager.GetString("tag_Local"));
                 int nThisSource = (isLocal == true) ? 1 : 0;
                 if (nSingleSource == -1)
@@ -195,12 +195,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 {
                     if (nSingleSource != nThisSource)
                     {
-                        bAdded = false;
+                        bSingleSource = false;
                         break;
                     }
                 }
             }
-            return bAdded;
+            return bSingleSource;
         }
 
         /// <summary>
@@ -209,11 +209,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// </summary>
         private bool OnlySingleAction()
         {
-            bool bAdded = false;
+            bool bSingleAction = false;
             int nSingleAction = -1;
             foreach (DataGridViewRow dr in dgvFiles.SelectedRows)
             {
-                bAdded = true;
+                bSingleAction = true;
                 bool isAllow = dr.Cells["AEAction"].Value.Equals(AEResourceManager.GetString("tag_common_Allow"));
                 int nThisAction = (isAllow == true) ? 1 : 0;
                 if (nSingleAction == -1)
@@ -224,12 +224,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 {
                     if (nSingleAction != nThisAction)
                     {
-                        bAdded = false;
+                        bSingleAction = false;
                         break;
                     }
                 }
             }
-            return bAdded;
+            return bSingleAction;
         }
     }
 }
