@@ -93,7 +93,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     }
                     if (m_selectedWorkstations.Count > 0)
                     {
-                        SetAEConfigActionParams parms = new SetAEConfigActionParams((TaskTimeOutPeriod));
+                        SetAEConfigActionParams parms = new SetAEConfigActionParams(TaskTimeOutPeriod);
                         parms.m_AEConfiguration.FromXmlString(strGetRequestData);
                         // Users-only mode sends just the user-management part and uses its own
                         // task name.
@@ -135,7 +135,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
                 if (m_selectedWorkstations.Count > 0)
                 {
-                    SetAEConfigActionParams parms = new SetAEConfigActionParams((TaskTimeOutPeriod));
+                    SetAEConfigActionParams parms = new SetAEConfigActionParams(TaskTimeOutPeriod);
                     parms.m_AEConfiguration.IsManageAEUsers = this._ShowOnlyUsersTabPage;
                     parms.m_AEConfiguration.FromXmlString(strGetRequestData);
                     if (this._ShowOnlyUsersTabPage)
@@ -143,7 +143,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     else
                         parms.TaskName = AEResourceManager.GetString("tag_cl_TaskConfigAE");
                     
-                    Task task = m_console.TaskProcessor.Factory.CreateTask((TaskActionParams)parms, m_selectedWorkstations, ETaskTense.Future);
+                    Task task = m_console.TaskProcessor.Factory.CreateTask(parms, m_selectedWorkstations, ETaskTense.Future);
                     SetDialogState(ETaskDialogState.applyInProgress, task.Id);
                     SetDialogFrozenState(true, string.Format(AEResourceManager.GetString("tag_ae_StatusMsgApplyingSettings"), m_selectedWorkstations.Count));
                     this.UnfreezeDialog(true, null);
