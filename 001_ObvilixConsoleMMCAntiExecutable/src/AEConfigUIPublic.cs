@@ -47,21 +47,19 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     lstSelectedItems.Sort();
                 }
 
-                int index = 0;
                 bool bSet = false;
 
                 foreach (int iNode in lstSelectedItems)
                 {
                     if (dgvFiles.Rows[iNode].Cells["Source"].Value.ToString() == AEResourceManager.GetString("tag_Local"))
                     {
-                        index = iNode;
                         dgvFiles.Rows[iNode].Cells["AEAction"].Value = AEResourceManager.GetString("tag_common_Allow");
                         dgvFiles.Rows[iNode].Cells[AEResourceManager.GetString("tag_aeui_WLDlg_colHeader_Trusted")].Value = false;
                         dgvFiles.Rows[iNode].Cells[AEResourceManager.GetString("tag_aeui_WLDlg_colHeader_Trusted")].ReadOnly = false;
 
                         // Cell 0 is assumed to hold the ConfigECLItem for the row, matching the
                         // "Item" column used elsewhere.
-                        ConfigECLItem item = dgvFiles.Rows[index].Cells[0].Value as ConfigECLItem;
+                        ConfigECLItem item = dgvFiles.Rows[iNode].Cells[0].Value as ConfigECLItem;
                         if (item != null)
                         {
                             item.IsAllowed = true;
@@ -106,20 +104,18 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     lstSelectedItems = sortedList.ToList();
                 }
 
-                int index = 0;
                 bool bSet = false;
 
                 foreach (int iNode in lstSelectedItems)
                 {
                     if (dgvFiles.Rows[iNode].Cells["Source"].Value.ToString() == AEResourceManager.GetString("tag_Local"))
                     {
-                        index = iNode;
                         // Column index 3 is assumed to be the action column that Allow_Click
                         // addresses by the name "AEAction".
                         dgvFiles.Rows[iNode].Cells[3].Value = AEResourceManager.GetString("tag_common_Block");
                         dgvFiles.Rows[iNode].Cells[AEResourceManager.GetString("tag_aeui_WLDlg_colHeader_Trusted")].Value = false;
                         dgvFiles.Rows[iNode].Cells[AEResourceManager.GetString("tag_aeui_WLDlg_colHeader_Trusted")].ReadOnly = true;
-                        ConfigECLItem item = dgvFiles.Rows[index].Cells[0].Value as ConfigECLItem;
+                        ConfigECLItem item = dgvFiles.Rows[iNode].Cells[0].Value as ConfigECLItem;
                         if (item != null)
                         {
                             item.IsAllowed = false;
