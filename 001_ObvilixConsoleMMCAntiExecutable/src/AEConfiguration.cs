@@ -265,30 +265,30 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             string strNode = "TEMMODE/";
 
-            XmlNode nActivateUser = i_rootNode.SelectSingleNode(strNode + "ACCESS/ENABLED");
-            if (nActivateUser != null)
+            XmlNode nTEModeNode = i_rootNode.SelectSingleNode(strNode + "ACCESS/ENABLED");
+            if (nTEModeNode != null)
             {
                 AccessUser _au = new AccessUser();
-                _au.ENABLED = nActivateUser.InnerText.Equals("1");
-                nActivateUser = i_rootNode.SelectSingleNode(strNode + "ACCESS/USERS");
-                if (nActivateUser != null)
-                    _au.USER = string.IsNullOrEmpty(nActivateUser.InnerText) ? (2) : (int.Parse(nActivateUser.InnerText));
+                _au.ENABLED = nTEModeNode.InnerText.Equals("1");
+                nTEModeNode = i_rootNode.SelectSingleNode(strNode + "ACCESS/USERS");
+                if (nTEModeNode != null)
+                    _au.USER = string.IsNullOrEmpty(nTEModeNode.InnerText) ? (2) : (int.Parse(nTEModeNode.InnerText));
                 _TEMode.AccessUser = _au;
             }
 
-            nActivateUser = i_rootNode.SelectSingleNode(strNode + "LOG/ENABLED");
-            if (nActivateUser != null)
+            nTEModeNode = i_rootNode.SelectSingleNode(strNode + "LOG/ENABLED");
+            if (nTEModeNode != null)
             {
-                Log _au = new Log();
-                _au.ENABLED = nActivateUser.InnerText.Equals("1"); ;
-                nActivateUser = i_rootNode.SelectSingleNode(strNode + "LOG/LOGFILES");
-                if (nActivateUser != null)
-                    _au.LogFilse = string.IsNullOrEmpty(nActivateUser.InnerText) ? (4) : (int.Parse(nActivateUser.InnerText));
+                Log _log = new Log();
+                _log.ENABLED = nTEModeNode.InnerText.Equals("1"); ;
+                nTEModeNode = i_rootNode.SelectSingleNode(strNode + "LOG/LOGFILES");
+                if (nTEModeNode != null)
+                    _log.LogFilse = string.IsNullOrEmpty(nTEModeNode.InnerText) ? (4) : (int.Parse(nTEModeNode.InnerText));
 
-                nActivateUser = i_rootNode.SelectSingleNode(strNode + "LOG/FILESIZE");
-                if (nActivateUser != null)
-                    _au.LogFileSize = string.IsNullOrEmpty(nActivateUser.InnerText) ? (10) : (int.Parse(nActivateUser.InnerText));
-                _TEMode.log = _au;
+                nTEModeNode = i_rootNode.SelectSingleNode(strNode + "LOG/FILESIZE");
+                if (nTEModeNode != null)
+                    _log.LogFileSize = string.IsNullOrEmpty(nTEModeNode.InnerText) ? (10) : (int.Parse(nTEModeNode.InnerText));
+                _TEMode.log = _log;
             }
         }
 
@@ -299,18 +299,18 @@ namespace Obvilix.Console.MMC.AntiExecutable
         private void FillLogModeState(XmlNode i_rootNode)
         {
             string strNode = "LOGMODE/";
-            XmlNode nActivateUser = i_rootNode.SelectSingleNode(strNode + "ENABLED");
-            if (nActivateUser != null)
+            XmlNode nLogMode = i_rootNode.SelectSingleNode(strNode + "ENABLED");
+            if (nLogMode != null)
             {
-                _LogMode.ENABLED = nActivateUser.InnerText.Equals("1"); ;
-                nActivateUser = i_rootNode.SelectSingleNode(strNode + "/LOGFILES");
+                _LogMode.ENABLED = nLogMode.InnerText.Equals("1"); ;
+                nLogMode = i_rootNode.SelectSingleNode(strNode + "/LOGFILES");
 
-                if (nActivateUser != null)
-                    _LogMode.LogFilse = string.IsNullOrEmpty(nActivateUser.InnerText) ? (4) : (int.Parse(nActivateUser.InnerText));
+                if (nLogMode != null)
+                    _LogMode.LogFilse = string.IsNullOrEmpty(nLogMode.InnerText) ? (4) : (int.Parse(nLogMode.InnerText));
 
-                nActivateUser = i_rootNode.SelectSingleNode(strNode + "/FILESIZE");
-                if (nActivateUser != null)
-                    _LogMode.LogFileSize = string.IsNullOrEmpty(nActivateUser.InnerText) ? (10) : (int.Parse(nActivateUser.InnerText));
+                nLogMode = i_rootNode.SelectSingleNode(strNode + "/FILESIZE");
+                if (nLogMode != null)
+                    _LogMode.LogFileSize = string.IsNullOrEmpty(nLogMode.InnerText) ? (10) : (int.Parse(nLogMode.InnerText));
             }
         }
 
@@ -379,18 +379,18 @@ namespace Obvilix.Console.MMC.AntiExecutable
             nProt = i_rootNode.SelectSingleNode(strProtNode + "REMINDER/ENABLED");
             if (nProt != null)
             {
-                REMINDER _strREMINDER = new REMINDER();
-                _strREMINDER.ENABLED = nProt.InnerText.Equals("1");
+                REMINDER _reminder = new REMINDER();
+                _reminder.ENABLED = nProt.InnerText.Equals("1");
 
                 nProt = i_rootNode.SelectSingleNode(strProtNode + "REMINDER/INTERVAL");
                 if (nProt != null)
-                    _strREMINDER.INTERVAL = string.IsNullOrEmpty(nProt.InnerText) ? (1) : (int.Parse(nProt.InnerText));
+                    _reminder.INTERVAL = string.IsNullOrEmpty(nProt.InnerText) ? (1) : (int.Parse(nProt.InnerText));
 
                 nProt = i_rootNode.SelectSingleNode(strProtNode + "REMINDER/UNIT");
                 if (nProt != null)
-                    _strREMINDER.UNIT = string.IsNullOrEmpty(nProt.InnerText) ? (161) : (int.Parse(nProt.InnerText));
+                    _reminder.UNIT = string.IsNullOrEmpty(nProt.InnerText) ? (161) : (int.Parse(nProt.InnerText));
 
-                _Protection.REMINDER = _strREMINDER;
+                _Protection.REMINDER = _reminder;
             }
         }
 
@@ -449,17 +449,17 @@ namespace Obvilix.Console.MMC.AntiExecutable
         private void FillDFCompatablityMode(XmlNode i_rootNode)
         {
             string strDFCompModeNode = "DFCOMPATIBILITYMODE/";
-            XmlNode nAlertMode = i_rootNode.SelectSingleNode(strDFCompModeNode + "ENABLED");
-            if (nAlertMode != null)
+            XmlNode nDFCompMode = i_rootNode.SelectSingleNode(strDFCompModeNode + "ENABLED");
+            if (nDFCompMode != null)
             {
-                _DFCompMode.DFCOMPENABLED = nAlertMode.InnerText.Equals("1");
+                _DFCompMode.DFCOMPENABLED = nDFCompMode.InnerText.Equals("1");
             }
-            nAlertMode = i_rootNode.SelectSingleNode(strDFCompModeNode + "PERCENTAGE");
-            if (nAlertMode != null)
+            nDFCompMode = i_rootNode.SelectSingleNode(strDFCompModeNode + "PERCENTAGE");
+            if (nDFCompMode != null)
             {
                 // An empty PERCENTAGE defaults to 90. Text that is not a number throws and stops
                 // the rest of FromXml.
-                _DFCompMode.PERCENTAGE = string.IsNullOrEmpty(nAlertMode.InnerText) ? (90) : (int.Parse(nAlertMode.InnerText));
+                _DFCompMode.PERCENTAGE = string.IsNullOrEmpty(nDFCompMode.InnerText) ? (90) : (int.Parse(nDFCompMode.InnerText));
             }
         }
 
