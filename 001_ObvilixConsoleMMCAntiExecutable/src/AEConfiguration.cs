@@ -1244,20 +1244,20 @@ namespace Obvilix.Console.MMC.AntiExecutable
             XmlElement PasswordNode = xmlDoc.CreateElement("PASSWORDS");
             PasswordNode.SetAttribute("enc","1");
             XmlElement AdminPasswordNode = xmlDoc.CreateElement("AEADMIN");
-            XmlElement AdminPasswordUserNode = xmlDoc.CreateElement("AETUSER");
+            XmlElement TUserPasswordNode = xmlDoc.CreateElement("AETUSER");
 
             AdminPasswordNode.SetAttribute("enable", _Passwords.AEADMINPSWDENABLED ? "1" : "0");
-            AdminPasswordUserNode.SetAttribute("enable", _Passwords.AETUSERPSWDENABLED ? "1" : "0");
+            TUserPasswordNode.SetAttribute("enable", _Passwords.AETUSERPSWDENABLED ? "1" : "0");
 
             XmlText AdminPasswordNodeValue = xmlDoc.CreateTextNode(_Passwords.AEADMINPSWD);
-            XmlText AdminPasswordUserNodeValue = xmlDoc.CreateTextNode(_Passwords.AETUSERPSWD);
+            XmlText TUserPasswordNodeValue = xmlDoc.CreateTextNode(_Passwords.AETUSERPSWD);
 
             rootNode.AppendChild(PasswordNode);
             PasswordNode.AppendChild(AdminPasswordNode);
-            PasswordNode.AppendChild(AdminPasswordUserNode);
+            PasswordNode.AppendChild(TUserPasswordNode);
 
             AdminPasswordNode.AppendChild(AdminPasswordNodeValue);
-            AdminPasswordUserNode.AppendChild(AdminPasswordUserNodeValue);
+            TUserPasswordNode.AppendChild(TUserPasswordNodeValue);
 
         }
 
@@ -1385,12 +1385,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             XmlElement AEAdminNode = xmlDoc.CreateElement("AEADMINS");
             rootNode.AppendChild(AEAdminNode);
-            foreach (AEUserInfo strAEAdmin in _NewAEAdminUser)
+            foreach (AEUserInfo aeAdmin in _NewAEAdminUser)
             {
                 XmlElement UserNode = xmlDoc.CreateElement("USER");
-                XmlText UserNodeValue = xmlDoc.CreateTextNode(strAEAdmin._AEUser);
+                XmlText UserNodeValue = xmlDoc.CreateTextNode(aeAdmin._AEUser);
                 XmlAttribute xAttribute = xmlDoc.CreateAttribute("group");
-                xAttribute.Value = strAEAdmin._bUser ? "0" : "1";
+                xAttribute.Value = aeAdmin._bUser ? "0" : "1";
                 UserNode.SetAttributeNode(xAttribute);
                 AEAdminNode.AppendChild(UserNode);
                 UserNode.AppendChild(UserNodeValue);
@@ -1401,12 +1401,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             XmlElement AETrustedNode = xmlDoc.CreateElement("AETRUSTEDUSERS");
             rootNode.AppendChild(AETrustedNode);
-            foreach (AEUserInfo strAETrustedNode in _NewAETrustedUser)
+            foreach (AEUserInfo aeTrustedUser in _NewAETrustedUser)
             {
                 XmlElement UserNode = xmlDoc.CreateElement("USER");
-                XmlText UserNodeValue = xmlDoc.CreateTextNode(strAETrustedNode._AEUser);
+                XmlText UserNodeValue = xmlDoc.CreateTextNode(aeTrustedUser._AEUser);
                 XmlAttribute xAttribute = xmlDoc.CreateAttribute("group");
-                xAttribute.Value = strAETrustedNode._bUser ? "0" : "1";
+                xAttribute.Value = aeTrustedUser._bUser ? "0" : "1";
                 UserNode.SetAttributeNode(xAttribute);
                 AETrustedNode.AppendChild(UserNode);
                 UserNode.AppendChild(UserNodeValue);
