@@ -422,7 +422,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 if (chkAddPolicy.Checked)
                 {
                     string strPolicyIds = "";
-                    List<string> strPolicyNames = new List<string>();
                     // Policy ids are joined with "|", for example "3|7". Each checked name must
                     // still be a key of _PolicyNameToSettings, since the list was filled from
                     // those keys.
@@ -474,7 +473,6 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 if (chkAddPolicy.Checked)
                 {
                     string strPolicyIds = "";
-                    List<string> strPolicyNames = new List<string>();
                     foreach (var strPolicy in chkListPolicies.CheckedItems)
                     {
                         if (!string.IsNullOrEmpty(strPolicyIds))
