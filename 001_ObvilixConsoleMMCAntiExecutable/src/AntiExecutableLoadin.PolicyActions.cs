@@ -549,7 +549,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                             // Images are extracted without their "Images/" prefix and are copied
                             // into an "Images" folder next to the saved report. For example,
                             // "Images/chart1.png" ends up as "<save folder>\Images\chart1.png".
-                            string tempReportFile = (string)reportFile.Clone();
+                            string tempReportFile = reportFile;
                             tempReportFile = tempReportFile.Replace("Images/", "");
                             string fileCreated = tempMergedReportFilePath + "\\" + tempReportFile;
                             if (System.IO.File.Exists(fileCreated))
