@@ -380,8 +380,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 // On any parse failure the text and CSV reports become empty strings rather than
                 // stopping the report.
                 m_tracer.Trace("AntiExecutableLoadin::GetReportAsText: ERROR: Unhandled Exception. " + e.Message);
-                string tmpString = "";
-                return tmpString;
+                return "";
             }
             return ReportOutText;
         }
