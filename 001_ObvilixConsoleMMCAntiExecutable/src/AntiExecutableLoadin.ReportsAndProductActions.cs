@@ -390,8 +390,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
             try
             {
                 String reportImagesPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Obvilix\\Obvilix Core 3\\Loadins\\Anti-Executable\\Images\\";
-                DirectoryInfo s = new DirectoryInfo(reportImagesPath);
-                foreach (FileInfo fileInfo in s.GetFiles())
+                DirectoryInfo imagesDir = new DirectoryInfo(reportImagesPath);
+                foreach (FileInfo fileInfo in imagesDir.GetFiles())
                 {
                     // Every file in the shared images folder is attached under an Images subfolder
                     // of the report; a missing folder is ignored.
