@@ -692,9 +692,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 taskActionParams.ActionId.ProductId.Equals(AELoadinConstants.AEProductId) &&
                 !taskActionParams.ActionId.Equals(AELoadinConstants.UninstallAntiExecutableActionId))
             {
-                EAELoadinActionFailureCode failureCode = EAELoadinActionFailureCode.failed;
-                failureCode = EAELoadinActionFailureCode.Error_RestartRequired_ActionNotAllowed;
-                failureResult = new AELoadinActionResult(failureCode);
+                failureResult = new AELoadinActionResult(EAELoadinActionFailureCode.Error_RestartRequired_ActionNotAllowed);
                 return false;
             }
             // 'NotInstalled'
@@ -703,17 +701,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 //If AE is in this state, allow only InstallAE
                 if ((aa & ActionAttributes.RequireAEInstalled) == ActionAttributes.RequireAEInstalled)
                 {
-                    EAELoadinActionFailureCode failureCode = EAELoadinActionFailureCode.failed;
-                    failureCode = EAELoadinActionFailureCode.Error_InstallNotAllowed;
-                    failureResult = new AELoadinActionResult(failureCode);
+                    failureResult = new AELoadinActionResult(EAELoadinActionFailureCode.Error_InstallNotAllowed);
                     return false;
                 }
                 //or if action is enable/disable protection, enable/disable kbm... this action is not allowed
                 if ((aa & ActionAttributes.RequireAEUnInstalled) == ActionAttributes.RequireAEUnInstalled)
                 {
-                    EAELoadinActionFailureCode failureCode = EAELoadinActionFailureCode.failed;
-                    failureCode = EAELoadinActionFailureCode.Error_UnInstallNotAllowed;
-                    failureResult = new AELoadinActionResult(failureCode);
+                    failureResult = new AELoadinActionResult(EAELoadinActionFailureCode.Error_UnInstallNotAllowed);
                     return false;
                 }
             }
