@@ -127,7 +127,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     || strDescription.Contains("Agregado a la Lista de control de ejecución como Permitir.")
                     || strDescription.Contains("Adicionado à lista de controle como Permitir."))
                 {
-                    iReturnValue = 8;
+                    iReturnValue = (int)EventLogType.CCLWhiteListed;
                 }
                 if (strDescription.Contains("Added to control list as Block.")
                     || strDescription.Contains("実行管理リストにブロックとして追加されました。")
@@ -137,7 +137,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     || strDescription.Contains("Agregado a la Lista de control de ejecución como Bloquear.")
                     || strDescription.Contains("Adicionado à lista de controle como Bloquear."))
                 {
-                    iReturnValue = 9;
+                    iReturnValue = (int)EventLogType.CCLBlacklisted;
                 }
                 if (strDescription.Contains("Backup Config Taken")
                     || strDescription.Contains("取得されたバックアップ構成")
@@ -156,8 +156,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     iReturnValue = 15;
                 }
 
-				// Only codes 8 and 9 carry a file path. This relies on EventLogType.CCLWhiteListed
-				// and CCLBlacklisted having the values 8 and 9 assigned above. The path is taken
+				// Only the two central-list codes assigned above carry a file path. The path is taken
 				// from the first '(' to the end, and the bracket is kept.
 				if (iReturnValue == (int)EventLogType.CCLWhiteListed || iReturnValue == (int)EventLogType.CCLBlacklisted)
 				{
