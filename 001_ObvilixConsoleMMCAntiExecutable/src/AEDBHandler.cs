@@ -519,11 +519,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// Get the count of Workstations in Maintenance
         /// </summary> 
         /// <param name="i_selectedWorkstations"></param>
-        /// <param name="i_iTEMWksCount"></param> 
+        /// <param name="o_iTEMWksCount"></param> 
         /// <returns></returns>
-        internal void GetAEOffOrMaintenaceWksCount(TaskWorkstations i_selectedWorkstations, out int i_iTEMWksCount)
+        internal void GetAEOffOrMaintenaceWksCount(TaskWorkstations i_selectedWorkstations, out int o_iTEMWksCount)
         {
-            i_iTEMWksCount = 0;
+            o_iTEMWksCount = 0;
             string sExpression = null;
             DataRow[] drRes = null;
 
@@ -536,7 +536,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     sExpression = "tbl064abc97_e328_46c6_aae1_55cd191408b0_Status_Protection="
                                   + (int)AEMessageIDs.MessageIDs.MSG_AES_PROTECTION_UNDER_MAINTENANCE;
                     drRes = objStatDataRes.DataTable.Select(sExpression);
-                    i_iTEMWksCount = drRes.Length;
+                    o_iTEMWksCount = drRes.Length;
                 }
             }
             catch (Exception expP)

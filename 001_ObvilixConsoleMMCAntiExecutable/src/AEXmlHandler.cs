@@ -599,13 +599,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// Description: Gets the Password for UserType (Admin/Trusted) from the XMLDoc
         /// </summary>
         /// <param name="i_strUserType"></param>
-        /// <param name="i_strPassword"></param>
+        /// <param name="o_strPassword"></param>
         /// <returns></returns>
-        public bool GetUserPwd(string i_strUserType, out string i_strPassword)
+        public bool GetUserPwd(string i_strUserType, out string o_strPassword)
         {
             m_Tracer.Trace("AEXmlHandler::GetUserPwd");
 
-            i_strPassword = "";
+            o_strPassword = "";
             if (string.IsNullOrEmpty(i_strUserType))
             {
                 return false;
@@ -624,7 +624,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     string strDecrypted;
                     if (MsiHelper.DecryptString(nodePwd.InnerText.ToString(), out strDecrypted))
                     {
-                        i_strPassword = strDecrypted;
+                        o_strPassword = strDecrypted;
                     }
                     fRet = true;
                 }
