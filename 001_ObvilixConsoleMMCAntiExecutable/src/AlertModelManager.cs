@@ -85,7 +85,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             }
             // Minus one millisecond is Timeout.Infinite. It is passed as the timer's period, so
             // the timer fires only once and is re-armed after each check.
-            TimeSpan dueTime = new TimeSpan(0, 0, 0, 0, -1);
+            TimeSpan infinitePeriod = new TimeSpan(0, 0, 0, 0, -1);
             DateTime dtSystemTime = DateTime.Now;
             // Seconds are dropped. For a check time of 02:30 at 14:10, the target moves to 02:30
             // tomorrow and the first wait is 12h20m.
@@ -97,7 +97,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 //Setting for next day
                 dtTargetTime = dtTargetTime.AddDays(1);
             }
-            TimeSpan period = dtTargetTime - dtSystemTime;
+            TimeSpan dueTime = dtTargetTime - dtSystemTime;
             // The callback only signals the event, so the checks run on this thread and never on a
             // thread-pool thread.
             System.Threading.Timer alertTimer = new System.Threading.Timer((evt) =>
@@ -105,8 +105,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
                                              ((AutoResetEvent)evt).Set();
                                           },
                                           alertEvent,
-                                          period,
-                                          dueTime);
+                                          dueTime,
+                                          infinitePeriod);
             lock (this)
             {
                 if (ownThread != _AlertModelDetectionThread)
@@ -136,10 +136,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
                             }
                         }
                         //Changing for 24 hours or 1 day.
-                        period = new TimeSpan(24, 0, 0);
+                        dueTime = new TimeSpan(24, 0, 0);
                         // The timer is re-armed 24 hours after the checks end, so the run time
                         // drifts later by however long the checks take.
-                        alertTimer.Change(period, dueTime);
+                        alertTimer.Change(dueTime, infinitePeriod);
                     }
                 } while (_ContinueAlertModelDetectionThread == true && ownThread == _AlertModelDetectionThread);
             }
