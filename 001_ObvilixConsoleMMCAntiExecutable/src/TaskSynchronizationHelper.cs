@@ -299,7 +299,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             switch (i_strTaskName)
             {
                 case "SetAEConfig":
-                    if (iTask == 106)
+                    if (iTask == (int)EAntiExecutableEvent.ConfigChange_Succeeded)
                     {
                         i_refResult = new AELoadinActionResult(EAELoadinActionFailureCode.no_failure);
                         bTaskDone = true;
@@ -308,7 +308,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 
 
                 case "Alert":
-                    if (iTask == 106)
+                    if (iTask == (int)EAntiExecutableEvent.ConfigChange_Succeeded)
                     {
                         i_refResult = new AELoadinActionResult(EAELoadinActionFailureCode.no_failure);
                         bTaskDone = true;
@@ -316,7 +316,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     break;
 
                 case "ApplyWhiteList":
-                    if (iTask == 107)
+                    if (iTask == (int)EAntiExecutableEvent.WLOrReScan_Succeeded)
                     {
                         i_refResult = new AELoadinActionResult(EAELoadinActionFailureCode.no_failure);
                         bTaskDone = true;
@@ -324,7 +324,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     break;
 
                 case "ApplyBlackList":
-                    if (iTask == 137)
+                    if (iTask == (int)EAntiExecutableEvent.BlackListChange_Succeeded)
                     {
                         i_refResult = new AELoadinActionResult(EAELoadinActionFailureCode.no_failure);
                         bTaskDone = true;
@@ -333,12 +333,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
                 case "InitiateLCLScan":
                     
-                    if (iTask == 107)
+                    if (iTask == (int)EAntiExecutableEvent.WLOrReScan_Succeeded)
                     {
                         i_refResult = new AELoadinActionResult(EAELoadinActionFailureCode.no_failure);
                         bTaskDone = true;
                     }
-                    if (iTask == 147  )
+                    if (iTask == (int)EAntiExecutableEvent.ReScan_Failed  )
                     {
                         i_refResult = new AELoadinActionResult(EAELoadinActionFailureCode.failed);
                         bTaskDone = true;
