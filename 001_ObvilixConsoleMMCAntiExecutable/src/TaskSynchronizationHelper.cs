@@ -380,57 +380,57 @@ namespace Obvilix.Console.MMC.AntiExecutable
             switch (i_strStatusName)
             {
                 case "Protection":
-                    if (i_iModeState == -100)
+                    if (i_iModeState == (int)EModeStates.eInvalid)
                     {
                         if (i_bIsEnable)
                         {
-                            bCompareResult = iStatusNumber == 1100;
+                            bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.ProtectionEnabled;
                         }
                         else
                         {
-                            bCompareResult = iStatusNumber == 1101;
+                            bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.ProtectionDisabled;
                         }
                     }
-                    if (i_iModeState == 2003)
+                    if (i_iModeState == (int)EModeStates.eMaintenance)
                     {
-                        bCompareResult = iStatusNumber == 1102;
+                        bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.MaintenanceEnabled;
                     }
-                    if (i_iModeState == 2004)
+                    if (i_iModeState == (int)EModeStates.eTEMode)
                     {
-                        bCompareResult = iStatusNumber == 1103 ;
+                        bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.TEModeEnabled ;
                     }
                     break;
 
                 case "StealthMode":
                     if (i_bIsEnable)
                     {
-                        bCompareResult = iStatusNumber == 1300;
+                        bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.StealthModeEnabled;
                     }
                     else
                     {
-                        bCompareResult = iStatusNumber == 1301;
+                        bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.StealthModeDisabled;
                     }                    
                     break;
 
                 case  "Logging":
                     if (i_bIsEnable)
                     {
-                        bCompareResult = iStatusNumber == 1200;
+                        bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.LoggingEnabled;
                     }
                     else
                     {
-                        bCompareResult = iStatusNumber == 1201;
+                        bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.LoggingDisabled;
                     }                    
                     break;
 
                 case "KeyboardMouse":
                     if (i_bIsEnable)
                     {
-                        bCompareResult = iStatusNumber == 1400;
+                        bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.KeyboardMouseEnabled;
                     }
                     else
                     {
-                        bCompareResult = iStatusNumber == 1401;
+                        bCompareResult = iStatusNumber == (int)EAntiExecutableEvent.KeyboardMouseDisabled;
                     }                    
                     break;
 
