@@ -185,7 +185,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// Polls one status item until CheckTaskStatus matches the expected code. The same rule
         /// applies: the timeout must be an exact multiple of the polling delay.
         /// </summary>
-        public TaskActionResult WaitForTaskStatus(Boolean i_bIsEnable , int i_iTaskTimeOut, WorkstationId i_WorkstationId, string i_strStatusName, int i_bTEMOrMaintenanceMode)
+        public TaskActionResult WaitForTaskStatus(Boolean i_bIsEnable , int i_iTaskTimeOut, WorkstationId i_WorkstationId, string i_strStatusName, int i_iModeState)
         {
             int iStatusPullingTimeDelayInSeconds = AELoadinConstants.iStatusPullingTimeDelayInSeconds;
             int iTimeOut = 0;
@@ -199,7 +199,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
                 string strStatus = m_aeDBHandler.GetStatusItemRecentValue(i_WorkstationId, i_strStatusName);
 
-                bCompareStatusResult = CheckTaskStatus( i_bIsEnable, strStatus, i_strStatusName, i_bTEMOrMaintenanceMode);
+                bCompareStatusResult = CheckTaskStatus( i_bIsEnable, strStatus, i_strStatusName, i_iModeState);
 
 
                 if (iTimeOut == i_iTaskTimeOut)
