@@ -150,10 +150,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
             int resultCode = -1;
 
             // Value handed to WaitForTaskStatus: 2004 when enabling, -100 when disabling.
-            int iTimeOut = 2004;
+            int iModeState = (int)EModeStates.eTEMode;
 
             if (bStatus)
-                iTimeOut = -100;
+                iModeState = (int)EModeStates.eInvalid;
 
             returnValue = (int)NetComm.RetrieveParamValue(objOutArray, "ReturnValue");
             resultCode = (int)NetComm.RetrieveParamValue(objOutArray, "ResultCode");
@@ -172,7 +172,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                                                                     iRetryLimit,
                                                                     workstationId,
                                                                     "Protection",
-                                                                    iTimeOut);
+                                                                    iModeState);
             }
             else
             {
