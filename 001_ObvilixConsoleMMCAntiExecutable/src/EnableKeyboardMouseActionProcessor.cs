@@ -113,9 +113,9 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
 				// Task has been scheduled and should wait for its particular Action Result value to arrive.
 				TaskSynchronizationHelper tsHelper = new TaskSynchronizationHelper(objDsah);
-				// Waits for the "KeyboardMouse" status to match bStatus, passing -100 as the final
-				// argument.
-				result = tsHelper.WaitForTaskStatus(bStatus, iTimeout, workstationId, "KeyboardMouse", -100);
+				// Waits for the "KeyboardMouse" status to match bStatus, passing EModeStates.eInvalid as
+				// the final argument.
+				result = tsHelper.WaitForTaskStatus(bStatus, iTimeout, workstationId, "KeyboardMouse", (int)EModeStates.eInvalid);
 			}
 			else if ( 1244 == resultCode )
 			{

@@ -109,9 +109,9 @@ namespace Obvilix.Console.MMC.AntiExecutable
 				TaskSynchronizationHelper tsHelper = new TaskSynchronizationHelper(objDsah);
 				// Poll count, not a time. Period 300 with span 5 gives 60 polls.
 				int iTimeout = (int)(taskActionParams.TaskTimeOutPeriod / AELoadinConstants.iWaitTimeSpanForTask);
-				// Unlike the enable/disable processors, this passes 2003 as the final argument
-				// instead of -100.
-				result = tsHelper.WaitForTaskStatus(bStatus, iTimeout, workstationId, "Protection", 2003);
+				// Unlike the enable/disable processors, this passes EModeStates.eMaintenance as the
+				// final argument instead of eInvalid.
+				result = tsHelper.WaitForTaskStatus(bStatus, iTimeout, workstationId, "Protection", (int)EModeStates.eMaintenance);
 			}
 			else if ( 1244 == resultCode )
 			{
