@@ -49,8 +49,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
 			
 			// Defaults to Mode 1001 with State 2001, the enable request. Index 5 holds the State
 			// value.
-			object[] inputParam = new object[]{"Mode","int",1001,
-						"State", "int", 2001};
+			object[] inputParam = new object[]{"Mode","int",(int)EMode.eKeyboardMouse,
+						"State", "int", (int)EModeStates.eEnable};
 			CWMIPasswordHandler objCWMI = new CWMIPasswordHandler(info, NetComm);
 
 			if (WksInfoHelper.IsWksHasValidLicense(info, ref actionResult, NetComm) == true
@@ -72,7 +72,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 					if (enableKeyboardParams.ActionId.Equals(AELoadinConstants.EnableKeyboardMouseActionId) == false)
 					{
 						bStatus = false;
-						inputParam[5] = 2000;
+						inputParam[5] = (int)EModeStates.eDisable;
 					}
 
 					object[] outputParam;

@@ -61,8 +61,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
 						// Mode 1003 with State 2000 already set, because this path only disables.
 						// It needs no schedule wait.
-						object[] input = new object[]{	"Mode", "int", 1003,
-														"State", "int", 2000 };
+						object[] input = new object[]{	"Mode", "int", (int)EMode.eProtection,
+														"State", "int", (int)EModeStates.eDisable };
 
 						if (objCWMI.PrepareInputParam(ref actionResult, ref input) != true)
 						{
@@ -80,8 +80,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
 					}
 				}
 				
-				object[] inputParam = new object[]{"Mode", "int", 1003,
-													"State", "int", 2001 };
+				object[] inputParam = new object[]{"Mode", "int", (int)EMode.eProtection,
+													"State", "int", (int)EModeStates.eEnable };
 
 				if (WksInfoHelper.IsWksHasValidLicense(info, ref actionResult, NetComm) == true 
 					&& (objCWMI.PrepareInputParam(ref actionResult, ref inputParam) == true))
@@ -93,7 +93,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     // still hold the State value.
                     if (bStatus == false)
                     {
-                        inputParam[5] = 2000;
+                        inputParam[5] = (int)EModeStates.eDisable;
                     }
 
 					object[] outputParam;
