@@ -155,9 +155,9 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
 			if (info.TaskActionParams.GetType() == typeof(GetAEConfigActionParams))
 			{
-				// 7001 keeps the GetAEConfigActionResult and the configuration it carries.
+				// no_failure keeps the GetAEConfigActionResult and the configuration it carries.
 				// Rewrapping any other code drops that configuration.
-				if (actionResult.ResultCode == 7001)
+				if (actionResult.ResultCode == (int)EAELoadinActionFailureCode.no_failure)
 					result = actionResult;
 				else
 					result = new AELoadinActionResult((EAELoadinActionFailureCode)actionResult.ResultCode);
