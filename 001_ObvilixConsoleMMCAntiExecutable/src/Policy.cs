@@ -398,13 +398,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
             if (importAll || options == PolicySaveLoadOptions.Settings)
             {
                 // The settings are only trusted from a file that was saved with everything.
-                if (filteredOptions != 1) // If All Parts are not imported, then restrict import of policy settings otherwise
+                if (filteredOptions != (int)PolicySaveLoadOptions.All) // If All Parts are not imported, then restrict import of policy settings otherwise
                     return ImportActionResult.PolicyItemNotFound;
                 FillPolicySettings(rootElement);
             }
             if (importAll ||  options == PolicySaveLoadOptions.Files)
             {
-                if (filteredOptions == 4 || filteredOptions == 1)
+                if (filteredOptions == (int)PolicySaveLoadOptions.Files || filteredOptions == (int)PolicySaveLoadOptions.All)
                 {
                     // The rule lists are replaced in sections. With All, an early return on a
                     // later part leaves the earlier parts already replaced.
@@ -417,7 +417,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             }
             if (importAll || options == PolicySaveLoadOptions.Folders)
             {
-                if (filteredOptions == 8 || filteredOptions == 1)
+                if (filteredOptions == (int)PolicySaveLoadOptions.Folders || filteredOptions == (int)PolicySaveLoadOptions.All)
                 {
                     FillFolderRules(rootElement.Element("POLICYECL"));
                 }
@@ -428,7 +428,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             }
             if (importAll || options == PolicySaveLoadOptions.Publishers)
             {
-                if (filteredOptions == 16 || filteredOptions == 1)
+                if (filteredOptions == (int)PolicySaveLoadOptions.Publishers || filteredOptions == (int)PolicySaveLoadOptions.All)
                 {
                     // If eType claims publishers but the POLICYECL element is missing, .Element on
                     // null throws. FromXmlFile catches that and reports it as Failed.
