@@ -642,7 +642,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                                                 {
                                                     // RulePattern 1 is a rule for the whole publisher,
                                                     // with no product, file or version given.
-                                                    RulePattern = 1,
+                                                    RulePattern = (int)RuleTypes.Publisher,
                                                     PublisherName = item.ElementValue<string>("PUBLISHER"),
                                                     PublisherSerialNo = item.ElementValue<string>("SIGNATURE")
                                                 }).ToList();
@@ -679,7 +679,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     {
                         pubrules.Add(new PublisherRuleInfo
                         {
-                            RulePattern = 1,
+                            RulePattern = (int)RuleTypes.Publisher,
                             PublisherSerialNo = publisherSerialNo,
                             PublisherName = pubName
                         });
@@ -694,7 +694,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                             {
                                 pubrules.Add(new PublisherRuleInfo
                                 {
-                                    RulePattern = 2,
+                                    RulePattern = (int)RuleTypes.PublisherProduct,
                                     PublisherName = pubName,
                                     PublisherSerialNo = publisherSerialNo,
                                     ProductName = productName
@@ -710,7 +710,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                                     {
                                         pubrules.Add(new PublisherRuleInfo
                                         {
-                                            RulePattern = 3,
+                                            RulePattern = (int)RuleTypes.PublisherProductFile,
                                             PublisherName = pubName,
                                             PublisherSerialNo = publisherSerialNo,
                                             ProductName = productName,
@@ -725,7 +725,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                                             string fileVersion = version.AttributeValue<string>("Name");
                                             pubrules.Add(new PublisherRuleInfo
                                                {
-                                                   RulePattern = 4,
+                                                   RulePattern = (int)RuleTypes.PublisherProductFileVersion,
                                                    PublisherName = pubName,
                                                    PublisherSerialNo = publisherSerialNo,
                                                    ProductName = productName,
@@ -756,17 +756,17 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 return;
 
             List<PolicyRule> policyRules = new List<PolicyRule>();
-            List<PublisherRuleInfo> pubLevelRules = publisherRules.Where(rule => rule.RulePattern == 1).ToList();
+            List<PublisherRuleInfo> pubLevelRules = publisherRules.Where(rule => rule.RulePattern == (int)RuleTypes.Publisher).ToList();
             List<PolicyRule> pubLevelPolicyHashRules = GetPublisherLevelRules(pubLevelRules);
             if (pubLevelPolicyHashRules.Any())
                 policyRules.AddRange(pubLevelPolicyHashRules);
 
-            List<PublisherRuleInfo> fileVersionLevelRules = publisherRules.Where(rule => rule.RulePattern == 4).ToList();
+            List<PublisherRuleInfo> fileVersionLevelRules = publisherRules.Where(rule => rule.RulePattern == (int)RuleTypes.PublisherProductFileVersion).ToList();
             List<PolicyRule> fileVersionLevelPolicyHashRules = GetFileVersionLevelRules(fileVersionLevelRules);
             if (fileVersionLevelPolicyHashRules.Any())
                 policyRules.AddRange(fileVersionLevelPolicyHashRules);
             
-            List<PublisherRuleInfo> fileProductLevelRules = publisherRules.Where(rule => rule.RulePattern == 2 || rule.RulePattern == 3).ToList();
+            List<PublisherRuleInfo> fileProductLevelRules = publisherRules.Where(rule => rule.RulePattern == (int)RuleTypes.PublisherProduct || rule.RulePattern == (int)RuleTypes.PublisherProductFile).ToList();
             if (fileProductLevelRules.Any())
             {
                 CentralListFileManager listManager = new CentralListFileManager(OwnerConsole, ProductInfo);
@@ -826,7 +826,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             foreach (PublisherRuleInfo pubInfo in pubLevelRules)
             {
                 PolicyRule rule = new PolicyRule();
-                rule.RulePattern = 1;
+                rule.RulePattern = (int)RuleTypes.Publisher;
                 rule.PublisherInformation = new PublisherInformation
                                             {
                                                 Name = pubInfo.PublisherName,
@@ -850,7 +850,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
             foreach (PublisherRuleInfo fileInfo in fileLevelRules)
             {
                 PolicyRule rule = new PolicyRule();
-                rule.RulePattern = 4;
+                rule.RulePattern = (int)RuleTypes.PublisherProductFileVersion;
                 rule.FileInformation = new FileInformation
                                        {
                                            FileName = fileInfo.FileName,
@@ -944,7 +944,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 rule.Allowed = bAllowed;
                 rule.AddedDate = DateTime.Now;
                 rule.ECLItemId = 0;
-                rule.RulePattern = 0;
+                rule.RulePattern = (int)RuleTypes.File;
                 rule.Trusted = fileInfo.Trusted;
                 FileRules.Add(rule);
             }
@@ -966,7 +966,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 rule.Allowed = bAllowed;
                 rule.AddedDate = DateTime.Now;
                 rule.ECLItemId = 0;
-                rule.RulePattern = 5;
+                rule.RulePattern = (int)RuleTypes.Folder;
                 FolderRules.Add(rule);
             }
         }
@@ -989,11 +989,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// <param name="rule">the rule to be added to the policy</param>
         public void AddRule(PolicyRule rule)
         {
-            if (rule.RulePattern == 0)
+            if (rule.RulePattern == (int)RuleTypes.File)
             {
                 _FileRules.Add(rule);
             }
-            else if (rule.RulePattern == 5)
+            else if (rule.RulePattern == (int)RuleTypes.Folder)
             {
                 _FoldersRules.Add(rule);
             }
@@ -1033,7 +1033,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     publisherInfo.Name = rule.PublisherInformation.Name;
                     // An existing entry with the same serial number is replaced whole, and any
                     // products merged into it earlier are lost. Rule order therefore matters.
-                    publisherInfo.Enabled = ( rule.RulePattern == 1 );
+                    publisherInfo.Enabled = ( rule.RulePattern == (int)RuleTypes.Publisher );
                     publisherInfo.Products = new Dictionary<string, PolicyProductInfo>();
                     if (_AllPolicyPublisherInfo.ContainsKey(publisherInfo.SerialNumber))
                     {
@@ -1050,10 +1050,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 PolicyFileVersionInfo fileVersionInfo = new PolicyFileVersionInfo();
                 fileVersionInfo.Name = rule.FileInformation.Version;
                 fileVersionInfo.Signature = rule.FileInformation.Signature;
-                fileVersionInfo.Enabled = ( rule.RulePattern == 4 );
+                fileVersionInfo.Enabled = ( rule.RulePattern == (int)RuleTypes.PublisherProductFileVersion );
                 PolicyFileInfo fileInformation = new PolicyFileInfo();
                 fileInformation.Name = rule.FileInformation.FileName;
-                fileInformation.Enabled = (rule.RulePattern >= 3 && rule.RulePattern <= 4 );
+                fileInformation.Enabled = (rule.RulePattern >= (int)RuleTypes.PublisherProductFile && rule.RulePattern <= (int)RuleTypes.PublisherProductFileVersion );
                 fileInformation.Versions = new Dictionary<string, PolicyFileVersionInfo>();
                 m_Tracer.Trace("***### In AntiExecutable.Policy.AddToPublisherRule, fileVersionInfo.Name: " + fileVersionInfo.Name);
                 fileInformation.Versions.Add(fileVersionInfo.Name, fileVersionInfo);
@@ -1063,7 +1063,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     rule.FileInformation.ProductName = "Unknown";
                 }
                 productInfo.Name = rule.FileInformation.ProductName;
-                productInfo.Enabled = (rule.RulePattern >= 2 && rule.RulePattern <= 4 );
+                productInfo.Enabled = (rule.RulePattern >= (int)RuleTypes.PublisherProduct && rule.RulePattern <= (int)RuleTypes.PublisherProductFileVersion );
                 productInfo.Files = new Dictionary<string, PolicyFileInfo>();
                 m_Tracer.Trace("***### In AntiExecutable.Policy.AddToPublisherRule, fileVersionInfo.Name: " + fileVersionInfo.Name);
                 productInfo.Files.Add(fileInformation.Name, fileInformation);
@@ -1071,7 +1071,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 publisherInformation.Name = rule.FileInformation.PublisherInfo.Name;
                 // Pattern 1 is handled above, so every file-based rule reaching here marks the new
                 // publisher entry enabled.
-                publisherInformation.Enabled = (rule.RulePattern >= 1 && rule.RulePattern <= 4 );
+                publisherInformation.Enabled = (rule.RulePattern >= (int)RuleTypes.Publisher && rule.RulePattern <= (int)RuleTypes.PublisherProductFileVersion );
                 publisherInformation.SerialNumber = rule.FileInformation.PublisherInfo.SerialNumber;
                 publisherInformation.Products = new Dictionary<string, PolicyProductInfo>();
                 m_Tracer.Trace("***### In AntiExecutable.Policy.AddToPublisherRule, productInfo.Name: " + productInfo.Name);
