@@ -35,7 +35,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 }
                 // Three slots are added, one each for name, type and value. The pre-decrements
                 // fill them from the end, so the name lands first in order.
-                int paraCount = (InputParam != null) ? (int)(InputParam.Length + 3) : 3;
+                int paraCount = (InputParam != null) ? InputParam.Length + 3 : 3;
                 Array.Resize<Object>(ref InputParam, paraCount);
                 InputParam[--paraCount] = i_Password;
                 InputParam[--paraCount] = "string";
