@@ -374,18 +374,18 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// </summary>
         private bool ShowBrowseDialog(ref String o_Selection, ref bool o_subFolders, ref String o_comment)
         {
-            IntPtr pInt1 = IntPtr.Zero;
+            IntPtr selectionPtr = IntPtr.Zero;
             // The comment goes in as a BSTR, and whatever pointer the call hands back is read and
             // freed below.
             IntPtr allowCommentPtr = Marshal.StringToBSTR(o_comment);
 
             // allowCommentPtr has description for aewl policy
-            bool retValue = AELoadinConstants.BrowsePublishers(ref pInt1, ref o_subFolders, ref allowCommentPtr);
+            bool retValue = AELoadinConstants.BrowsePublishers(ref selectionPtr, ref o_subFolders, ref allowCommentPtr);
 
-            if (pInt1 != IntPtr.Zero)
+            if (selectionPtr != IntPtr.Zero)
             {
-                o_Selection = Marshal.PtrToStringBSTR(pInt1);
-                Obvilix.Console.MMC.AntiExecutable.AELoadinConstants.SysFreeString(pInt1);
+                o_Selection = Marshal.PtrToStringBSTR(selectionPtr);
+                Obvilix.Console.MMC.AntiExecutable.AELoadinConstants.SysFreeString(selectionPtr);
             }
 
             if (allowCommentPtr != IntPtr.Zero)
