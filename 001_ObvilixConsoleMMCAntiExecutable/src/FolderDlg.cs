@@ -572,14 +572,14 @@ namespace Obvilix.Console.MMC.AntiExecutable
             {
                 single = true;
                 bool bIsAllowed = dgRow.Cells["AEAction"].Value.Equals(AEResourceManager.GetString("tag_common_Allow"));
-                int tempall = bIsAllowed ? 1: 0;
+                int iRowIsAllow = bIsAllowed ? 1: 0;
                 if (iIsallow == -1)
                 {
-                    iIsallow = tempall;
+                    iIsallow = iRowIsAllow;
                 }
                 else
                 {
-                    if (tempall != iIsallow)
+                    if (iRowIsAllow != iIsallow)
                     {
                         single = false;
                         break;
