@@ -83,8 +83,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
                 if (dgvFiles.SortOrder == SortOrder.Descending)
                 {
-                    var dbl = from i in RowIndexes orderby i descending select i;
-                    RowIndexes = dbl.ToList();
+                    var descendingIndexes = from i in RowIndexes orderby i descending select i;
+                    RowIndexes = descendingIndexes.ToList();
                 }
                 else if (dgvFiles.SortOrder == SortOrder.Ascending)
                 {
@@ -134,8 +134,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 }
                 else if (dgvFiles.SortOrder == SortOrder.Ascending)
                 {
-                    var dbl = from i in RowIndexes orderby i descending select i;
-                    RowIndexes = dbl.ToList();
+                    var descendingIndexes = from i in RowIndexes orderby i descending select i;
+                    RowIndexes = descendingIndexes.ToList();
                 }
 
                 foreach (int rowIndex in RowIndexes)

@@ -256,7 +256,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 // the two handlers in step when changing either.
                 if (dgvFolders.SortOrder == SortOrder.Descending)
                 {
-                    var sortedList = selectedRows.OrderByDescending(dbl => dbl);
+                    var sortedList = selectedRows.OrderByDescending(index => index);
                     selectedRows = sortedList.ToList();
                 }
                 else if (dgvFolders.SortOrder == SortOrder.Ascending)
@@ -304,7 +304,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 }
                 else if (dgvFolders.SortOrder == SortOrder.Ascending)
                 {
-                    var sortedList = selectedRows.OrderByDescending(dbl => dbl);
+                    var sortedList = selectedRows.OrderByDescending(index => index);
                     selectedRows = sortedList.ToList();
                 }
                 foreach (int rowIndex in selectedRows)
