@@ -268,8 +268,8 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 }
 
                 byte[] b = Convert.FromBase64String(strImageString);
-                MemoryStream ms2 = new MemoryStream(b, 0, b.Length);
-                Bitmap memBitmap = new Bitmap(ms2);
+                MemoryStream imageStream = new MemoryStream(b, 0, b.Length);
+                Bitmap memBitmap = new Bitmap(imageStream);
                 memBitmap.Save(alertFilePath, System.Drawing.Imaging.ImageFormat.Bmp);
                 BImageSaved = true;
             }
