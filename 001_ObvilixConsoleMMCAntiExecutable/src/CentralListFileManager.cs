@@ -40,11 +40,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
             // call throws.
             bool bIsCentralListEmpty = false;
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    bIsCentralListEmpty = sample.IsCentralListEmpty();
+                    bIsCentralListEmpty = service.IsCentralListEmpty();
                 }
                 catch (Exception ex)
                 {
@@ -56,7 +56,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         public void AddFilesInfo(List<FileInformation> filesInfo, UpdatePolicyInfo updatePolicyInfo)
         {
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
@@ -67,7 +67,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     do
                     {
                         List<FileInformation> fileInformation = filesInfo.GetRange(0, ((filesInfo.Count > ChunkSize) ? ChunkSize : filesInfo.Count));
-                        sample.InsertFiles(fileInformation, updatePolicyInfo);
+                        service.InsertFiles(fileInformation, updatePolicyInfo);
                         // The chunk is removed from the caller's list only after InsertFiles
                         // returns. If a call throws, the list still holds the failed chunk and
                         // everything after it, and the loop stops there.
@@ -85,7 +85,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         public void RemoveFileInfo(List<int> removedFileId)
         {
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
@@ -99,7 +99,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                         // the service call. If RemoveFileInfo throws, that chunk is already gone
                         // from the list even though the service may not have removed it.
                         removedFileId.RemoveRange(0, removeFileId.Count);
-                        sample.RemoveFileInfo(removeFileId);
+                        service.RemoveFileInfo(removeFileId);
                     }
                 }
                 catch (Exception ex)
@@ -113,7 +113,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             List<FileInformation> allFilesInfo = new List<FileInformation>();
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
@@ -121,12 +121,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     // GetFileInformation call bounded. For 2300 ids, that makes three calls of
                     // 1000, 1000 and 300. If a chunk fails, the records gathered so far are still
                     // returned.
-                    List<int> fileIds = sample.GetAllFileIds();
+                    List<int> fileIds = service.GetAllFileIds();
                     while (fileIds.Any())
                     {
                         List<int> chunkIds = fileIds.Take(ChunkSize).ToList();
                         fileIds.RemoveRange(0, chunkIds.Count);
-                        List<FileInformation> fileInfo = sample.GetFileInformation(chunkIds);
+                        List<FileInformation> fileInfo = service.GetFileInformation(chunkIds);
                         allFilesInfo.AddRange(fileInfo);
                     }
                 }
@@ -140,12 +140,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
         public void UpdateFileInfo(Dictionary<string, string> ModifiedFileInfo)
         {
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // The dictionary is passed in a single call, without chunking.
-                    sample.UpdateFileInfo(ModifiedFileInfo);
+                    service.UpdateFileInfo(ModifiedFileInfo);
                 }
                 catch (Exception ex)
                 {
@@ -158,12 +158,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             List<string> allPublisherNames = new List<string>();
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // On failure the empty list created above is returned.
-                    allPublisherNames = sample.GetAllPublisherNames();
+                    allPublisherNames = service.GetAllPublisherNames();
                 }
                 catch (Exception ex)
                 {
@@ -177,18 +177,18 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             Dictionary<string, List<FileInformation>> allFilesSignedPublishers = new Dictionary<string, List<FileInformation>>();
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // The service returns ids first, and the full records are fetched ChunkSize
                     // ids at a time. The returned id list is consumed by the loop.
-                    List<int> fileIds = sample.GetAllFileIdsSignedByPublishers(PublisherNames);
+                    List<int> fileIds = service.GetAllFileIdsSignedByPublishers(PublisherNames);
                     while (fileIds.Any())
                     {
                         List<int> chunkIds = fileIds.Take(ChunkSize).ToList();
                         fileIds.RemoveRange(0, chunkIds.Count);
-                        List<FileInformation> fileInfo = sample.GetFileInformation(chunkIds);
+                        List<FileInformation> fileInfo = service.GetFileInformation(chunkIds);
                         foreach (FileInformation item in fileInfo)
                         {
                             // Files are grouped by the name of their publisher, so
@@ -216,12 +216,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
         internal void RemovePublisher(List<string> publisherNames)
         {
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // All names are sent in a single call, without chunking.
-                    sample.RemovePublisher(publisherNames);
+                    service.RemovePublisher(publisherNames);
                 }
                 catch (Exception ex)
                 {
@@ -233,12 +233,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             List<PolicyRule> validPublisherRules = new List<PolicyRule>();
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // On failure the empty list created above is returned.
-                    validPublisherRules = sample.GetValidPublisherRules(publisherRules);
+                    validPublisherRules = service.GetValidPublisherRules(publisherRules);
                 }
                 catch (Exception ex)
                 {
@@ -252,16 +252,16 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             List<FileInformation> fileInfo = new List<FileInformation>();
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 // This method has no try/catch, so a service failure reaches the caller instead of
                 // being traced. Files already fetched are then not returned.
-                List<int> fileIds = sample.GetCCLFileHistory(startDate, endDate);
+                List<int> fileIds = service.GetCCLFileHistory(startDate, endDate);
                 while (fileIds.Any())
                 {
                     List<int> chunkIds = fileIds.Take(ChunkSize).ToList();
                     fileIds.RemoveRange(0, chunkIds.Count);
-                    List<FileInformation> fileInformation = sample.GetFileInformation(chunkIds);
+                    List<FileInformation> fileInformation = service.GetFileInformation(chunkIds);
                     fileInfo.AddRange(fileInformation);
                 }
             });
@@ -271,10 +271,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             List<PublisherInformation> publisherInfo = null;
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 // Also has no try/catch. The result is null if the delegate never assigns it.
-                publisherInfo = sample.GetCCLPublisherHistory(startDate, endDate);
+                publisherInfo = service.GetCCLPublisherHistory(startDate, endDate);
             });
             return publisherInfo;
         }
@@ -285,11 +285,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
             // Callers must check for null.
             List<string> allPolicyName = null;
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    allPolicyName = sample.GetPoliciesNameUsesPublisher(publisherName);
+                    allPolicyName = service.GetPoliciesNameUsesPublisher(publisherName);
                 }
                 catch (Exception ex)
                 {
@@ -303,18 +303,18 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             List<PublisherInformation> publishersInfo = new List<PublisherInformation>();
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // Publishers are fetched in chunks of ChunkSize. Only the dictionary values
                     // are kept, so the ids are dropped from the result.
-                    List<int> publisherIds = sample.GetPublisherIdsWithoutAnyFile();
+                    List<int> publisherIds = service.GetPublisherIdsWithoutAnyFile();
                     while (publisherIds.Any())
                     {
                         List<int> chunkIds = publisherIds.Take(ChunkSize).ToList();
                         publisherIds.RemoveRange(0, chunkIds.Count);
-                        Dictionary<int, PublisherInformation> publishersInformation = sample.GetPublisherInfo(chunkIds);
+                        Dictionary<int, PublisherInformation> publishersInformation = service.GetPublisherInfo(chunkIds);
                         publishersInfo.AddRange(publishersInformation.Values);
                     }
                 }
@@ -330,12 +330,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             Dictionary<string, List<PublisherInformation>> publishersInformation = new Dictionary<string, List<PublisherInformation>>();
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // On failure the empty dictionary created above is returned.
-                    publishersInformation = sample.GetPublishersInformation(publisherNames);
+                    publishersInformation = service.GetPublishersInformation(publisherNames);
                 }
                 catch (Exception ex)
                 {
@@ -348,13 +348,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
         internal void UpdatePublishers(Dictionary<string, List<string>> publishersInfo, string userName, string computerName)
         {
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // The user and computer names are passed through to the service together with
                     // the changes.
-                    sample.UpdatePublishers(publishersInfo, userName, computerName);
+                    service.UpdatePublishers(publishersInfo, userName, computerName);
                 }
                 catch (Exception ex)
                 {
@@ -368,11 +368,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
             // The result is an empty string when the call fails.
             string serverName = "";
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    serverName = sample.GetServerName(selectedServerId);
+                    serverName = service.GetServerName(selectedServerId);
                 }
                 catch (Exception ex)
                 {
@@ -387,11 +387,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
             // The result is null on failure, so callers must check for null.
             InUseFileInfo usedFileInfo = null;
             ClientFactory factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    usedFileInfo = sample.GetInUseFileInfo(selectedFileIds);
+                    usedFileInfo = service.GetInUseFileInfo(selectedFileIds);
                 }
                 catch (Exception ex)
                 {

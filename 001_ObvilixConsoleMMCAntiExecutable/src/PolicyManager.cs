@@ -26,7 +26,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             Policy policy = null;
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
@@ -44,7 +44,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                         var chunk = ruleIds.Take(ChunkSize).ToList();
                         ruleIds.RemoveRange(0, chunk.Count);
 
-                        var rules = sample.GetPolicyRules(chunk);
+                        var rules = service.GetPolicyRules(chunk);
                         policy.AddRangeRule(rules);
                     }
                 }
@@ -66,11 +66,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
             // instead of raising, so callers must check for it.
             Dictionary<string, PolicySettings> policyNameToSettings = null;
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    policyNameToSettings = sample.GetAllPolicySettings();
+                    policyNameToSettings = service.GetAllPolicySettings();
                 }
                 catch (Exception e)
                 {
@@ -85,11 +85,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             PolicySettings policySettings = null;
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    policySettings = sample.GetPolicySettings(policyId);
+                    policySettings = service.GetPolicySettings(policyId);
                 }
                 catch (Exception e)
                 {
@@ -104,13 +104,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             PolicySettings policySettings = null;
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
                     // A new policy is a copy of the default policy under the new name. Null is
                     // returned if the copy fails.
-                    policySettings = sample.CopyPolicy(AELoadinConstants.defaultPolicyName, newPolicyName);
+                    policySettings = service.CopyPolicy(AELoadinConstants.defaultPolicyName, newPolicyName);
                 }
                 catch (Exception e)
                 {
@@ -125,11 +125,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         {
             PolicySettings policySettings = null;
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    policySettings = sample.CopyPolicy(sourcePolicyName, destinationPolicyName);
+                    policySettings = service.CopyPolicy(sourcePolicyName, destinationPolicyName);
                 }
                 catch (Exception e)
                 {
@@ -143,11 +143,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         internal void DeletePolicy(Int32 policyId)
         {
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    sample.DeletePolicy(policyId);
+                    service.DeletePolicy(policyId);
                 }
                 catch (Exception e)
                 {
@@ -159,11 +159,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         internal void RenamePolicy(string oldPolicyName, string newPolicyName)
         {
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    sample.RenamePolicy(oldPolicyName, newPolicyName);
+                    service.RenamePolicy(oldPolicyName, newPolicyName);
                 }
                 catch (Exception e)
                 {
@@ -175,11 +175,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
         internal void UpdatePolicy(Policy policy)
         {
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
-            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, sample =>
+            factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
                 try
                 {
-                    sample.UpdatePolicySettings(policy.Settings);
+                    service.UpdatePolicySettings(policy.Settings);
 
                     var rules = new List<PolicyRule>();
                     var policyRules = policy.GetPolicyRules();
@@ -198,7 +198,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     // are skipped. The error is only traced and the caller is not told.
                     if (policy.RemovedRuleIds.Any())
                     {
-                        sample.RemovePolicyRules(policy.Settings.Id, policy.RemovedRuleIds);
+                        service.RemovePolicyRules(policy.Settings.Id, policy.RemovedRuleIds);
                     }
 
                     // Sent in batches of ChunkSize, as in GetPolicy.
@@ -207,7 +207,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                         var chunk = rules.Take(ChunkSize).ToList();
                         rules.RemoveRange(0, chunk.Count);
 
-                        sample.UpdatePolicyRules(policy.Settings.Id, chunk);
+                        service.UpdatePolicyRules(policy.Settings.Id, chunk);
                     }
 
                 }
