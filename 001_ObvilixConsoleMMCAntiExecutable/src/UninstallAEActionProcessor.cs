@@ -67,10 +67,10 @@ namespace Obvilix.Console.MMC.AntiExecutable
             }
             else
             {
-                EModeStates eMode = WksInfoHelper.GetWksMode(EMode.eProtection, info, ref result, netcomm);
+                EModeStates eState = WksInfoHelper.GetWksMode(EMode.eProtection, info, ref result, netcomm);
                 // In the newer path, only disabled or maintenance mode proceeds. Any other state
                 // ends with the result GetWksMode set.
-                if (EModeStates.eDisable == eMode || EModeStates.eMaintenance == eMode)
+                if (EModeStates.eDisable == eState || EModeStates.eMaintenance == eState)
                 {
                     WksInfoHelper.UninstallWorkstation(info, ref result, netcomm, strObvilixNameSpace, temp_DataStoreAccessHelper);
                 }

@@ -301,7 +301,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// </summary>
         public static EModeStates GetWksMode(EMode eModeName, ActionThreadProcInfo info, ref TaskActionResult result, INetworkCommunication NetComm)
         {
-            EModeStates eMode = EModeStates.eInvalid;
+            EModeStates eState = EModeStates.eInvalid;
 
             Object[] objInputArray = new object[]{
                         "Mode", "int", (int)eModeName
@@ -322,26 +322,26 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 else
                 {
                     // Verify the results
-                    eMode = (EModeStates)NetComm.RetrieveParamValue(objResultArray, "State");
+                    eState = (EModeStates)NetComm.RetrieveParamValue(objResultArray, "State");
                     int iReturnValue = (int)NetComm.RetrieveParamValue(objResultArray, "ReturnValue");
                     bReturnValue = iReturnValue > 0 ? true : false;
                     if (bReturnValue == true)
                     {
                         result = new AELoadinActionResult(EAELoadinActionFailureCode.no_failure);
-                        if (EModeStates.eEnable == eMode || EModeStates.eMaintenance == eMode || EModeStates.eTEMode == eMode)
+                        if (EModeStates.eEnable == eState || EModeStates.eMaintenance == eState || EModeStates.eTEMode == eState)
                         {
                             result = new AELoadinActionResult(EAELoadinActionFailureCode.uninstallError_ProtectionEnable);
                         }
                     }
                     else
                     {
-                        eMode = EModeStates.eInvalid;
+                        eState = EModeStates.eInvalid;
                         result = new AELoadinActionResult(EAELoadinActionFailureCode.failed);
                     }
                 }
             }
 
-            return eMode;
+            return eState;
         }
 
         /// <summary>
