@@ -98,14 +98,14 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
         public List<PublisherInformation> GetCCLPublisherHistory(DateTime startDate, DateTime endDate)
         {
-            List<PublisherInformation> policyIds;
+            List<PublisherInformation> publishers;
 
             lock (_RDBLock)
             {
-                policyIds = _RDBHandler.GetCCLPublisherHistory(startDate, endDate);
+                publishers = _RDBHandler.GetCCLPublisherHistory(startDate, endDate);
             }
 
-            return policyIds;
+            return publishers;
         }
 
         public List<int> GetCCLFileHistory(DateTime startDate, DateTime endDate)
@@ -125,14 +125,14 @@ namespace Obvilix.Console.MMC.AntiExecutable
         /// </summary>
         public bool IsCentralListEmpty()
         {
-            bool isExists;
+            bool isEmpty;
 
             lock (_RDBLock)
             {
-                isExists = _RDBHandler.IsCentralListEmpty();
+                isEmpty = _RDBHandler.IsCentralListEmpty();
             }
 
-            return isExists;
+            return isEmpty;
         }
 
         public Dictionary<string, PolicySettings> GetAllPolicySettings()
