@@ -257,13 +257,11 @@ namespace Obvilix.Server.TaskProcessor
                 this.TaskProcessor.Tracer.Error("Failed to get bIsDiscovered status, assuming value of 'false'", ex);
             }
             // Workstations that are not discovered count as managed unless their last agent event
-            // code is 1302. A missing last-event value is treated as 0.
+            // is EwiEvent_Uninstall. A missing last-event value is treated as 0.
             if (!bIsDiscovered || obj == null)
             {
-                object obj2 = status[StatusItemIdConstants.WksAgentLastEvent].Value ?? 0;
-                ECoreAgentEvent eCoreAgentEvent = (ECoreAgentEvent)obj2;
-                bool flag = (int)eCoreAgentEvent == 1302;
-                if (!flag)
+                ECoreAgentEvent lastAgentEvent = (ECoreAgentEvent)(status[StatusItemIdConstants.WksAgentLastEvent].Value ?? 0);
+                if (lastAgentEvent != ECoreAgentEvent.EwiEvent_Uninstall)
                 {
                     info.IsManagedWks = true;
                 }
