@@ -306,8 +306,8 @@ namespace Obvilix.Server.TaskProcessor
         private TaskActionParams CreateWakupParams()
         {
             TimeSpan timeSpan = TimeSpan.FromSeconds((double)ServerConfig.Instance.TaskProcessor.MaxWaitTimeForWorkstationWakeupS);
-            bool flag = true;
-            TaskActionData actionParams = WakeupActionProcessor.GetActionParams(timeSpan, flag);
+            bool waitForPing = true;
+            TaskActionData actionParams = WakeupActionProcessor.GetActionParams(timeSpan, waitForPing);
             return actionParams;
         }
 
