@@ -1523,9 +1523,8 @@ namespace Obvilix.Server.TaskProcessor
             {
                 return false;
             }
-            // Result code 5 from the task processor is treated as endpoint not found, and it
-            // triggers offline backoff.
-            return (res.ResultCode == 5);
+            // The task processor's endpointNotFound result triggers offline backoff.
+            return (res.ResultCode == (int)ETaskProcessorActionFailureCode.endpointNotFound);
         }
 
         /// <summary>
