@@ -1831,7 +1831,7 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 	}
 	
 	// These special "action handlers" are called just before the loadin "okay to process"
-	private bool SpecailAEOkToProcess(TaskActionParams actionParams, WorkstationId workstation, WorkstationStatus workstationStatus, out TaskActionResult actionResult)
+	private bool SpecialAEOkToProcess(TaskActionParams actionParams, WorkstationId workstation, WorkstationStatus workstationStatus, out TaskActionResult actionResult)
 	{
 		bool result = true;		// Assume there is no issue
 		actionResult = null;	// Set to null unless there is an issue.
@@ -1893,7 +1893,7 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 		return result;
 	}
 	
-	private bool SpecailWSOkToProcess(TaskActionParams actionParams, WorkstationId workstation, WorkstationStatus workstationStatus, out TaskActionResult actionResult)
+	private bool SpecialWSOkToProcess(TaskActionParams actionParams, WorkstationId workstation, WorkstationStatus workstationStatus, out TaskActionResult actionResult)
 	{
 		bool result = true;		// Assume there is no issue
 		actionResult = null;	// Set to null unless there is an issue.
@@ -2064,7 +2064,7 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 		TaskActionResult result = null;
 
 		// Handle special cases for various non-compliant loadins
-		if (!SpecailAEOkToProcess(task.Configuration, workstation, workstationLKS, out result))
+		if (!SpecialAEOkToProcess(task.Configuration, workstation, workstationLKS, out result))
 		{
 			return result;
 		}
@@ -2074,7 +2074,7 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 			return result;
 		}
 		
-		if (!SpecailWSOkToProcess(task.Configuration, workstation, workstationLKS, out result))
+		if (!SpecialWSOkToProcess(task.Configuration, workstation, workstationLKS, out result))
 		{
 			return result;
 		}
