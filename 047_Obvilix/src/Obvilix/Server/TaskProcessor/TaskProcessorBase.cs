@@ -1850,9 +1850,9 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 				// Look for protection
 				StatusItem protectionItem = workstationStatus[this.m_AEProtectionStatusItem];
 				
-				// If the protection item is disabled (valid and value 1100), then replace the result with a failure with reason
-				bool protectionDisabled = protectionItem != null && !protectionItem.IsNull() && (int)protectionItem.Value == 1100;
-				if (protectionDisabled)
+				// If the protection item is enabled (valid and value 1100), then replace the result with a failure with reason
+				bool protectionEnabled = protectionItem != null && !protectionItem.IsNull() && (int)protectionItem.Value == 1100;
+				if (protectionEnabled)
 				{
 					actionResult = new TaskProcessorActionResult(ETaskProcessorActionFailureCode.AEProtectionMustBeDisabled);
 					result = false;		// Not OK to process
@@ -1910,9 +1910,9 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 				// Look for protection
 				StatusItem protectionItem = workstationStatus[this.m_WSProtectionStatusItem];
 				
-				// If the protection item is disabled (valid and value 1100), then replace the result with a failure with reason
-				bool protectionDisabled = protectionItem != null && !protectionItem.IsNull() && (int)protectionItem.Value == 1100;
-				if (protectionDisabled)
+				// If the protection item is enabled (valid and value 1100), then replace the result with a failure with reason
+				bool protectionEnabled = protectionItem != null && !protectionItem.IsNull() && (int)protectionItem.Value == 1100;
+				if (protectionEnabled)
 				{
 					actionResult = new TaskProcessorActionResult(ETaskProcessorActionFailureCode.WSProtectionMustBeDisabled);
 					result = false;		// Not OK to process
