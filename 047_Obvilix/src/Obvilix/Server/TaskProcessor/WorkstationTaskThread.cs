@@ -305,10 +305,9 @@ namespace Obvilix.Server.TaskProcessor
         /// </summary>
         private TaskActionParams CreateWakupParams()
         {
-            TimeSpan timeSpan = TimeSpan.FromSeconds((double)ServerConfig.Instance.TaskProcessor.MaxWaitTimeForWorkstationWakeupS);
+            TimeSpan timeSpan = TimeSpan.FromSeconds(ServerConfig.Instance.TaskProcessor.MaxWaitTimeForWorkstationWakeupS);
             bool waitForPing = true;
-            TaskActionData actionParams = WakeupActionProcessor.GetActionParams(timeSpan, waitForPing);
-            return actionParams;
+            return WakeupActionProcessor.GetActionParams(timeSpan, waitForPing);
         }
 
         /// <summary>
@@ -466,12 +465,11 @@ namespace Obvilix.Server.TaskProcessor
         {
             ProductId productId = this.ThreadProcInfo.TaskActionParams.ActionInfo.ProductId;
             Loadin loadin = this.TaskProcessor.LoadinManager.FindLoadin(productId);
-            string str = (((object)loadin == null) ? "<UnkownProduct>" : loadin.ProductInfo.DisplayName);
-            ParameterizedTaskManagerActionResult parameterizedTaskManagerActionResult = new ParameterizedTaskManagerActionResult(error, new string[]
+            string productName = ((loadin == null) ? "<UnkownProduct>" : loadin.ProductInfo.DisplayName);
+            return new ParameterizedTaskManagerActionResult(error, new string[]
             {
-                str
+                productName
             });
-            return parameterizedTaskManagerActionResult;
         }
     }
 }
