@@ -303,7 +303,7 @@ namespace Obvilix.Server.TaskProcessor
         /// The wake-up action is given the configured maximum wait, which is in seconds and
         /// converted to a TimeSpan.
         /// </summary>
-        private TaskActionParams CreateWakupParams()
+        private TaskActionParams CreateWakeupParams()
         {
             TimeSpan timeSpan = TimeSpan.FromSeconds(ServerConfig.Instance.TaskProcessor.MaxWaitTimeForWorkstationWakeupS);
             bool waitForPing = true;
@@ -369,7 +369,7 @@ namespace Obvilix.Server.TaskProcessor
                     // workstations known to be offline.
                     if (workstationStatus.SafeGetValue(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, StatusColumnValues.Unknown) == StatusColumnValues.Offline)
                     {
-                        TaskActionParams parameters = this.CreateWakupParams();
+                        TaskActionParams parameters = this.CreateWakeupParams();
                         this.TryAutoWakeOnLan(tracing, workstationStatus, parameters);
                     }
                     ActionProcessor actionProcessor = this.TaskProcessor.GetActionProcessor(this.m_Task.Configuration.ActionId);
