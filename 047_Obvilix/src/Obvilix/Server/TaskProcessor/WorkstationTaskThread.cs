@@ -324,15 +324,15 @@ namespace Obvilix.Server.TaskProcessor
                 {
                     using (AutoResetEvent autoResetEvent = new AutoResetEvent(false))
                     {
-                        ActionThreadState workstateThreadInfo = new ActionThreadState(this.Workstation, parameters, dataStoreAccessHelper, autoResetEvent);
-                        this.InitializeThreadInfo(status, workstateThreadInfo);
+                        ActionThreadState wakeupThreadInfo = new ActionThreadState(this.Workstation, parameters, dataStoreAccessHelper, autoResetEvent);
+                        this.InitializeThreadInfo(status, wakeupThreadInfo);
                         tracer.Trace(this.m_Task.Id + ": Sending AutomaticWOL to " + status.WorkstationId);
-                        actionProcessor.ProcessActionThreadProc(workstateThreadInfo);
+                        actionProcessor.ProcessActionThreadProc(wakeupThreadInfo);
                         // Blocks until the wake-up processor signals. This wait is bounded only by
                         // the task timeout timer aborting this thread.
                         autoResetEvent.WaitOne();
                         // A null result counts as success, and the main action is still attempted.
-                        if (workstateThreadInfo.ThreadProcResult != null && workstateThreadInfo.ThreadProcResult.Failed)
+                        if (wakeupThreadInfo.ThreadProcResult != null && wakeupThreadInfo.ThreadProcResult.Failed)
                         {
                             throw new EndpointNotFoundException("Wakeup failed to wake up workstation");
                         }
