@@ -425,7 +425,7 @@ namespace Obvilix.Console.SDK
 	        // Shift binds tighter than |, so only WeekDays moves up 15 bits. Interval 2 with days
 	        // 0x03 gives 0x18002 before the other terms are ORed in.
 	        return	(int)WeeklyInterval | (int)(WeekDays) << 15   |
-		                (int)FireTime.GetHashCode()   |
+		                FireTime.GetHashCode()   |
                         base.GetHashCode();		
 	    }	
 	}
