@@ -79,16 +79,13 @@ namespace Obvilix.Server.TaskProcessor
                     MethodInfo boolMethod = m_CoreClient.GetType().GetMethod("DoesCurrentUserHaveCorePrivilege");
                     if (null != boolMethod)
                     {
-                        bool hascPriv = (bool)boolMethod.Invoke(
+                        return (bool)boolMethod.Invoke(
                             m_CoreClient, new object[] { "canEditPropertiesServer" });
-                        return hascPriv;
                     }
                 }
-                catch (Exception exc) 
+                catch (Exception) 
                 {
-                    // The exception message is read into a local and not used any further; the
-                    // catch exists only to deny the privilege.
-                    String microsoftEatingMemeoryDuringReleaseBuild = exc.Message;
+                    // The catch exists only to deny the privilege.
                     return false;
                 }
                 return true;
