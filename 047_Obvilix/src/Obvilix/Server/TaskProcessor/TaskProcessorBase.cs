@@ -1313,9 +1313,9 @@ public class TaskProcessorBase : Obvilix.Console.SDK.ITaskProcessor
 			}
 
 			//create SDS trigger
-			ScheduledTriggerInfo seeFestTrigger = this.BuildScheduledTriggerInfo(trigger);
+			ScheduledTriggerInfo scheduledTriggerInfo = this.BuildScheduledTriggerInfo(trigger);
 			Calendar calendarNormal = CoreScheduler.GetDefaultCalendar();
-			eventDef = m_SchedulerFactory.CreateEvent(task.Name, calendarNormal, seeFestTrigger, taskOwner.ToString(), task.Id);
+			eventDef = m_SchedulerFactory.CreateEvent(task.Name, calendarNormal, scheduledTriggerInfo, taskOwner.ToString(), task.Id);
 
 			TimeSpan lateToGo = new TimeSpan(0, 0, 0);
 			ActionDefinition actionDef = m_SchedulerFactory.CreateAction(task.Name, eventDef, lateToGo, string.Empty, RelativeTimeType.FromEventStart);
