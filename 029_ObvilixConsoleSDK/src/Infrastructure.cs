@@ -749,14 +749,14 @@ namespace Obvilix.Console.SDK
 		    // returns null.
 		    if (actionIdString.Contains(g_normalizeSeparatorChar.ToString()))
 		    {
-                string[] sNormailzedActionId = actionIdString.Split(g_normalizeSeparatorChar);
+                string[] sNormalizedActionId = actionIdString.Split(g_normalizeSeparatorChar);
 
-			    if (sNormailzedActionId.Length == 2)
+			    if (sNormalizedActionId.Length == 2)
 			    {
-				    productId = ProductId.Parse(sNormailzedActionId[0]);
+				    productId = ProductId.Parse(sNormalizedActionId[0]);
 				    // For "P:run" the product is parsed from "P" and the action ID is "run". A
 				    // trailing separator ("P:") still gives two parts, with an empty action ID.
-				    actionId = new ActionId(productId, sNormailzedActionId[1]);
+				    actionId = new ActionId(productId, sNormalizedActionId[1]);
 			    }
 		    } 
 		    else 
@@ -1124,7 +1124,7 @@ namespace Obvilix.Console.SDK
                 if (m_Enabled != value)
                 {
                     m_Enabled = value;
-                    FireChangEvent(m_OnEnableChanged);
+                    FireChangeEvent(m_OnEnableChanged);
                 }
             }
         }
@@ -1141,7 +1141,7 @@ namespace Obvilix.Console.SDK
                 if (m_Checked != value)
                 {
                     m_Checked = value;
-                    FireChangEvent(m_OnCheckedChanged);
+                    FireChangeEvent(m_OnCheckedChanged);
                 }
             }
         }
@@ -1158,7 +1158,7 @@ namespace Obvilix.Console.SDK
                 if (m_Bulleted != value)
                 {
                     m_Bulleted = value;
-                    FireChangEvent(m_OnBulletedChanged);
+                    FireChangeEvent(m_OnBulletedChanged);
                 }
             }
         }
@@ -1280,7 +1280,7 @@ namespace Obvilix.Console.SDK
 		}
         #endregion
 
-        private void FireChangEvent(OnActionInfoPropertyChangeDelegate delegateToFire)
+        private void FireChangeEvent(OnActionInfoPropertyChangeDelegate delegateToFire)
         {
             if (delegateToFire != null)
                 delegateToFire(this);

@@ -622,18 +622,18 @@ namespace Obvilix.Console.SDK
             string Revision = osInfoItems[startIndex + 2];
             string Build = osInfoItems[startIndex + 3];
 
-            string proudctName = "";
+            string productName = "";
             // Int32.Parse throws on a non-numeric major; GetOsInfo catches the exception and
             // returns null.
             if (Int32.Parse(Major) == 10)
             {
                 OS = OperatingSystem.MacOS;
-                proudctName = GetString("tag_cl_MacOsXName");
+                productName = GetString("tag_cl_MacOsXName");
             }
             else
             {
                 OS = OperatingSystem.MacOSX;
-                proudctName = GetString("tag_cl_MacOs_NotX_Name");
+                productName = GetString("tag_cl_MacOs_NotX_Name");
             }
 
             this.Major = Major;
@@ -641,7 +641,7 @@ namespace Obvilix.Console.SDK
             this.Revision = Revision;
             this.Build = Build;
             // For example, 10, 7, 0 and 11B26 give "<name> 10.7.0 (11B26)".
-            this.OsName = string.Format("{0} {1}.{2}.{3} ({4})", proudctName, Major, Minor, Revision, Build);
+            this.OsName = string.Format("{0} {1}.{2}.{3} ({4})", productName, Major, Minor, Revision, Build);
             
             return true;
         }

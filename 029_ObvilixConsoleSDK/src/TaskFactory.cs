@@ -195,12 +195,12 @@ namespace Obvilix.Console.SDK
         /// </summary>
         public static void SerializeToFile(Dictionary<TaskId, TaskSchedule> taskToSchedulesMap, string fileName)
         {
-            bool lockAquired = false;
+            bool lockAcquired = false;
             Tracing tc = new Tracing("CoreConsole", "TaskSchedule");
 
             try
             {
-                lockAquired = Monitor.TryEnter(taskToSchedulesMap, 3000);
+                lockAcquired = Monitor.TryEnter(taskToSchedulesMap, 3000);
                 using (MemoryStream fs = new MemoryStream())
                 {
                     BinaryFormatter b = new BinaryFormatter();
@@ -229,7 +229,7 @@ namespace Obvilix.Console.SDK
             }
             finally
             {
-                if (lockAquired)
+                if (lockAcquired)
                     Monitor.Exit(taskToSchedulesMap);
             }
         }

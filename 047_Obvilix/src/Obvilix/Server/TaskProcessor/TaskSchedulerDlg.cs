@@ -988,8 +988,8 @@ namespace Obvilix.Server.TaskProcessor
             foreach (Enum enumString in Enum.GetValues(typeOfEnum))
             {
                 string nonLocalizedString = enumString.ToString();
-                string locaLizedString = ConsoleResourceMgr.GetString("tag_ts_" + nonLocalizedString);
-                if (localizedEnumString.CompareTo(locaLizedString) == 0)
+                string localizedString = ConsoleResourceMgr.GetString("tag_ts_" + nonLocalizedString);
+                if (localizedEnumString.CompareTo(localizedString) == 0)
                 {
                     enumVal = enumString;
                     enumFound = true;
