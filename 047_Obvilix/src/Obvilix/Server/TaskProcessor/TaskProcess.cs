@@ -477,7 +477,7 @@ namespace Obvilix.Server.TaskProcessor
         {
             try
             {
-                IEnumerable<WorkstationId> statusWorkstations;
+                IEnumerable<WorkstationId> activeWorkstations;
                 TaskManagerActionResult result;
 
 
@@ -504,9 +504,9 @@ namespace Obvilix.Server.TaskProcessor
                 // Workstations still marked active, for example left over from an interrupted run,
                 // are failed before the loop starts. This way no workstation is left in the
                 // running state with no thread behind it.
-                statusWorkstations = Task.Workstations.Active.Select((workstationState) => workstationState.WorkstationId);
+                activeWorkstations = Task.Workstations.Active.Select((workstationState) => workstationState.WorkstationId);
                 result = new TaskManagerActionResult(ETaskManagerActionFailureCode.DatastoreServerUnreachableTaskLaunchFailed);
-                FailWorkstations(statusWorkstations, result);
+                FailWorkstations(activeWorkstations, result);
 
                 m_thread.Start();
             }
@@ -1218,10 +1218,10 @@ namespace Obvilix.Server.TaskProcessor
         {
             if (Paused)
             {
-                var statusWorkstations = Task.Workstations.Active.Select((workstationState) => workstationState.WorkstationId);
+                var activeWorkstations = Task.Workstations.Active.Select((workstationState) => workstationState.WorkstationId);
 
                 var result = new TaskManagerActionResult(ETaskManagerActionFailureCode.DatastoreServerUnreachableTaskLaunchFailed);
-                FailWorkstations(statusWorkstations, result);
+                FailWorkstations(activeWorkstations, result);
             }
         }
 
