@@ -313,9 +313,9 @@ namespace Obvilix.Server.TaskProcessor
 		{
 			// True means the behaviour group is hidden: the user lacks the privilege or the task
 			// does not allow configuration.
-			var enableDisableActionBehaviourConfigurationControls = (!DoesCurrentUserHavePrivilegeEditActionBehaviour || !m_bIsEnableBehaviourConfiguration) ? true : false;
+			var hideBehaviourControls = !DoesCurrentUserHavePrivilegeEditActionBehaviour || !m_bIsEnableBehaviourConfiguration;
 
-			if (enableDisableActionBehaviourConfigurationControls)
+			if (hideBehaviourControls)
 			{
 				groupAdvanceSetting.Visible = false;
 				groupAdvanceSetting.Enabled = false;
