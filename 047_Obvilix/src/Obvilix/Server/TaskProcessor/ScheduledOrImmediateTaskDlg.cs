@@ -322,7 +322,7 @@ namespace Obvilix.Server.TaskProcessor
 				// The radio handlers reset Size from the stored heights before calling this, so
 				// the shrink applies once per switch; the flag keeps Load from shrinking again.
 				Size = new System.Drawing.Size(Size.Width, Size.Height - (groupAdvanceSetting.Height + 11));
-				m_bEnabledActionConfigControls = true;
+				m_bActionConfigControlsHidden = true;
 			}
 		}
 
@@ -536,7 +536,7 @@ namespace Obvilix.Server.TaskProcessor
 		{
 			PopulateEditActionBehaviourControls();
 
-			if (!m_bEnabledActionConfigControls)
+			if (!m_bActionConfigControlsHidden)
 			{
 				EnableDisableActionBehaviourConfigurationControls();
 			}
@@ -1665,6 +1665,6 @@ namespace Obvilix.Server.TaskProcessor
 
 		private readonly int m_heightwithAdvanceSetting;
 		private readonly int m_heightwithOutAdvanceSetting;
-        private bool m_bEnabledActionConfigControls = false;
+        private bool m_bActionConfigControlsHidden = false;
 	}
 }
