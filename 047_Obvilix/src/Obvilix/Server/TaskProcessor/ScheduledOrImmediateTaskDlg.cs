@@ -946,7 +946,7 @@ namespace Obvilix.Server.TaskProcessor
 
 			foreach (CheckBox cb in dialog.m_DaysCheckboxes)
 			{
-				cb.Checked = (((short)(weeklySchedule.WeekDays & (DaysOfTheWeek)cb.Tag)) != 0) ? true : false;
+				cb.Checked = (((short)(weeklySchedule.WeekDays & (DaysOfTheWeek)cb.Tag)) != 0);
 			}
 		}
 
@@ -975,7 +975,7 @@ namespace Obvilix.Server.TaskProcessor
 			}
 			foreach (CheckBox cb in dialog.m_MonthsCheckboxes)
 			{
-				cb.Checked = (((short)(monthlySchedule.Months & (MonthsOfTheYear)cb.Tag)) != 0) ? true : false;
+				cb.Checked = (((short)(monthlySchedule.Months & (MonthsOfTheYear)cb.Tag)) != 0);
 			}
 
 		}
@@ -1019,7 +1019,7 @@ namespace Obvilix.Server.TaskProcessor
 
 			foreach (CheckBox cb in dialog.m_MonthsCheckboxes)
 			{
-				cb.Checked = (((short)(monthlyScheduleDOW.Months & (MonthsOfTheYear)cb.Tag)) != 0) ? true : false;
+				cb.Checked = (((short)(monthlyScheduleDOW.Months & (MonthsOfTheYear)cb.Tag)) != 0);
 			}
 		}
 		/// <summary>
