@@ -631,7 +631,7 @@ namespace Obvilix.Server.TaskProcessor
 		public Enum ParseLocalizedEnumValue(Type typeOfEnum, string localizedEnumString)
 		{
 			bool found = false;
-			Enum useNow = WhichWeek.First;
+			Enum matchedValue = WhichWeek.First;
 			foreach (Enum enumVal in Enum.GetValues(typeOfEnum))
 			{
 
@@ -640,7 +640,7 @@ namespace Obvilix.Server.TaskProcessor
 
 				if (localizedEnumString.CompareTo(sLocalizedEnumValueString) == 0)
 				{
-					useNow = enumVal;
+					matchedValue = enumVal;
 					found = true;
 					break;
 				}
@@ -653,7 +653,7 @@ namespace Obvilix.Server.TaskProcessor
 					"in the localized values of the {1} enum.",
 					localizedEnumString, typeOfEnum.ToString()));
 			}
-			return useNow;
+			return matchedValue;
 		}
 
 		private void radioDayOfWeek_CheckedChanged(object sender, EventArgs e)

@@ -984,14 +984,14 @@ namespace Obvilix.Server.TaskProcessor
         public Enum ParseLocalizedEnumValue(Type typeOfEnum, string localizedEnumString)
         {
             bool enumFound = false;
-            Enum enumVal = WhichWeek.AllWeeks; ;
-            foreach (Enum enumString in Enum.GetValues(typeOfEnum))
+            Enum enumVal = WhichWeek.AllWeeks;
+            foreach (Enum member in Enum.GetValues(typeOfEnum))
             {
-                string nonLocalizedString = enumString.ToString();
+                string nonLocalizedString = member.ToString();
                 string localizedString = ConsoleResourceMgr.GetString("tag_ts_" + nonLocalizedString);
                 if (localizedEnumString.CompareTo(localizedString) == 0)
                 {
-                    enumVal = enumString;
+                    enumVal = member;
                     enumFound = true;
                     break;
                 }
