@@ -1277,11 +1277,11 @@ namespace Obvilix.Server.TaskProcessor
 
                 var workstations = new List<WorkstationId> {workstation};
                 var statuses = tp.StatusProvider.GetStatus(workstations);
-                string tempString = statuses.SafeGet(workstation, WorkstationStatusExtensions.StatusItems.ServerId,
+                string serverId = statuses.SafeGet(workstation, WorkstationStatusExtensions.StatusItems.ServerId,
                                                      string.Empty);
                 // The ServerId status defaults to empty when it is missing, so an unknown
                 // workstation fails with ServerIdUnknown.
-                if (tempString == string.Empty)
+                if (serverId == string.Empty)
                 {
                     result = new TaskManagerActionResult(ETaskManagerActionFailureCode.ServerIdUnknown);
                 }
