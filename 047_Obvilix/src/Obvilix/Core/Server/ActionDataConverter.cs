@@ -64,9 +64,7 @@ namespace Obvilix.Core.Server
             {
                 try
                 {
-                    var oldRes = DecodeOldData<TaskActionParams>(oldData);
-
-                    return oldRes;
+                    return DecodeOldData<TaskActionParams>(oldData);
                 }
                 catch (Exception ex)
                 {
@@ -101,8 +99,7 @@ namespace Obvilix.Core.Server
             {
                 try
                 {
-                    var oldRes = DecodeOldData<TaskActionResult>(oldData);
-                    return oldRes;
+                    return DecodeOldData<TaskActionResult>(oldData);
                 }
                 catch (Exception ex)
                 {
