@@ -355,7 +355,7 @@ namespace Obvilix.Console.SDK
         void UnsubscribeFromTaskEvents(TaskId taskId, ITaskEventSubscriber subscriber);
         TaskStatus GetTaskStatus(TaskId taskId);
         TaskWorkstations GetTaskWorkstationsStatus(TaskId taskId);
-        IEnumerable<TaskActionLogEntry> GetTaskActivityLog(TaskId task, Obvilix.Console.Common.WorkstationId worsktation);
+        IEnumerable<TaskActionLogEntry> GetTaskActivityLog(TaskId task, Obvilix.Console.Common.WorkstationId workstation);
         void DeleteTask(TaskId tid);
         bool RenameTask(TaskId tid, string newName);
         IEnumerable<TaskStatus> GetTaskStatus();
