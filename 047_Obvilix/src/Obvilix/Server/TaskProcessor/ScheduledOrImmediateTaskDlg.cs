@@ -675,8 +675,7 @@ namespace Obvilix.Server.TaskProcessor
 			get
 			{
 				// The control limits the value to 1 to 31, so the ushort cast cannot overflow.
-				var intervalData = (ushort)dailyNumericDays.Value;
-				return intervalData;
+				return (ushort)dailyNumericDays.Value;
 			}
 		}
 
@@ -896,8 +895,7 @@ namespace Obvilix.Server.TaskProcessor
 				ConfigureDialogForTask((MonthlyTrigger)schedule, this);
 			else if (schedule is MonthlyDayOfTheWeekTrigger)
 			{
-				var monthlyScheduleDOW = (MonthlyDayOfTheWeekTrigger)schedule;
-				ConfigureDialogForTask(monthlyScheduleDOW, this);
+				ConfigureDialogForTask((MonthlyDayOfTheWeekTrigger)schedule, this);
 			}
 			else
 				ConfigureDialogForTask(schedule, this);
