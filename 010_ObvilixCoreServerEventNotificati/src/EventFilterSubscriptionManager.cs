@@ -118,7 +118,7 @@ namespace Obvilix.Core.Server.EventNotification
             lock (m_dictionaryLock)
             {
                 // check to see if the filter already exists in the dictionary and update if it does
-                bool newFilter = false;
+                bool filterFound = false;
                 if (m_notificationDictionary.Count > 0)
                 {
                     foreach (FilterInfo filterInfo in m_notificationDictionary.Keys)
@@ -129,13 +129,13 @@ namespace Obvilix.Core.Server.EventNotification
                         {
                             List<EventFilterMatchHandler> handlers = m_notificationDictionary[filterInfo];
                             handlers.Add(handler);
-                            newFilter = true;
+                            filterFound = true;
                             break;
                         }
                     }
                 }
 
-                if (!newFilter)
+                if (!filterFound)
                 {
                     // create a new filter
                     int iFilterId = m_filterManager.CreateFilterInDB(eventFilter);
