@@ -71,14 +71,14 @@ namespace Obvilix.Core.Common.Alerts
             if (!info.Has(name)) return null;
             var f = info.Get<ServerEventInfo>(name);
             var behaviour = f.GetAlertBehaviour("behaviour");
-            var productid = f.GetAlertModelId("id");
+            var modelId = f.GetAlertModelId("id");
             var description = f.Get<string>("description");
             // The owner comes back as a product-backed user when the name matches a product's
             // display name, otherwise as a plain user.
             var owner = f.GetUser("owner", products);
             var severity = f.Get<SDK.AlertModel.ESeverity>("severity");
             var shortName = f.Get<string>("name");
-            var m = new SDK.AlertModel(productid.ProductId, productid.AlertTypeId, owner, severity, shortName, description, behaviour);
+            var m = new SDK.AlertModel(modelId.ProductId, modelId.AlertTypeId, owner, severity, shortName, description, behaviour);
             return m;
 
         }
