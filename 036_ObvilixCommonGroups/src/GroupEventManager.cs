@@ -130,11 +130,11 @@ namespace Obvilix.Common.Groups
         /// <summary>
         /// Returns false once no handler with a non-empty mask remains.
         /// </summary>
-        public bool UnsubscribeFromEvents(H hanlder)
+        public bool UnsubscribeFromEvents(H handler)
         {
             lock (HandlerLock)
             {
-                Handlers.Remove(hanlder);
+                Handlers.Remove(handler);
                 Subscription = EWorkstationGroupsEvents.None;
                 foreach (EWorkstationGroupsEvents notifyMask in Handlers.Values)
                 {
