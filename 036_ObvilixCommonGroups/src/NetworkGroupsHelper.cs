@@ -73,24 +73,24 @@ namespace Obvilix.Common.Groups
             // result sets found.
             if (IsLdapGroup(group))
             {
-                var netManager = new LdapGroupsServer();
-                netManager.LoadLdapGroups();
+                var ldapManager = new LdapGroupsServer();
+                ldapManager.LoadLdapGroups();
                 
-                foreach (var root in netManager.GetConnectionRoots())
+                foreach (var root in ldapManager.GetConnectionRoots())
                 {
-                    var rootData = netManager.GetGroupData(root);
+                    var rootData = ldapManager.GetGroupData(root);
                     name = "LDAP/" + rootData.Connection.GetNodeName();
                     var groupId = new GroupId(name, false);
                     if (groupId.Equals(group))
                     {
-                        PopulateList(workstations, netManager, rootData);
+                        PopulateList(workstations, ldapManager, rootData);
                         found = true;
                         break;
                     }
                     // On a miss this overwrites name with an empty string or the last child path
                     // tried. If no later root matches, the next loop pass resets it before it is
                     // used.
-                    found = FindLdapGroup(netManager, group, name, rootData, workstations, out name);
+                    found = FindLdapGroup(ldapManager, group, name, rootData, workstations, out name);
                     if (found)
                     {
                         break;
