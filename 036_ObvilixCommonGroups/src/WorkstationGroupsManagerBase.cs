@@ -780,10 +780,10 @@ namespace Obvilix.Common.Groups
                 // The save waits until PersistenceInterval has passed since the last save. If the
                 // interval were 30 s and the last save was 10 s ago, the thread sleeps 20 s before
                 // writing.
-                TimeSpan elapsed = ( this.LastPersisted + ServerConfig.Instance.GroupsManager.PersistenceInterval ) - DateTime.Now;
-                if( elapsed.Ticks > 0 )
+                TimeSpan remaining = ( this.LastPersisted + ServerConfig.Instance.GroupsManager.PersistenceInterval ) - DateTime.Now;
+                if( remaining.Ticks > 0 )
                 {
-                    Thread.Sleep( elapsed );
+                    Thread.Sleep( remaining );
                 }
                 this.SaveToDisk();
                 this.LastPersisted = DateTime.Now;
@@ -844,11 +844,11 @@ namespace Obvilix.Common.Groups
 
                 using (Stream output = fi.OpenWrite())
                 {
-                    BinaryFormatter stream = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter();
                     // Rules are written before groups. RestoreFromDisk reads them back in the same
                     // order.
-                    stream.Serialize(output, persistedRules);
-                    stream.Serialize(output, persistedGroups);
+                    formatter.Serialize(output, persistedRules);
+                    formatter.Serialize(output, persistedGroups);
                 }
 
                 Tracer.Trace(string.Format("Finished saving user group data, {0} group(s), {1} rule(s)", this.Groups.Count, this.Rules.Count));
@@ -882,9 +882,9 @@ namespace Obvilix.Common.Groups
                 List<Group> persistedGroups;
                 using (Stream input = fileInfo.OpenRead())
                 {
-                    BinaryFormatter stream = new BinaryFormatter();
-                    this.Rules = (Dictionary<RuleId, PublicRule>)stream.Deserialize(input);
-                    persistedGroups = (List<Group>)stream.Deserialize(input);
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    this.Rules = (Dictionary<RuleId, PublicRule>)formatter.Deserialize(input);
+                    persistedGroups = (List<Group>)formatter.Deserialize(input);
                 }
 
                 this.Groups.Clear();
@@ -956,7 +956,7 @@ namespace Obvilix.Common.Groups
 
             // Only siblings under the same parent are compared, and the comparison is
             // case-sensitive.
-            List<string> list = Groups.Values.Where(groups => groups.Info.Parent != null && groups.Info.Parent.Equals(parentGroupId) && groups.Info.Name.Equals(groupName)).Select(groups => groups.Info.Name).ToList();
+            List<string> list = Groups.Values.Where(group => group.Info.Parent != null && group.Info.Parent.Equals(parentGroupId) && group.Info.Name.Equals(groupName)).Select(group => group.Info.Name).ToList();
             return list.Any();
         }
 
