@@ -418,8 +418,7 @@ namespace Obvilix.Common.Groups
                         return false;
                     }
 
-                    bool bNameMatch = true;
-                    bNameMatch= foundGroup.Info.Name.Equals(groupInfo.Name);
+                    bool bNameMatch = foundGroup.Info.Name.Equals(groupInfo.Name);
 
                     // Uniqueness is checked only when the name changes. It is checked among the
                     // groups under the parent named in the new info, with a case-sensitive
