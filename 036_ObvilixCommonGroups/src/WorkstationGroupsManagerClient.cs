@@ -490,18 +490,18 @@ namespace Obvilix.Common.Groups
             // handler, the task processor, or the data store.
             if (clause is StringClause)
             {
-                StringClause clause2 = (StringClause)clause;
-                clause2.DisplayStringHandler = GroupsManager.DisplayStringHandler;
+                StringClause stringClause = (StringClause)clause;
+                stringClause.DisplayStringHandler = GroupsManager.DisplayStringHandler;
             }
             else if (clause is TaskProcessorClause)
             {
-                TaskProcessorClause clause2 = (TaskProcessorClause)clause;
-                clause2.TaskProcessor = GroupsManager.GroupFactory.TaskProcessor;
+                TaskProcessorClause tpClause = (TaskProcessorClause)clause;
+                tpClause.TaskProcessor = GroupsManager.GroupFactory.TaskProcessor;
             }
             else if (clause is LogEventClause)
             {
-                LogEventClause clause2 = (LogEventClause)clause;
-                clause2.DataStore = GroupsManager.GroupFactory.DataStore;
+                LogEventClause eventClause = (LogEventClause)clause;
+                eventClause.DataStore = GroupsManager.GroupFactory.DataStore;
             }
             // A compare value may itself be a clause, so nesting is followed recursively and every
             // level gets its handlers; a cycle of clauses would recurse without end.
