@@ -507,7 +507,7 @@ namespace Obvilix.Common.Groups
             // level gets its handlers; a cycle of clauses would recurse without end.
             if (clause.CompareValue is Clause)
             {
-                UpdateLocalVariables(((Clause)clause.CompareValue));
+                UpdateLocalVariables((Clause)clause.CompareValue);
             }
         }
     }
