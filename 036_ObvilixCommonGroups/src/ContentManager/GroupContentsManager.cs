@@ -238,7 +238,7 @@ namespace Obvilix.Common.Groups.ContentManager
 			SetGroupRefreshTimer();
 		}
 
-		void HandleFilteResultsChanged(IWorkstationStatusProvider sender, FilteredWorkstationsChangedArgs args)
+		void HandleFilterResultsChanged(IWorkstationStatusProvider sender, FilteredWorkstationsChangedArgs args)
 		{
 			lock (SyncObject)
 			{
@@ -508,7 +508,7 @@ namespace Obvilix.Common.Groups.ContentManager
 			// subscriptions.
 			ClearSubscriptions();
 			PopulateStatusItemCollection(filter);
-			FilteredStatus.ResultsUpdated += new Action<IWorkstationStatusProvider, FilteredWorkstationsChangedArgs>(HandleFilteResultsChanged);
+			FilteredStatus.ResultsUpdated += new Action<IWorkstationStatusProvider, FilteredWorkstationsChangedArgs>(HandleFilterResultsChanged);
 			// Task events are subscribed only when some clause, possibly nested, is a
 			// TaskProcessorClause.
 			if (ShouldSubscribeToTaskProcessor(filter))
@@ -527,7 +527,7 @@ namespace Obvilix.Common.Groups.ContentManager
 			HasSubscriptions = false;
 			if (FilteredStatus != null)
 			{
-				FilteredStatus.ResultsUpdated -= new Action<IWorkstationStatusProvider, FilteredWorkstationsChangedArgs>(HandleFilteResultsChanged);
+				FilteredStatus.ResultsUpdated -= new Action<IWorkstationStatusProvider, FilteredWorkstationsChangedArgs>(HandleFilterResultsChanged);
 			}
 
 			if (CoreServer != null)
