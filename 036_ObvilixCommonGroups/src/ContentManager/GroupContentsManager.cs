@@ -513,7 +513,7 @@ namespace Obvilix.Common.Groups.ContentManager
 			// TaskProcessorClause.
 			if (ShouldSubscribeToTaskProcessor(filter))
 			{
-				ETaskEventType eventTypes = (ETaskEventType)(ETaskEventType.EDeletingTask | ETaskEventType.EAssigningTask | ETaskEventType.EUnassigningTask);
+				ETaskEventType eventTypes = ETaskEventType.EDeletingTask | ETaskEventType.EAssigningTask | ETaskEventType.EUnassigningTask;
 				CoreServer.TaskProcessor.SubscribeToTaskEvents(null, eventTypes, this);
 			}
 			CoreServer.GroupsManager.SubscribeGroupEvents(EWorkstationGroupsEvents.EMembershipChanged, HandleGroupChangedEvent);
