@@ -140,59 +140,59 @@ namespace Obvilix.Common.Groups.Upgrade
 
             if (def is VersionClauseDef)
             {
-                VersionClauseDef temp = (VersionClauseDef)def;
-                c = factory.CreateVersionClause(statusItemId, clauseOperation, new VersionNumber(temp.m_sValue));
+                VersionClauseDef versionDef = (VersionClauseDef)def;
+                c = factory.CreateVersionClause(statusItemId, clauseOperation, new VersionNumber(versionDef.m_sValue));
             }
             else if (def is StringClauseDef)
             {
-                StringClauseDef temp = (StringClauseDef)def;
+                StringClauseDef stringDef = (StringClauseDef)def;
 		        EStringCompareOptions options = 0;
-                options |= (temp.m_bMatchCase) ? EStringCompareOptions.MatchCase : 0;
-                options |= (temp.m_bWholeWord) ? EStringCompareOptions.WholeWord : 0;
-                options |= (temp.m_bGetColumnDisplayString) ? EStringCompareOptions.DisplayedValue : 0;
+                options |= (stringDef.m_bMatchCase) ? EStringCompareOptions.MatchCase : 0;
+                options |= (stringDef.m_bWholeWord) ? EStringCompareOptions.WholeWord : 0;
+                options |= (stringDef.m_bGetColumnDisplayString) ? EStringCompareOptions.DisplayedValue : 0;
 
                 if (ClauseDefOperation_Enum.CDO_MatchesRegularExpr == def.m_CDO_Enum)
                 {
-                    c = factory.CreateRegExpClause(statusItemId, clauseOperation, temp.m_sValue, options);
+                    c = factory.CreateRegExpClause(statusItemId, clauseOperation, stringDef.m_sValue, options);
                 }
                 else
                 {	
-                    c = factory.CreateStringClause(statusItemId, clauseOperation, temp.m_sValue, options);
+                    c = factory.CreateStringClause(statusItemId, clauseOperation, stringDef.m_sValue, options);
                 }
             }
             else if (def is DateTimeClauseDef)
             {
-                DateTimeClauseDef temp = (DateTimeClauseDef)def;
+                DateTimeClauseDef dateDef = (DateTimeClauseDef)def;
 
-                if (temp.IsAbsoluteDate())
+                if (dateDef.IsAbsoluteDate())
                 {
-                     c = factory.CreateDateTimeClause(statusItemId, clauseOperation, temp.m_dtDate);
+                     c = factory.CreateDateTimeClause(statusItemId, clauseOperation, dateDef.m_dtDate);
                 }
-                else if (temp.m_sDelay == ComparisonStrings.sDateTodayNext)
+                else if (dateDef.m_sDelay == ComparisonStrings.sDateTodayNext)
                 {
-                    c = factory.CreateDateTimeRelativeClause(statusItemId, clauseOperation, new TimeSpan(temp.m_iDelay, 0, 0, 0));
+                    c = factory.CreateDateTimeRelativeClause(statusItemId, clauseOperation, new TimeSpan(dateDef.m_iDelay, 0, 0, 0));
                 }
-                else if (temp.m_sDelay == ComparisonStrings.sDateTodayPrev)
+                else if (dateDef.m_sDelay == ComparisonStrings.sDateTodayPrev)
                 {
-                    c = factory.CreateDateTimeRelativeClause(statusItemId, clauseOperation, new TimeSpan(-temp.m_iDelay, 0, 0, 0));
+                    c = factory.CreateDateTimeRelativeClause(statusItemId, clauseOperation, new TimeSpan(-dateDef.m_iDelay, 0, 0, 0));
                 }
             }
             else if (def is BoolClauseDef)
             {
-                BoolClauseDef temp = (BoolClauseDef)def;
-                c = factory.CreateBoolClause(statusItemId, clauseOperation, temp.m_bValue);
+                BoolClauseDef boolDef = (BoolClauseDef)def;
+                c = factory.CreateBoolClause(statusItemId, clauseOperation, boolDef.m_bValue);
             }
             else if (def is NumericClauseDef)
             {
-                NumericClauseDef temp = (NumericClauseDef)def;
+                NumericClauseDef numericDef = (NumericClauseDef)def;
 
-                if (temp.m_sValue.IndexOf('.') != -1)
+                if (numericDef.m_sValue.IndexOf('.') != -1)
                 {
-                    c = factory.CreateDecimalClause(statusItemId, clauseOperation, temp.m_dValue);
+                    c = factory.CreateDecimalClause(statusItemId, clauseOperation, numericDef.m_dValue);
                 }
                 else
                 {
-                    c = factory.CreateIntClause(statusItemId, clauseOperation, temp.m_iValue);
+                    c = factory.CreateIntClause(statusItemId, clauseOperation, numericDef.m_iValue);
                 }
             }
             else if (def is ProductClauseDef)
