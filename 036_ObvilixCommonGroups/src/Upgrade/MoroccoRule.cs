@@ -197,7 +197,6 @@ namespace Obvilix.Common.Groups.Upgrade
             }
             else if (def is ProductClauseDef)
             {
-                ProductClauseDef temp = (ProductClauseDef)def;
                 c = factory.CreateProductClause(statusItemId.ProductId, clauseOperation);
             }
             else
