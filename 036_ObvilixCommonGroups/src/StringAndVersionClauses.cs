@@ -114,12 +114,12 @@ namespace Obvilix.Common.Groups
         {
             if (DisplayStringHandler == null)
             {
-                var TheValueObj = GetValue(status);
-                if (TheValueObj == null)
+                var value = GetValue(status);
+                if (value == null)
                 {
                     return null;
                 }
-                return TheValueObj.ToString();
+                return value.ToString();
             }
             return DisplayStringHandler(StatusItem, status);
         }
@@ -212,13 +212,13 @@ namespace Obvilix.Common.Groups
 
         public override bool Evaluate(Obvilix.Console.SDK.WorkstationStatus status)
         {
-            var volRetValue = GetValue(status);
-            if (volRetValue == null)
+            var statusValue = GetValue(status);
+            if (statusValue == null)
             {
                 return false;
             }
             // The status value is parsed through its string form.
-            VersionNumber StatusVersion = new VersionNumber(volRetValue.ToString());
+            VersionNumber StatusVersion = new VersionNumber(statusValue.ToString());
             // NotEquals is checked first and returns at once. Otherwise the Equals, Greater and
             // Less flags combine, so Equals|Greater means "at least". Greater wins over Less when
             // both are set.
