@@ -193,7 +193,7 @@ namespace Obvilix.Common.Groups
                 return false;
             }
             // IsMatch succeeds on a match anywhere in the text unless the pattern is anchored.
-            return Expression.IsMatch(val.ToString());
+            return Expression.IsMatch(val);
         }
     }
 
