@@ -57,9 +57,7 @@ namespace Obvilix.Console.DataStore
             var eventClause = obj as EventFilterClause;
             if(eventClause == null)
                 return false;
-            var areEqual = false;
-
-            areEqual = ActionEventId == eventClause.ActionEventId && ProductId.Equals( eventClause.ProductId );
+            var areEqual = ActionEventId == eventClause.ActionEventId && ProductId.Equals( eventClause.ProductId );
 
             if(areEqual)
             {
