@@ -47,7 +47,7 @@ namespace Obvilix.Console.DataStore
                 throw new ArgumentNullException("cStatus");
 
             DataTable pTable;
-            DataTable cTable;
+            DataTable pFilteredTable;
             StatusDataResult result;
             byte[] persistentTimestamp;
 
@@ -88,7 +88,7 @@ namespace Obvilix.Console.DataStore
                 pTable = pStatus.DataTable.Clone();
 
                 // Remove any row where the id field is a DBNull.
-                cTable = FilterNullRows(pStatus.DataTable);
+                pFilteredTable = FilterNullRows(pStatus.DataTable);
 
                 // Now get all the rows from the most recent entries in the computed store.
                 var workstations = pStatus.Data.Keys.Union(cStatus.Data.Keys).ToList();
@@ -106,12 +106,12 @@ namespace Obvilix.Console.DataStore
                 // store, again keeping the stream timestamp unchanged.
                 result = Persistent.GetStatusData(cStatus.Data.Keys.ToList());
                 Persistent.StatusTimeStamp = persistentTimestamp; // preserve the timestamp after the fullset                        
-                var pColumns = from DataColumn column in cTable.Columns select column.ColumnName;
+                var pColumns = from DataColumn column in pFilteredTable.Columns select column.ColumnName;
                 FilterColumns(result.DataTable, pColumns);
                 pTable.Merge(result.DataTable);
 
                 // Merge the rows with a non-null id from the persistent result last.
-                pTable.Merge(cTable);
+                pTable.Merge(pFilteredTable);
                 pTable.AcceptChanges();
             }
 
