@@ -40,12 +40,12 @@ namespace Obvilix.Console.DataStore
         {
             // A batch made only of a procedure name runs that procedure, so CommandType.Text still
             // executes DeleteAllMatches. Failures are traced and swallowed.
-            using (SqlCommand da = new SqlCommand("DeleteAllMatches", Connection))
+            using (SqlCommand command = new SqlCommand("DeleteAllMatches", Connection))
             {
                 try
                 {
-                    da.CommandType = CommandType.Text;
-                    da.ExecuteNonQuery();
+                    command.CommandType = CommandType.Text;
+                    command.ExecuteNonQuery();
                 }
                 catch (Exception)
                 {
@@ -60,13 +60,13 @@ namespace Obvilix.Console.DataStore
         /// </summary>
         public void ClearMatches(BasicEventFilter filter)
         {
-            using (SqlCommand da = new SqlCommand("DeleteMatches", Connection))
+            using (SqlCommand command = new SqlCommand("DeleteMatches", Connection))
             {
                 try
                 {
-                    da.CommandType = CommandType.StoredProcedure;
-                    da.Parameters.AddWithValue("@filterId", filter.FilterId);
-                    da.ExecuteNonQuery();
+                    command.CommandType = CommandType.StoredProcedure;
+                    command.Parameters.AddWithValue("@filterId", filter.FilterId);
+                    command.ExecuteNonQuery();
                 }
                 catch (Exception)
                 {
@@ -89,10 +89,10 @@ namespace Obvilix.Console.DataStore
             // early failure.
             try
             {
-                using (SqlCommand da = SqlClientFactory.CreateCommand("PopRecentEventFilterMatches", Connection))
+                using (SqlCommand command = SqlClientFactory.CreateCommand("PopRecentEventFilterMatches", Connection))
                 {
-                    da.CommandType = CommandType.StoredProcedure;
-                    SqlDataAdapter adapter = new SqlDataAdapter(da);
+                    command.CommandType = CommandType.StoredProcedure;
+                    SqlDataAdapter adapter = new SqlDataAdapter(command);
                     adapter.Fill(dt);
                 }
 
