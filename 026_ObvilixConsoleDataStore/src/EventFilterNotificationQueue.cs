@@ -111,7 +111,7 @@ namespace Obvilix.Console.DataStore
                         string xmlData = (string)row["XMLData"];
                         if( !string.IsNullOrEmpty( xmlData ) )
                         {
-                            data.LoadXml((string)row["XMLData"]);
+                            data.LoadXml(xmlData);
                         }
                     }
                     // The casts require exact column types: LogEventId bigint, ActionEventId and
