@@ -67,7 +67,6 @@ namespace Obvilix.Console.DataStore
                     
 
                     List<StatusItem> statusData = new List<StatusItem>();
-                    DataRow info = row;
                     string id = (string)row["MachineId"];
                     WorkstationId ws = new WorkstationId(id);
 
@@ -130,13 +129,13 @@ namespace Obvilix.Console.DataStore
                         
                         StatusItem item;
                         // DBNull is stored as a plain null value in the status item.
-                        if (info[name] == DBNull.Value)
+                        if (row[name] == DBNull.Value)
                         {
                             item = new StatusItem(statusId, column.DataType, null);
                         }
                         else
                         {
-                            item = new StatusItem(statusId, column.DataType, info[name]);
+                            item = new StatusItem(statusId, column.DataType, row[name]);
                         }
                         statusData.Add(item);
                     }
