@@ -196,9 +196,9 @@ namespace Obvilix.Console.DataStore
 		/// </summary>
 		private FilteredWorkstationsChangedArgs EvaluateChanges(IEnumerable<WorkstationId> total, IEnumerable<WorkstationId> matching)
 		{
-			var unmatchedChangeList = new List<WorkstationId>();
+			var addedList = new List<WorkstationId>();
 			var removedList = new List<WorkstationId>();
-			var changed = new List<WorkstationId>();
+			var matchedList = new List<WorkstationId>();
 
 			// Starts from every workstation in the batch, then drops the matches. What remains
 			// failed the filter, whether or not it was tracked before.
@@ -221,13 +221,13 @@ namespace Obvilix.Console.DataStore
 				}
 				foreach (var workstation in matching)
 				{
-					changed.Add(workstation);
+					matchedList.Add(workstation);
 					if (MatchingWorkstations.Add(workstation))
 					{
-						unmatchedChangeList.Add(workstation);
+						addedList.Add(workstation);
 					}
 				}
-				results = new FilteredWorkstationsChangedArgs(changed, mismatched, unmatchedChangeList, removedList);
+				results = new FilteredWorkstationsChangedArgs(matchedList, mismatched, addedList, removedList);
 			}
 
 			return results;
