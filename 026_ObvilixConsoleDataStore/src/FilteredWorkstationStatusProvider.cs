@@ -207,7 +207,7 @@ namespace Obvilix.Console.DataStore
 			{
 				mismatched.Remove(match);
 			}
-			var results = default(FilteredWorkstationsChangedArgs);
+			FilteredWorkstationsChangedArgs results;
 			// The set is only read or written under this lock. Removals happen before additions,
 			// so a workstation in both total and matching stays in the set.
 			lock (m_SyncLock)
