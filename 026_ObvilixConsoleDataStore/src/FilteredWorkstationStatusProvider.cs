@@ -90,8 +90,8 @@ namespace Obvilix.Console.DataStore
 			var currentWorkstations = GetMatchingWorkstations();
 			var currentMatching = Provider.GetStatus(currentWorkstations);
 			var filtered = Filter.Evaluate(currentMatching.Values);
-			var removedItems = FilterStatusItems(filtered, new HashSet<StatusItemId>(items));
-			return removedItems.ToDictionary(w => w.WorkstationId);
+			var selectedItems = FilterStatusItems(filtered, new HashSet<StatusItemId>(items));
+			return selectedItems.ToDictionary(w => w.WorkstationId);
 		}
 		public Dictionary<WorkstationId, WorkstationStatus> GetStatus(IEnumerable<WorkstationId> workstations, IEnumerable<StatusItemId> items)
 		{
@@ -99,8 +99,8 @@ namespace Obvilix.Console.DataStore
 			// what is returned.
 			var currentMatching = Provider.GetStatus(workstations);
 			var filtered = Filter.Evaluate(currentMatching.Values);
-			var removedItems = FilterStatusItems(filtered, new HashSet<StatusItemId>(items));
-			return removedItems.ToDictionary(w => w.WorkstationId);
+			var selectedItems = FilterStatusItems(filtered, new HashSet<StatusItemId>(items));
+			return selectedItems.ToDictionary(w => w.WorkstationId);
 		}
 		public Dictionary<WorkstationId, WorkstationStatus> GetStatus(ProductId productId, IEnumerable<WorkstationId> workstations)
 		{
