@@ -275,10 +275,10 @@ namespace Obvilix.Console.DataStore
 
                 // Single quotes are doubled so each name is a valid DataTable filter string
                 // literal; for ["a","b'c"] the filter becomes ProductId NOT IN ('a', 'b''c').
-                string threadNames = string.Join("', '", loadedProducts.Select(p => p == null ? p : p.Replace("'", "''")).ToArray());
-                threadNames = "'" + threadNames + "'";
+                string quotedProductIds = string.Join("', '", loadedProducts.Select(p => p == null ? p : p.Replace("'", "''")).ToArray());
+                quotedProductIds = "'" + quotedProductIds + "'";
 
-                DataRow[] rows = ProductTableNamesCache.Select(string.Format("ProductId NOT IN ({0})", threadNames));
+                DataRow[] rows = ProductTableNamesCache.Select(string.Format("ProductId NOT IN ({0})", quotedProductIds));
                 if (rows != null && rows.Any())
                 {
                     foreach (DataRow row in rows)
