@@ -183,7 +183,7 @@ namespace Obvilix.Console.DataStore
             return (count != 0);
         }
 
-        // Feature #1: Wks can create a new filter
+        // Wks can create a new filter
         public int CreateFilterInDB(EventFilter eventFilter)
         {
             var basicEventFilter = eventFilter as BasicEventFilter;
