@@ -374,7 +374,7 @@ namespace Obvilix.Console.DataStore
                         // A. In order to get list of workstations, query FilterClauseWorkstation tables
                         // and get the Workstation records.
                         using(SqlCommand commandRunnerForFCW = SqlClientFactory.CreateCommand(
-                            string.Format( GetFilterClauseWorkstationsByFilterClauseIdCommandFormat, ( filterClause as EventFilterClause ).FilterClauseId ), Connection ))
+                            string.Format( GetFilterClauseWorkstationsByFilterClauseIdCommandFormat, filterClause.FilterClauseId ), Connection ))
                         {
                             commandRunnerForFCW.Transaction = transaction;
                             commandRunnerForFCW.CommandType = CommandType.Text;
