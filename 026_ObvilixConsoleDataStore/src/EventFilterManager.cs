@@ -340,7 +340,7 @@ namespace Obvilix.Console.DataStore
         {
             // 1. Get FilterClause information by the filterId
             var aryFilterClause = new List<EventFilterClause>();
-            var aryAryFilterClause = new List<EventFilterClause>();
+            var rebuiltFilterClauses = new List<EventFilterClause>();
 
             using(SqlCommand commandRunner = SqlClientFactory.CreateCommand(
                 String.Format( GetFilterClausesByFilterIdCommandFormat, filterId ), Connection ))
@@ -390,15 +390,15 @@ namespace Obvilix.Console.DataStore
 
                         // The clause is rebuilt rather than having its list filled, so the
                         // constructor sorts the workstations and Equals works on them.
-                        var classToBeAdded = new EventFilterClause( filterClause.FilterClauseId, 
+                        var rebuiltClause = new EventFilterClause( filterClause.FilterClauseId, 
                             filterClause.ProductId, filterClause.ActionEventId, filteredWorkstations );
 
-                        aryAryFilterClause.Add( classToBeAdded );
+                        rebuiltFilterClauses.Add( rebuiltClause );
                     }
                 }
 
                 // Creates BasicEventFilter and returns
-                EventFilter returnFilter = new BasicEventFilter( filterId, aryAryFilterClause );
+                EventFilter returnFilter = new BasicEventFilter( filterId, rebuiltFilterClauses );
                 return returnFilter;
             }
         }
