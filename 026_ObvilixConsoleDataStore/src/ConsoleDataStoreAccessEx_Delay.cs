@@ -217,8 +217,8 @@ namespace Obvilix.Console.DataStore
                 sync = new object();
                 DataStore = dataStore;
                 
-                // Equals DateTime.MinValue; nothing shown reads lastNotifyTime.
-                lastNotifyTime = new DateTime(DateTime.MinValue.Ticks);
+                // Nothing shown reads lastNotifyTime.
+                lastNotifyTime = DateTime.MinValue;
                 _callback = onEvent;
                 notifyType = new ChangeEventArgs(type);
                 // Delay in milliseconds; with 500, every notification in the half second after the
