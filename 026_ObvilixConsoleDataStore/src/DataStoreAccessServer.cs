@@ -146,7 +146,7 @@ namespace Obvilix.Console.DataStore
             var res = GetLogHistory(workstations);
             // The WCF result type takes the concrete DSAH result, so the general result is cast
             // first.
-            return new WcfLogHistoryResult(((DSAHLogHistoryResult)res));
+            return new WcfLogHistoryResult((DSAHLogHistoryResult)res);
         }
 
         /// <summary>
