@@ -102,7 +102,7 @@ namespace Obvilix.Console.DataStore
                 m_Lock = new object();
                 m_RecentChanges = new HashSet<WorkstationId>();
 
-                ((DataStoreAccessClient)DataStoreClient).DatabaseChanged += OnDatabaseChange;
+                DataStoreClient.DatabaseChanged += OnDatabaseChange;
 
                 // Init the delegate locks
                 m_StatusInsertUpdateLock = new object();
@@ -293,7 +293,7 @@ namespace Obvilix.Console.DataStore
                 // clear the delegates
                 if (m_DataStoreClient != null)
                 {
-                    ((DataStoreAccessClient)DataStoreClient).DatabaseChanged -= OnDatabaseChange;
+                    DataStoreClient.DatabaseChanged -= OnDatabaseChange;
                 }
             }
         }
