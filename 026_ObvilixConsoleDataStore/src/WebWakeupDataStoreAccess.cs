@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Data;
 using System.Data.SqlClient;
 using Obvilix.Console.Common;
+using Obvilix.Core;
 using Obvilix.Server.Common;
 using System.Text.RegularExpressions;
 
@@ -168,7 +169,7 @@ namespace Obvilix.Console.DataStore
             // result while excluding machines whose latest event is 1302.
             queryStr += "(" + logAlias + ".ActionEventId is null)";
             queryStr += " OR ";
-            queryStr += string.Format("(NOT ({0}.ActionEventId = '{1}'))", logAlias, 1302);
+            queryStr += string.Format("(NOT ({0}.ActionEventId = '{1}'))", logAlias, (int)ECoreAgentEvent.EwiEvent_Uninstall);
             queryStr += ")";
             queryStr += fltrStr;
             DataTable wksTable = new DataTable("WorkstationsThatMatch");
