@@ -230,7 +230,7 @@ namespace Obvilix.Console.DataStore
         {
             DataTable wksTable;
 
-            string allWprkstationQuery = GetAllManagedWorkstationsQueryStr();
+            string allWorkstationQuery = GetAllManagedWorkstationsQueryStr();
 
             // Names longer than 300 characters throw before any connection is opened.
             TestInputParameter(ManagedWksFiler.WksName, wksName);
@@ -241,7 +241,7 @@ namespace Obvilix.Console.DataStore
                 {
                     comm.CommandType = CommandType.StoredProcedure;
                     comm.Parameters.AddWithValue("@columnCoreMachineName", m_MachineName);
-                    comm.Parameters.AddWithValue("@allWks", allWprkstationQuery);
+                    comm.Parameters.AddWithValue("@allWks", allWorkstationQuery);
                     comm.Parameters.AddWithValue("@wksName", wksName);
                     SqlDataAdapter dA = new SqlDataAdapter(comm);
 
@@ -265,7 +265,7 @@ namespace Obvilix.Console.DataStore
         {
             DataTable wksTable;
 
-            string allWprkstationQuery = GetAllManagedWorkstationsQueryStr();
+            string allWorkstationQuery = GetAllManagedWorkstationsQueryStr();
 
             using (SqlConnection conn = SqlClientFactory.CreateConnection())
             {
@@ -273,7 +273,7 @@ namespace Obvilix.Console.DataStore
                 {
                     comm.CommandType = CommandType.StoredProcedure;
                     comm.Parameters.AddWithValue("@columnCoreMACAddress", m_MACAddresses);
-                    comm.Parameters.AddWithValue("@allwks", allWprkstationQuery);
+                    comm.Parameters.AddWithValue("@allwks", allWorkstationQuery);
                     comm.Parameters.AddWithValue("@macAddress", macAddress);
                     SqlDataAdapter dA = new SqlDataAdapter(comm);
 
