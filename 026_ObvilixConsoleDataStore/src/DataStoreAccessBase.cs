@@ -497,7 +497,7 @@ namespace Obvilix.Console.DataStore
             // subscribe to all the notifications coming from the Computed
             // notifications for Persisted are already forwarded directly
             Computed.SubscribeToLksNotifications(new DBChanged(HandleComputedStatusChange),
-                                                 default(EnterpiseNotification));
+                                                 EnterpiseNotification.LKSInsertUpdate);
         }
 
         protected override void Dispose(bool isDisposing)
