@@ -78,7 +78,7 @@ namespace Obvilix.Console.DataStore
         {
             // Columns is passed by reference, not copied; it is only enumerated inside the lock
             // taken by the overload it calls.
-            return GetStatus((IEnumerable<WorkstationId>)workstations, (IEnumerable<StatusItemId>)Columns);
+            return GetStatus(workstations, Columns);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace Obvilix.Console.DataStore
         {
             // productId does not narrow the result; every known status item is returned for the
             // given workstations.
-            return GetStatus(workstations, (IEnumerable<StatusItemId>)Columns);
+            return GetStatus(workstations, Columns);
         }
         #endregion
 
