@@ -16,7 +16,7 @@ namespace Obvilix.Console.DataStore
 
     public class ConsoleDataStoreAccessEx_Filter : DataStoreAccessDecorator
     {
-        private WorkstationFilter m_Fitler;
+        private WorkstationFilter m_Filter;
 
         protected static readonly DataTable EmptyDataTable;
 
@@ -37,11 +37,11 @@ namespace Obvilix.Console.DataStore
         {
             get
             {
-                return m_Fitler;
+                return m_Filter;
             }
             set
             {
-                m_Fitler = value;
+                m_Filter = value;
 
                 // Every assignment rebuilds the cache from the full data set and notifies
                 // subscribers about the difference.
