@@ -374,8 +374,8 @@ namespace Obvilix.Console.DataStore
                         var wksId = item.WorkstationId;
                         matchingWorkstations.Add(wksId);
 
-                        bool forceUpdate = Cache.Add(wksId);
-                        if (forceUpdate)
+                        bool newlyAdded = Cache.Add(wksId);
+                        if (newlyAdded)
                         {
                             added.Add(wksId);
                         }
@@ -426,8 +426,8 @@ namespace Obvilix.Console.DataStore
 
                     RecentWorkstations.Add(wksId);
 
-                    bool forceUpdate = Cache.Add(wksId);
-                    if (forceUpdate)
+                    bool newlyAdded = Cache.Add(wksId);
+                    if (newlyAdded)
                     {
                         added.Add(wksId);
                     }
