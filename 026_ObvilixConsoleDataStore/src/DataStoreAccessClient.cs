@@ -449,7 +449,7 @@ namespace Obvilix.Console.DataStore
                 //add the columns
                 foreach (StatusItemId item in statusItems)
                 {
-                    string name = GetColumName(item);
+                    string name = GetColumnName(item);
                     resultTable.Columns.Add(name);
                 }
 
@@ -616,7 +616,7 @@ namespace Obvilix.Console.DataStore
         /// </summary>
         /// <param name="item">Status item.</param>
         /// <returns>The name used for the matching column in the table</returns>
-        private string GetColumName(StatusItemId item)
+        private string GetColumnName(StatusItemId item)
         {
             string productGuidStr = item.ProductId.ToString();
             StringBuilder columnBuilder = new StringBuilder("tbl", 64);
