@@ -205,23 +205,23 @@ namespace Obvilix.Console.DataStore
             // StatusItemId: items absent from the update keep their old values, so a partial
             // update never drops items. Example: cached {Name, CoreVersion} plus update
             // {CoreVersion} keeps Name and takes the new CoreVersion.
-            WorkstationStatus workStation = Cache[workstation];
+            WorkstationStatus cachedStatus = Cache[workstation];
 
-            Dictionary<StatusItemId, StatusItem> workStationItems = new Dictionary<StatusItemId, StatusItem>();
+            Dictionary<StatusItemId, StatusItem> mergedItems = new Dictionary<StatusItemId, StatusItem>();
 
             //get the old values
-            foreach(StatusItem currItem in workStation.StatusItems)
+            foreach(StatusItem currItem in cachedStatus.StatusItems)
             {
-                workStationItems[currItem.StatusItemId] = currItem;
+                mergedItems[currItem.StatusItemId] = currItem;
             }
 
             //overwrite any values that were changed
             foreach(StatusItem newItem in status.StatusItems)
             {
-                workStationItems[newItem.StatusItemId] = newItem;
+                mergedItems[newItem.StatusItemId] = newItem;
             }
 
-            status = new WorkstationStatus(workstation, workStationItems.Values.ToList());
+            status = new WorkstationStatus(workstation, mergedItems.Values.ToList());
 
             Cache[workstation] = status;
             // This path also returns true, so every call reports that data was added, whether the
