@@ -847,11 +847,11 @@ namespace Obvilix.Console.DataStore
         /// <param name="changeEvent"></param>
         /// <param name="notifyType"></param>
         /// <param name="args"></param>
-        public void PerformCallback(DataStoreAccessHelper.DBChanged changeEvent, global::Obvilix.Console.SDK.Datastore.EnterpiseNotification notifyType, ChangeEventArgs args)
+        public void PerformCallback(DataStoreAccessHelper.DBChanged changeEvent, EnterpiseNotification notifyType, ChangeEventArgs args)
         {
             // The callback runs through SynchronizedInvoke with this client as the sender;
             // notifyType is not used.
-            SynchronizedInvoke((System.Action) (()=>changeEvent(this, args)));
+            SynchronizedInvoke(()=>changeEvent(this, args));
         }
 
         /// <summary>
