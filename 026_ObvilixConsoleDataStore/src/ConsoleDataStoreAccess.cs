@@ -66,7 +66,7 @@ namespace Obvilix.Console.DataStore
         /// The ODB cache loads from the database on first use, not when the store is made: the
         /// server builds its stores before it has checked that the database is reachable.
         /// </summary>
-        private ODBCacheProvider m_Cache
+        private ODBCacheProvider CacheProvider
         {
             get { return m_CacheProvider ?? (m_CacheProvider = new ODBCacheProvider(ServerConfig.Instance.DataStore.ConnectionString)); }
         }
@@ -109,7 +109,7 @@ namespace Obvilix.Console.DataStore
 
         private string CoreTableName
         {
-            get { return m_Cache.GetTableName(ObvilixCoreConstants.CoreLoadinProductId); }
+            get { return CacheProvider.GetTableName(ObvilixCoreConstants.CoreLoadinProductId); }
         }
 
         protected override void Dispose(bool isDisposing)
@@ -391,7 +391,7 @@ namespace Obvilix.Console.DataStore
                 List<string> changedColumns = new List<string>();
                 foreach (KeyValuePair<ProductId, List<StatusItem>> product in workstationStatus.GetStatusItemsByProduct())
                 {
-                    string table = m_Cache.GetTableName(product.Key);
+                    string table = CacheProvider.GetTableName(product.Key);
                     List<string> columns = product.Value.Select(item => table + "_" + item.StatusItemId.Id).ToList();
                     SqlCommand cmd = SqlClientFactory.CreateCommand();
                     cmd.Connection = conn;
@@ -474,7 +474,7 @@ namespace Obvilix.Console.DataStore
         private DataTable QueryStatus(SqlConnection conn, IEnumerable<string> tables, IEnumerable<WorkstationId> workstations, int? statusFlags)
         {
             string core = CoreTableName;
-            Dictionary<string, string> allColumns = m_Cache.GetAllProductTableColumns();
+            Dictionary<string, string> allColumns = CacheProvider.GetAllProductTableColumns();
             List<string> tableList = new List<string> { core };
             tableList.AddRange(tables.Where(t => t != core));
 
@@ -516,12 +516,12 @@ namespace Obvilix.Console.DataStore
 
         public override StatusDataResult GetStatusData(ProductId prodId, List<WorkstationId> workstationGuids)
         {
-            return Run(conn => new DSAHStatusDataResult(QueryStatus(conn, new[] { m_Cache.GetTableName(prodId) }, workstationGuids, null)));
+            return Run(conn => new DSAHStatusDataResult(QueryStatus(conn, new[] { CacheProvider.GetTableName(prodId) }, workstationGuids, null)));
         }
 
         public override StatusDataResult GetStatusData(List<WorkstationId> workstationGuids)
         {
-            return Run(conn => new DSAHStatusDataResult(QueryStatus(conn, m_Cache.GetAllProductTableNames(), workstationGuids, null)));
+            return Run(conn => new DSAHStatusDataResult(QueryStatus(conn, CacheProvider.GetAllProductTableNames(), workstationGuids, null)));
         }
 
         /// <summary>
@@ -530,7 +530,7 @@ namespace Obvilix.Console.DataStore
         public override StatusDataResult GetStatusData(List<StatusItemId> statusItemsIds)
         {
             return Run(conn => new DSAHStatusDataResult(QueryStatus(conn,
-                statusItemsIds.Select(i => i.ProductId).Distinct().Select(p => m_Cache.GetTableName(p)), null, null)));
+                statusItemsIds.Select(i => i.ProductId).Distinct().Select(p => CacheProvider.GetTableName(p)), null, null)));
         }
 
         public override StatusDataResult GetStatusDataAll()
@@ -538,7 +538,7 @@ namespace Obvilix.Console.DataStore
             return Run(conn =>
             {
                 StatusTimeStamp = ReadStampOn(conn);
-                return new DSAHStatusDataResult(QueryStatus(conn, m_Cache.GetAllProductTableNames(), null, null));
+                return new DSAHStatusDataResult(QueryStatus(conn, CacheProvider.GetAllProductTableNames(), null, null));
             });
         }
 
@@ -588,14 +588,14 @@ namespace Obvilix.Console.DataStore
                 return recent;
             List<WorkstationId> changed = recent.Data.Keys.ToList();
             return Run(conn => new DSAHStatusDataResult(QueryStatus(conn,
-                prm.Select(i => i.ProductId).Distinct().Select(p => m_Cache.GetTableName(p)), changed, null)));
+                prm.Select(i => i.ProductId).Distinct().Select(p => CacheProvider.GetTableName(p)), changed, null)));
         }
 
         public override StatusDataResult GetWorkstationsByCoreStatusFlags(int flags)
         {
             return Run(conn =>
             {
-                DataTable table = QueryStatus(conn, m_Cache.GetAllProductTableNames(), null, flags);
+                DataTable table = QueryStatus(conn, CacheProvider.GetAllProductTableNames(), null, flags);
                 return new DSAHStatusDataResult(table);
             });
         }
@@ -637,12 +637,12 @@ namespace Obvilix.Console.DataStore
         public override int LogProductEvent(WorkstationId workstationId, ProductEvent productEvent)
         {
             Guid product = productEvent.ProductEventId.ProductId.Guid;
-            string mappedColumns = m_Cache.GetMappedItems(product);
-            Dictionary<string, string> mapped = m_Cache.GetOriginalAndMappedItems(product);
+            string mappedColumns = CacheProvider.GetMappedItems(product);
+            Dictionary<string, string> mapped = CacheProvider.GetOriginalAndMappedItems(product);
             string mappedLogTime, mappedActionEventId;
             mapped.TryGetValue("LogTime", out mappedLogTime);
             mapped.TryGetValue("ActionEventId", out mappedActionEventId);
-            int productNumberId = m_Cache.GetProductId(product);
+            int productNumberId = CacheProvider.GetProductId(product);
 
             return Run(conn =>
             {
@@ -909,7 +909,7 @@ namespace Obvilix.Console.DataStore
                 cmd.Parameters.AddWithValue("@tableName", table);
                 return cmd.ExecuteNonQuery();
             });
-            m_Cache.ResetCache();
+            CacheProvider.ResetCache();
             return true;
         }
 
@@ -936,8 +936,8 @@ namespace Obvilix.Console.DataStore
         /// </summary>
         public override bool CheckProductLoadin(ProductInfo prodInf, IEnumerable<StatusItemInfo> columns)
         {
-            string table = m_Cache.GetTableName(prodInf.ProductId);
-            string existingNames = m_Cache.GetColumnNames(prodInf.ProductId) ?? string.Empty;
+            string table = CacheProvider.GetTableName(prodInf.ProductId);
+            string existingNames = CacheProvider.GetColumnNames(prodInf.ProductId) ?? string.Empty;
             HashSet<string> existing = new HashSet<string>(existingNames.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
             Dictionary<string, StatusItemInfo> wanted = columns.ToDictionary(c => ColumnName(c.StatusItemId), StringComparer.OrdinalIgnoreCase);
 
@@ -966,20 +966,20 @@ namespace Obvilix.Console.DataStore
                 }
                 return allDone;
             });
-            m_Cache.ResetCache();
+            CacheProvider.ResetCache();
             return success;
         }
 
         public override bool DeleteProductStatusTable(ProductId productId)
         {
-            string table = m_Cache.GetTableName(productId);
+            string table = CacheProvider.GetTableName(productId);
             Run(conn =>
             {
                 SqlCommand cmd = Procedure("DeleteProductTable", conn);
                 cmd.Parameters.AddWithValue("@tableName", table);
                 return cmd.ExecuteNonQuery();
             });
-            m_Cache.ResetCache();
+            CacheProvider.ResetCache();
             return true;
         }
 
@@ -998,7 +998,7 @@ namespace Obvilix.Console.DataStore
         /// </summary>
         public void SetLoadedProducts(List<string> loadedProducts)
         {
-            m_Cache.EnsureAllValidProductTables(loadedProducts);
+            CacheProvider.EnsureAllValidProductTables(loadedProducts);
         }
 
         /// <summary>
@@ -1028,7 +1028,7 @@ namespace Obvilix.Console.DataStore
                 }
                 return 0;
             });
-            m_Cache.ResetCache();
+            CacheProvider.ResetCache();
         }
 
         #endregion
