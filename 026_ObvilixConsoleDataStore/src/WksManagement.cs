@@ -132,11 +132,11 @@ namespace Obvilix.Console.DataStore
             {
                 // A generated id that is already mapped to a managed workstation resolves to that
                 // managed id, before the database is consulted.
-                WorkstationId mangedWksMapping = FindManagedMatch(id);
-                if (mangedWksMapping != null)
+                WorkstationId managedWksMapping = FindManagedMatch(id);
+                if (managedWksMapping != null)
                 {
-                    m_tracer.Trace(string.Format("Found managed id {0} for discovered workstation {1}", mangedWksMapping, id));
-                    return mangedWksMapping;
+                    m_tracer.Trace(string.Format("Found managed id {0} for discovered workstation {1}", managedWksMapping, id));
+                    return managedWksMapping;
                 }
 
                 StatusDataResult wksDataResult = DataStoreAccess.GetStatusData(new List<WorkstationId> { id });
