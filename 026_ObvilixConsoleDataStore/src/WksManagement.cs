@@ -124,11 +124,10 @@ namespace Obvilix.Console.DataStore
         /// </summary>
         public WorkstationId GetWorkstationId(DiscoveredWorkstation discWks)
         {
-            DiscoveredWorkstation discovered = discWks;
-            WorkstationId id = discovered.GenerateId(ServerId);
+            WorkstationId id = discWks.GenerateId(ServerId);
             // Novell LDAP workstations skip the map and the id-collision check and always go to
             // the name and network-address lookup below.
-            if (!discovered.IsNovellLdapWorkstation)
+            if (!discWks.IsNovellLdapWorkstation)
             {
                 // A generated id that is already mapped to a managed workstation resolves to that
                 // managed id, before the database is consulted.
@@ -155,8 +154,8 @@ namespace Obvilix.Console.DataStore
                 string wksWorkgroupNetBios = (string)wksStatus.GetStatusItemValue(StatusItemIdConstants.WorkgroupNetBios);
 
                 //  we might be reporting the same WKS, check that first.
-                bool bNameMatches = discovered.Name.Equals(wksName, StringComparison.CurrentCultureIgnoreCase) || discovered.Name.Equals(wksNetBiosName, StringComparison.CurrentCultureIgnoreCase);
-                bool bWorkgroupMatches = discovered.DomainOrWorkgroup.Equals(wksDomain, StringComparison.CurrentCultureIgnoreCase) || discovered.DomainOrWorkgroup.Equals(wksWorkgroupNetBios, StringComparison.CurrentCultureIgnoreCase);
+                bool bNameMatches = discWks.Name.Equals(wksName, StringComparison.CurrentCultureIgnoreCase) || discWks.Name.Equals(wksNetBiosName, StringComparison.CurrentCultureIgnoreCase);
+                bool bWorkgroupMatches = discWks.DomainOrWorkgroup.Equals(wksDomain, StringComparison.CurrentCultureIgnoreCase) || discWks.DomainOrWorkgroup.Equals(wksWorkgroupNetBios, StringComparison.CurrentCultureIgnoreCase);
 
                 // Name and group must both match before the stored record is treated as this same
                 // workstation. A name match alone counts as a collision.
@@ -170,8 +169,8 @@ namespace Obvilix.Console.DataStore
                 string temp = string.Format(
                         "WorkstationId {0} ({1},{2}) collided with an existing workstation ({3},{4}).  Generating a random id",
                         id,
-                        discovered.Name,
-                        discovered.DomainOrWorkgroup,
+                        discWks.Name,
+                        discWks.DomainOrWorkgroup,
                         wksName,
                         wksDomain);
                 m_tracer.Trace(temp);
