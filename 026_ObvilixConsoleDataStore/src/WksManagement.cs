@@ -166,14 +166,14 @@ namespace Obvilix.Console.DataStore
                     return id;
                 }
 
-                string temp = string.Format(
+                string message = string.Format(
                         "WorkstationId {0} ({1},{2}) collided with an existing workstation ({3},{4}).  Generating a random id",
                         id,
                         discWks.Name,
                         discWks.DomainOrWorkgroup,
                         wksName,
                         wksDomain);
-                m_tracer.Trace(temp);
+                m_tracer.Trace(message);
 
             } // non novell LDAP workstations...
             // The flag is set on the caller's object before the name-based lookup below, so it
