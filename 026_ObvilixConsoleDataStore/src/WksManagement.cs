@@ -898,13 +898,13 @@ namespace Obvilix.Console.DataStore
         private List<WorkstationId> GetWorkstationsByFilter(AgentState wksRequestFilter, string inClause)
         {
             string isDiscoveredOkExpression = string.Format("({0} = 'true')", StatusColumnName.IsDiscovered);
-            string keepDiscoveredExpression = string.Format("(({0} is null) OR ({0} <> 'true'))", StatusColumnName.IsDiscovered);
+            string notDiscoveredExpression = string.Format("(({0} is null) OR ({0} <> 'true'))", StatusColumnName.IsDiscovered);
 
             // The last-event column is compared with the enum's integer value written as a string.
             // For example, an event value of 3 becomes "= '3'".
-            string keepInstalledExpression = string.Format("({0} = '{1}')", StatusColumnName.WksAgentLastEvent, ((int)ECoreAgentEvent.EwiEvent_Uninstall));
-            string keepUninstalledExpression = string.Format("({0} = '{1}')", StatusColumnName.WksAgentLastEvent, ((int)ECoreAgentEvent.EVENT_LDAP_WACTIVATE));
-            string keepUninstalledOkExpression = "(NOT " + keepInstalledExpression + ")";
+            string uninstalledExpression = string.Format("({0} = '{1}')", StatusColumnName.WksAgentLastEvent, ((int)ECoreAgentEvent.EwiEvent_Uninstall));
+            string ldapActivatedExpression = string.Format("({0} = '{1}')", StatusColumnName.WksAgentLastEvent, ((int)ECoreAgentEvent.EVENT_LDAP_WACTIVATE));
+            string notUninstalledExpression = "(NOT " + uninstalledExpression + ")";
 
             string whereExpression = null;
             AgentState filter = wksRequestFilter;
@@ -917,11 +917,11 @@ namespace Obvilix.Console.DataStore
             }
             else if (filter == AgentState.Installed)
             {
-                whereExpression = " " + keepDiscoveredExpression + " AND " + keepUninstalledOkExpression;
+                whereExpression = " " + notDiscoveredExpression + " AND " + notUninstalledExpression;
             }
             else if (filter == AgentState.Uninstalled)
             {
-                whereExpression = " " + keepInstalledExpression;
+                whereExpression = " " + uninstalledExpression;
             }
             else if (filter == AgentState.DistributedAgent)
             {
@@ -929,12 +929,12 @@ namespace Obvilix.Console.DataStore
             }
             else if (filter == (AgentState.Uninstalled | AgentState.DistributedAgent | AgentState.NewLDAP))
             {
-                whereExpression = " " + keepInstalledExpression + " OR " + isDiscoveredOkExpression;
+                whereExpression = " " + uninstalledExpression + " OR " + isDiscoveredOkExpression;
             }
             else if (filter == (AgentState.Installed | AgentState.Uninstalled | AgentState.NewLDAP))
             {
 
-                whereExpression = " " + keepDiscoveredExpression + " OR " + keepInstalledExpression + " OR " + keepUninstalledExpression;
+                whereExpression = " " + notDiscoveredExpression + " OR " + uninstalledExpression + " OR " + ldapActivatedExpression;
             }
             else if (filter == (AgentState.Installed | AgentState.Uninstalled | AgentState.DistributedAgent | AgentState.NewLDAP))
             {
