@@ -997,9 +997,8 @@ namespace Obvilix.Console.DataStore
 
         private static bool IsUninstalledStatus(WorkstationStatus wksStatus)
         {
-            // A null last event becomes the enum's default value, which counts as uninstalled only
-            // if EwiEvent_Uninstall is that default.
-            ECoreAgentEvent lastEvent = (ECoreAgentEvent?)wksStatus[StatusItemIdConstants.WksAgentLastEvent].Value ?? default(ECoreAgentEvent);
+            // A null last event reads as EwiEvent_Unknown, which does not count as uninstalled.
+            ECoreAgentEvent lastEvent = (ECoreAgentEvent?)wksStatus[StatusItemIdConstants.WksAgentLastEvent].Value ?? ECoreAgentEvent.EwiEvent_Unknown;
             bool uninstalled = (lastEvent == ECoreAgentEvent.EwiEvent_Uninstall);
             return uninstalled;
         }
