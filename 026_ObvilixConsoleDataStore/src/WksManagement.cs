@@ -1006,10 +1006,9 @@ namespace Obvilix.Console.DataStore
         //  find of core version is set
         private static bool IsCoreVersionSet(WorkstationStatus wksStatus)
         {
-            bool bIsCoreVersionSet = false;
             string coreVersion = wksStatus[StatusItemIdConstants.CoreVersion].Value as string;
             // An empty version string counts as not set.
-            bIsCoreVersionSet = ((coreVersion != null) && (coreVersion.Length > 0));
+            bool bIsCoreVersionSet = ((coreVersion != null) && (coreVersion.Length > 0));
             return bIsCoreVersionSet;
         }
 
