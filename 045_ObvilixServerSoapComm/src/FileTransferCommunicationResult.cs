@@ -24,15 +24,15 @@ namespace Obvilix.Server.SoapComm
 		{
 			get
 			{
-				// Code 10000 is the only success value; every other code counts as failure.
-				return base.ResultCode == 10000;
+				// None is the only success value; every other code counts as failure.
+				return base.ResultCode == (int)EFileTransferCommunicationError.None;
 			}
 		}
 		public override bool Failed
 		{
 			get
 			{
-				return base.ResultCode != 10000;
+				return base.ResultCode != (int)EFileTransferCommunicationError.None;
 			}
 		}
 		public override string FailureMessage
