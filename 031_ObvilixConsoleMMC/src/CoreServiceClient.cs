@@ -313,15 +313,15 @@ namespace Obvilix.Console.MMC
 
                 status.Message = ConsoleResourceMgr.GetString("tag_coreServiceClient_statusCreatingObjects");
 
-                bool isPreviousServerVersion = false;
+                bool isServerConfigured = false;
                 // Over the named pipe, the proxies are created only when the server does not
                 // report itself configured. Remote connections always create them.
                 if (EnableNamedPipeBinding)
-                    isPreviousServerVersion = IsCoreServerConfigured();
+                    isServerConfigured = IsCoreServerConfigured();
 
                 // When this block is skipped, only the status proxy and the update manager client
                 // exist after Connect.
-                if (!EnableNamedPipeBinding || !isPreviousServerVersion)
+                if (!EnableNamedPipeBinding || !isServerConfigured)
                 {
                     CreateRequestReplyClients(status);
                     CreateDuplexClients(status);
@@ -375,13 +375,13 @@ namespace Obvilix.Console.MMC
                     LoadinManager.Shutdown(Obvilix.Console.Common.ConsoleConstants.MaxLoadinShutdownDelay);
                 }
 
-                bool isPreviousServerVersion = false;
+                bool isServerConfigured = false;
                 if (EnableNamedPipeBinding)
-                    isPreviousServerVersion = IsCoreServerConfigured();
+                    isServerConfigured = IsCoreServerConfigured();
 
                 // This must test the same condition as Connect, so the handlers are removed only
                 // when FinishInitialization added them. The server status is queried again here.
-                if (!EnableNamedPipeBinding || !isPreviousServerVersion)
+                if (!EnableNamedPipeBinding || !isServerConfigured)
                 {
                     Configuration.OnLoadinConfigurationChanged -= OnConfigurationChanged;
                     m_Console.OnConfigurationChanged -= HandleLoadinConfigurationChanges;
@@ -450,8 +450,8 @@ namespace Obvilix.Console.MMC
 
                 int installedVersion = 10*status.Version.Minor + status.Version.Hotfix;
                 // Do not check the server availability for old installations
-                bool isPreviousServerVersion = status.Version.Major >= 3 && installedVersion >= 31;
-                if (isPreviousServerVersion)
+                bool reportsConfiguration = status.Version.Major >= 3 && installedVersion >= 31;
+                if (reportsConfiguration)
                 {
                     // The message is taken from an exception that is built but not thrown. The
                     // return value still reflects IsOnline, so it can be true with a non-empty
@@ -1300,10 +1300,10 @@ namespace Obvilix.Console.MMC
                     // each test below.
                     int installedVersion = 10 * status.Version.Minor + status.Version.Hotfix;
                     // Do not check the server availability for old installations
-                    bool isPreviousServerVersion = status.Version.Major >= 3 && installedVersion >= 31;
+                    bool reportsConfiguration = status.Version.Major >= 3 && installedVersion >= 31;
                     // The configured and SQL Server checks run only when Major is at least 3 and
                     // the number is at least 31, so 3.3.1 is checked and 3.1.0 is not.
-                    if (isPreviousServerVersion)
+                    if (reportsConfiguration)
                     {
                         if (!status.IsServerConfigured || !status.IsSqlServerRunning)
                         {
