@@ -390,15 +390,15 @@ namespace Obvilix.Server.SoapComm
             }
 
             // Get the actual max receive size from the configuration, so we don't send a message that the remote computer cannot handle.
-            int albeit300BDifferenceInSize = ServerConfig.Instance.SoapComm.MaxReceivedMessageSize - 1000;
+            int maxRequestLength = ServerConfig.Instance.SoapComm.MaxReceivedMessageSize - 1000;
 
             // Check to see if the headers and stuff will exceed the allowed size
-            if (base64UrlSafeEncrypteredRequest.Length >= albeit300BDifferenceInSize)
+            if (base64UrlSafeEncrypteredRequest.Length >= maxRequestLength)
             {
                 // The limit keeps 1000 below the configured maximum and compares string length.
                 // With MaxReceivedMessageSize 65536 the limit is 64536, so a request of 64536
                 // characters or more is refused before anything is sent.
-                string errMsg = String.Format("WksSoapHttpClient.ExecuteEncryptedSoapFunction: Request message will exceed maximum raw size of {0} bytes.", albeit300BDifferenceInSize);
+                string errMsg = String.Format("WksSoapHttpClient.ExecuteEncryptedSoapFunction: Request message will exceed maximum raw size of {0} bytes.", maxRequestLength);
 
                 m_tracer.Trace(errMsg);
                 throw new ConsoleCommunicationException(errMsg);
