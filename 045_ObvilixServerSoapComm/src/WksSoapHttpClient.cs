@@ -668,9 +668,8 @@ namespace Obvilix.Server.SoapComm
 
             // get the XML for this request
             String xml = this.GenerateXml(embeddedSoapMethodFunctionDescription);
-            String encodedStr1 = xml;
 
-            encodedStr = encodedStr1;
+            encodedStr = xml;
 
             String encodedEmbeddedSoapMethodResp = null;
 
