@@ -1426,8 +1426,8 @@ void OnDatabaseConnectivityTimer(object state)
             string currentTaskOwner = GetUpgradeTaskOwner();
 
             string loadinDatfileName = ObvilixCoreConstants.CoreLoadinProductId.ToString() + ".dat";
-            string loadignDatPath = Path.Combine(defaultFolderPath, loadinDatfileName);
-            if (!File.Exists(loadignDatPath))
+            string loadinDatPath = Path.Combine(defaultFolderPath, loadinDatfileName);
+            if (!File.Exists(loadinDatPath))
             {
                 return;
             }
