@@ -1406,12 +1406,12 @@ namespace Obvilix.Console.MMC
             if (loadin != null)
             {
                 // find the statusInfo
-                foreach (StatusItemInfo item2 in loadin.StatusInfo)
+                foreach (StatusItemInfo itemInfo in loadin.StatusInfo)
                 {
                     // The first StatusItemInfo whose id equals siId is used.
-                    if (item2.StatusItemId.Equals(siId))
+                    if (itemInfo.StatusItemId.Equals(siId))
                     {
-                        statusInfo = item2;
+                        statusInfo = itemInfo;
                         break;
                     }
                 }
