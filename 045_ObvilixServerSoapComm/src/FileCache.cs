@@ -39,10 +39,10 @@ namespace Obvilix.Server.SoapComm
 					WeakReference weakReference;
 					if (this._Chunks.TryGetValue(position, out weakReference))
 					{
-						string text = weakReference.Target as string;
-						if (text != null)
+						string chunk = weakReference.Target as string;
+						if (chunk != null)
 						{
-							result = text;
+							result = chunk;
 							return result;
 						}
 					}
@@ -77,16 +77,16 @@ namespace Obvilix.Server.SoapComm
 			/// </summary>
 			private string CacheChunk(long position)
 			{
-				int num = ServerConfig.Instance.SoapComm.FileChunkCacheSize + ServerConfig.Instance.SoapComm.FileChunkCacheOverdraft;
-				if (this._HardReferences.Count > num)
+				int hardLimit = ServerConfig.Instance.SoapComm.FileChunkCacheSize + ServerConfig.Instance.SoapComm.FileChunkCacheOverdraft;
+				if (this._HardReferences.Count > hardLimit)
 				{
 					this._HardReferences.RemoveRange(0, ServerConfig.Instance.SoapComm.FileChunkCacheOverdraft);
 				}
 				byte[] bytes = this.Chunker.GetChunk(position);
-				string text = Convert.ToBase64String(bytes);
-				this._Chunks[position] = new WeakReference(text);
-				this._HardReferences.Add(text);
-				return text;
+				string chunk = Convert.ToBase64String(bytes);
+				this._Chunks[position] = new WeakReference(chunk);
+				this._HardReferences.Add(chunk);
+				return chunk;
 			}
 		}
 		/// <summary>
