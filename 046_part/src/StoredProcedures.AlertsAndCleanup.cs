@@ -185,7 +185,7 @@ public partial class StoredProcedures
 
         using (SqlConnection conn = new SqlConnection("context connection = true"))
         {
-            string createSql = new string(sqlCreate.Value, 0, (int)sqlCreate.Value.Length);
+            string createSql = new string(sqlCreate.Value, 0, sqlCreate.Value.Length);
             SqlTransaction transaction = null;
             SqlCommand cmd = CreateCommand(createSql, conn);
             cmd.Parameters.AddWithValue("@productTableName", tableName);
