@@ -197,10 +197,10 @@ namespace Obvilix.Server.Core {
 
 		    result.StatusColumnConfiguration = ServerConfig.Instance.WorkstationOnlineStatusConfig;
 
-		    WorkstationNotificationsConfig websiteAbusiveLanguageConfig = ServerConfig.Instance.WorkstationNotifications;
+		    WorkstationNotificationsConfig workstationNotificationConfig = ServerConfig.Instance.WorkstationNotifications;
 		    result.WorkstationNotifications = new WorkstationNotificationsConfiguration {
-		        SaveCustomMessage = websiteAbusiveLanguageConfig.SaveCustomMessage,
-		        CustomMessage = websiteAbusiveLanguageConfig.CustomMessage
+		        SaveCustomMessage = workstationNotificationConfig.SaveCustomMessage,
+		        CustomMessage = workstationNotificationConfig.CustomMessage
 		    };
 
 		    UpdateWindowsConfig updateWindowsConfig = ServerConfig.Instance.UpdateWindows;
