@@ -732,17 +732,16 @@ namespace Obvilix.Server.Core {
         private void RefreshUsers(object state) {
             try {
                 TimeSpan timeOut = ServerConfig.Instance.ServiceConfig.ReceiveTimeout;
-                // This is the cutoff instant, not the current time: with a 10 minute timeout at
-                // 12:00 the cutoff is 11:50, and any user whose last Login stamp is before 11:50
-                // is removed.
-                DateTime now = DateTime.Now - timeOut;
+                // With a 10 minute timeout at 12:00 the cutoff is 11:50, and any user whose last
+                // Login stamp is before 11:50 is removed.
+                DateTime cutoff = DateTime.Now - timeOut;
                 List<KeyValuePair<string, DateTime>> timedOutUsers;
 
                 lock (m_UsersLock) {
                     // Materialise the matches first; removing entries while enumerating the
                     // dictionary directly would throw.
                     timedOutUsers = (from user in UserLoginTime
-                                     where now > user.Value
+                                     where cutoff > user.Value
                                      select user).ToList();
                     foreach (var kvp in timedOutUsers) {
                         Tracer.TraceLogInfo(string.Format("Removing user {0} who has not reported since {1}", kvp.Key, kvp.Value), true);
