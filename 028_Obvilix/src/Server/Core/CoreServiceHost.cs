@@ -1402,7 +1402,7 @@ void OnDatabaseConnectivityTimer(object state)
                 return;
             }
 
-            string taskrecordsbinPath = Path.Combine(defaultFolderPath, "TasksOwner.txt");
+            string taskOwnerFilePath = Path.Combine(defaultFolderPath, "TasksOwner.txt");
 
             var datFiles = Directory.GetFiles(defaultFolderPath, "*.dat");
             if (datFiles != null && datFiles.Length == 0)
@@ -1412,8 +1412,8 @@ void OnDatabaseConnectivityTimer(object state)
                 {
                     File.Delete(taskSchedulesBinPath);
                 }
-                if (File.Exists(taskrecordsbinPath))
-                    File.Delete(taskrecordsbinPath);
+                if (File.Exists(taskOwnerFilePath))
+                    File.Delete(taskOwnerFilePath);
             }
 
             datFiles = Directory.GetFiles(defaultFolderPath);
@@ -1446,16 +1446,16 @@ void OnDatabaseConnectivityTimer(object state)
         {
             string systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             string defaultFolderPath = systemFolder + "\\Obvilix\\Obvilix Core 3\\Server\\Upgrade";
-                string taskrecordsbinPath = Path.Combine(defaultFolderPath, "TasksOwner.txt");
+                string taskOwnerFilePath = Path.Combine(defaultFolderPath, "TasksOwner.txt");
 
             string sUsername = string.Empty;
             if (!Directory.Exists(defaultFolderPath))
             {
                 return sUsername;
             }
-            if (File.Exists(taskrecordsbinPath))
+            if (File.Exists(taskOwnerFilePath))
             {
-                using (TextReader tr = new StreamReader(taskrecordsbinPath))
+                using (TextReader tr = new StreamReader(taskOwnerFilePath))
                 {
                     sUsername = tr.ReadLine();
 
@@ -1464,13 +1464,13 @@ void OnDatabaseConnectivityTimer(object state)
                 if (string.IsNullOrEmpty(sUsername) || !membershipManager.UserExists(sUsername))
                 {
                     sUsername = GetDefaultTaskOwner();
-                    CreateTaskOwnerFile(sUsername, taskrecordsbinPath);
+                    CreateTaskOwnerFile(sUsername, taskOwnerFilePath);
                 }
             }
             else
             {
                 sUsername = GetDefaultTaskOwner();
-                CreateTaskOwnerFile(sUsername, taskrecordsbinPath);
+                CreateTaskOwnerFile(sUsername, taskOwnerFilePath);
             }
 
             return sUsername;
