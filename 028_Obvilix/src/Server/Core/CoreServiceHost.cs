@@ -896,13 +896,13 @@ namespace Obvilix.Server.Core
         /// </summary>
         private string GetColumnDisplayString(StatusItemId siId, WorkstationStatus workstationStatus)
         {
-            StatusItemInfo igstatusItemInfo = null;
-            string igdisplayString = string.Empty;
+            StatusItemInfo statusItemInfo = null;
+            string displayString = string.Empty;
 
             StatusItem statusItem = workstationStatus[siId];
             if (statusItem == null)
             {
-                return igdisplayString;
+                return displayString;
             }
 
             var loadin = LoadinManager.FindLoadin(siId.ProductId);
@@ -912,35 +912,35 @@ namespace Obvilix.Server.Core
                 {
                     if (i.StatusItemId.Equals(siId))
                     {
-                        igstatusItemInfo = i;
+                        statusItemInfo = i;
                         break;
                     }
                 }
 
                 m_tracer.Assert(
-                    null != igstatusItemInfo, "GetColumnDisplayString 1");
+                    null != statusItemInfo, "GetColumnDisplayString 1");
 
 
-                if (null != igstatusItemInfo &&(igstatusItemInfo.Options & StatusItemOptions.NotPersisted)
+                if (null != statusItemInfo &&(statusItemInfo.Options & StatusItemOptions.NotPersisted)
                     == StatusItemOptions.NotPersisted)
                 {
                     try
                     {
-                        igdisplayString = loadin.GetStatusItemDisplayString(igstatusItemInfo, workstationStatus);
+                        displayString = loadin.GetStatusItemDisplayString(statusItemInfo, workstationStatus);
                     }
                     catch (NullReferenceException ce)
                     {
                         m_tracer.Error("Got NullReferenceException calling handlerLoadin.GetStatusItemDisplayString()", ce);
-                        igdisplayString = string.Empty;
+                        displayString = string.Empty;
                     }
                 }
                 else if (statusItem.Value == null || statusItem.Value is DBNull)
                 {
-                    igdisplayString = igstatusItemInfo.NoValueDisplayString;
+                    displayString = statusItemInfo.NoValueDisplayString;
                 }
                 else
                 {
-                    igdisplayString = statusItem.Value.ToString();
+                    displayString = statusItem.Value.ToString();
                 }
             }
             else
@@ -961,7 +961,7 @@ namespace Obvilix.Server.Core
 
             }
 
-            return igdisplayString;
+            return displayString;
         }
 
         /// <summary>
