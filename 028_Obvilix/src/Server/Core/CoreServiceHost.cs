@@ -1747,15 +1747,13 @@ void OnDatabaseConnectivityTimer(object state)
 
         private bool CreateServerAutoInstallDirIfMissing()
         {            
-          bool returningValue=  CreateDirIfMissing(ServerConfig.Instance.AutoInstall.AutoInstallDirectoryPath);
-            return returningValue;
+            return CreateDirIfMissing(ServerConfig.Instance.AutoInstall.AutoInstallDirectoryPath);
         }
 
         private bool CreateServerAutoInstallErrorDirIfMissing()
         {
-            bool returningValue=            CreateDirIfMissing(
+            return CreateDirIfMissing(
                 ServerConfig.Instance.AutoInstall.AutoInstallErrorDirectoryPath);
-            return returningValue;
 
         }
 
