@@ -148,22 +148,22 @@ namespace Obvilix.Console.MMC
         {
             Tracer.Trace("In UnionLoadinInfo");
 
-            var combinedList = new List<SDK.Loadin>();
+            var addedLoadins = new List<SDK.Loadin>();
             // Matching is by ProductId alone, so a server loadin whose id is already present is
             // not added again, even if its version differs.
             foreach (var l in manager.Loadins)
             {
                 if (!ContainsLoadin(l))
                 {
-                    combinedList.Add(l);
+                    addedLoadins.Add(l);
                 }
             }
 
             var removeList = new List<SDK.Loadin>();
             foreach (var loadin in Loadins)
             {
-                bool doesserverHaveLoadin = DoServerHaveLoadin(loadin, manager.Loadins);
-                if (doesserverHaveLoadin == false)
+                bool serverHasLoadin = DoServerHaveLoadin(loadin, manager.Loadins);
+                if (serverHasLoadin == false)
                 {
                     Tracer.Trace("Server side won't have this loadin " + loadin.ProductInfo.DisplayName);
                     removeList.Add(loadin);
@@ -174,7 +174,7 @@ namespace Obvilix.Console.MMC
                 }
             }
 
-            foreach (var loadin in combinedList.ToArray())
+            foreach (var loadin in addedLoadins.ToArray())
             {
                 var info = manager.FindLoadinInfo(loadin.ProductInfo.ProductId);
 
@@ -192,7 +192,7 @@ namespace Obvilix.Console.MMC
                 {
                     Tracer.Error("Failed to loadin instance of " + loadin.ProductInfo.DisplayName, e);
                     LoadinInfo.Remove(info);
-                    combinedList.Remove(loadin);
+                    addedLoadins.Remove(loadin);
                 }
             }
 
@@ -217,7 +217,7 @@ namespace Obvilix.Console.MMC
             // line leaves the file unchanged.
             UpdateLoadinCache();
 
-            return combinedList;
+            return addedLoadins;
         }
 
         /// <summary>
