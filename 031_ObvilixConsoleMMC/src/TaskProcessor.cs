@@ -167,7 +167,7 @@ namespace Obvilix.Console.MMC
         
         private void EnqueueWithWarning(Task task)
         {
-            bool emqueued = true;
+            bool enqueue = true;
             Loadin loadin = CoreClient.LoadinManager.FindLoadin (task.Configuration.ActionId.ProductId);
             ActionInfo actionInfo = loadin.GetActionInfo(task.Configuration.ActionId);
 
@@ -198,11 +198,11 @@ namespace Obvilix.Console.MMC
                         // if not allow on core, show fail box
                         if (!CoreClient.Configuration.Core.AllowOnCoreServer(actionInfo, Tracer))
                         {
-                            emqueued = WarnAboutImnentFailure (task);
+                            enqueue = WarnAboutImnentFailure (task);
                         }
                         else // else show prompt about core server included
                         {
-                            emqueued = PromptAboutCoreServer(task);
+                            enqueue = PromptAboutCoreServer(task);
                         }
                         // Only the first core server found is prompted about, so the user sees at
                         // most one dialog.
@@ -212,7 +212,7 @@ namespace Obvilix.Console.MMC
             }
 
             // Cancelling either dialog drops the task; it is never queued.
-            if (emqueued)
+            if (enqueue)
             {
                 base.EnqueueTask(task);
             }
