@@ -198,7 +198,7 @@ namespace Obvilix.Console.MMC
                         // if not allow on core, show fail box
                         if (!CoreClient.Configuration.Core.AllowOnCoreServer(actionInfo, Tracer))
                         {
-                            enqueue = WarnAboutImnentFailure (task);
+                            enqueue = WarnAboutImminentFailure (task);
                         }
                         else // else show prompt about core server included
                         {
@@ -218,7 +218,7 @@ namespace Obvilix.Console.MMC
             }
         }
         
-        private bool WarnAboutImnentFailure (Task task)
+        private bool WarnAboutImminentFailure (Task task)
         {
             string messageFormat;
             // A null GroupId means explicit workstations, so the core server surely runs the task;
