@@ -390,9 +390,8 @@ namespace Obvilix.Server.SoapComm
                 // Read 
                 xmlReader.ReadStartElement(SoapEmbeddedSoapMethodResponse);
 
-                // Convert.ToString on a string constant returns it unchanged.
-                xmlReader.ReadStartElement(Convert.ToString(SoapEmbeddedSoapMethodResult)); // EmbeddedSoapMethodResult
-                xmlReader.ReadStartElement(Convert.ToString(SoapEmbeddedSoapMethodResultHResult)); // HResult
+                xmlReader.ReadStartElement(SoapEmbeddedSoapMethodResult); // EmbeddedSoapMethodResult
+                xmlReader.ReadStartElement(SoapEmbeddedSoapMethodResultHResult); // HResult
 
                 tempReadContent = xmlReader.ReadContentAsString();
                 if (tempReadContent != string.Empty)
@@ -706,8 +705,8 @@ namespace Obvilix.Server.SoapComm
                 // Read 
                 xmlReader.ReadStartElement(SoapUnencryptedSoapMethodResponse);
 
-                xmlReader.ReadStartElement(Convert.ToString(SoapUnencryptedSoapMethodResult)); // UnencryptedSoapMethodResult
-                xmlReader.ReadStartElement(Convert.ToString(SoapUnencryptedSoapMethodResultHResult)); // HResult
+                xmlReader.ReadStartElement(SoapUnencryptedSoapMethodResult); // UnencryptedSoapMethodResult
+                xmlReader.ReadStartElement(SoapUnencryptedSoapMethodResultHResult); // HResult
 
                 tempReadContent = xmlReader.ReadContentAsString();
                 if (tempReadContent != string.Empty)
