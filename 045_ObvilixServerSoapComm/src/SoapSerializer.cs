@@ -342,10 +342,10 @@ namespace Obvilix.Server.SoapComm
                 // from that text and the reason is null.
                 if (exceptionType.Trim().ToLowerInvariant().Equals(SoapFaultElement.ToLowerInvariant()))
                 {
-                    string faultCode = null;
-                    string faultMessage = exceptionType;
+                    string faultMessage = null;
+                    string faultCode = exceptionType;
                     detail = new ExceptionDetail(ex);
-                    throw new FaultException<ExceptionDetail>(detail, faultCode, new FaultCode(faultMessage));
+                    throw new FaultException<ExceptionDetail>(detail, faultMessage, new FaultCode(faultCode));
                 }
                 else
                 {
