@@ -151,7 +151,7 @@ namespace Obvilix.Console.MMC
 
         protected override bool AddDataToCache(Dictionary<WorkstationId, WorkstationStatus> data)
         {
-            var changedWorkstations = new List<WorkstationId>();
+            var removedWorkstations = new List<WorkstationId>();
 
             var anyChanged = false;
             foreach (var kvp in data)
@@ -171,15 +171,15 @@ namespace Obvilix.Console.MMC
                     // The item was removed from WCACHE - Remove it from the status cache as well as 
                     // send the status delete event
                     Cache.Remove(kvp.Key);
-                    changedWorkstations.Add(kvp.Key);
+                    removedWorkstations.Add(kvp.Key);
                 }
             }
 
             // The delete event is raised once for all removed entries, and not at all when nothing
             // was removed.
-            if (changedWorkstations.Count > 0)
+            if (removedWorkstations.Count > 0)
             {
-                FireDatabaseChangedEvent(new Console.SDK.Datastore.ChangeEventArgs(Console.SDK.Datastore.EnterpiseNotification.Delete, changedWorkstations));
+                FireDatabaseChangedEvent(new Console.SDK.Datastore.ChangeEventArgs(Console.SDK.Datastore.EnterpiseNotification.Delete, removedWorkstations));
             }
 
             return anyChanged;
