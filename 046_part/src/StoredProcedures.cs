@@ -1777,7 +1777,7 @@ public partial class StoredProcedures
                 }
 
                 string STR_Temp = sb.ToString();
-                string[] array = STR_Temp.Split(new[] { "MachineId", ",", " " }, StringSplitOptions.RemoveEmptyEntries);
+                string[] columnNames = STR_Temp.Split(new[] { "MachineId", ",", " " }, StringSplitOptions.RemoveEmptyEntries);
 
                 conn.Open();
                 transaction = conn.BeginTransaction();
@@ -1832,7 +1832,7 @@ public partial class StoredProcedures
                 SqlContext.Pipe.Send(record);
                 SqlCommand lksCmd = CreateCommand("UpsertLKSWatchStatusItems", conn);
                 lksCmd.CommandType = CommandType.StoredProcedure;
-                lksCmd.Parameters.AddWithValue("@items", string.Join(",", array));
+                lksCmd.Parameters.AddWithValue("@items", string.Join(",", columnNames));
                 lksCmd.Parameters.AddWithValue("@statusChangeTime", DateTime.Now);
                 lksCmd.Parameters.AddWithValue("@serverId", serverId);
                 lksCmd.ExecuteNonQuery();
