@@ -278,11 +278,11 @@ namespace Obvilix.Console.MMC
         private void HandleWebConsoleResultEvent(object sender, PublishedEventArgs args)
         {
             Tracer.Trace("Handling web console install result event");
-            int error = args.Details.Get<Int32>("ExeProcessError");
-            Obvilix.Common.Services.EPackageManagerErrorCodes errorMessage = args.Details.Get<EPackageManagerErrorCodes>("ManagerError");
+            int exeProcessError = args.Details.Get<Int32>("ExeProcessError");
+            Obvilix.Common.Services.EPackageManagerErrorCodes managerError = args.Details.Get<EPackageManagerErrorCodes>("ManagerError");
             Obvilix.Common.Services.EModuleType module = args.Details.Get<EModuleType>("Module");
 
-            WebConsoleInstallResult result = new WebConsoleInstallResult(module, error, errorMessage);
+            WebConsoleInstallResult result = new WebConsoleInstallResult(module, exeProcessError, managerError);
 
             // The result has arrived, so the one-minute keep-alive is no longer needed.
             ClearTimer();
