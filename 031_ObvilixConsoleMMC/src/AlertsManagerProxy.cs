@@ -405,7 +405,7 @@ namespace Obvilix.Console.MMC
 				// The loadin is looked up by product id each time. If the product is not
 				// installed, the model keeps whatever ShortName and LongDescription it already
 				// has.
-				loadin = (Loadin)m_coreClient.LoadinManager.FindLoadin(model.AlertModelId.ProductId);
+				loadin = m_coreClient.LoadinManager.FindLoadin(model.AlertModelId.ProductId);
 				if (loadin != null)
 				{
 					name = loadin.GetAlertModelShortNameDisplayString(model.AlertModelId);
