@@ -277,7 +277,7 @@ namespace Obvilix.Core.Server.Alerts
 
             bool succeeded = false;
 
-            // NOV-3 temporary workaround
+            // Dates outside the range of SQL Server's datetime are clamped to it
             if (date < SqlDateTime.MinValue.Value)
             {
                 date = SqlDateTime.MinValue.Value;
@@ -462,7 +462,7 @@ namespace Obvilix.Core.Server.Alerts
         {
             Tracer.Trace(MethodBase.GetCurrentMethod().Name + " entered.");
 
-            // NOV-3 temporary workaround
+            // Dates outside the range of SQL Server's datetime are clamped to it
             if (startDate < SqlDateTime.MinValue.Value)
             {
                 startDate = SqlDateTime.MinValue.Value;
@@ -562,7 +562,7 @@ namespace Obvilix.Core.Server.Alerts
         {
             Tracer.Trace(MethodBase.GetCurrentMethod().Name + " entered.");
 
-            // NOV-3 temporary workaround
+            // Dates outside the range of SQL Server's datetime are clamped to it
             if (startDate < SqlDateTime.MinValue.Value)
             {
                 startDate = SqlDateTime.MinValue.Value;
@@ -614,7 +614,7 @@ namespace Obvilix.Core.Server.Alerts
         {
             Tracer.Trace(MethodBase.GetCurrentMethod().Name + " entered.");
 
-            // NOV-3 temporary workaround
+            // Dates outside the range of SQL Server's datetime are clamped to it
             if (date < SqlDateTime.MinValue.Value)
             {
                 date = SqlDateTime.MinValue.Value;
