@@ -93,7 +93,7 @@ namespace Obvilix.Common.Services
             bool isUninstall = (action.Attributes & ActionAttributes.IsAgentUninstallAction) == ActionAttributes.IsAgentUninstallAction;
             // A reboot counts only when the action is neither an install nor an uninstall. So an
             // install that also reboots is judged by AllowInstall alone.
-            bool isReboot = (uint)(action.Attributes & ActionAttributes.IsReboot) == (uint)ActionAttributes.IsReboot
+            bool isReboot = (action.Attributes & ActionAttributes.IsReboot) == ActionAttributes.IsReboot
                 && !isInstall && !isUninstall;
 
             bool allowInstall = (AllowedServerActions & ServerActionsFlags.AllowInstall) == ServerActionsFlags.AllowInstall;
