@@ -315,7 +315,7 @@ namespace Obvilix.Server.Scheduler
         private TimeSpan GetRandomizedIdleWaitTime()
         {
             // Random.Next(n) returns a value from 0 to n-1. If the spread is 0, nothing is added.
-            var result = idleWaitTime.Add( TimeSpan.FromMilliseconds((double)random.Next(idleWaitVariablness) ));
+            var result = idleWaitTime.Add( TimeSpan.FromMilliseconds(random.Next(idleWaitVariablness) ));
             m_Tracer.Trace("GetRandomizedIdleWaitTime: result " + result);
             return result;
         }
