@@ -328,17 +328,17 @@ namespace Obvilix.Server.Scheduler
         {
             DayOfWeek firstAllowable = DayOfWeek.Sunday;
 
-            DateTime first1 = new DateTime(year, month, 1);
-            int first2 = (int)first1.DayOfWeek;
-            int first3 = (int)firstAllowable;
-            // first4 is the number of days before the first Sunday. For example, if the 1st is a
-            // Wednesday (3), first4 = (7 - 3) % 7 = 4.
-            int first4 = ((first3 + 7) - first2) % 7;
+            DateTime firstOfMonth = new DateTime(year, month, 1);
+            int firstDay = (int)firstOfMonth.DayOfWeek;
+            int firstAllowableDay = (int)firstAllowable;
+            // The days of the month before its first Sunday. For example, if the 1st is a
+            // Wednesday (3), daysBeforeFirstSunday = (7 - 3) % 7 = 4.
+            int daysBeforeFirstSunday = ((firstAllowableDay + 7) - firstDay) % 7;
 
             // For a 31-day month starting on Wednesday: (31 - 4) / 7 = 3.86, plus 1 for the
             // partial first week = 4.86, which rounds up to 5 weeks.
-            double result = (DateTime.DaysInMonth(year, month) - first4) / 7.0;
-            if (first4 != 0)
+            double result = (DateTime.DaysInMonth(year, month) - daysBeforeFirstSunday) / 7.0;
+            if (daysBeforeFirstSunday != 0)
             {
                 result++;
             }
