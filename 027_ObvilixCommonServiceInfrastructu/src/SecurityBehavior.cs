@@ -199,15 +199,15 @@ namespace Obvilix.Common.ServiceInfrastructure
         {
             try
             {
-                bool m_myChange = false;
+                bool sectionProtected = false;
                 Configuration cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 ConnectionStringsSection csc = cfg.ConnectionStrings;
                 if (!csc.SectionInformation.IsProtected)
                 {
                     csc.SectionInformation.ProtectSection(protectionProvider);
-                    m_myChange = true;
+                    sectionProtected = true;
                 }
-                if (m_myChange)
+                if (sectionProtected)
                 {
                     cfg.Save();
                     ConfigurationManager.RefreshSection(csc.SectionInformation.SectionName);
