@@ -40,12 +40,12 @@ namespace Obvilix.CoreWorkstation
         /// </summary>
         public ObvilixSymmetricKey()
         {
-            var rijndael = new TripleDESCryptoServiceProvider();
-            rijndael.GenerateIV();
-            rijndael.GenerateKey();
-            Key = rijndael.Key;
-            IV = rijndael.IV;
-            rijndael.Clear();
+            var tripleDes = new TripleDESCryptoServiceProvider();
+            tripleDes.GenerateIV();
+            tripleDes.GenerateKey();
+            Key = tripleDes.Key;
+            IV = tripleDes.IV;
+            tripleDes.Clear();
         }
 
         /// <summary>
