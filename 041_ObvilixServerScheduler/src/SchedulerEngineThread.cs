@@ -568,7 +568,7 @@ namespace Obvilix.Server.Scheduler
             m_Tracer.Trace( "IsActionInstanceAlreadyFired: " + actionInstance.ActionDefinition.TaskId );
             EventDefinition eventDefinition = m_Scheduler.GetEventDefinition(actionInstance.ActionDefinition.OwnerEvent);
 
-            bool isActionLate = false;
+            bool alreadyFired = false;
 
             if (eventDefinition != null && eventDefinition.TriggerInfo != null)
             {
@@ -576,10 +576,10 @@ namespace Obvilix.Server.Scheduler
                 // action as already fired.
                 if ((eventDefinition.TriggerInfo.NextRunTime != DateTime.MinValue) &&
                    (eventDefinition.TriggerInfo.NextRunTime > DateTime.Now))
-                    isActionLate = true;
+                    alreadyFired = true;
             }
 
-            if (isActionLate)
+            if (alreadyFired)
             {
                 string strMessage = string.Format("(IsActionInstanceAlreadyFired == True):: EventName: {0}, ActionName: {1}, IsMisfiredEvent: {2}, ActualFireTime: {3}, ExpectedFireTime: {4}",
                     eventDefinition.EventName, actionInstance.ActionDefinition.ActionName, actionInstance.IsMisfiredEvent, actionInstance.ActualFireTime, actionInstance.ExpectedFireTime);
@@ -587,7 +587,7 @@ namespace Obvilix.Server.Scheduler
                 m_Tracer.Trace(strMessage);
             }
 
-            return isActionLate;
+            return alreadyFired;
         }
 
         /// <summary>
@@ -1019,8 +1019,8 @@ namespace Obvilix.Server.Scheduler
                             {
                                 // An action whose event already has a future next run time is
                                 // skipped, so it is not fired twice.
-                                bool isLateEvent = IsActionInstanceAlreadyFired(actionInstance);
-                                if (isLateEvent == false)
+                                bool alreadyFired = IsActionInstanceAlreadyFired(actionInstance);
+                                if (alreadyFired == false)
                                 {
                                     m_Tracer.Trace("after loop 3, action is not already fired, we should fire it");
                                     triggerDone = FireTrigger(actionInstance);
