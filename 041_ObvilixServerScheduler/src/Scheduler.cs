@@ -538,11 +538,11 @@ namespace Obvilix.Server.Scheduler
 
             var result = foundCalendar.AddEvent(eventToSchedule);
 
-            var nextRunTime = eventToSchedule.GetFirstActionToExecute();
-            if (nextRunTime != null)
+            var firstAction = eventToSchedule.GetFirstActionToExecute();
+            if (firstAction != null)
             {
-                eventToSchedule.TriggerInfo.NextRunTime = nextRunTime.ExpectedFireTime;
-                m_SchedulerEngineThread.SignalSchedulingChange(nextRunTime.ExpectedFireTime);
+                eventToSchedule.TriggerInfo.NextRunTime = firstAction.ExpectedFireTime;
+                m_SchedulerEngineThread.SignalSchedulingChange(firstAction.ExpectedFireTime);
             }
             SaveSchdulerInfoInPersistentStore();
             return result;
