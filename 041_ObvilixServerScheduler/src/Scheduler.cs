@@ -530,13 +530,12 @@ namespace Obvilix.Server.Scheduler
                 calendar = DefaultCalendar;
             }
 
-            var foundCalendar = calendar;
-            if (foundCalendar == null)
+            if (calendar == null)
             {
                 throw new Exception(string.Format("Calendar not found. ID: {0}, Name: {1}", calendar.ID, calendar.Name));
             }
 
-            var result = foundCalendar.AddEvent(eventToSchedule);
+            var result = calendar.AddEvent(eventToSchedule);
 
             var firstAction = eventToSchedule.GetFirstActionToExecute();
             if (firstAction != null)
