@@ -67,7 +67,7 @@ namespace Obvilix.Server.Scheduler
 
             #region "Initialization"
 
-            int weeksInterval = 0;
+            int weeksToSkip = 0;
             if (startTime < EventStartTime)
             {
                 startTime = EventStartTime;
@@ -82,27 +82,27 @@ namespace Obvilix.Server.Scheduler
 
                     // Checking if current week is part of weeks interval or not. 
                     /// If not then calculating next possible date according to following line
-                    DateTime cuWeek = EventStartTime.Date.AddDays(-(int)calendar.GetDayOfWeek(EventStartTime));
-                    DateTime sWeek = startTime.Date.AddDays(-(int)calendar.GetDayOfWeek(startTime));
+                    DateTime eventStartWeek = EventStartTime.Date.AddDays(-(int)calendar.GetDayOfWeek(EventStartTime));
+                    DateTime startWeek = startTime.Date.AddDays(-(int)calendar.GetDayOfWeek(startTime));
 
-                    int weekInterval = (sWeek - cuWeek).Days / 7;
-                    if (weekInterval > 0)
+                    int weeksSinceStart = (startWeek - eventStartWeek).Days / 7;
+                    if (weeksSinceStart > 0)
                     {
-                        if ((weekInterval % WeeksInterval) != 0)
+                        if ((weeksSinceStart % WeeksInterval) != 0)
                         {
                             // Weeks to skip to reach the next week in the interval. For example,
                             // an interval of 3 and an offset of 4 gives 3 - 4 % 3 = 2 weeks.
-                            weeksInterval = WeeksInterval - weekInterval % WeeksInterval;
+                            weeksToSkip = WeeksInterval - weeksSinceStart % WeeksInterval;
                         }
                     }
                     if (actualStartTime > startTime)
                     {
-                        if (weeksInterval == 0)
+                        if (weeksToSkip == 0)
                         {
                             startTime = startTime.AddDays(1);
                             // A Saturday moves on to the Sunday of the next week, which is not in the interval.
                             if (calendar.GetDayOfWeek(startTime) == DayOfWeek.Sunday)
-                                weeksInterval = WeeksInterval - 1;
+                                weeksToSkip = WeeksInterval - 1;
                         }
                     }
                 }
@@ -119,10 +119,10 @@ namespace Obvilix.Server.Scheduler
             #region "Counting..."
 
             DayOfWeek wDay = calendar.GetDayOfWeek(startTime);
-            //Forwarding length of weekInterval weeks
-            if (weeksInterval > 0)
+            //Forwarding length of weeksToSkip weeks
+            if (weeksToSkip > 0)
             {
-                startTime = calendar.AddWeeks(startTime, weeksInterval);
+                startTime = calendar.AddWeeks(startTime, weeksToSkip);
 
                 /// Assuming start of weeks used Sunday as of now.Any change new culture info later will e notable.
                 while (wDay != DayOfWeek.Sunday)

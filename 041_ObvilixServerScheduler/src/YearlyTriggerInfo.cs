@@ -52,7 +52,7 @@ namespace Obvilix.Server.Scheduler
         /// </summary>
         internal override List<EventInstance> CreateEventInstances(DateTime startTime, DateTime endTime, List<ActionDefinition> actionsList, int maxInstancesCount = -1)
         {
-            int yoffset = 0;
+            int yearsToSkip = 0;
             if (startTime < EventStartTime)
             {
                 startTime = EventStartTime;
@@ -70,16 +70,16 @@ namespace Obvilix.Server.Scheduler
 
                     // Checking if current year is part of years interval or not. 
                     /// if not then calculating next possible date according to following line
-                    int yearsInterval = startTime.Date.Year - EventStartTime.Date.Year;
-                    if ((yearsInterval % YearsInterval) != 0)
+                    int yearsSinceStart = startTime.Date.Year - EventStartTime.Date.Year;
+                    if ((yearsSinceStart % YearsInterval) != 0)
                     {
-                        yoffset = YearsInterval - yearsInterval % YearsInterval;
+                        yearsToSkip = YearsInterval - yearsSinceStart % YearsInterval;
                     }
 
                     if (actualStartTime > startTime)
                     {
-                        if (yoffset == 0)
-                            yoffset = YearsInterval;
+                        if (yearsToSkip == 0)
+                            yearsToSkip = YearsInterval;
                     }
                 }
             }
@@ -95,7 +95,7 @@ namespace Obvilix.Server.Scheduler
             Calendar calendar = new GregorianCalendar();
             List<EventInstance> listOfEventInstances = new List<EventInstance>();
 
-            startTime = startTime.AddYears(yoffset);
+            startTime = startTime.AddYears(yearsToSkip);
             DateTime currentDateTime = startTime;
             while (currentDateTime <= endTime)
             {
