@@ -256,7 +256,7 @@ namespace Obvilix.Server.Scheduler
         private bool IsScheduledMonth(MonthsOfTheYear month)
         {
             // Months is a flag set, so the month counts only when all of its bits are in Months.
-            bool result = month == ((MonthsOfTheYear)(Months & month));
+            bool result = month == (Months & month);
             return result;
         }
 
@@ -280,7 +280,7 @@ namespace Obvilix.Server.Scheduler
             else //specific week of the month
             {
                 // A match against a WhichWeek flag set, so several weeks can be selected together.
-                result = week == (WhichWeek)(WeekOfTheMonth & week);
+                result = week == (WeekOfTheMonth & week);
             }
             return result;
         }
