@@ -91,7 +91,6 @@ namespace Obvilix.Server.Scheduler
                 return null;
             }
 
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Calendar calendar = new GregorianCalendar();
             List<EventInstance> listOfEventInstances = new List<EventInstance>();
 
