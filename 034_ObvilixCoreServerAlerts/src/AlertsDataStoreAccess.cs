@@ -79,8 +79,8 @@ namespace Obvilix.Core.Server.Alerts
 
                                 newAlertId = new AlertId(alertId);
                                 newAlert = new Alert(newAlertId, alertInfo, alertTime);
-                                // A new alert always starts as New, which matches the status id 0
-                                // that InsertAlert writes.
+                                // A new alert always starts as New here, although InsertAlert
+                                // writes status id 0, which is no Alert.EStatus member (New is 1).
                                 newAlert.Status = Alert.EStatus.New;
                             }
                             else
@@ -129,9 +129,9 @@ namespace Obvilix.Core.Server.Alerts
 
         private int InsertAlert(SqlConnection conn, SqlTransaction transaction, AlertInfo alertInfo, int alertDefinitionId, DateTime logTime)
         {
-            // Status 0 is written directly; AddAlert sets Alert.EStatus.New on the returned object
-            // to match.
-            int alertStatusId = 0; // 0 - New
+            // Status 0 is written directly, not Alert.EStatus.New (1); AddAlert still sets
+            // Alert.EStatus.New on the returned object.
+            int alertStatusId = 0;
             int alertId       = 0;
 
             SqlCommand command = SqlClientFactory.CreateCommand("AddAlert", conn);
