@@ -493,8 +493,8 @@ namespace Obvilix.Core.Server.Alerts
                         statusValue.Append(",");
                     }
                 }
-                // Drops the trailing comma, so statuses New and a second status become something
-                // like "0,2". An empty or null list sends an empty string.
+                // Drops the trailing comma, so statuses New and Acknowledged become "1,2". An
+                // empty or null list sends an empty string.
                 if (statusValue.Length > 0)
                 {
                     statusValue.Remove(statusValue.Length - 1, 1);
