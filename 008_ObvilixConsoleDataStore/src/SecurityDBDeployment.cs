@@ -141,11 +141,11 @@ namespace Obvilix.Console.DataStore
         {
             var exeProcess = default(Process);
             var tracer = new Tracing("CoreServer", "SecurityDatabasePropertiesControl");
-            string str;
+            string regsqlExePath;
 
             try
             {
-                str = GetExe();
+                regsqlExePath = GetExe();
 
                 tracer.Trace("About to prepare command a line string to create membership database.");
                 string hostName = db.HostName;
@@ -178,7 +178,7 @@ namespace Obvilix.Console.DataStore
                 
                 tracer.Trace("Command line for a membership database creation: " + argumentsForLog);
 
-                var processInfo = new ProcessStartInfo(str, arguments)
+                var processInfo = new ProcessStartInfo(regsqlExePath, arguments)
                                       {
                                           CreateNoWindow = true,
                                           UseShellExecute = false,
