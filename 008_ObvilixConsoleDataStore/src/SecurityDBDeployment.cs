@@ -139,7 +139,7 @@ namespace Obvilix.Console.DataStore
         /// </summary>
         private bool CreateDB(DatabaseManager db)
         {
-            var exeProcess = default(Process);
+            Process exeProcess = null;
             var tracer = new Tracing("CoreServer", "SecurityDatabasePropertiesControl");
             string regsqlExePath;
 
@@ -200,7 +200,7 @@ namespace Obvilix.Console.DataStore
                 else
                 {
                     // Only exit code 0 counts as success.
-                    bool returnValue = 0 == exeProcess.ExitCode ? true : false;
+                    bool returnValue = 0 == exeProcess.ExitCode;
                     tracer.Trace("Security database creation exit code = " + exeProcess.ExitCode.ToString());
                     return returnValue;
                 }
