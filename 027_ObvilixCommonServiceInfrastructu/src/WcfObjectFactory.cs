@@ -74,10 +74,10 @@ namespace Obvilix.Common.ServiceInfrastructure {
         /// keeps the default size and timeout limits.
         /// </summary>
         internal virtual ChannelFactory<T> GetOneWayNonSecureClientFactory<T>( string objectName ) {
-            NetTcpBinding branding = GetNonSecureBinding();
-            Uri  r = GetAddress( objectName, branding );
+            NetTcpBinding binding = GetNonSecureBinding();
+            Uri  r = GetAddress( objectName, binding );
             EndpointAddress address = new EndpointAddress( r );
-            ChannelFactory<T> factory = new ChannelFactory<T>( branding, address );
+            ChannelFactory<T> factory = new ChannelFactory<T>( binding, address );
             ConfigureClientEndPoint(factory.Endpoint);
             return factory;
         }
