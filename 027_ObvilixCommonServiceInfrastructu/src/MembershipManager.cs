@@ -338,10 +338,10 @@ namespace Obvilix.Common.ServiceInfrastructure
         /// </summary>
         public string GetLoggedInServiceUserName()
         {
-            MembershipUser myObject = Membership.GetUser(false); // get the current user
-            Tracer.Assert(null != myObject, "in MembershipManager.cs GetLoggedInServiceUserName(), mu is null");
-            if (null != myObject)
-                return myObject.UserName;
+            MembershipUser currentUser = Membership.GetUser(false); // get the current user
+            Tracer.Assert(null != currentUser, "in MembershipManager.cs GetLoggedInServiceUserName(), mu is null");
+            if (null != currentUser)
+                return currentUser.UserName;
             else
                 throw new Exception("in MembershipManager.cs GetLoggedInServiceUserName(), mu is null");
 
