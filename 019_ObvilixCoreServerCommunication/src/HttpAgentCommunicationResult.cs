@@ -36,7 +36,7 @@ namespace Obvilix.CoreServer.Communication
             get
             {
                 // Only the code 10000 counts as success; every other value is a failure.
-                return ResultCode == 10000;
+                return ResultCode == (int)EHttpCommunicationError.None;
             }
         }
 

@@ -228,7 +228,7 @@ namespace Obvilix.CoreServer.Communication
                     Tracer.Trace("Rethrowing WebException. Workstation is not reachable re-throw exception let ActionProcessor to re-try it.");
                     throw;
                 }
-                result = new HttpAgentCommunicationResult(10002);
+                result = new HttpAgentCommunicationResult((int)EHttpCommunicationError.CannotCreateDestinationFile);
             }
             finally
             {
@@ -247,7 +247,7 @@ namespace Obvilix.CoreServer.Communication
                     if (remoteFilepath == string.Empty)
                     {
                         Tracer.Trace("CoreAgent returned empty string from EndFileUpload()");
-                        result = new HttpAgentCommunicationResult(10002);
+                        result = new HttpAgentCommunicationResult((int)EHttpCommunicationError.CannotCreateDestinationFile);
                     }
                 }
                 catch (Exception ex)
