@@ -157,9 +157,9 @@ public class FCC_ReportingSP
             string guidParamName = "@ProductGuid" + LI_Counter;
             string codeParamName = "@ProductCode" + LI_Counter;
             string nameParamName = "@ProductName" + LI_Counter;
-            listParams.Add(new SqlParameter(guidParamName, (object)LB_ProductGuid[LI_Counter]));
-            listParams.Add(new SqlParameter(codeParamName, (object)LB_ProductCode[LI_Counter]));
-            listParams.Add(new SqlParameter(nameParamName, (object)LB_ProductName[LI_Counter]));
+            listParams.Add(new SqlParameter(guidParamName, LB_ProductGuid[LI_Counter]));
+            listParams.Add(new SqlParameter(codeParamName, LB_ProductCode[LI_Counter]));
+            listParams.Add(new SqlParameter(nameParamName, LB_ProductName[LI_Counter]));
             // All statements are joined into one batch and sent in a single round trip. Each row
             // is guarded separately, so a GUID repeated within the same list is inserted only
             // once.
