@@ -29,9 +29,9 @@ namespace Obvilix.Setup.PrerequisiteHelper
 
 			// Major version 10 and above takes the NET-Framework-Features command; every lower
 			// version takes the as-net-framework command.
-			bool isWin10OrFaterrr = version.Major >= 10;
+			bool isWin10OrLater = version.Major >= 10;
 
-			if ( isWin10OrFaterrr )
+			if ( isWin10OrLater )
 				startInfo.Arguments = "Import-Module ServerManager ; Add-WindowsFeature NET-Framework-Features";
 			else
 				startInfo.Arguments = "Import-Module ServerManager ; Add-WindowsFeature as-net-framework";
