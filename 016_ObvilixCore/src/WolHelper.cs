@@ -487,10 +487,9 @@ namespace Obvilix.Core
                         if (entry.Type == MIB_IF_TYPE_ETHERNET)
                         {
                             IP_ADDR_STRING hack = entry.IpAddressList;
-                            // Despite its name, this flag becomes true when a masked octet is
-                            // non-zero. It is set once per adapter and is not reset between
-                            // addresses.
-                            bool zeroesPresent = false;
+                            // This flag becomes true when a masked octet is non-zero. It is set
+                            // once per adapter and is not reset between addresses.
+                            bool nonZeroOctetPresent = false;
                             bool moreAddresses;
                             do
                             {
@@ -507,11 +506,11 @@ namespace Obvilix.Core
                                     ipOctets[i] = (byte)(ipOctets[i] & maskOctets[i]);
                                     if (ipOctets[i] > 0)
                                     {
-                                        zeroesPresent = true;
+                                        nonZeroOctetPresent = true;
                                     }
                                 }
                                 IPAddress targetIp = new IPAddress(ipOctets);
-                                if (zeroesPresent)
+                                if (nonZeroOctetPresent)
                                 {
                                     addrs.Add(targetIp);
                                 }
