@@ -223,8 +223,8 @@ namespace Obvilix.Console.EventReceiver
             }
             catch (Exception exception)
             {
-                m_tracer.Warning(string.Format("Unable to read configuration file, using default port: {0} (Exception message: {1}", 7752, exception.Message));
-                uri = string.Format("http://localhost:{0}/ObvilixService/EventReceiver", 7752);
+                m_tracer.Warning(string.Format("Unable to read configuration file, using default port: {0} (Exception message: {1}", ServerConstants.DefaultEventReceiverSvcPort, exception.Message));
+                uri = string.Format("http://localhost:{0}/ObvilixService/EventReceiver", ServerConstants.DefaultEventReceiverSvcPort);
             }
             return uri;
         }

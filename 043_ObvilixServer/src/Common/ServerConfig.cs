@@ -671,7 +671,7 @@ namespace Obvilix.Server.Common
             TreatTimeoutAsEndpointNotFound = true;
 
             WorkstationPort = 7751;
-            EventReceiverPort = 7752;
+            EventReceiverPort = ServerConstants.DefaultEventReceiverSvcPort;
             SlowAgentWaitTime = TimeSpan.FromSeconds(2);
             MaxStringContentLength = 52428800; // 50MB
             FileChunkSize = 524288; // 512KB
