@@ -256,9 +256,9 @@ namespace Obvilix.Common.Server.Security
                 arrayBytesToUse = key;
             }
 
-            DateTime time192 = new DateTime(1970, 1, 1, 0, 0, 0);
-            DateTime universalTimeToUse = time192;
-            DateTime utcTimeToUse = time192;
+            DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0);
+            DateTime universalTimeToUse = unixEpoch;
+            DateTime utcTimeToUse = unixEpoch;
 
 
             resultState.SessionKey = new SymmetricKey(arrayBytesToUse);
@@ -297,9 +297,9 @@ namespace Obvilix.Common.Server.Security
 
             var byteList = new List<byte>(0);
 
-            SymmetricKey key1 = sessionStateToSerialize.SessionKey;
-            byte[] keyBytes = key1.KeyBytes;
-            uint keyBytesLength = key1.KeySizeInBytes;
+            SymmetricKey sessionKey = sessionStateToSerialize.SessionKey;
+            byte[] keyBytes = sessionKey.KeyBytes;
+            uint keyBytesLength = sessionKey.KeySizeInBytes;
 
             DateTime minDate = new DateTime(1970, 1, 1, 0, 0, 0);
 
@@ -324,19 +324,19 @@ namespace Obvilix.Common.Server.Security
             byteList.AddRange(byteContainer);
             numBytesWritten += byteContainer.Length;
 
-            TimeSpan ts2 = sessionStateToSerialize.SessionStartTime - minDate;
-            long seconds = Convert.ToInt64(ts2.TotalSeconds);
+            TimeSpan startTimeSpan = sessionStateToSerialize.SessionStartTime - minDate;
+            long startSeconds = Convert.ToInt64(startTimeSpan.TotalSeconds);
 
-            byteContainer = BitConverter.GetBytes(seconds);
+            byteContainer = BitConverter.GetBytes(startSeconds);
             byteList.AddRange(byteContainer);
             numBytesWritten += byteContainer.Length;
 
 
 
-            TimeSpan ts3 = sessionStateToSerialize.LastCallerTime  - minDate;
-            long seconds2 = Convert.ToInt64(ts3.TotalSeconds);
+            TimeSpan lastCallerTimeSpan = sessionStateToSerialize.LastCallerTime  - minDate;
+            long lastCallerSeconds = Convert.ToInt64(lastCallerTimeSpan.TotalSeconds);
 
-            byteContainer = BitConverter.GetBytes(seconds2);
+            byteContainer = BitConverter.GetBytes(lastCallerSeconds);
             byteList.AddRange(byteContainer);
             numBytesWritten += byteContainer.Length;
 
