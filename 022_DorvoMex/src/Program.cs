@@ -114,13 +114,13 @@ namespace DorvoMex
             bool isEvtReceiver3Installed = false;
             bool isCoreServer3Installed = false;
             {
-                ServiceController[] service1 = ServiceController.GetServices();
-                for (int i = 0; i < service1.Length; i++)
+                ServiceController[] services = ServiceController.GetServices();
+                for (int i = 0; i < services.Length; i++)
                 {
                     if (IsCoreConsole2XInstalled)
                     {
-                        if (service1[i].ServiceName.Equals("ObvilixEventReceiver") ||
-                            service1[i].ServiceName.Equals("ObvilixCoreEventReceiver"))
+                        if (services[i].ServiceName.Equals("ObvilixEventReceiver") ||
+                            services[i].ServiceName.Equals("ObvilixCoreEventReceiver"))
                         {
                             IsFCC2xInstalled = true;
                             continue;
@@ -128,13 +128,13 @@ namespace DorvoMex
                     }
 
                     {
-                        if (service1[i].ServiceName.Equals("Obvilix Core 3 Event Receiver"))
+                        if (services[i].ServiceName.Equals("Obvilix Core 3 Event Receiver"))
                         {
                             isEvtReceiver3Installed = true;
                            continue;
                         }
-                        if (service1[i].ServiceName.Equals("CaldeTix") ||
-                            service1[i].ServiceName.Equals("Obvilix Core Service"))
+                        if (services[i].ServiceName.Equals("CaldeTix") ||
+                            services[i].ServiceName.Equals("Obvilix Core Service"))
                         {
                             isCoreServer3Installed = true;
                         }
