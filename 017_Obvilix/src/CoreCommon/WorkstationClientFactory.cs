@@ -103,8 +103,8 @@ namespace Obvilix.CoreCommon
             }
 
             // Added last, so the workstation header inspector runs after the signature inspector.
-            var inspector2 = new ConstantsHeaderInspectorBehaviour(WorkstationIdHeader);
-            channelFactory.Endpoint.Behaviors.Add(inspector2);
+            var headerInspector = new ConstantsHeaderInspectorBehaviour(WorkstationIdHeader);
+            channelFactory.Endpoint.Behaviors.Add(headerInspector);
 
             return channelFactory;
         }
