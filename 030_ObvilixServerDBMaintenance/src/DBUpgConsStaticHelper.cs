@@ -131,9 +131,9 @@ namespace Obvilix.Server.DBMaintenance
 
             // Normal messages are prefixed with the tool name, e.g. "DBUpgradeConsole: Database
             // needs to be upgraded. ".
-            String message2 = String.Format("{0}: {1}", DBUpgConsStaticHelper.DB_UPGRADE_CONSOLE_NAME, message);
+            String prefixedMessage = String.Format("{0}: {1}", DBUpgConsStaticHelper.DB_UPGRADE_CONSOLE_NAME, message);
 
-            Console.WriteLine(message2);
+            Console.WriteLine(prefixedMessage);
         }
 
     }
