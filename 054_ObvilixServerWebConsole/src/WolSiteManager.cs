@@ -744,8 +744,6 @@ namespace Obvilix.Server.WebConsole
         /// <returns>true if the operation succeeded, false otherwise.</returns>
         public static bool SetFaronicTags(EWebAppFlags elementName, string value)
         {
-            String setFlag = elementName.ToString();
-
             try
             {                
                 // Opens the web.config of the Wol application under the configured site by its
