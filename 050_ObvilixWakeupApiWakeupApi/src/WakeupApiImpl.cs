@@ -669,13 +669,13 @@ namespace Obvilix.WakeupApi.WakeupApi
                     isWakeupTask = true;
                     if (!taskWorkStations.AllWorkstationsSucceeded)
                     {
-                        string[] wrongPasswordMachineList = new String[taskWorkStations.Failed.Count()];
+                        string[] failedMachineList = new String[taskWorkStations.Failed.Count()];
                         int count = 0;
                         foreach (WorkstationTaskStatus wts in taskWorkStations.Failed)
                         {
-                            wrongPasswordMachineList[count++] = wts.WorkstationDisplayName;
+                            failedMachineList[count++] = wts.WorkstationDisplayName;
                         }
-                        statusMessage = string.Format("Unable to wake following workstations {0}.", string.Join(",", wrongPasswordMachineList));
+                        statusMessage = string.Format("Unable to wake following workstations {0}.", string.Join(",", failedMachineList));
                     }
                     else
                     {
