@@ -60,19 +60,19 @@ namespace Obvilix.Console.Common
                     // parameters are expected, and the text is formatted only when
                     // FormattingParams has exactly that many. Otherwise the raw text is returned
                     // and a warning traced.
-                    int numofCurlyBracketPairs = conversionValue.ToCharArray().Where(c => c == '{' || c == '}').Count();
-                    bool brackets_pairs_is_even = (numofCurlyBracketPairs % 2 == 0) ? true : false;
+                    int numOfCurlyBrackets = conversionValue.ToCharArray().Where(c => c == '{' || c == '}').Count();
+                    bool brackets_pairs_is_even = (numOfCurlyBrackets % 2 == 0) ? true : false;
                     bool brackets_pairs_equals_to_num_of_formatting_params = false;
                     if(brackets_pairs_is_even)
                     {
-                        brackets_pairs_equals_to_num_of_formatting_params = (numofCurlyBracketPairs / 2 == FormattingParams.Length) ? true : false;
+                        brackets_pairs_equals_to_num_of_formatting_params = (numOfCurlyBrackets / 2 == FormattingParams.Length) ? true : false;
                         if(brackets_pairs_equals_to_num_of_formatting_params)
                         {
                             conversionValue = string.Format(conversionValue, FormattingParams);
                         }
                         else
                         {
-                            trace.Trace(string.Format("WARNING: Expected formatting params [Count:{0}] in string are not equal to given parameters [Count:{1}]", numofCurlyBracketPairs / 2, FormattingParams.Length));
+                            trace.Trace(string.Format("WARNING: Expected formatting params [Count:{0}] in string are not equal to given parameters [Count:{1}]", numOfCurlyBrackets / 2, FormattingParams.Length));
                         }
                     }
                     else
