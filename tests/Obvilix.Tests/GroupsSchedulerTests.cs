@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
+using Obvilix.Server.Common;
 using Obvilix.Server.Scheduler;
 using Xunit;
 
@@ -19,7 +21,7 @@ namespace Obvilix.Tests
         {
             var factory = new SchedulerFactoryImpl();
             var calendar = factory.CreateCalendar("test");
-            var eventDefinition = factory.CreateEvent("event", calendar, trigger, "product", null);
+            var eventDefinition = factory.CreateEvent("event", calendar, trigger, "product", new TaskId());
             eventDefinition.AddAction(factory.CreateAction("action", eventDefinition, TimeSpan.Zero, string.Empty));
             return eventDefinition;
         }
@@ -109,9 +111,15 @@ namespace Obvilix.Tests
         class CoreScheduler : IDisposable
         {
             readonly object scheduler;
+            // This scheduler keeps its events and misfired actions in the server's own
+            // CoreSchedules.bin. The file is put back at dispose, so a Core Server started later
+            // never fires these events, which have no task.
+            readonly string schedulesFile = ServerConstants.ServerConfigPath + "CoreSchedules.bin";
+            readonly byte[] savedSchedules;
 
             public CoreScheduler()
             {
+                savedSchedules = File.Exists(schedulesFile) ? File.ReadAllBytes(schedulesFile) : null;
                 Type type = typeof(EventDefinition).Assembly.GetType("Obvilix.Server.Scheduler.Scheduler", true);
                 scheduler = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
                     new object[] { new Tracing("CoreServer", "SchedulerTests"), false }, null);
@@ -142,6 +150,10 @@ namespace Obvilix.Tests
             public void Dispose()
             {
                 ((IDisposable)scheduler).Dispose();
+                if (savedSchedules != null)
+                    File.WriteAllBytes(schedulesFile, savedSchedules);
+                else
+                    File.Delete(schedulesFile);
             }
         }
 
