@@ -274,9 +274,8 @@ namespace Obvilix.Console.DataStore
             /// </summary>
             private void OnTimer(object none)
             {
-                // The callback runs before the timer is cleared, so a notification that arrives
-                // during the callback is absorbed, not scheduled again.
-                ProcessNotify();
+                // The timer is cleared before the callback runs, so a notification that arrives
+                // during the callback starts a new timer and is delivered after it.
                 lock (sync)
                 {
                     if (timer != null)
@@ -285,6 +284,7 @@ namespace Obvilix.Console.DataStore
                         timer = null;
                     }
                 }
+                ProcessNotify();
             }
 
             /// <summary>

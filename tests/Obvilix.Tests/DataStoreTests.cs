@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
@@ -15,9 +16,9 @@ namespace Obvilix.Tests
 {
     /// <summary>
     /// The data layer's rules that need no database: merging status results of the persisted and
-    /// computed stores (026), the data store service's status-flags query (026), event filter
-    /// equality (026), the data store's encryption round trip (026) and the order of the database
-    /// scripts (006).
+    /// computed stores (026), the data store service's status-flags query (026), the notification
+    /// delayer (026), event filter equality (026), the data store's encryption round trip (026)
+    /// and the order of the database scripts (006).
     /// </summary>
     public class DataStoreTests
     {
@@ -150,6 +151,34 @@ namespace Obvilix.Tests
 
             Assert.Equal(1, result.Rows.Count);
             Assert.Equal(W1.ToString(), result.Rows[0]["MachineId"]);
+        }
+
+        [Fact]
+        public void NotificationDelayer_NotificationDuringTheCallback_IsDeliveredAfterIt()
+        {
+            Type delayer = typeof(StatusResultMerger).Assembly.GetType("Obvilix.Console.DataStore.ConsoleDataStoreAccessEx_Delay+NotificationDelayer", true);
+            object instance = null;
+            int calls = 0;
+            var second = new ManualResetEvent(false);
+            DataStoreAccessHelper.DBChanged callback = (sender, args) =>
+            {
+                // The first callback gets a database change while it runs.
+                if (Interlocked.Increment(ref calls) == 1)
+                    delayer.GetMethod("Notify").Invoke(instance, null);
+                else
+                    second.Set();
+            };
+            instance = Activator.CreateInstance(delayer, null, 50, callback, EnterpiseNotification.StatusInsertUpdate);
+            try
+            {
+                delayer.GetMethod("Notify").Invoke(instance, null);
+
+                Assert.True(second.WaitOne(TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                ((IDisposable)instance).Dispose();
+            }
         }
 
         [Fact]
