@@ -147,16 +147,16 @@ namespace Obvilix.Console.DataStore
             // notifications sent by the first full update reach no one.
             Filter = filter;
 
-            // The event locks are created only when notifications are enabled. The subscribe and
-            // unsubscribe paths lock on them.
+            // The event locks are created whether or not notifications are enabled. The subscribe
+            // and unsubscribe paths lock on them.
+            m_StatusInsertUpdateLock = new Object();
+            m_StatusDeleteLock = new Object();
+            m_LogEventsInsertLock = new Object();
+            m_LogEventsDeleteLock = new Object();
+            m_WorkstationIdChangedLock = new Object();
+
             if (enableNotification)
             {
-                m_StatusInsertUpdateLock = new Object();
-                m_StatusDeleteLock = new Object();
-                m_LogEventsInsertLock = new Object();
-                m_LogEventsDeleteLock = new Object();
-                m_WorkstationIdChangedLock = new Object();
-
                 // All five notification types go to one handler, which sorts them by
                 // args.EventType.
                 this.DataStore.SubscribeToLksNotifications(this.OnDatabaseChange, EnterpiseNotification.StatusInsertUpdate);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Obvilix.Common.Groups;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
@@ -17,8 +18,8 @@ namespace Obvilix.Tests
     /// <summary>
     /// The data layer's rules that need no database: merging status results of the persisted and
     /// computed stores (026), the data store service's status-flags query (026), the notification
-    /// delayer (026), event filter equality (026), the data store's encryption round trip (026)
-    /// and the order of the database scripts (006).
+    /// delayer and the stores built without notifications (026), event filter equality (026), the
+    /// data store's encryption round trip (026) and the order of the database scripts (006).
     /// </summary>
     public class DataStoreTests
     {
@@ -179,6 +180,23 @@ namespace Obvilix.Tests
             {
                 ((IDisposable)instance).Dispose();
             }
+        }
+
+        /// <summary>The filtered store over a computed store, with the filter of no rules.</summary>
+        class Filtered : ConsoleDataStoreAccessEx_Filter
+        {
+            public Filtered(bool enableNotification)
+                : base(enableNotification, new GroupManagerFactoryBase(null, null, null).CreateFilter(), Store()) { }
+        }
+
+        [Fact]
+        public void FilteredStore_WithNotificationsDisabled_TakesAndDropsSubscriptions()
+        {
+            var filtered = new Filtered(false);
+            DataStoreAccessHelper.DBChanged handler = (sender, args) => { };
+
+            filtered.SubscribeToLksNotifications(handler, EnterpiseNotification.StatusInsertUpdate);
+            filtered.UnsubscribeFromNotifications(handler);
         }
 
         [Fact]
