@@ -95,21 +95,21 @@ namespace Obvilix.Console.DataStore
             // timestamp starts null until the first GetRecentSwitchesId call sets it.
             m_StatusTimeStamp = client.LastStatusStamp;
 
-            // The locks, the recent-changes set and the database-change subscription are created
-            // only in this branch.
+            // The locks and the recent-changes set are always created; the database-change
+            // subscription only in this branch, so without it no change is ever recorded.
+            m_Lock = new object();
+            m_RecentChanges = new HashSet<WorkstationId>();
+
+            // Init the delegate locks
+            m_StatusInsertUpdateLock = new object();
+            m_StatusDeleteLock = new object();
+            m_LogEventsInsertLock = new object();
+            m_LogEventsDeleteLock = new object();
+            m_WorkstationIdChangedLock = new object();
+
             if (enableNotification)
             {
-                m_Lock = new object();
-                m_RecentChanges = new HashSet<WorkstationId>();
-
                 DataStoreClient.DatabaseChanged += OnDatabaseChange;
-
-                // Init the delegate locks
-                m_StatusInsertUpdateLock = new object();
-                m_StatusDeleteLock = new object();
-                m_LogEventsInsertLock = new object();
-                m_LogEventsDeleteLock = new object();
-                m_WorkstationIdChangedLock = new object();
             }
         }
 
@@ -184,9 +184,8 @@ namespace Obvilix.Console.DataStore
 
         private void AddDelegate(ref DataStoreAccessHelper.DBChanged target, DataStoreAccessHelper.DBChanged toAdd, object syncLock)
         {
-            // Each event has its own lock object, and these exist only when the proxy was built
-            // with notifications enabled. Subscribing, or calling GetRecentlyChangedWorkstations,
-            // therefore relies on enableNotification having been true.
+            // Each event has its own lock object. Without notifications enabled a subscription is
+            // kept but never called.
             lock (syncLock)
             {
                 // Make sure that we don't add the same delegate twice.

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using Obvilix.Common.Groups;
 using Obvilix.Console.Common;
@@ -197,6 +198,16 @@ namespace Obvilix.Tests
 
             filtered.SubscribeToLksNotifications(handler, EnterpiseNotification.StatusInsertUpdate);
             filtered.UnsubscribeFromNotifications(handler);
+        }
+
+        [Fact]
+        public void DataStoreAccess_WithNotificationsDisabled_GivesNoRecentStatus()
+        {
+            // A client that holds no status cache yet.
+            var client = (DataStoreAccessClient)FormatterServices.GetUninitializedObject(typeof(DataStoreAccessClient));
+            var store = new DataStoreAccess(false, client);
+
+            Assert.Empty(store.GetStatusDataRecent().Data);
         }
 
         [Fact]
