@@ -90,16 +90,7 @@ namespace Obvilix.Console.DataStore
                 // Remove any row where the id field is a DBNull.
                 pFilteredTable = FilterNullRows(pStatus.DataTable);
 
-                // Now get all the rows from the most recent entries in the computed store.
-                var workstations = pStatus.Data.Keys.Union(cStatus.Data.Keys).ToList();
-                // Asks the computed store for every workstation present in either input, not only
-                // those in the computed result.
-                result = Computed.GetStatusData(workstations);
-                var cColumns = from DataColumn column in cStatus.DataTable.Columns select column.ColumnName;
-                FilterColumns(result.DataTable, cColumns);
-                pTable.Merge(result.DataTable);
-
-                // Finally get all the rows from the persistent store.
+                // Get all the rows from the persistent store.
                 // Timestamp needs to preserved so that the streaming will pick up from where it stopped.
                 persistentTimestamp = Persistent.StatusTimeStamp;
                 // Only the workstations in the computed result are refetched from the persistent
@@ -110,8 +101,18 @@ namespace Obvilix.Console.DataStore
                 FilterColumns(result.DataTable, pColumns);
                 pTable.Merge(result.DataTable);
 
-                // Merge the rows with a non-null id from the persistent result last.
+                // Merge the rows with a non-null id from the persistent result.
                 pTable.Merge(pFilteredTable);
+
+                // Finally get all the rows from the most recent entries in the computed store,
+                // merged last so the computed values replace the stored ones.
+                var workstations = pStatus.Data.Keys.Union(cStatus.Data.Keys).ToList();
+                // Asks the computed store for every workstation present in either input, not only
+                // those in the computed result.
+                result = Computed.GetStatusData(workstations);
+                var cColumns = from DataColumn column in cStatus.DataTable.Columns select column.ColumnName;
+                FilterColumns(result.DataTable, cColumns);
+                pTable.Merge(result.DataTable);
                 pTable.AcceptChanges();
             }
 

@@ -107,6 +107,19 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void RecentStatusMerger_WithBothChanged_KeepsTheComputedValueOfAnItemInBoth()
+        {
+            var persisted = Store(Status(W1, CpuItem, 5));
+            var computed = Store(Status(W1, CpuItem, 10));
+            var merger = new RecentStatusMerger(persisted, computed);
+
+            var result = merger.Merge(persisted.GetStatusData(new List<WorkstationId> { W1 }),
+                                      computed.GetStatusData(new List<WorkstationId> { W1 }));
+
+            Assert.Equal("10", Value(result, W1, CpuItem).ToString());
+        }
+
+        [Fact]
         public void StatusResultMerger_ReturnsTheOtherTableWhenOneIsEmpty()
         {
             var merger = new StatusResultMerger();
