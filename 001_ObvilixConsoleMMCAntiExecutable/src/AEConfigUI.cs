@@ -120,12 +120,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     strConfigXml = m_AEXmlHandler.GetOuterXML();
                 }
                 // Apply is disabled after a successful build of the XML. If an exception is
-                // thrown, it is traced and the method still returns true.
+                // thrown, it is traced and the method returns false, so nothing is applied.
                 ApplyEnabled = false;
             }
             catch (Exception E)
             {
                 m_Tracer.Trace("Failed in AEConfigUI::OnApply(). " + E.Message);
+                return false;
             }
             return true;
         }

@@ -179,6 +179,24 @@ namespace Obvilix.Tests
             Assert.Empty((List<ConfigECLItem>)parse.Invoke(dialog, new object[] { null, true }));
         }
 
+        // The configuration dialog's apply builds the XML from every page; with protection on and
+        // the log-count box emptied it cannot be built, so the apply is refused and nothing is sent.
+        [Fact]
+        public void ConfigurationApply_WithTheLogCountBoxEmptied_IsRefused()
+        {
+            AEResourceManager.Initialize("Obvilix.Console.MMC.AntiExecutable.AEResources", AE);
+            using (AEConfigUI dialog = new AEConfigUI(null, null, new Dictionary<string, PolicySettings>(), "user"))
+            {
+                dialog.SelectedWorkstations = new TaskWorkstations(new[] { new WorkstationInfo(new WorkstationId(Guid.NewGuid()), "wks") });
+                typeof(AEConfigUI).GetField("m_PreserveOrgSelectedWorkstations", Any).SetValue(dialog, new TaskWorkstations(dialog.SelectedWorkstations));
+                typeof(AEConfigUI).GetMethod("UpdateUI", Any).Invoke(dialog, new object[] { AEResourceManager.GetString("AEConfig"), "", false });
+                ((RadioButton)typeof(AEConfigUI).GetField("radbtn_On", Any).GetValue(dialog)).Checked = true;
+                ((TextBox)typeof(AEConfigUI).GetField("txtbx_logFiles", Any).GetValue(dialog)).Text = "";
+
+                Assert.False((bool)typeof(AEConfigUI).GetMethod("OnApply", Any).Invoke(dialog, new object[] { "" }));
+            }
+        }
+
         // The hidden groups (uninitialised clients, policy existence) match on bits of the AE
         // status flags.
         [Fact]
