@@ -270,6 +270,37 @@ namespace Obvilix.Tests
             Assert.Equal(new[] { "A1", "B2" }, info.NewlyAddedFiles.Keys.OrderBy(k => k));
         }
 
+        // The migration reads back the loadin's saved tasks; a file holding a type that no task
+        // holds (here a Version among a task's details) is refused and deleted as corrupt.
+        [Fact]
+        public void MigrationTaskFile_RestoresItsTasks_AndRefusesOtherTypes()
+        {
+            var helper = new Obvilix.Console.MMC.MigrationHelper(new AntiExecutableLoadin(CultureInfo.InvariantCulture, false).ProductInfo);
+            string file = Path.GetTempFileName();
+            Func<TaskActionParams, int> restore = parameters =>
+            {
+                Task task = new Task(parameters, new TaskWorkstations(new[] { new WorkstationInfo(new WorkstationId(Guid.NewGuid()), "wks") }), ETaskTense.future) { Owner = new User("admin") };
+                using (Stream stream = File.Create(file))
+                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new Dictionary<TaskId, Task> { { task.Id, task } });
+                return ((Dictionary<TaskId, Task>)helper.GetType().GetMethod("RestoreSerializedTasksFromDisk", Any).Invoke(helper, new object[] { file })).Count;
+            };
+            TaskActionData data = new TaskActionData(new ActionId(AELoadinConstants.AEProductId, "scan"));
+            data.Set("depth", 2);
+            data.Details["since"] = "1.2";
+            try
+            {
+                Assert.Equal(1, restore(Parameters("EnableProtectionActionParams", new object[] { AELoadinConstants.EnableProtectionActionId, 1000.0 })));
+                Assert.Equal(1, restore(data));
+                data.Details["since"] = new Version(1, 2);
+                Assert.Equal(0, restore(data));
+                Assert.False(File.Exists(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         // The licence check stays with the native licence library: a key it cannot vouch for
         // (here none can be, the library is not on this machine) is refused and changes nothing.
         [Fact]

@@ -36,7 +36,30 @@ namespace Obvilix.Console.MMC
                 typeName = typeName.Replace("Obvilix.Core.Server", "Obvilix.Console.Common");
             }
             Type t = Type.GetType(String.Format("{0}, {1}", typeName, assemblyName));
+            // A task file holds only tasks: the product's own types and the system types their
+            // fields use. Any other type is refused, so the file is taken as corrupt.
+            if (t == null || !IsTaskFileType(t))
+                throw new SerializationException(String.Format("Type {0} is not part of a task file.", typeName));
             return t;
+        }
+
+        private static bool IsTaskFileType(Type t)
+        {
+            if (t.IsArray)
+                return IsTaskFileType(t.GetElementType());
+            if (t.IsGenericType)
+            {
+                if (!t.GetGenericArguments().All(IsTaskFileType))
+                    return false;
+                t = t.GetGenericTypeDefinition();
+                // The collections the tasks hold, with the pairs and key comparers a Dictionary saves.
+                if (t == typeof(List<>) || t == typeof(Dictionary<,>) || t == typeof(KeyValuePair<,>) ||
+                    (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(EqualityComparer<>)))
+                    return true;
+            }
+            return t.Assembly == typeof(Task).Assembly || t.Assembly == typeof(DeserializationBinder).Assembly ||
+                   t.IsPrimitive || t == typeof(object) || t == typeof(string) || t == typeof(decimal) ||
+                   t == typeof(DateTime) || t == typeof(TimeSpan) || t == typeof(Guid);
         }
     }
 
