@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Ionic.Zip;
@@ -262,6 +263,27 @@ namespace Obvilix.Core.Console
             return true;
         }
 
+        /// <summary>
+        /// Binds only the types a file names map (a Dictionary of String to String) holds: the map comes
+        /// from a report's archive, so any other type in it is refused before it is made.
+        /// </summary>
+        private sealed class FileNamesMapBinder : SerializationBinder
+        {
+            public override Type BindToType(String assemblyName, String typeName)
+            {
+                // Only mscorlib resolves, whichever version wrote the map; no other assembly is loaded.
+                Type type = Type.GetType(typeName + ", " + assemblyName,
+                    name => name.Name == "mscorlib" ? typeof(Object).Assembly : null,
+                    (assembly, name, ignoreCase) => assembly == null ? null : assembly.GetType(name, false, ignoreCase), false);
+                if (type == null || (type != typeof(Dictionary<String, String>) && type != typeof(KeyValuePair<String, String>)
+                    && type != EqualityComparer<String>.Default.GetType()))
+                {
+                    throw new SerializationException("Unexpected type in file names map: " + typeName);
+                }
+                return type;
+            }
+        }
+
         private Boolean UpdateFileNamesMap(String fileNameHash, String fileName, ZipFile zip, String tempPath)
         {
             String fileNameHashMapPath = Path.Combine(tempPath, FILE_NAMES_MAP_FILE_NAME);
@@ -312,7 +334,7 @@ namespace Obvilix.Core.Console
             {
                 if (zip.EntryFileNames.Contains(FILE_NAMES_MAP_FILE_NAME))
                 {
-                    BinaryFormatter l_BinaryFormatter = new BinaryFormatter();
+                    BinaryFormatter l_BinaryFormatter = new BinaryFormatter() { Binder = new FileNamesMapBinder() };
                     Stream fileNamesStream = new FileStream(fileNamesMapPath, FileMode.Create);
 
                     if (zip.ContainsEntry(FILE_NAMES_MAP_FILE_NAME))
@@ -344,7 +366,7 @@ namespace Obvilix.Core.Console
             Stream fileNamesMapStream = null,
                 tempStream = null;
             Dictionary<String, String> fileNameMap = null;
-            BinaryFormatter l_BinaryFormatter = new BinaryFormatter();
+            BinaryFormatter l_BinaryFormatter = new BinaryFormatter() { Binder = new FileNamesMapBinder() };
 
             try
             {
@@ -412,7 +434,7 @@ namespace Obvilix.Core.Console
             {
                 if (File.Exists(fileNamesMapPath))
                 {
-                    BinaryFormatter l_BinaryFormatter = new BinaryFormatter();
+                    BinaryFormatter l_BinaryFormatter = new BinaryFormatter() { Binder = new FileNamesMapBinder() };
                     fileNamesMapStream = new FileStream(fileNamesMapPath, FileMode.Open);
                     fileNameMap
                         = l_BinaryFormatter.Deserialize(fileNamesMapStream) as Dictionary<String, String>;

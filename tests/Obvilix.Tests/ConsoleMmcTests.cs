@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
+using Obvilix.Core.Console;
 using Xunit;
 
 namespace Obvilix.Tests
@@ -98,6 +103,33 @@ namespace Obvilix.Tests
             Assert.True(mismatch.ShouldThrow);
             Assert.True(mismatch.ServerNeedsUpgrade);
             Assert.False(mismatch.ConsoleNeedsUpgrade);
+        }
+
+        [Fact]
+        public void ReportNamesMapReadsOnlyAPlainStringDictionary()
+        {
+            // The names map in an extracted report's folder, as ExtractReport reads it.
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var manager = FormatterServices.GetUninitializedObject(typeof(ReportManager));
+                MethodInfo read = typeof(ReportManager).GetMethod("GetFileNamesMap", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(string) }, null);
+                Func<Dictionary<string, string>, Dictionary<string, string>> roundTrip = map =>
+                {
+                    using (var file = File.Create(Path.Combine(dir, "FileNamesMap.bin")))
+                        new BinaryFormatter().Serialize(file, map);
+                    return (Dictionary<string, string>)read.Invoke(manager, new object[] { dir });
+                };
+
+                Assert.Equal("a b.htm", roundTrip(new Dictionary<string, string> { { "1F.htm", "a b.htm" } })["1F.htm"]);
+                // Any type beyond the map's own, here its comparer, is refused.
+                Assert.Null(roundTrip(new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "1F.htm", "a b.htm" } }));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
