@@ -329,13 +329,14 @@ namespace Obvilix.Core.Console
         private Dictionary<String, String> GetFileNamesMap(String fileNamesMapPath, ZipFile zip)
         {
             Dictionary<String, String> fileNamesMap = null;
+            Stream fileNamesStream = null;
 
             try
             {
                 if (zip.EntryFileNames.Contains(FILE_NAMES_MAP_FILE_NAME))
                 {
                     BinaryFormatter l_BinaryFormatter = new BinaryFormatter() { Binder = new FileNamesMapBinder() };
-                    Stream fileNamesStream = new FileStream(fileNamesMapPath, FileMode.Create);
+                    fileNamesStream = new FileStream(fileNamesMapPath, FileMode.Create);
 
                     if (zip.ContainsEntry(FILE_NAMES_MAP_FILE_NAME))
                     {
@@ -351,6 +352,10 @@ namespace Obvilix.Core.Console
             catch (Exception e)
             {
                 m_Tracer.Warning("Exception during ReportManager.GetFileNamesMap()", e);
+            }
+            finally
+            {
+                if (fileNamesStream != null) fileNamesStream.Close();
             }
             return fileNamesMap;
         }
@@ -386,6 +391,7 @@ namespace Obvilix.Core.Console
             catch (Exception)
             {
                 // Don't Care, go ahead and rewite the file.
+                if (fileNamesMapStream != null) fileNamesMapStream.Close();
             }
 
             String iterKey = String.Empty;

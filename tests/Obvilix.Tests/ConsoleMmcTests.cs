@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using Ionic.Zip;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
@@ -125,6 +126,43 @@ namespace Obvilix.Tests
                 Assert.Equal("a b.htm", roundTrip(new Dictionary<string, string> { { "1F.htm", "a b.htm" } })["1F.htm"]);
                 // Any type beyond the map's own, here its comparer, is refused.
                 Assert.Null(roundTrip(new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "1F.htm", "a b.htm" } }));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void FileAddedToAReportWhoseNamesMapIsUnreadableGetsANewMap()
+        {
+            // AddFile's step for a file whose name is escaped in the report's archive.
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var manager = FormatterServices.GetUninitializedObject(typeof(ReportManager));
+                typeof(ReportManager).GetField("m_Tracer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, new Tracing("CoreConsole", "ReportManager"));
+                string report = Path.Combine(dir, "report.zip");
+                using (var zip = new ZipFile())
+                {
+                    zip.AddEntry("FileNamesMap.bin", new byte[] { 1, 2, 3 });
+                    zip.Save(report);
+                }
+                using (var zip = ZipFile.Read(report))
+                {
+                    var updated = typeof(ReportManager).GetMethod("UpdateFileNamesMap", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(manager, new object[] { "2A.htm", "a b.htm", zip, dir });
+                    Assert.True((bool)updated);
+                    zip.Save();
+                }
+                using (var zip = ZipFile.Read(report))
+                {
+                    var map = new MemoryStream();
+                    zip["FileNamesMap.bin"].Extract(map);
+                    map.Position = 0;
+                    Assert.Equal("a b.htm", ((Dictionary<string, string>)new BinaryFormatter().Deserialize(map))["2A.htm"]);
+                }
             }
             finally
             {
