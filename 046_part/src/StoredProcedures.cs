@@ -836,7 +836,14 @@ public partial class StoredProcedures
 					string ALL_Wks, temp, query;
 					ALL_Wks = allWks.ToString();
 					temp = ALL_Wks.Remove(ALL_Wks.Length - 1, 1);
-					query = " AND (" + columnCoreMachineId.ToString() + " IN ('" + wksList.ToString() + "'));";
+					string[] wksIds = wksList.ToString().Split(new string[] { "','" }, StringSplitOptions.None);
+					string[] wksParams = new string[wksIds.Length];
+					for (int i = 0; i < wksIds.Length; i++)
+					{
+						wksParams[i] = "@wks" + i;
+						cmd.Parameters.AddWithValue(wksParams[i], wksIds[i]);
+					}
+					query = " AND (" + columnCoreMachineId.ToString() + " IN (" + string.Join(",", wksParams) + "));";
 					cmd.Connection = conn;
 					cmd.CommandText = temp + query;
 					conn.Open();
