@@ -241,7 +241,7 @@ namespace Obvilix.Common.CertificateManager
         {
             X509Store store = new X509Store(storeName, location);
 
-            store.Open(OpenFlags.ReadWrite);
+            store.Open(OpenFlags.ReadOnly);
 
             // A copy of the collection is taken before the store is closed (Mono's Close empties
             // the store's own), so the loop still works on the certificates already read.
