@@ -627,12 +627,12 @@ namespace Obvilix.Console.SDK
             // returns null.
             if (Int32.Parse(Major) == 10)
             {
-                OS = OperatingSystem.MacOS;
+                OS = OperatingSystem.MacOSX;
                 productName = GetString("tag_cl_MacOsXName");
             }
             else
             {
-                OS = OperatingSystem.MacOSX;
+                OS = OperatingSystem.MacOS;
                 productName = GetString("tag_cl_MacOs_NotX_Name");
             }
 

@@ -355,5 +355,13 @@ namespace Obvilix.Tests
             Assert.Equal(schedule.ToList(), status.Schedule.ToList());
             Assert.Equal(task.TaskProcessStartTime.Add(task.Behaviour.ActiveTime), status.ExpiryTime);
         }
+
+        [Fact]
+        public void AMacOfMajorVersionTenIsMacOsX()
+        {
+            string error;
+            OsInfo mac = OsInfo.GetOsInfo("v2-T-Mac-10-7-0-11B26", out error);
+            Assert.Equal(Obvilix.Console.SDK.OperatingSystem.MacOSX, mac.OS);
+        }
     }
 }
