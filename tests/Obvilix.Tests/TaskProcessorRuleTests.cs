@@ -69,6 +69,22 @@ namespace Obvilix.Tests
             Assert.True(backoff.Ready);
         }
 
+        [Fact]
+        public void ALongTimerWithAPeriodCallsBackAgain()
+        {
+            int ticks = 0;
+            var twice = new ManualResetEvent(false);
+            var timer = new LongTimer(_ => { if (Interlocked.Increment(ref ticks) == 2) twice.Set(); }, null, TimeSpan.FromMilliseconds(50), TimeSpan.FromMilliseconds(50));
+            try
+            {
+                Assert.True(twice.WaitOne(5000));
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+        }
+
         class Subscriber : ITaskEventSubscriber
         {
             public Action<ETaskEventType> OnEvent;

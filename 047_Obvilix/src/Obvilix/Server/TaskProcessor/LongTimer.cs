@@ -23,8 +23,8 @@ namespace Obvilix.Server.TaskProcessor
         {
             m_callback = callback;
             m_argument = argument;
-            // Stored but never used; each Timer gets m_oneDay as its period, and TimerExpired
-            // disposes it on the first tick.
+            // Each Timer gets m_oneDay as its period, and TimerExpired disposes it on the first
+            // tick; TimerExpired waits out a positive period in the same way as the due time.
             m_period = period;
             m_daysRemaining = dueTime.Days;
             // Keeps only the part below one day; the whole days go into m_daysRemaining. Example:
@@ -61,8 +61,9 @@ namespace Obvilix.Server.TaskProcessor
 
             //kill the existing timer
             m_timer.Dispose();
-            // Each tick consumes one day until none remain, and only then is the callback run,
-            // once.
+            // Each tick consumes one day until none remain, and only then is the callback run;
+            // a positive period (as for Timer, zero or Timeout.Infinite means no repeat) sets up the
+            // next wait first, so a callback that disposes this timer stops it.
             if (m_daysRemaining > 0)
             {
                 m_daysRemaining--;
@@ -71,6 +72,12 @@ namespace Obvilix.Server.TaskProcessor
             }
             else
             {
+                if (m_period > TimeSpan.Zero)
+                {
+                    m_daysRemaining = m_period.Days;
+                    m_dueTime = new TimeSpan(0, m_period.Hours, m_period.Minutes, m_period.Seconds, m_period.Milliseconds);
+                    Start();
+                }
                 //otherwise run the real callback for this timer...
                 m_callback.Invoke(arg);
             }
