@@ -63,9 +63,11 @@ namespace Obvilix.Console.MMC
             if (actionInfo != null)
                 ReflectionSetPrivateField<TaskActionParams> (task.Configuration, "m_ActionInfo", actionInfo);
 
-            // The warning path is taken only when IncludeSelfForServerActions is set in
-            // AllowedServerActions; otherwise the task is queued without any prompt.
-            if ( ((int) CoreClient.Configuration.Core.AllowedServerActions & (int) ServerActionsFlags.IncludeSelfForServerActions) 
+            // The warning path is taken when server actions are fully off (AllowedServerActions is
+            // zero) or IncludeSelfForServerActions is set in it; otherwise the task is queued without
+            // any prompt.
+            if ( CoreClient.Configuration.Core.AllowedServerActions == 0 ||
+                ((int) CoreClient.Configuration.Core.AllowedServerActions & (int) ServerActionsFlags.IncludeSelfForServerActions) 
                 == (int) ServerActionsFlags.IncludeSelfForServerActions )
             {
                 EnqueueWithWarning (task);
