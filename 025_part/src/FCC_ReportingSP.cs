@@ -1112,11 +1112,11 @@ public class FCC_ReportingSP
                {
                   string Act = Acts[i];
 
-                  // Splitting on ':' drops empty parts. "5:" or an entry with a second ':' does
-                  // not give two parts, so that action is skipped.
+                  // Split at the first ':' only, so a destination keeps any ':' it holds. Empty
+                  // parts are dropped: "5:" does not give two parts, so that action is skipped.
                   if (Acts[i].Contains(":"))
                   {
-                     string[] result = Act.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                     string[] result = Act.Split(new char[] { ':' }, 2, StringSplitOptions.RemoveEmptyEntries);
                      if (result != null && result.Length == 2)
                      {
                         Act = result[0];

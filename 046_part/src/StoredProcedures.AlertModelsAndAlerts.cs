@@ -412,7 +412,7 @@ public partial class StoredProcedures
 						string actionId = arrActionsAndDestinations[j];
 						if (arrActionsAndDestinations[j].Contains(":"))
 						{
-							string[] arrActionAndDestination = actionId.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+							string[] arrActionAndDestination = actionId.Split(new char[] { ':' }, 2, StringSplitOptions.RemoveEmptyEntries);
 							if (arrActionAndDestination != null && arrActionAndDestination.Length == 2)
 							{
 								actionId = arrActionAndDestination[0];
