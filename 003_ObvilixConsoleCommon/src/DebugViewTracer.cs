@@ -301,22 +301,22 @@ namespace Obvilix.Console.Common
 
                 if (!String.IsNullOrEmpty(dsException.FILENAME))
                 {
-                    output.AppendFormat("\r\nDataStoreException.FILENAME: " + dsException.FILENAME);
+                    output.Append("\r\nDataStoreException.FILENAME: " + dsException.FILENAME);
                 }
 
                 if (!String.IsNullOrEmpty(dsException.FUNCTION))
                 {
-                    output.AppendFormat("\r\nDataStoreException.FUNCTION: " + dsException.FUNCTION);
+                    output.Append("\r\nDataStoreException.FUNCTION: " + dsException.FUNCTION);
                 }
 
                 if (!String.IsNullOrEmpty(dsException.ORIGINALDESCRIPTION))
                 {
-                    output.AppendFormat("\r\nDataStoreException.ORIGINALDESCRIPTION: " + dsException.ORIGINALDESCRIPTION);
+                    output.Append("\r\nDataStoreException.ORIGINALDESCRIPTION: " + dsException.ORIGINALDESCRIPTION);
                 }
 
                 if (!String.IsNullOrEmpty(dsException.ORIGINALEXCEPTIONCLASS))
                 {
-                    output.AppendFormat("\r\nDataStoreException.ORIGINALEXCEPTIONCLASS: " + dsException.ORIGINALEXCEPTIONCLASS);
+                    output.Append("\r\nDataStoreException.ORIGINALEXCEPTIONCLASS: " + dsException.ORIGINALEXCEPTIONCLASS);
                 }
 
             }

@@ -109,6 +109,18 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void DataStoreExceptionWithBracesIsLogged()
+        {
+            var ex = new DataStoreException("no row for {id}") { FILENAME = "{file}.cs" };
+
+            new Tracing(m_product, "Module").Error("failed", ex);
+
+            Assert.Contains("ERROR: failed", Output);
+            Assert.Contains("DataStoreException.FILENAME: {file}.cs", Output);
+            Assert.Contains("DataStoreException.ORIGINALDESCRIPTION: no row for {id}", Output);
+        }
+
+        [Fact]
         public void TraceIsWrittenWhenTheRegistryTurnsTheModuleOn()
         {
             using (var key = Registry.CurrentUser.CreateSubKey(TracingKey))
