@@ -15,7 +15,8 @@ namespace Obvilix.Server.DBMaintenance
         public static String g_CHECK_KEYWORD   = "check";
         /// <summary>
         /// Exit codes: check returns 100 when an upgrade is needed and 0 when not; upgrade returns
-        /// 1 on success and -20 on failure. Any other path, including bad input, returns -1.
+        /// 1 on success and -20 on failure. Any other path, including bad input and a failed check,
+        /// returns -1.
         /// </summary>
         public static Int32 g_RETVAL_CHECK_UPGRADE_NEEDED = 100;
         public static Int32 g_RETVAL_CHECK_UPGRADE_NOT_NEEDED = 0;
@@ -36,7 +37,7 @@ namespace Obvilix.Server.DBMaintenance
 
         /// <summary>
         /// If DBUpgrade construction throws, the error is traced and m_dbUpgrade stays null, so the
-        /// later call throws and is reported as a failed upgrade or as "not needed".
+        /// later call throws and is reported as a failed upgrade or check.
         /// </summary>
         public DBUpgradeConsole(string connectionString)
         {
@@ -71,12 +72,11 @@ namespace Obvilix.Server.DBMaintenance
         }
 
         /// <summary>
-        /// A failed check also returns false, so exit code 0 can mean either "not needed" or "check
-        /// could not run"; only the trace tells them apart.
+        /// A failed check returns null, not false, so it is not reported as "not needed".
         /// </summary>
-        public Boolean CheckIfUpgradeDBNeeded()
+        public Boolean? CheckIfUpgradeDBNeeded()
         {
-            Boolean result = false;
+            Boolean? result = false;
 
             try
             {
@@ -88,7 +88,7 @@ namespace Obvilix.Server.DBMaintenance
 
                 String errorMessage = "An exception was caught while executing IsDBUpgradeNeeded(). ";
                 m_tracer.Trace(errorMessage, ex);
-
+                result = null;
             }
             return result;
         }
@@ -216,8 +216,12 @@ namespace Obvilix.Server.DBMaintenance
                         break;
                     case EUpgradeConsoleTaskType.Check:
 
-                        result = dbuc.CheckIfUpgradeDBNeeded();
-                        if (result)
+                        Boolean? needed = dbuc.CheckIfUpgradeDBNeeded();
+                        if (needed == null)
+                        {
+                            DBUpgConsStaticHelper.ShowErrorMessage("Cannot check whether the database needs to be upgraded. ");
+                        }
+                        else if (needed.Value)
                         {
                             DBUpgConsStaticHelper.ShowMessage("Database needs to be upgraded. ");
                             retVal = g_RETVAL_CHECK_UPGRADE_NEEDED;

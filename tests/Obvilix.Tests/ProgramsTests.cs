@@ -32,6 +32,26 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void DBUpgradeConsoleCheckThatCannotRunIsNotReportedAsNotNeeded()
+        {
+            // A connection string with an unknown keyword: the check throws before reaching a server.
+            var start = new ProcessStartInfo("mono", "\"" + TestPaths.Beside("DBUpgradeConsole.exe") + "\" Check \"Server=localhost;Bogus=1\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true,
+            };
+            using (var tool = Process.Start(start))
+            {
+                bool exited = tool.WaitForExit(60000);
+                if (!exited)
+                    tool.Kill();
+                Assert.True(exited);
+                Assert.Contains("Error: Cannot check", tool.StandardError.ReadToEnd());
+                Assert.Equal(255, tool.ExitCode);
+            }
+        }
+
+        [Fact]
         public void DorvoMexImportRejectsZipsWhoseExportInfoIsMissingOrDoesNotMatch()
         {
             Type program = Type.GetType("DorvoMex.Program, DorvoMex", true);
