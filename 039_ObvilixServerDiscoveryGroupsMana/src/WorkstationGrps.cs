@@ -152,7 +152,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
 
         /// <summary>
         /// LoadGroup loads the groups from the given file. Groups left by a legacy installation
-        /// are merged into them, saved and the legacy file is removed.
+        /// are merged into them, saved to that file and the legacy file is removed.
         /// </summary>
         /// <returns>the loaded computer group</returns>
         public T LoadGroup(string sFileName)
@@ -183,7 +183,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                 {
                     group = legacyGroups;
                 }
-                this.SaveGroup(group);
+                this.SaveGroup(group, (sFileName == null) ? m_persistFileName : sFileName);
                 // The legacy file is deleted right after the merged result is saved, so the merge
                 // runs at most once; after a failed save the legacy file is kept.
                 if (lastSaveSucceeded)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
@@ -12,6 +13,7 @@ using Obvilix.Core;
 using Obvilix.CoreCommon;
 using Obvilix.CoreWorkstation;
 using Obvilix.CoreWorkstation.Hosting;
+using Obvilix.Server.DiscoveryGroupsManager;
 using Xunit;
 
 namespace Obvilix.Tests
@@ -19,7 +21,8 @@ namespace Obvilix.Tests
     /// <summary>
     /// The common layer's rules: certificate export and reload (002), the agent settings file
     /// (013), workstation service addressing and async tokens (015), and the encrypted message
-    /// encoding and workstation header on the workstation channel (017).
+    /// encoding and workstation header on the workstation channel (017), and the discovery groups'
+    /// group files (039).
     /// </summary>
     public class CoreTests
     {
@@ -284,6 +287,47 @@ namespace Obvilix.Tests
                 XmlElement target = (XmlElement)header.DocumentElement.GetElementsByTagName("TargetWorkstation")[0];
                 Assert.Equal(workstation.guid.ToString("B").ToUpperInvariant(), target.InnerText);
                 Assert.Equal(discovered ? "true" : "", target.GetAttribute("isDiscovered"));
+            }
+        }
+
+        // --- 039: the discovery groups' group files ---
+
+        [Fact]
+        public void LegacyGroupsAreMergedIntoTheFileThatWasLoaded()
+        {
+            // The legacy file where LoadGroup looks for it, its path built the same way.
+            string upgradeFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Obvilix\\Obvilix Core 3\\Server\\Upgrade";
+            bool hadUpgradeFolder = Directory.Exists(upgradeFolder);
+            string legacyFile = Path.Combine(upgradeFolder, "LDAPGroups.bin");
+            var config = Obvilix.Server.Common.ServerConfig.Instance.DiscoveryGroupsConfig;
+            string configured = config.LDAPGroupsFile;
+            string dir = NewTempDir();
+            config.LDAPGroupsFile = Path.Combine(dir, "ldap.xml");
+            try
+            {
+                Directory.CreateDirectory(upgradeFolder);
+                var store = new WorkstationGroups<LdapSerializedGroupData>(GroupCategory.LDAP);
+                var legacy = new LdapSerializedGroupData();
+                legacy.AddGroup(new LdapSerializedGroupData("Legacy", "legacy", null, false));
+                store.SaveGroup(legacy, legacyFile);
+                var current = new LdapSerializedGroupData();
+                current.AddGroup(new LdapSerializedGroupData("Current", "current", null, false));
+                string other = Path.Combine(dir, "other.bin");
+                store.SaveGroup(current, other);
+
+                store.LoadGroup(other);
+
+                Assert.False(File.Exists(legacyFile));
+                Assert.False(File.Exists(config.LDAPGroupsFile));
+                Assert.Equal(new[] { "Current", "Legacy" }, store.LoadGroup(other).Groups.Select(g => g.DisplayName));
+            }
+            finally
+            {
+                config.LDAPGroupsFile = configured;
+                if (File.Exists(legacyFile))
+                    File.Delete(legacyFile);
+                if (!hadUpgradeFolder && Directory.Exists(upgradeFolder))
+                    Directory.Delete(upgradeFolder, true);
             }
         }
     }
