@@ -656,9 +656,8 @@ namespace Obvilix.Server.SoapComm
             }
             else if (type.EndsWith(XmlSchemaTypes_Byte))
             {
-                // "byte" is read as an unsigned Byte, so a value such as "-1" throws
-                // OverflowException.
-                returnValue = Convert.ToByte(tempReadContent);
+                // "byte" is the signed schema type, -128..127, read as an SByte.
+                returnValue = Convert.ToSByte(tempReadContent);
             }
             else if (type.EndsWith(XmlSchemaTypes_UByte))
             {

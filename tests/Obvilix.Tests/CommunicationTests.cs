@@ -70,6 +70,7 @@ namespace Obvilix.Tests
                 "<OutParamItem xsi:type=\"xsd:int\"></OutParamItem>" +
                 "<OutParamItem xsi:type=\"xsd:boolean\">true</OutParamItem>" +
                 "<OutParamItem xsi:type=\"xsd:long\">5000000000</OutParamItem>" +
+                "<OutParamItem xsi:type=\"xsd:byte\">-1</OutParamItem>" +
                 "</OutParams>" +
                 "</EmbeddedSoapMethodResult></EmbeddedSoapMethodResponse>");
 
@@ -78,7 +79,7 @@ namespace Obvilix.Tests
 
             Assert.Equal(0, response.HResult);
             Assert.Equal(7, response.ReturnValue);
-            Assert.Equal(new object[] { "createdFileFullPath", "C:\\temp\\a.msi", true, 5000000000L }, response.OutParams);
+            Assert.Equal(new object[] { "createdFileFullPath", "C:\\temp\\a.msi", true, 5000000000L, (sbyte)-1 }, response.OutParams);
         }
 
         [Fact]
