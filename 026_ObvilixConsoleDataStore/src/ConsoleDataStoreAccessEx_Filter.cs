@@ -603,7 +603,8 @@ namespace Obvilix.Console.DataStore
 
         /// <summary>
         /// The recent set is cleared here too, but the query itself goes through the wrapped
-        /// store's own recent logic.
+        /// store's own recent logic, and its result is narrowed to the workstations that match
+        /// the filter.
         /// </summary>
         public override StatusDataResult GetStatusDataRecent2(params StatusItemId[] prm)
         {
@@ -613,7 +614,7 @@ namespace Obvilix.Console.DataStore
                 this.RecentWorkstations.Clear();
 
                 var result = this.DataStore.GetStatusDataRecent2(prm);
-                return result;
+                return FilterStatusDataResult(result);
             }
         }
 

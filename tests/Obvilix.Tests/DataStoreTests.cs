@@ -11,6 +11,7 @@ using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
+using Obvilix.Console.SDK.Groups;
 using Obvilix.Server.DBMaintenance;
 using Xunit;
 
@@ -19,8 +20,9 @@ namespace Obvilix.Tests
     /// <summary>
     /// The data layer's rules that need no database: merging status results of the persisted and
     /// computed stores (026), the data store service's status-flags query (026), the notification
-    /// delayer and the stores built without notifications (026), event filter equality (026), the
-    /// data store's encryption round trip (026) and the order of the database scripts (006).
+    /// delayer, the stores built without notifications and the filtered store's recent results (026),
+    /// event filter equality (026), the data store's encryption round trip (026) and the order of
+    /// the database scripts (006).
     /// </summary>
     public class DataStoreTests
     {
@@ -201,6 +203,43 @@ namespace Obvilix.Tests
         {
             public Filtered(bool enableNotification)
                 : base(enableNotification, new GroupManagerFactoryBase(null, null, null).CreateFilter(), Store()) { }
+
+            public Filtered(WorkstationFilter filter, DataStoreAccessHelper store) : base(false, filter, store) { }
+        }
+
+        /// <summary>A computed store that has switched W2 and then W1 to new ids.</summary>
+        class SwitchesStore : ComputedStatusDataStoreAccess
+        {
+            public SwitchesStore() : base(true) { }
+
+            public override RecentSwitchesIdResult GetRecentSwitchesId()
+            {
+                var table = new DataTable();
+                table.Columns.Add("NewId");
+                table.Columns.Add("OldId");
+                table.Rows.Add(W2.ToString(), DBNull.Value);
+                table.Rows.Add(W1.ToString(), DBNull.Value);
+                return new DSAHRecentSwitchesResult(table);
+            }
+        }
+
+        [Fact]
+        public void FilteredStore_GivesRecentStatusAndSwitchesOfMatchingWorkstationsOnly()
+        {
+            var store = new SwitchesStore();
+            store.UpdateStatus(new WorkstationStatus(W1, new List<StatusItem> { new StatusItem(CpuItem, StatusItemType._Int64, 7L) }));
+            store.UpdateStatus(new WorkstationStatus(W2, new List<StatusItem> { new StatusItem(CpuItem, StatusItemType._Int64, 1L) }));
+            var factory = new GroupManagerFactoryBase(null, null, null);
+            var rule = factory.CreateRule();
+            rule.Add(factory.CreateIntClause(CpuItem, EClauseOperations.GreaterThan, 5));
+            WorkstationFilter filter = factory.CreateFilter();
+            filter.AddRule(rule);
+            var filtered = new Filtered(filter, store);
+
+            Assert.Equal(new[] { W1 }, filtered.GetStatusDataRecent2().Data.Keys.ToArray());
+            RecentSwitchesIdResult switches = filtered.GetRecentSwitchesId();
+            Assert.Equal(new[] { W1 }, switches.Data.Keys.ToArray());
+            Assert.Equal(W1.ToString(), switches.DataTable.Rows.Cast<DataRow>().Single()["NewId"]);
         }
 
         [Fact]
