@@ -368,10 +368,18 @@ namespace Obvilix.Console.DataStore
 
 
             DBUpgrade dbu = new DBUpgrade(ServerConfig.Instance.DataStore.ConnectionString);
-            if (dbu.FCDBversion == null || string.IsNullOrEmpty(dbu.FCDBversion))
+            try
             {
-                return EDatabaseVersion.Unknown;
+                if (dbu.FCDBversion == null || string.IsNullOrEmpty(dbu.FCDBversion))
+                {
+                    return EDatabaseVersion.Unknown;
                 
+                }
+            }
+            catch (SqlException)
+            {
+                // The version could not be read.
+                return EDatabaseVersion.Unknown;
             }
             // The application's version against the database's, compared numerically, so "10.0"
             // sorts after "9.0".

@@ -68,8 +68,8 @@ namespace Obvilix.Server.DBMaintenance
         // DB upgrade is required if db version is not equal to app version.
         public bool IsDBUpgradeNeeded()
         {
-            // Empty means the version table is missing or the lookup failed; null means the table
-            // exists but has no row. Both count as needing an upgrade.
+            // Empty means the version table is missing; null means the table exists but has no
+            // row. Both count as needing an upgrade. A failed lookup throws.
             if (string.IsNullOrEmpty(FCDBversion))
             {
                 return true;
@@ -145,8 +145,9 @@ namespace Obvilix.Server.DBMaintenance
             catch (SqlException ex)
             {
                 m_TracerUpgradeBase.Error("Cannot obtain a DB version.", ex);
-                // A failed lookup is reported as empty, which makes IsDBUpgradeNeeded return true.
-                result = string.Empty;
+                // A failed lookup is not a missing version: it goes to the caller, so no upgrade
+                // runs from an empty version.
+                throw;
             }
             
             return result;

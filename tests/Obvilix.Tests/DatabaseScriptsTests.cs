@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -12,6 +13,7 @@ namespace Obvilix.Tests
     /// <summary>
     /// The create scripts of the operational and reporting databases (006 DBCommon, 007 DBCreate):
     /// found where DBCommon looks, and holding every table and column that the code's SQL names.
+    /// With them, the upgrade (020) on a version query that fails.
     /// SQL Server can't run here, so the scripts are read, not run.
     /// </summary>
     public class DatabaseScriptsTests
@@ -66,6 +68,24 @@ namespace Obvilix.Tests
             }
             Assert.True(named > 100, "Too few SQL names found in the sources: " + named);
             Assert.True(missing.Count == 0, "Not in the create scripts: " + string.Join("; ", missing.Distinct()));
+        }
+
+        /// <summary>Notes the version an upgrade would start from instead of running its scripts.</summary>
+        class RecordingUpgrade : DBUpgrade
+        {
+            public string From;
+            public RecordingUpgrade(string connStr) : base(connStr) { }
+            protected override void DoUpgrade(string fromVersion, string toVersion) { From = fromVersion; }
+        }
+
+        [Fact]
+        public void AFailedVersionQuery_IsReported_AndRerunsNoUpgradeScripts()
+        {
+            // Nothing listens on port 1, so the version query fails with a SqlException, as it
+            // would on a refused login or a timeout.
+            var upgrade = new RecordingUpgrade("Data Source=127.0.0.1,1;Connect Timeout=2;User ID=sa;Password=x");
+            Assert.Throws<SqlException>(() => upgrade.HandleUpgrades());
+            Assert.Null(upgrade.From);
         }
 
         /// <summary>The tables a script creates, with their columns.</summary>
