@@ -299,6 +299,14 @@ namespace Obvilix.Common.Loadins
                 return config.GetType();
             }
 
+            // A configuration not loaded yet takes the type of the loadin's own configuration.
+            Loadin loadin = LoadinManager.FindLoadin(product);
+            LoadinConfiguration current = loadin == null ? null : typeof(T).Equals(typeof(ServerLoadinConfiguration)) ? (LoadinConfiguration)loadin.ServerConfiguration : loadin.ConsoleConfiguration;
+            if (current != null)
+            {
+                return current.GetType();
+            }
+
             Tracer.Trace("No configuration type for product: " + product);
             return null;
         }

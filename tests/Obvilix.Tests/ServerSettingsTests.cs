@@ -7,10 +7,12 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
+using Obvilix.Common.Loadins;
 using Obvilix.Common.Services;
 using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
+using Obvilix.Console.MMC.AntiExecutable;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Core.Common;
 using Obvilix.Core.Server;
@@ -165,6 +167,41 @@ namespace Obvilix.Tests
             PublishedEventArgs delete = Assert.Single(published);
             Assert.Equal("DataStoreAccess/" + EnterpiseNotification.WorkstationStructureChanged, delete.Name);
             Assert.Equal(removed.Select(w => w.guid), delete.Details.GetList<Guid>("workstations"));
+        }
+
+        [Fact]
+        public void AStoredLoadinConfigurationComesBackForALoadinKnownOnlyAfterTheRestart()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            if (!ConsoleResourceMgr.InitializeDone)
+                ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
+            var loadin = new AntiExecutableLoadin(ConsoleResourceMgr.CurrCulture, false);
+            var info = new LoadinInfo();
+            typeof(LoadinDescription).GetProperty("ProductId").SetValue(info, ConsoleConstants.AEE_ProductId);
+            typeof(LoadinDescription).GetProperty("DisplayName").SetValue(info, "Anti Executable");
+            var stored = new AEConsoleConfiguration();
+            stored.ServerNameToUserNames["server"] = new List<string> { "domain", "user" };
+            try
+            {
+                var loadins = new LoadinManagerBase((SDK.ICoreServer)null);
+                loadins.LoadinInfo.Add(info);
+                using (var repository = new LoadinConfigurationRepository<SDK.ConsoleLoadinConfiguration>(dir, loadins))
+                    Assert.True(repository.Commit(ConsoleConstants.AEE_ProductId, stored));
+
+                // As the console's repository at its next start, before the server's loadins join it.
+                var late = new LoadinManagerBase((SDK.ICoreServer)null);
+                using (var repository = new LoadinConfigurationRepository<SDK.ConsoleLoadinConfiguration>(dir, late))
+                {
+                    late.LoadinInfo.Add(info);
+                    late.Loadins.Add(loadin);
+                    var restored = Assert.IsType<AEConsoleConfiguration>(repository.Retrieve(ConsoleConstants.AEE_ProductId));
+                    Assert.Equal(new[] { "domain", "user" }, restored.ServerNameToUserNames["server"]);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         /// <summary>
