@@ -172,8 +172,9 @@ namespace Obvilix.Console.MMC.AntiExecutable
             });
         }
 
-        internal void UpdatePolicy(Policy policy)
+        internal bool UpdatePolicy(Policy policy)
         {
+            bool updated = false;
             var factory = new ClientFactory(_OwnerConsole, _ProductInfo);
             factory.UseService<IRDBServiceContract>(AELoadinConstants.RDBServiceName, service =>
             {
@@ -195,7 +196,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
                     // Settings are written first, then removals, then changed rules. Each is a
                     // separate call, so if one throws, the earlier calls stay applied and the rest
-                    // are skipped. The error is only traced and the caller is not told.
+                    // are skipped. The error is traced and false is returned to the caller.
                     if (policy.RemovedRuleIds.Any())
                     {
                         service.RemovePolicyRules(policy.Settings.Id, policy.RemovedRuleIds);
@@ -209,13 +210,15 @@ namespace Obvilix.Console.MMC.AntiExecutable
 
                         service.UpdatePolicyRules(policy.Settings.Id, chunk);
                     }
-
+                    updated = true;
                 }
                 catch (Exception e)
                 {
                     m_Tracer.Error("PolicyManager::UpdatePolicy got an exception.", e);
                 }
             });
+
+            return updated;
         }
 
         #region member variables

@@ -5,6 +5,8 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -12,6 +14,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Obvilix.Console.Common;
+using Obvilix.Console.MMC;
 using Obvilix.Console.MMC.AntiExecutable;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
@@ -316,6 +319,28 @@ namespace Obvilix.Tests
             string expiry = "";
             bool expired = false;
             Assert.False(LicenseValidator.IsLicenseKeyValid("AEE-0000-1111-2222-3333", "AEE", ref type, ref expiry, ref expired));
+        }
+
+        // A policy save the service cannot take is told to its caller.
+        [Fact]
+        public void PolicySave_ThatTheServiceRefuses_ReportsFailure()
+        {
+            // The service's port takes the connection and closes it unanswered.
+            TcpListener service = new TcpListener(IPAddress.Loopback, 0);
+            service.Start();
+            service.BeginAcceptTcpClient(r => { try { service.EndAcceptTcpClient(r).Close(); } catch (ObjectDisposedException) { } }, null);
+            try
+            {
+                ConsoleServiceClient console = new ConsoleServiceClient(null, "localhost:" + ((IPEndPoint)service.LocalEndpoint).Port);
+                console.SetCredentials("user", "", "localhost");
+                object manager = Activator.CreateInstance(AE.GetType("Obvilix.Console.MMC.AntiExecutable.PolicyManager"), Any, null, new object[] { console, new AntiExecutableLoadin(CultureInfo.InvariantCulture, false).ProductInfo }, null);
+
+                Assert.Equal(false, manager.GetType().GetMethod("UpdatePolicy", Any).Invoke(manager, new object[] { new Policy() }));
+            }
+            finally
+            {
+                service.Stop();
+            }
         }
 
         /// <summary>The workstation's agent: each call is kept; the licence read answers a valid
