@@ -6,6 +6,7 @@ using System.Net;
 using System.Windows.Forms;
 using System.Management;
 using System.Xml;
+using System.Security;
 
 using Obvilix.Console.SDK;
 using Obvilix.Console.Common;
@@ -187,12 +188,12 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     if (item.IsDLL)
                     {
                         strDllItemNode += string.Format("<ITEM><TRUSTED>{0}</TRUSTED><SIGNATURE>{1}</SIGNATURE><PATHNAME>{2}</PATHNAME><DATE>{3}</DATE><COMMENT>{4}</COMMENT><TYPE>{5}</TYPE><PUBLISHER>{6}</PUBLISHER><SERIALNO>{7}</SERIALNO><PRODUCTNAME>{8}</PRODUCTNAME><FILENAME>{9}</FILENAME><FILEVERSION>{10}</FILEVERSION></ITEM>",
-                                item.Trusted, item.Signature, item.PathName, item.DateAdded, item.Comment, item.Type, item.Publisher, item.SerialNumber, item.ProductName, item.FileName, item.FileVersion);
+                                item.Trusted, item.Signature, SecurityElement.Escape(item.PathName), item.DateAdded, SecurityElement.Escape(item.Comment), item.Type, SecurityElement.Escape(item.Publisher), item.SerialNumber, SecurityElement.Escape(item.ProductName), SecurityElement.Escape(item.FileName), SecurityElement.Escape(item.FileVersion));
                     }
                     else
                     {
                         strItemNode += string.Format("<ITEM><TRUSTED>{0}</TRUSTED><SIGNATURE>{1}</SIGNATURE><PATHNAME>{2}</PATHNAME><DATE>{3}</DATE><COMMENT>{4}</COMMENT><TYPE>{5}</TYPE><PUBLISHER>{6}</PUBLISHER><SERIALNO>{7}</SERIALNO><PRODUCTNAME>{8}</PRODUCTNAME><FILENAME>{9}</FILENAME><FILEVERSION>{10}</FILEVERSION></ITEM>",
-                                item.Trusted, item.Signature, item.PathName, item.DateAdded, item.Comment, item.Type, item.Publisher, item.SerialNumber, item.ProductName, item.FileName, item.FileVersion);
+                                item.Trusted, item.Signature, SecurityElement.Escape(item.PathName), item.DateAdded, SecurityElement.Escape(item.Comment), item.Type, SecurityElement.Escape(item.Publisher), item.SerialNumber, SecurityElement.Escape(item.ProductName), SecurityElement.Escape(item.FileName), SecurityElement.Escape(item.FileVersion));
 
                     }
                 }
@@ -201,15 +202,13 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     if (item.IsDLL)
                     {
                         strDllBlackListNode += string.Format("<ITEM><TRUSTED>{0}</TRUSTED><SIGNATURE>{1}</SIGNATURE><PATHNAME>{2}</PATHNAME><DATE>{3}</DATE><COMMENT>{4}</COMMENT><TYPE>{5}</TYPE><PUBLISHER>{6}</PUBLISHER><SERIALNO>{7}</SERIALNO><PRODUCTNAME>{8}</PRODUCTNAME><FILENAME>{9}</FILENAME><FILEVERSION>{10}</FILEVERSION></ITEM>",
-                                item.Trusted, item.Signature, item.PathName, item.DateAdded, item.Comment, item.Type, item.Publisher, item.SerialNumber, item.ProductName, item.FileName, item.FileVersion);
+                                item.Trusted, item.Signature, SecurityElement.Escape(item.PathName), item.DateAdded, SecurityElement.Escape(item.Comment), item.Type, SecurityElement.Escape(item.Publisher), item.SerialNumber, SecurityElement.Escape(item.ProductName), SecurityElement.Escape(item.FileName), SecurityElement.Escape(item.FileVersion));
                     }
                     else
                     {
 
-                        // In blocked non-DLL items, the comment and product name have < and >
-                        // escaped before they go into the XML text.
                         strBlackListItemNode += string.Format("<ITEM><TRUSTED>{0}</TRUSTED><SIGNATURE>{1}</SIGNATURE><PATHNAME>{2}</PATHNAME><DATE>{3}</DATE><COMMENT>{4}</COMMENT><TYPE>{5}</TYPE><PUBLISHER>{6}</PUBLISHER><SERIALNO>{7}</SERIALNO><PRODUCTNAME>{8}</PRODUCTNAME><FILENAME>{9}</FILENAME><FILEVERSION>{10}</FILEVERSION></ITEM>",
-                                 item.Trusted, item.Signature, item.PathName, item.DateAdded, ValidateText(item.Comment), item.Type, item.Publisher, item.SerialNumber, ValidateText(item.ProductName), item.FileName, item.FileVersion);
+                                 item.Trusted, item.Signature, SecurityElement.Escape(item.PathName), item.DateAdded, SecurityElement.Escape(item.Comment), item.Type, SecurityElement.Escape(item.Publisher), item.SerialNumber, SecurityElement.Escape(item.ProductName), SecurityElement.Escape(item.FileName), SecurityElement.Escape(item.FileVersion));
                     }
                 }
             }

@@ -321,6 +321,24 @@ namespace Obvilix.Tests
             Assert.False(LicenseValidator.IsLicenseKeyValid("AEE-0000-1111-2222-3333", "AEE", ref type, ref expiry, ref expired));
         }
 
+        // The configuration dialog's local list is XML the agent parses: text holding markup
+        // characters reads back as it was typed.
+        [Fact]
+        public void ConfigurationXml_ReadsBackTextWithAmpersandsAndAngleBrackets()
+        {
+            AEResourceManager.Initialize("Obvilix.Console.MMC.AntiExecutable.AEResources", AE);
+            using (AEConfigUI dialog = new AEConfigUI(null, null, new Dictionary<string, PolicySettings>(), "user"))
+            {
+                List<ConfigECLItem> local = (List<ConfigECLItem>)typeof(AEConfigUI).GetField("_LocalList", Any).GetValue(dialog);
+                local.Add(new ConfigECLItem { IsAllowed = true, PathName = @"C:\R&D\tool.exe", Comment = "<new>", ProductName = "Tool" });
+                local.Add(new ConfigECLItem { IsAllowed = false, PathName = @"C:\x\game.exe", Comment = "Tom & Jerry", ProductName = "A&B" });
+
+                XDocument ecl = XDocument.Parse((string)typeof(AEConfigUI).GetMethod("PrepareLocalECLItemsNode", Any).Invoke(dialog, null));
+                Assert.Equal(new[] { @"C:\R&D\tool.exe|<new>|Tool", @"C:\x\game.exe|Tom & Jerry|A&B" },
+                    ecl.Descendants("ITEM").Select(i => i.Element("PATHNAME").Value + "|" + i.Element("COMMENT").Value + "|" + i.Element("PRODUCTNAME").Value));
+            }
+        }
+
         // A policy save the service cannot take is told to its caller.
         [Fact]
         public void PolicySave_ThatTheServiceRefuses_ReportsFailure()
