@@ -485,11 +485,11 @@ namespace Obvilix.Console.MMC.AntiExecutable
                     bDisAllowed = (cmbAllowBlock.SelectedIndex == 1);
                 }
             }
-            // The XML is built by plain string formatting, so the policy ids and the comment go in
-            // exactly as they stand.
+            // The XML is built by plain string formatting; the policy ids go in as they stand and
+            // the comment is escaped for the XML text.
             string strFormat = "<MMINFO><ADDTOCECL>{0}</ADDTOCECL><INCLUDEDLL>{1}</INCLUDEDLL><POLICYSTATUS>{2}</POLICYSTATUS><POLICYLIST>{3}</POLICYLIST><COMMENT>{4}</COMMENT></MMINFO>";
             // POLICYSTATUS uses the same coding as PolicyAEAction: 1 is allow and 0 is block.
-            return string.Format(strFormat, this.chkAddfilesToCentralList.Checked ? 1 : 0, bIncludeDLL ? 1 : 0, bDisAllowed ? 0 : 1, strPloices, strComment);
+            return string.Format(strFormat, this.chkAddfilesToCentralList.Checked ? 1 : 0, bIncludeDLL ? 1 : 0, bDisAllowed ? 0 : 1, strPloices, System.Security.SecurityElement.Escape(strComment));
 
 
             

@@ -321,8 +321,8 @@ namespace Obvilix.Tests
             Assert.False(LicenseValidator.IsLicenseKeyValid("AEE-0000-1111-2222-3333", "AEE", ref type, ref expiry, ref expired));
         }
 
-        // The configuration dialog's local list is XML the agent parses: text holding markup
-        // characters reads back as it was typed.
+        // The configuration dialog's local list and the maintenance mode's central-list info are
+        // XML the agent parses: text holding markup characters reads back as it was typed.
         [Fact]
         public void ConfigurationXml_ReadsBackTextWithAmpersandsAndAngleBrackets()
         {
@@ -336,6 +336,14 @@ namespace Obvilix.Tests
                 XDocument ecl = XDocument.Parse((string)typeof(AEConfigUI).GetMethod("PrepareLocalECLItemsNode", Any).Invoke(dialog, null));
                 Assert.Equal(new[] { @"C:\R&D\tool.exe|<new>|Tool", @"C:\x\game.exe|Tom & Jerry|A&B" },
                     ecl.Descendants("ITEM").Select(i => i.Element("PATHNAME").Value + "|" + i.Element("COMMENT").Value + "|" + i.Element("PRODUCTNAME").Value));
+            }
+            using (AEMaintenanceModeDlg dialog = new AEMaintenanceModeDlg(false, new Dictionary<string, PolicySettings>(), false))
+            {
+                ((CheckBox)typeof(AEMaintenanceModeDlg).GetField("chkAddfilesToCentralList", Any).GetValue(dialog)).Checked = true;
+                ((CheckBox)typeof(AEMaintenanceModeDlg).GetField("chkPopulateComment", Any).GetValue(dialog)).Checked = true;
+                ((TextBox)typeof(AEMaintenanceModeDlg).GetField("txtPopulateComment", Any).GetValue(dialog)).Text = "R&D <lab>";
+
+                Assert.Equal("R&D <lab>", XDocument.Parse(dialog.GetMMinfo()).Root.Element("COMMENT").Value);
             }
         }
 
