@@ -259,7 +259,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
                 if (string.IsNullOrEmpty(m_aeServerConfiguration.IdentiFileWebServerURL))
                 {
 
-                    m_aeServerConfiguration.IdentiFileWebServerURL = "http://updates.example/req/Redirector.aspx?id=500&amp;q=";
+                    m_aeServerConfiguration.IdentiFileWebServerURL = "http://updates.example/req/Redirector.aspx?id=500&q=";
                     configChanged = true;
                 }
 

@@ -326,7 +326,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 							, AEResourceManager.GetString("tag_Report_SHA1Hash") 
 							, AEResourceManager.GetString("tag_Report_WksName_Title") 
 							, AEResourceManager.GetString("tag_Report_ServerName")
-							, reportInfo.m_strIdentiFileWebsite
+							, System.Security.SecurityElement.Escape(reportInfo.m_strIdentiFileWebsite)
 							, AEResourceManager.GetString("tag_Report_EmptyMsg"));
 					wksReportXmlEndTag = "</ReportItems></TEMReportInfo></reportXml>";
 				}
@@ -342,7 +342,7 @@ namespace Obvilix.Console.MMC.AntiExecutable
 							, AEResourceManager.GetString("tag_Report_Hash")
 							, AEResourceManager.GetString("tag_Report_WksName_Title") 
 							, AEResourceManager.GetString("tag_Report_ServerName")
-							, reportInfo.m_strIdentiFileWebsite
+							, System.Security.SecurityElement.Escape(reportInfo.m_strIdentiFileWebsite)
 							, AEResourceManager.GetString("tag_Report_EmptyMsg"));
 					wksReportXmlEndTag = "</ReportItems></LocalControlListReportInfo></reportXml>";
 				}

@@ -347,6 +347,31 @@ namespace Obvilix.Tests
             }
         }
 
+        // The lookup link the server's settings get by default reaches each report as one plain
+        // URL, whether the report is written by the loadin or by the server's report processor.
+        [Fact]
+        public void LookupUrl_ByDefault_ReadsBackPlainInTheReports()
+        {
+            AEResourceManager.Initialize("Obvilix.Console.MMC.AntiExecutable.AEResources", AE);
+            AntiExecutableLoadin loadin = new AntiExecutableLoadin(CultureInfo.InvariantCulture, false);
+            AEServerConfiguration configuration = (AEServerConfiguration)loadin.ServerConfiguration;
+            typeof(Loadin).GetField("m_ownerServer", Any).SetValue(loadin, new SavingServer().GetTransparentProxy());
+            typeof(AntiExecutableLoadin).GetMethod("SaveRequiredConfigData", Any).Invoke(loadin, new object[] { false });
+            string url = configuration.IdentiFileWebServerURL;
+
+            MemoryStream fileReport = loadin.CreateFileReportXml(new Dictionary<ServerId, List<FileInformation>> { { new ServerId(), new List<FileInformation>() } }, new Dictionary<ServerId, string>(), url);
+            Type reportType = AE.GetType("Obvilix.Console.MMC.AntiExecutable.ServerBasedAEReport");
+            object info = Activator.CreateInstance(AE.GetType("Obvilix.Console.MMC.AntiExecutable.OverallReportInfo"), true);
+            info.GetType().GetProperty("Reports", Any).SetValue(info, new List<ReportData>());
+            info.GetType().GetField("m_reportType", Any).SetValue(info, AELoadinConstants.TEMReportActionId);
+            info.GetType().GetField("m_strIdentiFileWebsite", Any).SetValue(info, url);
+            MemoryStream temReport = (MemoryStream)reportType.GetMethod("CreateReportXml", Any).Invoke(Activator.CreateInstance(reportType, true), new[] { info });
+
+            foreach (MemoryStream report in new[] { fileReport, temReport })
+                Assert.Equal("http://updates.example/req/Redirector.aspx?id=500&q=",
+                    XDocument.Parse(System.Text.Encoding.UTF8.GetString(report.ToArray()).TrimStart('\uFEFF')).Descendants("URL").Single().Value);
+        }
+
         // A policy save the service cannot take is told to its caller.
         [Fact]
         public void PolicySave_ThatTheServiceRefuses_ReportsFailure()
@@ -419,6 +444,19 @@ namespace Obvilix.Tests
                 if (call.MethodName == "CreateDataStoreAccessHelper")
                     return new ReturnMessage(m_Store, null, 0, call.LogicalCallContext, call);
                 throw new NotSupportedException(call.MethodName);
+            }
+        }
+
+        /// <summary>The server the loadin saves its settings through: every lock is granted.</summary>
+        private class SavingServer : RealProxy
+        {
+            public SavingServer() : base(typeof(ICoreServer)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)msg;
+                object answer = call.MethodName == "Lock" ? (object)new LockId() : true;
+                return new ReturnMessage(answer, null, 0, call.LogicalCallContext, call);
             }
         }
 
