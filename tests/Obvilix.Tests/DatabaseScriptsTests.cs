@@ -82,8 +82,9 @@ namespace Obvilix.Tests
         public void AFailedVersionQuery_IsReported_AndRerunsNoUpgradeScripts()
         {
             // Nothing listens on port 1, so the version query fails with a SqlException, as it
-            // would on a refused login or a timeout.
-            var upgrade = new RecordingUpgrade("Data Source=127.0.0.1,1;Connect Timeout=2;User ID=sa;Password=x");
+            // would on a refused login or a timeout. Enlist=false: the pool does not look at the
+            // test thread's ambient transaction, which Mono can leave behind completed.
+            var upgrade = new RecordingUpgrade("Data Source=127.0.0.1,1;Connect Timeout=2;Enlist=false;User ID=sa;Password=x");
             Assert.Throws<SqlException>(() => upgrade.HandleUpgrades());
             Assert.Null(upgrade.From);
         }
